@@ -1,0 +1,20 @@
+using JalreTro.Application.Common.Helpers;
+using JalreTro.Application.Common.Models;
+using System.Text.Json.Serialization;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Commands.CreateCustomer
+{
+    /// <summary>
+    /// JSON DataType
+    /// </summary>
+    public class CreateCustomerCommand : IRequest<Envelope<CreateCustomerResponse>>
+    {
+        [JsonPropertyName("erpTenantID")]
+        public string ERPTenantID { get; set; }
+        [JsonPropertyName("galsaroConfigurationsID")]
+        public string GalsaroConfigurationsID { get; set; }
+        [JsonPropertyName("customerInfo")]
+        public CustomerInfo NewCustomerInfo { get; set; }
+
+    }
+}

@@ -1,0 +1,9 @@
+using JalreTro.Application.Common.Helpers;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Commands.CreateCustomer;
+
+public class CreateCustomerResponse {
+
+    public SuccessApi apiResult { get; set; } = new SuccessApi();
+
+}

@@ -1,0 +1,7 @@
+using JalreTro.Application.Common.Helpers;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Commands.UpdateCustomer;
+public class UpdateCustomerResponse
+{
+    public SuccessApi apiResult { get; set; } = new SuccessApi();
+}

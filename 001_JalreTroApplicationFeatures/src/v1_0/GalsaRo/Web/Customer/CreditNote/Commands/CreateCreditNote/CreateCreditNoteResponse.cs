@@ -1,0 +1,10 @@
+using JalreTro.Application.Common.Helpers;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Commands.CreateCreditNote
+{
+    public class CreateCreditNoteResponse
+    {
+        public SuccessApi ApiResult { get; set; } = new SuccessApi();
+        public CreateCreditNote customerCreditNote { get; set; } = new CreateCreditNote ();
+    }
+}

@@ -1,0 +1,11 @@
+using JalreTro.Application.Common.Helpers;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Commands.CreateQuotation
+{
+    public class CreateQuotationResponse
+    {
+        public SuccessApi ApiResult { get; set; } = new SuccessApi();
+
+        public CreateQuotation CustomerQuotation { get; set; } = new CreateQuotation();
+    }
+}

@@ -1,0 +1,11 @@
+using JalreTro.Application.Common.Helpers.GalsaRo.Web.AcDashboardObjects;
+using JalreTro.Application.Common.Models.Dapper;
+using System.Collections.Generic;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Dashboard.Queries.GetAgingSummary
+{
+    public class GetAgingSummaryResponse
+    {
+        public List<AcDashboard> dashboardList { get; set; }
+    }
+}

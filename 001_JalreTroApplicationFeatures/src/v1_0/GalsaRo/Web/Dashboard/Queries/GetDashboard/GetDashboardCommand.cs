@@ -1,0 +1,37 @@
+using MediatR;
+using Microsoft.EntityFrameworkCore;
+using JalreTro.Application.Callers;
+using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
+using JalreTro.Application.Common.Exceptions;
+using JalreTro.Application.Common.Helpers;
+using JalreTro.Application.Common.Models;
+using JalreTro.Application.Features.v1_0.AcModule.Queries.GetAcModuleList;
+using JalreTro.Application.Features.v1_0.Admin.Scripts.Queries.GetScriptsDBStoresList;
+using JalreTro.Application.Features.v1_0.Database.Queries.GetAccountingDBStoreInfo;
+using System.Text.Json.Serialization;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Dashboard.Queries.GetDashboard
+{
+    public class GetDashboardCommand : IRequest<Envelope<GetDashboardResponse>>
+    {
+        [JsonPropertyName("erpTenantID")]
+        public string ERPTenantID { get; set; }
+
+        [JsonPropertyName("galsaroConfigurationsID")]
+        public string galsaroConfigurationsID { get; set; }
+
+        [JsonPropertyName("overviewTypeId")]
+        public string overviewTypeId { get; set; }
+
+        [JsonPropertyName("dateFrom")]
+        public string dateFrom { get; set; }
+
+        [JsonPropertyName("dateTo")]
+        public string dateTo { get; set; }
+
+        [JsonPropertyName("dateFilter")]
+        public string dateFilter { get; set; }
+
+        public CustomerFilter? customerFilter { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using MediatR;
+using System.Text.Json.Serialization;
+using JalreTro.Application.Common.Exceptions;
+using JalreTro.Application.Common.Models;
+using JalreTro.Application.Common.Helpers.GalsaRo.Web;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.EInvoice.Queries.SearchTaxpayerTIN;
+
+public class SearchTaxpayerTINQuery: IRequest<Envelope<SearchTaxpayerTINResponse>> {
+    [JsonPropertyName("client")]
+    public EInvoiceRestApiClientManager Client { get; set; }
+    [JsonPropertyName("regType")]
+    public string? RegistrationType { get; set; }
+    [JsonPropertyName("regNo")]
+    public string? RegistrationNumber { get; set; }
+}

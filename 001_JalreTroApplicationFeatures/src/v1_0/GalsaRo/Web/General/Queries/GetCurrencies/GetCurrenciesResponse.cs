@@ -1,0 +1,13 @@
+using MediatR;
+using JalreTro.Application.Common.Models;
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+
+namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetCurrencies
+{
+    public class GetCurrenciesResponse
+    {
+        // ERP Currencies 
+        public List<CurrencyInfo> currencyList { get; set; }
+    }
+}

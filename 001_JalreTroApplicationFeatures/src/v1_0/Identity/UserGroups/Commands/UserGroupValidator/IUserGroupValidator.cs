@@ -1,0 +1,21 @@
+using Microsoft.EntityFrameworkCore;
+using JalreTro.Application.Common.Contracts.Infrastructure.Identity;
+using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
+using JalreTro.Application.Common.Contracts.Services.Identity;
+using JalreTro.Application.Common.DTOs.Responses.Identity.UserGroups;
+using JalreTro.Application.Features.v1_0.Identity.UserGroups.Commands.AddEdit;
+using JalreTro.Domain.Entities;
+using System.Threading.Tasks;
+using static Dapper.SqlMapper;
+
+namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Commands.UserGroupValidator
+{
+    /// <summary>
+    /// The type parameter is named AcTellaNexUserGroup and hides the entity class of that name
+    /// inside this interface. Any reference type may be supplied.
+    /// </summary>
+    public interface IUserGroupValidator<AcTellaNexUserGroup> where AcTellaNexUserGroup : class
+    {
+        Task<IdentityResult> ValidateAsync(IApplicationDbContext dbContext, AcTellaNexUserGroup userGroup);
+    }
+}

@@ -395,6 +395,12 @@ namespace JalreTro.AppResources {
             }
         }
         
+        public static string CreateSuccess {
+            get {
+                return ResourceManager.GetString("CreateSuccess", resourceCulture);
+            }
+        }
+        
         public static string Dashboard_Dashboard {
             get {
                 return ResourceManager.GetString("Dashboard_Dashboard", resourceCulture);
@@ -3317,6 +3323,12 @@ namespace JalreTro.AppResources {
             }
         }
         
+        public static string Warn_Cannot_Apply {
+            get {
+                return ResourceManager.GetString("Warn_Cannot_Apply", resourceCulture);
+            }
+        }
+        
         public static string WelroNia_Address {
             get {
                 return ResourceManager.GetString("WelroNia_Address", resourceCulture);
@@ -3356,6 +3368,12 @@ namespace JalreTro.AppResources {
         public static string WelroNia_BarcodeScanRule {
             get {
                 return ResourceManager.GetString("WelroNia_BarcodeScanRule", resourceCulture);
+            }
+        }
+        
+        public static string WelroNia_ConfigurationPath {
+            get {
+                return ResourceManager.GetString("WelroNia_ConfigurationPath", resourceCulture);
             }
         }
         
@@ -3488,6 +3506,12 @@ namespace JalreTro.AppResources {
         public static string WelroNia_DocType {
             get {
                 return ResourceManager.GetString("WelroNia_DocType", resourceCulture);
+            }
+        }
+        
+        public static string WelroNia_FolderNotAvailable {
+            get {
+                return ResourceManager.GetString("WelroNia_FolderNotAvailable", resourceCulture);
             }
         }
         
@@ -3683,6 +3707,12 @@ namespace JalreTro.AppResources {
             }
         }
         
+        public static string WelroNia_NoneTerminalSent {
+            get {
+                return ResourceManager.GetString("WelroNia_NoneTerminalSent", resourceCulture);
+            }
+        }
+        
         public static string WelroNia_NotAbleSyncStockTakeCycleDueToNotClosed {
             get {
                 return ResourceManager.GetString("WelroNia_NotAbleSyncStockTakeCycleDueToNotClosed", resourceCulture);
@@ -3854,6 +3884,18 @@ namespace JalreTro.AppResources {
         public static string WelroNia_Sync {
             get {
                 return ResourceManager.GetString("WelroNia_Sync", resourceCulture);
+            }
+        }
+        
+        public static string WelroNia_SyncCompletedMsg {
+            get {
+                return ResourceManager.GetString("WelroNia_SyncCompletedMsg", resourceCulture);
+            }
+        }
+        
+        public static string WelroNia_SyncExecError {
+            get {
+                return ResourceManager.GetString("WelroNia_SyncExecError", resourceCulture);
             }
         }
         

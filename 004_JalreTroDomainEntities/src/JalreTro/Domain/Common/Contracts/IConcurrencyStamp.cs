@@ -1,0 +1,7 @@
+namespace JalreTro.Domain.Common.Contracts
+{
+    public interface IConcurrencyStamp
+    {
+        string? ConcurrencyStamp { get; set; }
+    }
+}

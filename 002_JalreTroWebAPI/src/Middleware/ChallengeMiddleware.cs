@@ -46,7 +46,7 @@ public class ChallengeMiddleware
         // Only enforce tenant access control when:
         // - Request is tenant-mode
         // - This is a real tenant request (not root or creation host)
-        if (tenantResolver.TenantMode != JalreTro.Application.Common.Enums.TenantMode.Tenanted ||
+        if (tenantResolver.TenantMode != JalreTro.Application.Common.Enums.TenantMode.MultiTenant ||
             !tenantResolver.IsTenantRequest ||
             tenantResolver.IsTenantCreationHostRequest)
         {

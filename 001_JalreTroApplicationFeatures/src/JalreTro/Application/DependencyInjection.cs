@@ -4,8 +4,12 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using JalreTro.Application.Common.Behaviours;
+using JalreTro.Application.Common.Contracts.Application;
+using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Services;
+using JalreTro.Application.Helpers;
 using JalreTro.Application.Helpers.APILog;
+using JalreTro.Application.Services;
 using System.Reflection;
 
 namespace JalreTro.Application;
@@ -29,10 +33,17 @@ public static class DependencyInjection
 
         services.AddScoped<ApiService>();
         services.AddScoped<ExceptionLogService>();
+        services.AddScoped<IAuditService, AuditService>();
+        services.AddScoped<IAuthService, AuthService>();
+        services.AddScoped<IAppSettingsService, AppSettingsService>();
+        // Each handler sets its own connection string, so every consumer gets its own instance.
+        services.AddTransient<DapperHelper>();
         services.AddSingleton<IApiLoggerFactory, ApiLoggerFactory>();
         services.AddTransient<APILogDelegatingHandler>();
         // Calls made through this named client pass through the API logging handler.
         services.AddHttpClient("ClientName").AddHttpMessageHandler<APILogDelegatingHandler>();
+        // Handlers that take an HttpClient directly get one from the logged client.
+        services.AddTransient(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("ClientName"));
 
 
         return services;

@@ -47,7 +47,7 @@ public class AuthService : IAuthService
                 return Envelope<LoginResponse>.Result.ServerError(Resource.ValidationError_InvalidLoginAttempt);
 
             if (user.IsSuspended)
-                return Envelope<LoginResponse>.Result.ServerError(Resource.ValidationError_YourAccountIsDeactivated, showOnScreen: true);
+                return Envelope<LoginResponse>.Result.ServerError(Resource.ValidationError_YourAccountIsDeactivated, IsShowContactSupport: true);
 
             var (accessToken, refreshToken) = await GenerateAccessAndRefreshTokens(user);
 
@@ -73,7 +73,7 @@ public class AuthService : IAuthService
             // Any other failure, such as a wrong password, lockout or sign in not allowed, is
             // returned as errors with status 500.
             return Envelope<LoginResponse>.Result
-                .AddErrors(signInResult.ToApplicationResult(), HttpStatusCode.InternalServerError, showOnScreen: true);
+                .AddErrors(signInResult.ToApplicationResult(), HttpStatusCode.InternalServerError, IsShowContactSupport: true);
         }
     }
 

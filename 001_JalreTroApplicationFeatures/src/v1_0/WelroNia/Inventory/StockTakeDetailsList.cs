@@ -5,17 +5,12 @@ using Microsoft.EntityFrameworkCore;
 
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Helpers;
-using JalreTro.Application.Common.Wrapper;
-using JalreTro.Application.Common.Contracts.Application.Cache;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using AppResources = JalreTro.AppResources;
-using JalreTro.Application.Features.v1_0.Inventory.AcItem;
 using JalreTro.Domain.Entities.WelroNia;
-using JalreTro.Application.Features.v1_0.WelroNia.Connection.ViewL2;
-using JalreTro.Domain.Enums;
 
 namespace JalreTro.Application.Features.v1_0.WelroNia.Inventory;
 

@@ -18,7 +18,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Identity;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Specifications.Base;
 using JalreTro.Application.Common.Services;
 using JalreTro.Domain.Entities.WelroNia;
 using JalreTro.AppResources;

@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
+using EncryptionMethod = JalreTro.Application.Common.Services.EncryptionMethod;
 using JalreTro.Domain.Entities;
 using System;
 using System.Collections.Generic;

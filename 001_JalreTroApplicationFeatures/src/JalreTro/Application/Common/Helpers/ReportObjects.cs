@@ -1,4 +1,3 @@
-using JalreTro.Domain.Entities.Shared;
 
 namespace JalreTro.Application.Common.Helpers
 {

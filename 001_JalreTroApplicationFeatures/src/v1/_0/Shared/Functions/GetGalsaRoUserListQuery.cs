@@ -5,11 +5,8 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Features.v1_0.SignalR;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Models.GalsaRo;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Features.v1_0.Storages.Queries.GetStorageMobileAppList;
 using JalreTro.Domain.Entities;
 using System;
 using System.Collections.Generic;
@@ -21,11 +18,9 @@ using System.Transactions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Features.v1_0.Tenants.Queries.GetTenantForEdit;
 using System.Data;
-using JalreTro.Domain.Entities.AppBuilder;
 using Microsoft.EntityFrameworkCore;
 using Dapper;
 using JalreTro.AppResources;
-using JalreTro.Application.Common.Interfaces;
 
 namespace JalreTro.Application.Features.v1._0.Shared.Functions
 {

@@ -1,7 +1,6 @@
 using Dapper;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Interfaces;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Domain.Common;
@@ -12,7 +11,6 @@ using Microsoft.Data.SqlClient;
 using JalreTro.Application.Common.Helpers;
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
-using JalreTro.Application.Common.Features.v1_0.Users;
 using JalreTro.AppResources;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Customer;

@@ -3,7 +3,6 @@ using MediatR;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
-using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
@@ -13,13 +12,8 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.AppResources;
 using JalreTro.Domain.Entities.WelroNia;
 using System.Transactions;
-using JalreTro.Application.Common.Contracts.Repository.WelroNia.CusDeliveryOrder;
 using Newtonsoft.Json;
-using JalreTro.Application.Common.Contracts.Repository.WelroNia.CusDeliveryOrder.QueryObject;
-using JalreTro.Application.Common.Exceptions.CustomException;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Features.v1_0.Common.WelroNia.Customer.CusDeliveryOrder.Dto;
-using JalreTro.Domain.Entities.Common;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Customer
 {

@@ -2,7 +2,6 @@ using FluentValidation;
 using MediatR;
 using Newtonsoft.Json;
 using JalreTro.Application.Common.Contracts.Application;
-using JalreTro.Application.Common.Contracts.Persistence;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;

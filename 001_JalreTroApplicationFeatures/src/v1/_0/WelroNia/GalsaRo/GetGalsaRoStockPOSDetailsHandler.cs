@@ -4,7 +4,6 @@ using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Extensions;    
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Models.Defaults;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.AppResources;   

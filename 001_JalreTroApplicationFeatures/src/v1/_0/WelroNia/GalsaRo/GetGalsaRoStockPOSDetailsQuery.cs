@@ -1,6 +1,5 @@
 using MediatR;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Models.Defaults;
 
  
 namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo

@@ -115,7 +115,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
             {
                 // Failures outside the read, such as a failing setup check, become a server error
                 // whose message is flagged not to be shown.
-                return Envelope<GetGalsaRoSupGoodReceiveRecordMListResponse>.Result.ServerError(ex.Message, isShow: false);
+                return Envelope<GetGalsaRoSupGoodReceiveRecordMListResponse>.Result.ServerError(ex.Message, IsShowContactSupport: false);
             }
         }
     }

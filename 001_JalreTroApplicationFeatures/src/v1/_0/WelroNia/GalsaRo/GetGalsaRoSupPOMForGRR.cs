@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using JalreTro.Application.Common.Contracts.Application;
-using JalreTro.Application.Common.Contracts.Persistance.Repositories;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Services;
 
@@ -86,7 +85,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 if (checkWelroNiaSetupResponse.CurrentConnection == null)
                 {
                     return Envelope<GetGalsaRoSupPurchaseOrderMForGRRResponse>.Result.BadRequest(
-                         string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection), isShow: false);
+                         string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection), IsShowContactSupport: false);
                 }
 
                 GalsaRoSupPOMForGRR purchaseOMaster = new GalsaRoSupPOMForGRR();
@@ -148,7 +147,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
             }
             catch (Exception ex)
             {
-                return Envelope<GetGalsaRoSupPurchaseOrderMForGRRResponse>.Result.ServerError(ex.Message, isShow: false);
+                return Envelope<GetGalsaRoSupPurchaseOrderMForGRRResponse>.Result.ServerError(ex.Message, IsShowContactSupport: false);
             }
         }
     }

@@ -103,7 +103,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
             {
                 // Errors outside the read, such as from the setup check, return a server error
                 // whose message is not shown.
-                return Envelope<GetGalsaRoSupPORequestorListResponse>.Result.ServerError(ex.Message, isShow: false);
+                return Envelope<GetGalsaRoSupPORequestorListResponse>.Result.ServerError(ex.Message, IsShowContactSupport: false);
             }
         }
     }

@@ -5,7 +5,6 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using Dapper;
 
 using JalreTro.Application.Common.Contracts.Application;
-using JalreTro.Application.Common.Contracts.Persistance.Repositories;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Services;
 

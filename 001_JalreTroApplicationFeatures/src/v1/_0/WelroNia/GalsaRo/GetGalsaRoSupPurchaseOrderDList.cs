@@ -10,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using JalreTro.Application.Common.Contracts.Application;
-using JalreTro.Application.Common.Contracts.Persistance.Repositories;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Services;
 
@@ -106,7 +105,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 if (checkWelroNiaSetupResponse.CurrentConnection == null)
                 {
                     return Envelope<GetGalsaRoSupPurchaseOrderDListResponse>.Result.BadRequest(
-                         string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection), isShow: false);
+                         string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection), IsShowContactSupport: false);
                 }
 
                 List<GalsaRoSupPOD> processSPODList = new List<GalsaRoSupPOD>();
@@ -172,8 +171,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
             catch (Exception ex)
             {
                 // Exceptions from the setup check or from building the response end here as
-                // ServerError carrying the exception message, with isShow false.
-                return Envelope<GetGalsaRoSupPurchaseOrderDListResponse>.Result.ServerError(ex.Message, isShow: false);
+                // ServerError carrying the exception message, with IsShowContactSupport false.
+                return Envelope<GetGalsaRoSupPurchaseOrderDListResponse>.Result.ServerError(ex.Message, IsShowContactSupport: false);
             }
         }
     }

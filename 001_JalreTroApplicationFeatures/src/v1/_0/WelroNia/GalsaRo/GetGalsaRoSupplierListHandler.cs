@@ -104,7 +104,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
             {
                 // Failures outside the read, such as in the setup check, become a server error
                 // whose message is not shown.
-                return Envelope<GetGalsaRoSupplierListResponse>.Result.ServerError(ex.Message, isShow: false);
+                return Envelope<GetGalsaRoSupplierListResponse>.Result.ServerError(ex.Message, IsShowContactSupport: false);
             }
         }
     }

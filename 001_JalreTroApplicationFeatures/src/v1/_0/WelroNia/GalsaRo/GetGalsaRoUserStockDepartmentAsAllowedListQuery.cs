@@ -1,7 +1,6 @@
 using MediatR;
 using JalreTro.Domain.Entities;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;

@@ -4,7 +4,6 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Application.Features.v1_0.Shared.Models;
 using Dapper;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;

@@ -65,7 +65,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 // connection ID to pass to the procedure.
                 if (checkWelroNiaSetupResponse.CurrentConnection == null)
                 {
-                    return Envelope<CompareStockAdjustmentListResponse>.Result.BadRequest(String.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection), showAsPopOut: false);
+                    return Envelope<CompareStockAdjustmentListResponse>.Result.BadRequest(String.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection), IsShowContactSupport: false);
                 }
 
 
@@ -150,12 +150,12 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     catch (SqlException sqlEx)
                     {
                         await _exceptionLogService.LogExceptionError("Compare Stock Adjustment - Database Error", "ExecuteCompareStockAdjustmentList", JsonConvert.SerializeObject(sqlEx, Formatting.None), JsonConvert.SerializeObject(request, Formatting.None));
-                        return Envelope<CompareStockAdjustmentListResponse>.Result.ServerError("Database operation failed: " + sqlEx.Message, showAsPopOut: false);
+                        return Envelope<CompareStockAdjustmentListResponse>.Result.ServerError("Database operation failed: " + sqlEx.Message, IsShowContactSupport: false);
                     }
                     catch (Exception ex)
                     {
                         await _exceptionLogService.LogExceptionError("Compare Stock Adjustment", "Handle", JsonConvert.SerializeObject(ex, Formatting.None), JsonConvert.SerializeObject(request, Formatting.None));
-                        return Envelope<CompareStockAdjustmentListResponse>.Result.ServerError("Database operation failed: " + ex.Message, showAsPopOut: false);
+                        return Envelope<CompareStockAdjustmentListResponse>.Result.ServerError("Database operation failed: " + ex.Message, IsShowContactSupport: false);
                     }
 
                 }
@@ -163,7 +163,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             catch (Exception ex)
             {
                 await _exceptionLogService.LogExceptionError("Compare Stock Adjustment", "Handle", JsonConvert.SerializeObject(ex, Formatting.None), JsonConvert.SerializeObject(request, Formatting.None));
-                return Envelope<CompareStockAdjustmentListResponse>.Result.ServerError("Database operation failed: " + ex.Message, showAsPopOut: false);
+                return Envelope<CompareStockAdjustmentListResponse>.Result.ServerError("Database operation failed: " + ex.Message, IsShowContactSupport: false);
             }
         }
     }

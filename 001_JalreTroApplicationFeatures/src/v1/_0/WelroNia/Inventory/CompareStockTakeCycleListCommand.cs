@@ -1,7 +1,6 @@
 using MediatR;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
-using JalreTro.Application.Common.Constants.Applications;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
@@ -10,7 +9,6 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.AppResources;
 using Dapper;
-using SmartEInvoiceRestClient.Helpers;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json;

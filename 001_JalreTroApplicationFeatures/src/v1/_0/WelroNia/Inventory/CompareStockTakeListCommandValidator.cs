@@ -13,7 +13,6 @@ using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.AppResources;
 using JalreTro.Domain.Entities.WelroNia;
-using JalreTro.Shared.Utilities;
 using System.Net.Http;
 using System.Security.Claims;
 

@@ -12,7 +12,6 @@ using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Application.Features.v1_0.Shared.Functions.SystemAccess;
 using static Dapper.SqlMapper;
 using static JalreTro.Application.Features.v1_0.Shared.Functions.SystemAccess.SystemAccessFunctions;
 

@@ -11,8 +11,6 @@ using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Application.Features.v1_0.Shared.Models;
-using JalreTro.Domain.Constants;
 using Dapper;
 using JalreTro.AppResources;
 using static Dapper.SqlMapper;

@@ -13,7 +13,6 @@ using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.AppResources;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Application.Features.v1_0.Shared.Functions.GetWelroNiaStockTakeList;
 using JalreTro.Domain.Entities.WelroNia;
 using System;
 using System.Data;

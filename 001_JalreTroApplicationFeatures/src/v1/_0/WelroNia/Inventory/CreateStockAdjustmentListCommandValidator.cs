@@ -1,7 +1,6 @@
 using System.Linq;
 using FluentValidation;
 using JalreTro.AppResources;
-using JalreTro.Application.Features.v1._0.WelroNia.Sales;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 {

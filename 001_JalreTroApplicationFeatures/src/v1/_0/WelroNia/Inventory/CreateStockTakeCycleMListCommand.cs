@@ -10,8 +10,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions;
-using JalreTro.Application.Features.v1_0.Shared.Handlers;
-using JalreTro.Application.Features.v2_0.Shared.Repositories;
 using JalreTro.Domain.Entities.WelroNia;
 using System;
 using System.Collections.Generic;

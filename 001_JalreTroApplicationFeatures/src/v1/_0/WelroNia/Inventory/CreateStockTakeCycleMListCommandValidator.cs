@@ -1,11 +1,6 @@
 using FluentValidation;
 using JalreTro.AppResources;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Extensions;
-using JalreTro.Application.HelperServices;
-using JalreTro.Application.HelperServices.ApiLogging;
-using JalreTro.Application.Interfaces;
-using JalreTro.Application.Models;
 using MediatR;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;

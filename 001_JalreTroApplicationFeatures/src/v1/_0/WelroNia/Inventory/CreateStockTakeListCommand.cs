@@ -15,13 +15,9 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1_0.Shared.EventLog;
 using JalreTro.AppResources;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Application.Features.v1_0.Shared.Functions.GetWelroNiaConnection;
-using JalreTro.Application.Features.v1_0.Shared.Functions.GetWelroNiaStockTakeList;
 using JalreTro.Domain.Entities.WelroNia;
-using JalreTro.Shared.Utilities;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 

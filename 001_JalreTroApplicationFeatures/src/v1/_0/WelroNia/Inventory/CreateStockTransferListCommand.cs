@@ -106,7 +106,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             if (request.ConnectionID != null)
             {
                 // Check Default WelroNia Setup
-                checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand(), request.ConnectionID);
+                checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
                 if (!checkDefaultSetup.Success)
                 {
                     Item.HasError = true;

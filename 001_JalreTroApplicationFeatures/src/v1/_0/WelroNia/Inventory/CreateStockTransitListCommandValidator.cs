@@ -1,5 +1,4 @@
 using FluentValidation;
-using JalreTro.Application.Features.v1._0.Common;
 using JalreTro.AppResources;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory

@@ -1,10 +1,5 @@
 using MediatR;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Extensions;
-using JalreTro.Application.HelperServices;
-using JalreTro.Application.HelperServices.ApiLogging;
-using JalreTro.Application.Interfaces;
-using JalreTro.Application.Models;
 using Microsoft.AspNetCore.Http;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory

@@ -1,11 +1,9 @@
-using SmartEInvoiceRestClient.Services;
 using FluentValidation;
 using MediatR;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
 using JalreTro.AppResources;
-using SmartSEPRestClient.Services;
 using Infrastructure = JalreTro.Application.Common.Contracts.Infrastructure;
 using System.Net.Http.Headers;
 using JalreTro.Application.Features.v1._0.WelroNia.Shared;

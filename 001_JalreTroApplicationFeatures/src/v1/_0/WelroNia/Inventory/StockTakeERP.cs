@@ -6,7 +6,6 @@ using FluentValidation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using JalreTro.Application.Extensions;
 using System.Linq;
 using JalreTro.Domain.Entities.Identity;
 

@@ -123,7 +123,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                             // returned to the caller in the result list.
                             if (resultItem.IsSuccess)
                             {
-                                await _auditService.LogAudit(_dbContext, "GalsaRo AcStockTransitM, AcStockTransitD", "Synced", resultItem.DocumentMID, userID,addInfo: null);
+                                await _auditService.LogAudit(_dbContext, "GalsaRo AcStockTransitM, AcStockTransitD", "Synced", resultItem.DocumentMID, userID,recordSnapshot: null);
                             }
                         }
 

@@ -11,10 +11,7 @@ using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Domain.Aggregates.Common.Defaults;
-using JalreTro.Domain.Entities.Security;
 using JalreTro.Domain.Entities.WelroNia;
-using JalreTro.Domain.Enums.WelroNia;
 using static JalreTro.Application.Common.Models.CommSearchSort;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Setup

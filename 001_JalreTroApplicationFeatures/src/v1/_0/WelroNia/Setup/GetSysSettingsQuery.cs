@@ -4,7 +4,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
 using JalreTro.AppResources;
 using Microsoft.AspNetCore.Http;
-using JalreTro.Application.Common.Contracts.Service;
 using JalreTro.Domain.Entities.WelroNia;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Setup

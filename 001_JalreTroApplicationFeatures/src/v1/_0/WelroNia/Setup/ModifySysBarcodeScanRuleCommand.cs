@@ -2,10 +2,8 @@ using FluentValidation;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Contracts.Infrastructure.Services.Authentication;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Helpers;
-using JalreTro.Domain.Entities.AspNetCore;
 using JalreTro.Domain.Entities.WelroNia;
 using System.Transactions;
 

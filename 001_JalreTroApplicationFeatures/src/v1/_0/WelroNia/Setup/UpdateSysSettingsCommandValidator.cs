@@ -6,7 +6,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using System.Transactions;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1._0.Setup.CompanyConfiguration;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.AppResources;
 

@@ -11,7 +11,6 @@ using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Domain.Enums.WelroNia;
 using System;
 using System.Collections.Generic;
 using System.Threading;

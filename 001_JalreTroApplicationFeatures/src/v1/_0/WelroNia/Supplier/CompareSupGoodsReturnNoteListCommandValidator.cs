@@ -1,8 +1,5 @@
 using FluentValidation;
 using JalreTro.AppResources;
-using JalreTro.Application.Common.Formatters;
-using JalreTro.Application.Common.Utilities;
-using JalreTro.Application.Common.Validators.v1._0;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 
 

@@ -1,8 +1,6 @@
 using FluentValidation;
 using JalreTro.AppResources;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Interfaces.Repositories;
-using JalreTro.Domain.Jsons;
 using MediatR;
 using Dapper;
 using FluentFTP;

@@ -11,8 +11,6 @@ using JalreTro.Application.Common.Models;
 using JalreTro.AppResources;
 using JalreTro.Application.Common.Contracts.Application;
 using Microsoft.AspNetCore.Http;
-using JalreTro.Application.Common.Const;
-using JalreTro.Application.Common.Services.Client;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using static JalreTro.Application.Common.Services.ConnectionStringService;
 

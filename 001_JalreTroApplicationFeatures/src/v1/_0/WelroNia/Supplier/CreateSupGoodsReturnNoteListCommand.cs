@@ -130,7 +130,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
         List<string> executedDocuments = new List<string>();
 
         // Get CheckWelroNiaSetup Configuration Table
-        CheckWelroNiaSetupResponse? checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup();
+        CheckWelroNiaSetupResponse? checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
 
         try
         {
@@ -138,7 +138,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
             if (!checkWelroNiaSetupRes.CheckPath())
             {
                 // Reload after create folder
-                checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup();
+                checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
             }
 
             // The setup is reloaded once after a failed path check. A second failure ends the

@@ -2,17 +2,14 @@ using FluentValidation;
 using JalreTro.AppResources;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Helpers;
-using JalreTro.Application.Interfaces.Repositories;
 using FluentFTP;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using System;
 using Microsoft.Extensions.Configuration;
-using JalreTro.Domain.Jsons;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Options;
-using SmartSEPRestClient;
 using Dapper;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier;

@@ -3,16 +3,10 @@ using System.Linq;
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
 using MediatR;
-using JalreTro.Domain.Entities.Gen;
-using JalreTro.Application.Interfaces.Shared;
 using AppResources = JalreTro.AppResources;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
-using Stimulsoft.Report.Components.TextFormats;
-using Stimulsoft.Report.Components;
-using Stimulsoft.Report;
 using FluentValidation;
-using JalreTro.Application.Interfaces.Repositories;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 {

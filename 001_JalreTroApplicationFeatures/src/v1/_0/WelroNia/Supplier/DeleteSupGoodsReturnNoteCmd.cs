@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
@@ -140,10 +139,10 @@ public class DeleteSupGoodsReturnNoteHandler : IRequestHandler<DeleteSupGoodsRet
             await auditService.LogAudit(
                 dbContext,
                 tableName: "AcSupGoodsReturnNoteM,D",
-                action: "Deleted",
-                documentMID: request.SupGoodsReturnNoteMID,
+                eventType: "Deleted",
+                recordId: request.SupGoodsReturnNoteMID,
                 userId: userId,
-                oldValues: JsonConvert.SerializeObject(request));
+                recordSnapshot: JsonConvert.SerializeObject(request));
 
             #endregion AuditLog
 

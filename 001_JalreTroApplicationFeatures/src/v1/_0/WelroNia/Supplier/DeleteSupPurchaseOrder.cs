@@ -17,7 +17,6 @@ using JalreTro.Application.Common.Services;
 using Dapper;
 using Microsoft.Data.SqlClient;
 using JalreTro.AppResources;
-using JalreTro.Application.Features.v1_0.Shared.Functions.SearchPaging;
 using System.Data;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier;
@@ -76,7 +75,7 @@ public class DeleteSupPurchaseOrderHandler : IRequestHandler<DeleteSupPurchaseOr
             {
                 return Envelope<CommonResponseWelroNia>.Result.BadRequest(
                     string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection)
-                    , isShowError: false);
+                    , IsShowContactSupport: false);
             }
             // Check supplier purchase order
             var existSupPurchaseOrderM = await dbContext.AcWelroNiaSupPurchaseOrderM
@@ -88,7 +87,7 @@ public class DeleteSupPurchaseOrderHandler : IRequestHandler<DeleteSupPurchaseOr
             {
                 return Envelope<CommonResponseWelroNia>.Result.BadRequest(
                     string.Format(Resource.Item_NotFound, Resource.WelroNia_GReceiveN)
-                    , isShowError: false);
+                    , IsShowContactSupport: false);
             }
             // Lines are matched by MID only. An order with no lines gives an empty list, and
             // RemoveRange on it removes nothing.

@@ -12,7 +12,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Security;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.Identity;

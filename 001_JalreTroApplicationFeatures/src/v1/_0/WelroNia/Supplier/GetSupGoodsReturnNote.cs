@@ -6,8 +6,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Common.Services.Http;
-using JalreTro.Application.Common.Services.Http.Has;
 using JalreTro.Application.Features.v1_0.Shared.Functions;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.AppResources;

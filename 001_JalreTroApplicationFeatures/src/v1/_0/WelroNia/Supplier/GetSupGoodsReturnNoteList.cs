@@ -23,7 +23,6 @@ using Dapper;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using System.Data;
-using JalreTro.Domain.Entities.SPResult;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 {

@@ -1,13 +1,10 @@
 using MediatR;
 using JalreTro.Application.Common;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1._0.WelroNia.Models;
-using JalreTro.Core.Static;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
 using JalreTro.AppResources;
 using FluentValidation;
-using JalreTro.Application.Features.v1._0.WelroNia.ConnectionPurchaseOrder;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 

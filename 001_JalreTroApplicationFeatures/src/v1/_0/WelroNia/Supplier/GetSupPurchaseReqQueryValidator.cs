@@ -10,7 +10,6 @@ using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Domain.Enums.WelroNia;
 using JalreTro.AppResources;
 using static JalreTro.Application.Common.Models.CommSearchSort;
 

@@ -6,7 +6,6 @@ using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
@@ -148,10 +147,10 @@ public class ReSyncSupGoodsReturnNoteHandler : IRequestHandler<ReSyncSupGoodsRet
                             await auditService.LogAudit(
                                 dbContext,
                                 tableName: "GalsaRo AcSupGoodsReturnNoteM, D",
-                                action: "Resynced",
-                                documentMID: request.SupGoodsReturnNoteMID,
+                                eventType: "Resynced",
+                                recordId: request.SupGoodsReturnNoteMID,
                                 userId: userId,
-                                oldValues: JsonConvert.SerializeObject(request));
+                                recordSnapshot: JsonConvert.SerializeObject(request));
                         }
 
                         #endregion AuditLog

@@ -17,7 +17,6 @@ using JalreTro.Application.Common.Services;
 using Dapper;
 using Microsoft.Data.SqlClient;
 using JalreTro.AppResources;
-using JalreTro.Application.Features.v1_0.Shared.Functions.SearchPaging;
 using System.Data;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier;
@@ -78,7 +77,7 @@ public class ReSyncSupPurchaseOrderHandler : IRequestHandler<ReSyncSupPurchaseOr
             {
                 return Envelope<CommonResponseWelroNia>.Result.BadRequest(
                     string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection)
-                    , isShowError: false);
+                    , IsShowContactSupport: false);
             }
             var execResponse = new ExecResponseWelroNia();
             string connectionString = configuration.GetConnectionString("MultiTenantSharedDbConnection");

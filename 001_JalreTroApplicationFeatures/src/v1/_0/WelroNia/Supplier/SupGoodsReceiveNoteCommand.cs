@@ -1,7 +1,5 @@
 using MediatR;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Models.WelroNiaSupplier;
-using JalreTro.Application.Interfaces;
 using JalreTro.Domain.Entities;
 using System;
 using System.Collections.Generic;

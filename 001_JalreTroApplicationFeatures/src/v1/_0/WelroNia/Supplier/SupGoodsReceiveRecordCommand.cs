@@ -283,7 +283,7 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
                             TotalItem = currentMItem.TotalItem,
                             PostMID = "",
                             CreatedOn = currentMItem.CreatedOn,
-                            CreatedBy = _httpContextAccessor.GetCurrentUserID()
+                            CreatedBy = _httpContextAccessor.GetUserId()
                         };
 
                         // The master row goes in before its lines. No SqlTransaction is passed;
@@ -310,7 +310,7 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
                                 MatchDocumentNo = currentDItem.MatchDocumentNo,
                                 MatchType = currentDItem.MatchType,
                                 CreatedOn = currentDItem.CreateOn,
-                                CreatedBy = _httpContextAccessor.GetCurrentUserID()
+                                CreatedBy = _httpContextAccessor.GetUserId()
                             };
                             await InsertSupGoodsReceiveRecordDetail(connectionGalsaRo, null, newDItem);
                         }

@@ -3,14 +3,12 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.AppResources;
 using JalreTro.Application.Common.Contracts.Application;
-using JalreTro.Application.Common.Contracts.Infrastructure.IReports;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Constant;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.WelroNia;
 using Dapper;
@@ -146,7 +144,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 {
                     var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.BadRequest(
                         string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection),
-                        populateErrors: false);
+                        IsShowContactSupport: false);
 
                     return createResult;
                 }
@@ -247,7 +245,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
                             var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
                                 $"Database operation failed: {sqlEx.Message}",
-                                populateErrors: false);
+                                IsShowContactSupport: false);
 
                             return createResult;
                         }
@@ -260,7 +258,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
                             var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
                                 $"Database operation failed: {ex.Message}",
-                                populateErrors: false);
+                                IsShowContactSupport: false);
 
                             return createResult;
                         }
@@ -272,7 +270,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 await _exceptionLogService.LogExceptionError("Compare Purchase Order", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
                 var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
                     $"Database operation failed: {ex.Message}",
-                    populateErrors: false);
+                    IsShowContactSupport: false);
 
                 return createResult;
             }

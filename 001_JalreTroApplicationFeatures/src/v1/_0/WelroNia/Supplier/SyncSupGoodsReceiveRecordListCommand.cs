@@ -7,13 +7,11 @@ using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Extensions;
-using JalreTro.Application.Common.Filters;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.AppResources;
 using Microsoft.Data.SqlClient;
 using System.Transactions;
-using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Services;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier

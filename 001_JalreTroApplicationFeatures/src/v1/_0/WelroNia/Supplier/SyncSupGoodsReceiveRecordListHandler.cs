@@ -5,8 +5,6 @@ using Newtonsoft.Json;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Contracts.Infrastructure.Schedule;
-using JalreTro.Application.Common.Contracts.Infrastructure.Stimulsoft;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;

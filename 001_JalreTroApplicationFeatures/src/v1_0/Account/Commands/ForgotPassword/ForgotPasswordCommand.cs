@@ -2,7 +2,7 @@ using FluentValidation;
 using MediatR;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Managers;
-using JalreTro.Application.Common.Models.Envelope;
+using JalreTro.Application.Common.Models;
 using JalreTro.AppResources;
 using JalreTro.Domain.Entities.Identity;
 using System.Net;

@@ -6,7 +6,7 @@ using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Managers;
-using JalreTro.Application.Common.Models.Envelope;
+using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Models.Identity;
 using JalreTro.AppResources;
 using JalreTro.Domain.Entities;

@@ -4,7 +4,6 @@ using MediatR;
 using JalreTro.AppResources;
 using JalreTro.Domain.Entities;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Features.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Helpers;
@@ -34,7 +33,7 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
         bool _isApiAccessAllowed = await _validatorHelper.ValidateApiAccessAvailability(request.AcGalsaroConfigurationID, cancellationToken);
         if (!_isApiAccessAllowed)
         {
-            return Envelope<UpdateBatchEinvoiceSubmissionDataResponse>.Result.ServerError(Resource.APIError_APIAccessBlocked, showMessage: false);
+            return Envelope<UpdateBatchEinvoiceSubmissionDataResponse>.Result.ServerError(Resource.APIError_APIAccessBlocked, IsShowContactSupport: false);
         }
 
 
@@ -136,7 +135,7 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
                                 // Log exception error
                                 await _exceptionLogService.LogExceptionError(nameof(UpdateBatchEinvoiceSubmissionData), "Handle", JsonConvert.SerializeObject(e), JsonConvert.SerializeObject(request));
 
-                                return Envelope<UpdateBatchEinvoiceSubmissionDataResponse>.Result.BadRequest(Resource.ValidationError_FailedToUpdateDataToACCSM, showMessage: false);
+                                return Envelope<UpdateBatchEinvoiceSubmissionDataResponse>.Result.BadRequest(Resource.ValidationError_FailedToUpdateDataToACCSM, IsShowContactSupport: false);
                             }
                         }
                     }
@@ -152,7 +151,7 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
             return Envelope<UpdateBatchEinvoiceSubmissionDataResponse>.Result.Ok(response);
         }
 
-        return Envelope<UpdateBatchEinvoiceSubmissionDataResponse>.Result.AddErrors(_validationErrors, HttpStatusCode.UnprocessableEntity, null, showMessage: false);
+        return Envelope<UpdateBatchEinvoiceSubmissionDataResponse>.Result.AddErrors(_validationErrors, HttpStatusCode.UnprocessableEntity, null, IsShowContactSupport: false);
     }
 
     private async Task ExecuteCommandAsync(SqlCommand cmd, CancellationToken cancellationToken)

@@ -3,9 +3,7 @@ using Azure.Core;
 using Dapper;
 using MediatR;
 using Newtonsoft.Json;
-using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Domain.Entities;
@@ -19,7 +17,6 @@ using Microsoft.Extensions.Configuration;
 using System.Net.Http.Headers;
 using Microsoft.Data.SqlClient;
 using System.Transactions;
-using Stimulsoft.Report.Export;
 using System.Net;
 
 namespace JalreTro.Application.Features.v1_0.Einvoice.Queries.GetEinvoiceData

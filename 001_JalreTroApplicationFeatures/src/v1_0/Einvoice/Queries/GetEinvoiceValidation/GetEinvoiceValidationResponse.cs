@@ -1,4 +1,3 @@
-using JalreTro.Application.Common.Mappings;
 using JalreTro.Domain.Entities;
 
 namespace JalreTro.Application.Features.v1_0.Einvoice.Queries.GetEinvoiceValidation

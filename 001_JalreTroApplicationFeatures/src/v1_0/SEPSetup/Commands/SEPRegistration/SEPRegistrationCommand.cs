@@ -109,7 +109,7 @@ namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRegistration
                     SEPUserInfo = request.sepUser
                 };
 
-                HttpResponseMessage response = await _apiService.CallWebApi(baseApiUrl, store.EndpointUrl, HttpMethod.Post, contentType: "application/json", body: requestBody);
+                HttpResponseMessage response = await _apiService.CallWebApi(baseApiUrl, store.EndpointUrl, HttpMethod.Post, mediaType: "application/json", postData: requestBody);
                 var responseString = await response.Content.ReadAsStringAsync();
 
                 try

@@ -10,7 +10,6 @@ using JalreTro.Domain.Entities;
 using Newtonsoft.Json;
 using JalreTro.Application.Common.Contracts.Infrastructure.SEP;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Common.Contracts.Infrastructure.Integration.SEP;
 
 namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.UpdateLocationConfiguration;
 

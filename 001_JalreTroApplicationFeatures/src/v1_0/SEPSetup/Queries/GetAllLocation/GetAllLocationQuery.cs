@@ -1,7 +1,6 @@
 using System;
 using MediatR;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Wrappers;
 
 namespace JalreTro.Application.Features.v1_0.SEPSetup.Queries.GetAllLocation
 {

@@ -4,11 +4,9 @@ using System.Threading.Tasks;
 using System.Threading;
 using Microsoft.EntityFrameworkCore;
 using MediatR;
-using JalreTro.Application.Common.Contracts.Infrastructure.Persistence.Repository;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.AppResources;
-using JalreTro.Application.Common.Wrappers;
 using Microsoft.Extensions.Http;
 using System.Runtime.CompilerServices;
 using FluentFTP;
@@ -19,15 +17,11 @@ using System.Linq;
 using JalreTro.Application.Common.Contracts.Infrastructure;
 using System.Net.Http;
 using System.Web;
-using SmartSEPRestClient.Models.DataObject;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Domain.Entities;
 using Microsoft.Extensions.Configuration;
-using JalreTro.Domain.Entities.SysAPIAccess;
 using Microsoft.Data.SqlClient;
 using System.Transactions;
-using JalreTro.Application.Common.Contracts.Infrastructure.Persistence.Context;
-using JalreTro.Application.Common.Settings;
 
 using System.Data;
 

@@ -1,7 +1,6 @@
 using MediatR;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.AppResources;
-using JalreTro.Application.Common.Wrappers;
 using JalreTro.Application.Common.Models;
 using Microsoft.Extensions.Http;
 using System.Runtime.CompilerServices;
@@ -11,8 +10,6 @@ using System.Net.Http;
 using System.Web;
 using JalreTro.Application.Common.Helpers;
 using Microsoft.Extensions.Configuration;
-using JalreTro.Domain.Entities.SysAPIAccess;
-using JalreTro.Application.Common.Contracts.Infrastructure.Persistence.Repository;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Domain.Entities.WelroNia;

@@ -8,24 +8,17 @@ using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using MediatR;
-using JalreTro.Application.Common.Attributes;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Managers;
-using JalreTro.Application.Common.Mappings;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Models.Identity;
-using JalreTro.Application.Common.Settings;
-using JalreTro.Application.Common.Wrappers;
 using System.Threading;
-using JalreTro.Domain.Enums;
 using JalreTro.Application.Common.Contracts.Application;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using JalreTro.Domain.Entities.SysAPIAccess;
 using FluentValidation;
 using JalreTro.Domain.Entities.Identity;
-using JalreTro.Application.Common.Contracts.Infrastructure.Persistence.Repository;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using Microsoft.AspNetCore.Identity;
 using JalreTro.AppResources;
@@ -34,7 +27,6 @@ using JalreTro.Domain.Entities;
 
 using System.Net;
 using System.Net.Http;
-using SmartSEPRestClient;
 
 
 using System.Transactions;
@@ -42,11 +34,8 @@ using Dapper;
 
 
 using System.Xml.Serialization;
-using Stimulsoft.Report;
 using Newtonsoft.Json.Linq;
-using JalreTro.Application.Features.v1_0.AcDBSetup.Commands.EditDBConfiguration;
 using JalreTro.Domain.Entities.WelroNia;
-using JalreTro.Application.Features.v1_0.WelroNiaSetup.Commands.EditWelroNiaConnection;
 using JalreTro.Application.Common.Services;
 
 namespace JalreTro.Application.Features.v1_0.Shared.Functions.GetAccessToken

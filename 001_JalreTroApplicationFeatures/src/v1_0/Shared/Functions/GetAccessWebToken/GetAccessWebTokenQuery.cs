@@ -1,5 +1,4 @@
 using MediatR;
-using JalreTro.Application.Common.Errors;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Configuration;
-using JalreTro.Application.Common.Errors;
 using JalreTro.AppResources;
 using System.Collections.Generic;
 

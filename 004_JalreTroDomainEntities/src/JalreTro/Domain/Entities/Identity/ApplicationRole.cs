@@ -5,10 +5,12 @@ using Microsoft.AspNetCore.Identity;
 
 namespace JalreTro.Domain.Entities.Identity
 {
-    public class ApplicationRole : IdentityRole, IAuditable
+    public class ApplicationRole : IdentityRole, IAuditable, IMayHaveTenant
     {
         public bool IsDefault { get; set; }
         public bool IsStatic { get; set; }
+
+        public Guid? TenantId { get; set; }
 
         public string CreatedBy { get; set; } = default!;
         public DateTime CreatedOn { get; set; }

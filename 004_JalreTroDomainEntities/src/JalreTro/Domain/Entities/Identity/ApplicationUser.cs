@@ -5,10 +5,11 @@ using Microsoft.AspNetCore.Identity;
 
 namespace JalreTro.Domain.Entities.Identity
 {
-    public class ApplicationUser : IdentityUser, IAuditable
+    public class ApplicationUser : IdentityUser, IAuditable, IMayHaveTenant
     {
         public string? Name { get; set; }
         public string? Surname { get; set; }
+        public string FullName => $"{Name} {Surname}".Trim();
         public string? JobTitle { get; set; }
         public string? AvatarUri { get; set; }
         public string? AcTellaNexUserGroupID { get; set; }
@@ -19,6 +20,8 @@ namespace JalreTro.Domain.Entities.Identity
         public string? VerificationCode { get; set; }
         public string? RefreshToken { get; set; }
         public DateTime? RefreshTokenTimeSpan { get; set; }
+
+        public Guid? TenantId { get; set; }
 
         public string CreatedBy { get; set; } = default!;
         public DateTime CreatedOn { get; set; }

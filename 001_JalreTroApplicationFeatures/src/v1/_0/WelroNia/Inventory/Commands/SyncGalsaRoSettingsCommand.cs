@@ -3,14 +3,12 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Features.v1.ACC.Feature.Shared;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.AppResources;
 
 using MediatR;
 using JalreTro.Domain.Entities.WelroNia;
 using Microsoft.EntityFrameworkCore;
-using JalreTro.Application.Features.v1._0.WelroNia.Inventory.Specifications;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory.Commands
 {

@@ -3,7 +3,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Features.v1.ACC.Feature.Shared;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.AppResources;
 
@@ -15,7 +14,6 @@ using Dapper;
 using MediatR;
 using System.Data;
 using System.Transactions;
-using SmartEInvoiceRestClient;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory.Commands
 {

@@ -79,7 +79,7 @@ namespace JalreTro.Application.Features.v1_0.Account.Manage.Commands.ConfirmEmai
             }
             private async Task<AuthResponse> GenerateAuthResponseAsync(Domain.Entities.Identity.ApplicationUser user)
             {
-                var accessToken = await _tokenGeneratorService.GenerateAccessTokenAsync(user, isWebAuthentication: true);
+                var accessToken = await _tokenGeneratorService.GenerateAccessTokenAsync(user, isMobileLogin: false);
                 var refreshToken = _tokenGeneratorService.GenerateRefreshToken();
 
                 var response = new AuthResponse()

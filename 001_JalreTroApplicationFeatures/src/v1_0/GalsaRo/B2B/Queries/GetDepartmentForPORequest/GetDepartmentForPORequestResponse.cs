@@ -1,5 +1,4 @@
 using JalreTro.Application.Common.Helpers;
-using JalreTro.Domain.Enums;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 

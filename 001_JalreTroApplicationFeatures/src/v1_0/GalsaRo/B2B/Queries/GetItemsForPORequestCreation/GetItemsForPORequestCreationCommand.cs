@@ -1,6 +1,5 @@
 using MediatR;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Contracts.Infrastructure.Services;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Helpers;
 using JalreTro.AppResources;

@@ -5,7 +5,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Managers;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1_0.Identity.Users.Queries.GetSaUser;
 using JalreTro.AppResources;
 
 namespace JalreTro.Application.Features.v1_0.Identity.LinkedGalsaroUsers.Commands.UpdateLinkedGalsaroUserList;

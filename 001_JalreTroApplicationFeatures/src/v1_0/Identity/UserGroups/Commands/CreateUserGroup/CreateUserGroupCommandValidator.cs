@@ -1,5 +1,4 @@
 using FluentValidation;
-using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Contracts.Infrastructure;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.AppResources;

@@ -1,5 +1,4 @@
 using FluentValidation;
-using JalreTro.Application.Common.Constants;
 using JalreTro.AppResources;
 
 namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Commands.UpdateUserGroup;

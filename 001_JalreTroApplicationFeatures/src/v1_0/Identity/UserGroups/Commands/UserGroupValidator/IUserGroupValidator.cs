@@ -1,9 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Infrastructure.Identity;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Contracts.Services.Identity;
-using JalreTro.Application.Common.DTOs.Responses.Identity.UserGroups;
-using JalreTro.Application.Features.v1_0.Identity.UserGroups.Commands.AddEdit;
 using JalreTro.Domain.Entities;
 using System.Threading.Tasks;
 using static Dapper.SqlMapper;

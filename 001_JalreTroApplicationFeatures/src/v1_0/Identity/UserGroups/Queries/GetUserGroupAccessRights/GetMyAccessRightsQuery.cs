@@ -6,7 +6,6 @@ using JalreTro.AppResources;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1_0.Identity.Roles.Queries.GetRolePaginatedWithFilter;
 using MediatR;
 using System.Diagnostics.CodeAnalysis;
 

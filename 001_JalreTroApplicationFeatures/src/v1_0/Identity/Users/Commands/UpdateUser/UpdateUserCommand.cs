@@ -9,7 +9,6 @@ using JalreTro.Domain.Entities;
 using JalreTro.Application.Common.Helpers;
 using System.Net;
 using FluentValidation;
-using JalreTro.Domain.Entities.Setup;
 using Resource = JalreTro.AppResources.Resource;
 using Microsoft.EntityFrameworkCore;
 

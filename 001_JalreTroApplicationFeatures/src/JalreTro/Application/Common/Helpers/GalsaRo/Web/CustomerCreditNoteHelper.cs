@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote;
-using JalreTro.Shared.Services;
 
 namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
 {

@@ -5,7 +5,6 @@ using Dapper;
 using System.Data;
 using Microsoft.Data.SqlClient;
 using System.Threading.Tasks;
-using JalreTro.Shared.Services;
 
 namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
 {

@@ -1,5 +1,4 @@
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.AcDashboardObjects;
-using JalreTro.Application.Common.Models.Dapper;
 using System.Collections.Generic;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Dashboard.Queries.GetAgingSummary

@@ -1,13 +1,8 @@
 using MediatR;
 using Microsoft.EntityFrameworkCore;
-using JalreTro.Application.Callers;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1_0.AcModule.Queries.GetAcModuleList;
-using JalreTro.Application.Features.v1_0.Admin.Scripts.Queries.GetScriptsDBStoresList;
-using JalreTro.Application.Features.v1_0.Database.Queries.GetAccountingDBStoreInfo;
 using System.Text.Json.Serialization;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Dashboard.Queries.GetDashboard

@@ -4,7 +4,6 @@ using Dapper;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.EInvoice.Queries.GetStateDescription;
 using JalreTro.Application.Common.Helpers;

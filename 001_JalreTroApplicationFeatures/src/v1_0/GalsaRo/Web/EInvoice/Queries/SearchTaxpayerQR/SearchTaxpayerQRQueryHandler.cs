@@ -1,7 +1,6 @@
 using MediatR;
 using SmartEInvoiceRestClient.SmartEInvoiceRestClient;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Helpers;
 

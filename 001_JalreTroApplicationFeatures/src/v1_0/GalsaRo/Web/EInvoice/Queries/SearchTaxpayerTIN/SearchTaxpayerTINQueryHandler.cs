@@ -1,7 +1,6 @@
 using MediatR;
 using SmartEInvoiceRestClient.SmartEInvoiceRestClient;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Models;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.EInvoice.Queries.SearchTaxpayerTIN;

@@ -1,6 +1,5 @@
 using MediatR;
 using System.Text.Json.Serialization;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web;
 

@@ -1,9 +1,7 @@
 using MediatR;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
-using JalreTro.Domain.Constants;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 using Dapper;

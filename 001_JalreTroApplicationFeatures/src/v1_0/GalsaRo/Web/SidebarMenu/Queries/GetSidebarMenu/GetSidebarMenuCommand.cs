@@ -1,4 +1,3 @@
-using JalreTro.Application.Common.Helpers.GalsaRo.Web.AcSequenceCodeObjects;
 using JalreTro.Application.Common.Models;
 using MediatR;
 using Microsoft.AspNetCore.Mvc;

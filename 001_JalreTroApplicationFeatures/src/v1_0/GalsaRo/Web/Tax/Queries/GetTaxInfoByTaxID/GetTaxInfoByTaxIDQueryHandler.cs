@@ -7,7 +7,6 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using JalreTro.Application.Common.Helpers;
 using Dapper;
-using JalreTro.Application.Common.Constants;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Tax.Queries.GetTaxInfoByTaxID
 {

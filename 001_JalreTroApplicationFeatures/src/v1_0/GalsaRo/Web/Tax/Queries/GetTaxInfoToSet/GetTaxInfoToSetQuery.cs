@@ -1,7 +1,6 @@
 using MediatR;
 using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1_0.Tax.Queries.GetTaxInfoToSet;
 using System.Text.Json.Serialization;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Tax.Queries.GetTaxInfoToSet

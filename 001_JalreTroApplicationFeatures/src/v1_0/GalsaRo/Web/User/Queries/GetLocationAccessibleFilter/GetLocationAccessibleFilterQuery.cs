@@ -9,7 +9,6 @@ using Dapper;
 using Newtonsoft.Json;
 using JalreTro.Application.Common.Services;
 using Newtonsoft.Json.Linq;
-using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Helpers;
 using static JalreTro.Application.Common.Constants.QueryConstants;
 

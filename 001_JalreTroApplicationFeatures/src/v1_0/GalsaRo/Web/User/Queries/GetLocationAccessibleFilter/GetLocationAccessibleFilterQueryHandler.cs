@@ -9,7 +9,6 @@ using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using JalreTro.Application.Common.Constants;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;

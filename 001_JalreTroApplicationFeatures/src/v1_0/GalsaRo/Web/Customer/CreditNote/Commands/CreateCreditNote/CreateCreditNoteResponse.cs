@@ -4,7 +4,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
 {
     public class CreateCreditNoteResponse
     {
-        public SuccessApi ApiResult { get; set; } = new SuccessApi();
+        public ApiResult ApiResult { get; set; } = new ApiResult();
         public CreateCreditNote customerCreditNote { get; set; } = new CreateCreditNote ();
     }
 }

@@ -6,7 +6,6 @@ using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.CreditNote;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.DTOs.GalsaRo.Web.Customer.CreditNote;
 using JalreTro.Application.Helpers;
 using JalreTro.Domain.Entities;
 using Microsoft.Data.SqlClient;

@@ -1,4 +1,3 @@
-using JalreTro.Application.Common.Helpers.GalsaRo.Web.Common;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.CreditNote;
 using System.Collections.Generic;
 

@@ -4,6 +4,6 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
 
 public class CreateInvoiceResponse
 {
-    public SuccessApi ApiResult { get; set; } = new SuccessApi();
+    public ApiResult ApiResult { get; set; } = new ApiResult();
     public CreateInvoice customerInvoice { get; set; } = new CreateInvoice();
 }

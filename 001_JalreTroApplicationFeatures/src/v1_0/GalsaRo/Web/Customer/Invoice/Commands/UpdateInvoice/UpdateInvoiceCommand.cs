@@ -1,7 +1,6 @@
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 
-using JalreTro.Application.Common.Interfaces;
 using Microsoft.Extensions.Configuration;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -10,10 +9,8 @@ using JalreTro.Domain.Entities;
 using System.Text.Json.Serialization;
 using Dapper;
 using Microsoft.Data.SqlClient;
-using JalreTro.Application.Common.Exceptions;
 using Newtonsoft.Json;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Contracts.Identity;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.Invoice;
 using JalreTro.Application.Common.Helpers;

@@ -1,18 +1,11 @@
 using MediatR;
 using Microsoft.AspNetCore.Http;
-using JalreTro.Application.Common.Constants.Application;
-using JalreTro.Application.Common.Helpers.File;
-using JalreTro.Application.Common.Helpers.Json;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.Quotation;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1_0.ERP.Web.Common.Commands;
-using JalreTro.Application.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using JalreTro.Application.Common.Mappings;
-using JalreTro.Application.Common.Helpers.Sys;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Commands.CreateQuotation
 {

@@ -4,7 +4,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
 {
     public class CreateQuotationResponse
     {
-        public SuccessApi ApiResult { get; set; } = new SuccessApi();
+        public ApiResult ApiResult { get; set; } = new ApiResult();
 
         public CreateQuotation CustomerQuotation { get; set; } = new CreateQuotation();
     }

@@ -3,7 +3,6 @@ using FluentValidation;
 using MediatR;
 using Microsoft.Data.SqlClient;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.SalesOrder;

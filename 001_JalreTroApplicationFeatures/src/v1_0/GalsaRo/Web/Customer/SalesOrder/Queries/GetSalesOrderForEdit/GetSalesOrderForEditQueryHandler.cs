@@ -2,7 +2,6 @@ using MediatR;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;
-using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.Journal;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.SalesOrder;
 using JalreTro.Application.Common.Models;
 using System.Text.Json;

@@ -1,4 +1,3 @@
-using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.Journal;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.SalesOrder;
 using System.Text.Json.Serialization;
 using CustomerSalesOrder = JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.SalesOrder;

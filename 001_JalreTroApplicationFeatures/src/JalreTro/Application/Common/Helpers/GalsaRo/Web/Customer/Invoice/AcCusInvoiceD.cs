@@ -4,8 +4,6 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.Invoice
     using System;
     using System.Dynamic;
     using System.Security.Claims;
-    using JalreTro.Application.Common.Helpers.Errors;
-    using JalreTro.Application.Common.Helpers.Result;
 
     /// <summary>
     /// Full stored record of one invoice line. Names and widths follow the table columns, and

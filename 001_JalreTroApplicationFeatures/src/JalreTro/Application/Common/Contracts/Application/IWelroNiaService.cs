@@ -1,0 +1,8 @@
+using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
+
+namespace JalreTro.Application.Common.Contracts.Application;
+
+public interface IWelroNiaService
+{
+    Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request);
+}

@@ -1,0 +1,63 @@
+using System.Net;
+
+namespace JalreTro.Application.Common.Models;
+
+/// <summary>
+/// Handler result: the payload on success, or the status code, message and field errors that the
+/// controller turns into an error response. IsShowContactSupport tells the client whether to offer
+/// its contact-support prompt with the message.
+/// </summary>
+public class Envelope<T>
+{
+    public T Payload { get; set; }
+
+    public HttpStatusCode HttpStatusCode { get; set; } = HttpStatusCode.OK;
+
+    public bool IsError { get; set; }
+
+    public string? Message { get; set; }
+
+    public string? ErrorMessage { get; set; }
+
+    public Dictionary<string, string> ValidationErrors { get; set; } = new();
+
+    public bool IsShowContactSupport { get; set; }
+
+    public static class Result
+    {
+        public static Envelope<T> Ok() => new() { HttpStatusCode = HttpStatusCode.OK };
+
+        public static Envelope<T> Ok(T payload) => new() { Payload = payload, HttpStatusCode = HttpStatusCode.OK };
+
+        public static Envelope<T> Ok(T payload, string message) => new() { Payload = payload, HttpStatusCode = HttpStatusCode.OK, Message = message };
+
+        public static Envelope<T> BadRequest(string message, bool IsShowContactSupport = true)
+            => Failure(HttpStatusCode.BadRequest, message, IsShowContactSupport);
+
+        public static Envelope<T> ServerError(string message, bool IsShowContactSupport = true)
+            => Failure(HttpStatusCode.InternalServerError, message, IsShowContactSupport);
+
+        public static Envelope<T> NotFound(string message, bool IsShowContactSupport = true)
+            => Failure(HttpStatusCode.NotFound, message, IsShowContactSupport);
+
+        public static Envelope<T> Unauthorized(string message)
+            => Failure(HttpStatusCode.Unauthorized, message, false);
+
+        public static Envelope<T> Error(string message)
+            => Failure(HttpStatusCode.BadRequest, message, true);
+
+        /// <summary>
+        /// Field errors keyed by field or error code. Without a message, the error texts joined
+        /// together serve as the message.
+        /// </summary>
+        public static Envelope<T> AddErrors(Dictionary<string, string> errors, HttpStatusCode status, string? message = null, bool IsShowContactSupport = true)
+        {
+            var envelope = Failure(status, message ?? string.Join(" ", errors.Values), IsShowContactSupport);
+            envelope.ValidationErrors = errors;
+            return envelope;
+        }
+
+        private static Envelope<T> Failure(HttpStatusCode status, string message, bool isShowContactSupport)
+            => new() { HttpStatusCode = status, IsError = true, ErrorMessage = message, IsShowContactSupport = isShowContactSupport };
+    }
+}

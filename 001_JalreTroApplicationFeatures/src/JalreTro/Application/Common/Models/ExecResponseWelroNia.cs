@@ -1,0 +1,27 @@
+namespace JalreTro.Application.Common.Models;
+
+/// <summary>
+/// One row per document from the WelroNia sync, resync and delete procedures.
+/// </summary>
+public class ExecResponseWelroNia
+{
+    public string DocumentMID { get; set; }
+
+    public bool IsSuccess { get; set; }
+
+    public string Message { get; set; }
+
+    public string Title { get; set; }
+
+    public string Status { get; set; }
+
+    public string StatusDescription { get; set; }
+
+    public bool ExecResult { get; set; }
+
+    public string ResultMessage { get; set; }
+
+    public decimal ExistingTotalItems { get; set; }
+
+    public decimal ExistingTotalQuantity { get; set; }
+}

@@ -1,0 +1,18 @@
+using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
+
+namespace JalreTro.Application.Common.Models;
+
+public class SyncResponseWelroNia
+{
+    public CheckWelroNiaSetupResponse CheckWelroNiaSetup { get; set; }
+
+    public List<ExecResponseWelroNia> SyncGalsaRoResponseList { get; set; } = new();
+
+    public string Title { get; set; }
+
+    public string Message { get; set; }
+
+    public string ErrorMessage { get; set; }
+
+    public bool IsSuccess { get; set; }
+}

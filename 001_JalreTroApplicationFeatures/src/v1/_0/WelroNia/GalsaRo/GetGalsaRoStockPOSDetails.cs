@@ -34,6 +34,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
         }
     }
 
+#if DUPLICATE_CLASS
     /// <summary>
     /// Looks up one barcode's point-of-sale row at one location. The database is read only when the
     /// connection is set up and has a current connection.
@@ -153,4 +154,5 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
             }
         }
     }
+#endif
 }

@@ -11,13 +11,13 @@ using Dapper;
 using Microsoft.Data.SqlClient;
 using System.Transactions;
 using Newtonsoft.Json;
-using AppResources = JalreTro.AppResources.Resource;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Services;
 using System.Data;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo;
+using AppResources = JalreTro.AppResources.Resource;
 
 #region Query
 

@@ -32,7 +32,7 @@ public class GetGalsaRoSupQuotationReqDListHandler : IRequestHandler<GetGalsaRoS
         try
         {
             var checkWelroNiaSetup = await _welroNiaService.CheckWelroNiaSetup(
-                new Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand()
+                new Features.v1_0.Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand()
                 {
                     ConnectionID = request.ConnectionID
                 }

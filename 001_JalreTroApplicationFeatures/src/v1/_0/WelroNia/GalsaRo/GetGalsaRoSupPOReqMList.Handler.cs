@@ -34,7 +34,7 @@ public class GetGalsaRoSupQuotationReqMListHandler : IRequestHandler<GetGalsaRoS
         try
         {
             var checkWelroNiaSetup = await _welroNiaService.CheckWelroNiaSetup(
-                new Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand()
+                new Features.v1_0.Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand()
                 {
                     ConnectionID = request.ConnectionID
                 }

@@ -33,7 +33,7 @@ public class GetGalsaRoUDGroupDListHandler : IRequestHandler<GetGalsaRoUDGroupDL
         try
         {
             var checkWelroNiaSetup = await _welroNiaService.CheckWelroNiaSetup(
-                new Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand()
+                new Features.v1_0.Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand()
                 {
                     ConnectionID = request.ConnectionID
                 }

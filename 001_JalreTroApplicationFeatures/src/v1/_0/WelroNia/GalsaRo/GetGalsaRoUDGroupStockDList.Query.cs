@@ -8,6 +8,7 @@ using JalreTro.Application.Common.Services;
 namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo;
 
 
+#if DUPLICATE_CLASS
 /// <summary>
 /// Only ConnectionID is required. LocationID and StockUDGroupID reach the procedure unchecked, null
 /// included.
@@ -20,6 +21,7 @@ public class GetGalsaRoUDGroupDListQueryValidator : AbstractValidator<GetGalsaRo
             .NotEmpty().WithMessage(m => string.Format(AppResources.Resource.Item_IsRequired, string.Format(AppResources.Resource.WelroNia_ConnectionID, " ID")));
     }
 }
+#endif
 
 /// <summary>
 /// GroupNumber defaults to 1. It goes to the procedure and into the logged handler name.

@@ -36,7 +36,7 @@ public class GetGalsaRoUserLocationAsAllowedListHandler(IWelroNiaService welroNi
 		ObjectHelper objectHelper = new();
 		try {
 			// check WelroNia Setup
-			var checkWelroNiaSetup = await welroNiaService.CheckWelroNiaSetup(new Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand() {
+			var checkWelroNiaSetup = await welroNiaService.CheckWelroNiaSetup(new Features.v1_0.Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand() {
 				ConnectionID = request.ConnectionID
 			});
 
@@ -72,7 +72,7 @@ public class GetGalsaRoUserLocationAsAllowedListHandler(IWelroNiaService welroNi
 			List<string> galsaRoLocationAllowedList = [];
 
 			//get WelroNia Connection String
-			string? welroNiaConnectionStr = configuration.GetConnectionString(nameof(ConnectionStrings.MultiTenantSharedDbConnection));
+			string? welroNiaConnectionStr = configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
 			// A failure inside this block is logged and absorbed, and the response is still Ok and
 			// linked with an empty location list.

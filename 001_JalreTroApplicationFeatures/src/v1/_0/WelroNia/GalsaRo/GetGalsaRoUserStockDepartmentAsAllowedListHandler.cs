@@ -33,7 +33,7 @@ public class GetGalsaRoUserStockDepartmentAsAllowedListHandler(IWelroNiaService 
 		ObjectHelper objectHelper = new();
 		try {
 			// check WelroNia Setup
-			var checkWelroNiaSetup = await welroNiaService.CheckWelroNiaSetup(new Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand() {
+			var checkWelroNiaSetup = await welroNiaService.CheckWelroNiaSetup(new Features.v1_0.Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupCommand() {
 				ConnectionID = request.ConnectionID
 			});
 

@@ -10,6 +10,7 @@ using System.Transactions;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
 {
+#if DUPLICATE_CLASS
     #region Command
     /// <summary>
     /// Input for a company's default stock-take and supplier purchase-request settings. The
@@ -27,6 +28,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
 
 
     #endregion
+#endif
 
     #region Validator
     public class CreateSysSetupCommandValidator : AbstractValidator<CreateSysSetupCommand>

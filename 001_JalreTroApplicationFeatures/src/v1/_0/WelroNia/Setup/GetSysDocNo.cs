@@ -98,10 +98,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
         {
             // NotEmpty rejects null, empty and whitespace-only values, so all four IDs must carry
             // text.
-            RuleFor(v => v.ConnectionID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.WelroNia_DBConnection, " ID"))).Cascade(CascadeMode.Stop);
-            RuleFor(v => v.CompanyID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, Resource.Company_CompanyID)).Cascade(CascadeMode.Stop);
-            RuleFor(v => v.LocationID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Location))).Cascade(CascadeMode.Stop);
-            RuleFor(v => v.DocType).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, Resource.WelroNia_DocType)).Cascade(CascadeMode.Stop);
+            RuleFor(v => v.ConnectionID).Cascade(CascadeMode.Stop).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.WelroNia_DBConnection, " ID")));
+            RuleFor(v => v.CompanyID).Cascade(CascadeMode.Stop).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, Resource.Company_CompanyID));
+            RuleFor(v => v.LocationID).Cascade(CascadeMode.Stop).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Location)));
+            RuleFor(v => v.DocType).Cascade(CascadeMode.Stop).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, Resource.WelroNia_DocType));
         }
     }
 }

@@ -59,7 +59,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
         public GetSysSettingsByConnectionQueryValidator() 
         {
             // NotEmpty rejects a null, empty or whitespace connection ID.
-            RuleFor(v => v.ConnectionID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.WelroNia_ConnectionID))).Cascade(CascadeMode.Stop);
+            RuleFor(v => v.ConnectionID).Cascade(CascadeMode.Stop).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.WelroNia_ConnectionID)));
         }
     }
 }

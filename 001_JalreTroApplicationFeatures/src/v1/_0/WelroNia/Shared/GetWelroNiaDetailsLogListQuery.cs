@@ -15,7 +15,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using static JalreTro.Application.Common.Models.CommSearchSort;
 using System.Linq;
 using Dapper;
 using System.Transactions;

@@ -1,3 +1,17 @@
+using System.Data;
+using System.Transactions;
+using Dapper;
+using MediatR;
+using Microsoft.Data.SqlClient;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Newtonsoft.Json;
+using JalreTro.AppResources;
+using JalreTro.Application.Common.Contracts.Application;
+using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
+using JalreTro.Application.Common.Helpers;
+using JalreTro.Application.Common.Models;
+using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1._0.WelroNia.Inventory.Commands;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Setup.Commands;

@@ -1,0 +1,6 @@
+namespace JalreTro.Application.Common.Models;
+
+public class ApiResponseLicensePortal<T>
+{
+    public T Payload { get; set; }
+}

@@ -18,6 +18,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Transactions;
 using Microsoft.Data.SqlClient;
+using static JalreTro.Application.Common.Models.CommSearchSort;
 using System.Linq;
 using JalreTro.Domain.Aggregates.Catalog;
 using Microsoft.EntityFrameworkCore;

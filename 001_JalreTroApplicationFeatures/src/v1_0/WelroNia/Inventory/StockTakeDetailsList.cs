@@ -11,6 +11,7 @@ using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using AppResources = JalreTro.AppResources;
 using JalreTro.Domain.Entities.WelroNia;
+using JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 
 namespace JalreTro.Application.Features.v1_0.WelroNia.Inventory;
 

@@ -3,6 +3,7 @@ using AppResources = JalreTro.AppResources;
 
 using JalreTro.Domain.Entities.WelroNia;
 using JalreTro.Application.Common.Contracts.Application;
+using JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 
 namespace JalreTro.Application.Features.v1_0.WelroNia.Inventory
 {

@@ -23,6 +23,7 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Services;
+using JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 
 using Microsoft.IdentityModel.Tokens;
 

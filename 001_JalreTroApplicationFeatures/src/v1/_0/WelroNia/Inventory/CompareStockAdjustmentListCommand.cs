@@ -1,3 +1,6 @@
+using MediatR;
+using JalreTro.Application.Common.Models;
+
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 
 /// <summary>

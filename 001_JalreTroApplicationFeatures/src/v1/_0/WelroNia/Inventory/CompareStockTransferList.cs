@@ -13,7 +13,6 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using static Dapper.SqlMapper;
-using static JalreTro.Application.Features.v1_0.Shared.Functions.SystemAccess.SystemAccessFunctions;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 {

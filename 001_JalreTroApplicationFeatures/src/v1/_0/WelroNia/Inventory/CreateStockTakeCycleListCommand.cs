@@ -7,7 +7,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Features.v1_0.Shared.Handlers;
 using JalreTro.Domain.Entities.WelroNia;
 using System;
 using System.Collections.Generic;

@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static JalreTro.Application.Common.Models.HelperReferences;
 using System.Transactions;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory

@@ -14,6 +14,7 @@ using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
+using JalreTro.Application.Features.v1_0.WelroNia.Inventory;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;

@@ -253,9 +253,11 @@ public class GetStockTransferQueryValidator : AbstractValidator<GetStockTransfer
     }
 }
 
+#if false
 public class CompareStockTransitListCommand : IRequest<Envelope<CompareStockTransitListResponse>>
 {
     public string? ConnectionID { get; set; }
     public DateTime StartDate { get; set; }
     public DateTime EndDate { get; set; }
 }
+#endif

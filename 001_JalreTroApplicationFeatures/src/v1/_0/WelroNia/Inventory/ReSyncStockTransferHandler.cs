@@ -3,6 +3,7 @@ using FluentValidation;
 using MediatR;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.Configuration;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
@@ -17,7 +18,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static JalreTro.Application.Common.Models.HelperReferences;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 {

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
@@ -10,6 +11,7 @@ using JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 using JalreTro.Application.Features.v1_0.Identity.Permissions.Queries.GetPermissions;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.Identity;
+using System.Collections.Concurrent;
 using System.Data;
 
 namespace JalreTro.Application.Services
@@ -21,10 +23,12 @@ namespace JalreTro.Application.Services
     public class WelroNiaService : IWelroNiaService
     {
         private readonly IApplicationDbContext bzn;
+        private readonly IHttpContextAccessor _httpContextAccessor;
 
-        public WelroNiaService(IApplicationDbContext dbContext)
+        public WelroNiaService(IApplicationDbContext dbContext, IHttpContextAccessor httpContextAccessor)
         {
             bzn = dbContext;
+            _httpContextAccessor = httpContextAccessor;
         }
 
         /// <summary>
@@ -417,6 +421,26 @@ namespace JalreTro.Application.Services
             }
 
             return permissionItem;
+        }
+
+        public Task<string?> GetLatestAccessToken()
+        {
+            string? authorization = _httpContextAccessor.HttpContext?.Request.Headers.Authorization;
+            return Task.FromResult(authorization != null && authorization.StartsWith("Bearer ") ? authorization["Bearer ".Length..] : null);
+        }
+
+        private static readonly ConcurrentDictionary<string, SemaphoreSlim> locks = new();
+
+        public async Task<IDisposable> AcquireLockAsync(string key)
+        {
+            var semaphore = locks.GetOrAdd(key, _ => new SemaphoreSlim(1, 1));
+            await semaphore.WaitAsync();
+            return new LockReleaser(semaphore);
+        }
+
+        private sealed class LockReleaser(SemaphoreSlim semaphore) : IDisposable
+        {
+            public void Dispose() => semaphore.Release();
         }
 
         private async Task<int> GetPermissionsMaxParentCount()

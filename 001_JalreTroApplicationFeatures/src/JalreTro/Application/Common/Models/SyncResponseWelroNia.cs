@@ -15,4 +15,12 @@ public class SyncResponseWelroNia
     public string ErrorMessage { get; set; }
 
     public bool IsSuccess { get; set; }
+
+    public int StatusCode { get; set; }
+
+    public int SuccessCount { get; set; }
+
+    public int FailedCount { get; set; }
+
+    public int SkipCount { get; set; }
 }

@@ -7,6 +7,8 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
+using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
+using JalreTro.AppResources;
 using JalreTro.Domain.Entities.WelroNia;
 using System;
 using System.Collections.Generic;
@@ -67,13 +69,13 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             try
             {
                 ///Block Code When Connection String Is Empty
-                var checkSetupDetailResult = await _welroNiaService.CheckWelroNiaSetupDetail(request.ConnectionID);
+                var checkSetupDetailResult = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
                 // A failed setup check returns its message straight away. It is not logged and the
                 // lock is never taken.
-                if (!checkSetupDetailResult.IsSucces)
+                if (!checkSetupDetailResult.IsWelroNiaSetup)
                 {
                     Response.IsError = true;
-                    Response.ErrorMessage = checkSetupDetailResult.Message;
+                    Response.ErrorMessage = string.Format(Resource.Item_NotFound, Resource.WelroNia_SysSetup);
 
                     return Response;
                 }
@@ -82,7 +84,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 // scope and connection are disposed, so the whole write runs while it is held.
                 using (await _welroNiaService.AcquireLockAsync(request.ConnectionID))
                 {
-                    var galsarobConfiguration = checkSetupDetailResult.Configuration;
+                    var galsarobConfiguration = checkSetupDetailResult.CurrentConnection;
 
                     // Async flow is enabled so the ambient scope follows the awaits below. A zero
                     // timeout gives the scope no timeout of its own, only the machine maximum.
@@ -91,7 +93,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     {
                         // The target database is the one named in the setup result for this
                         // ConnectionID, not the application's own context.
-                        using (SqlConnection connection = new SqlConnection(galsarobConfiguration.AcWelroNiaConnectionString))
+                        using (SqlConnection connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
                         {
                             await connection.OpenAsync();
 
@@ -119,7 +121,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                         var newMItem = new AcWelroNiaStockTakeCycle
                                         {
                                             AcWelroNiaStockTakeCycleID = stockTakeCycleMItem.DocumentMID,
-                                            IsClosed = 1,
+                                            IsClosed = true,
                                             ClosedDate = stockTakeCycleMItem.DocumentDate,
                                             AcDYMCompanyID = galsarobConfiguration.AcDYMCompanyID,
                                             AcWelroNiaConnectionID = request.ConnectionID,
@@ -175,7 +177,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 var extra = $"Request: {request} Response: {Response}";
                 // Logged under the sync batch reference, with the request and response text
                 // attached as extra detail.
-                _exceptionLogService.StoreException(exception: ex, reference: nameof(WelroNiaLogReference.WelroNiaSyncBatch), extra: extra);
+                await _exceptionLogService.LogExceptionError("WelroNiaSyncBatch", "Handle", ex.ToString(), extra);
             }
 
             return Response;

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Configuration;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Helper;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
@@ -92,7 +91,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateStockTransferListCommand request, CancellationToken cancellationToken)
         {
-            var ConnectionString = _configuration.GetConnectionString("Default");
+            var ConnectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
             // Execute WelroNia Sync 
             var getStaffNo = _statecontext.HttpContext.User.Claims.FirstOrDefault(t => t.Type == "StaffNo").Value;
@@ -107,22 +106,22 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             {
                 // Check Default WelroNia Setup
                 checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
-                if (!checkDefaultSetup.Success)
+                if (!checkDefaultSetup.IsWelroNiaSetup)
                 {
-                    Item.HasError = true;
-                    Item.Message = checkDefaultSetup.Message;
-                    return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
+                    Item.IsSuccess = false;
+                    Item.CheckWelroNiaSetup = checkDefaultSetup;
+                    return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
                 }
             }
             else
             {
                 // Check Default WelroNia Setup
                 checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand());
-                if (!checkDefaultSetup.Success)
+                if (!checkDefaultSetup.IsWelroNiaSetup)
                 {
-                    Item.HasError = true;
-                    Item.Message = checkDefaultSetup.Message;
-                    return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
+                    Item.IsSuccess = false;
+                    Item.CheckWelroNiaSetup = checkDefaultSetup;
+                    return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
                 }
             }
 
@@ -132,9 +131,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 // before anything is written.
                 if (getLatestAccessToken == null)
                 {
-                    Item.HasError = true;
+                    Item.IsSuccess = false;
                     Item.Message = "WelroNia Access Token Expired.";
-                    return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
+                    return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
                 }
 
                 // A null list returns one failed placeholder entry with all counts at zero. An
@@ -145,26 +144,26 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     Item.SuccessCount = 0;
                     Item.FailedCount = 0;
                     Item.SkipCount = 0;
-                    Item.DocumentSynced = new List<SyncedDocument>(1){new SyncedDocument()
+                    Item.SyncGalsaRoResponseList = new List<ExecResponseWelroNia>(1){new ExecResponseWelroNia()
                 {
                     DocumentMID = "",
                     Status = "Failed",
-                    ErrorMessage = "No any Stock Transfer found in WelroNia"
+                    Message = "No any Stock Transfer found in WelroNia"
                 }};
                     Item.Message = "No any Stock Transfer found in WelroNia";
-                    return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
+                    return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
                 }
 
-                await _exceptionLogService.LogRequestAsync(
-                    source: "WelroNia - Get Stock Transfer - " + request.StockTransferList.Count + " ",
-                    payload: JsonSerializer.Serialize(request)
+                await _exceptionLogService.LogExceptionError(
+                    "WelroNia - Get Stock Transfer - " + request.StockTransferList.Count + " ", "Handle", string.Empty,
+                    JsonSerializer.Serialize(request)
                 );
             }
             catch (Exception ex)
             {
-                Item.HasError = true;
-                Item.Message = checkDefaultSetup.Message;
-                return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
+                Item.IsSuccess = false;
+                Item.CheckWelroNiaSetup = checkDefaultSetup;
+                return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
             }
 
             // Start database processing
@@ -389,7 +388,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     }
                 }
 
-                List<SyncedDocument> SyncedDocumentList = new List<SyncedDocument>();
+                List<ExecResponseWelroNia> SyncedDocumentList = new List<ExecResponseWelroNia>();
 
                 int successCount = 0;
                 int failedCount = 0;
@@ -422,7 +421,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     {
                         item.Message = "Success";
                     }
-                    SyncedDocumentList.Add(new SyncedDocument()
+                    SyncedDocumentList.Add(new ExecResponseWelroNia()
                     {
                         DocumentMID = item.DocumentMID,
                         Status = item.IsSuccess ? "Success" : "Failed",
@@ -436,18 +435,19 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 Item.FailedCount = failedCount;
                 // SkipCount is always 0; fully synced documents are counted in SuccessCount.
                 Item.SkipCount = 0;
-                Item.DocumentSynced = SyncedDocumentList;
+                Item.SyncGalsaRoResponseList = SyncedDocumentList;
+                Item.IsSuccess = true;
 
 
             }
             catch (Exception ex)
             {
-                Item.HasError = true;
+                Item.IsSuccess = false;
                 Item.Message = ex.Message;
-                return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
+                return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
             }
 
-            return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
+            return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
         }
 
         /// <summary>

@@ -5,4 +5,6 @@ namespace JalreTro.Application.Common.Contracts.Application;
 public interface IWelroNiaService
 {
     Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request);
+    Task<IDisposable> AcquireLockAsync(string key);
+    Task<string?> GetLatestAccessToken();
 }

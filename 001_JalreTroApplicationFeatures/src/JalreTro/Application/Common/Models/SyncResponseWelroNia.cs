@@ -23,4 +23,6 @@ public class SyncResponseWelroNia
     public int FailedCount { get; set; }
 
     public int SkipCount { get; set; }
+
+    public int KeyID { get; set; }
 }

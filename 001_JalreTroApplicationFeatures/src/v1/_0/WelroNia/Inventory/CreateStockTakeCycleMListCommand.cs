@@ -32,6 +32,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
     public class CreateStockTakeCycleM
     {
         public string DocumentMID { get; set; }
+        public string? RefId { get; set; }
         public DateTime DocumentDate { get; set; }
         public string StockTakeCycleID { get; set; }
         public string LocationID { get; set; }

@@ -12,6 +12,7 @@ using JalreTro.Domain.Entities.WelroNia;
 using System.Data;
 using System.Transactions;
 using Dapper;
+using Newtonsoft.Json;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 {
@@ -58,7 +59,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 userId = _httpContextAccessor.HttpContext?.User.FindFirst("UserId")?.Value!;
 
                 // Every connection opened below uses the connection string from this result.
-                CheckWelroNiaSetupResponse = await _welroNiaService.CheckWelroNiaSetup(userId);
+                CheckWelroNiaSetupResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
 
                 // With an empty batch the loop never runs, so this "Failure"/"Save Fail" result is
                 // what gets returned.
@@ -68,7 +69,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     Message = "Save Fail"
                 };
 
-                foreach (var mItemCreate in request.CreateStockTakeCycleM)
+                foreach (var mItemCreate in request.StockTakeCycleList)
                 {
                     // Reset for each document, so a result from the previous document does not
                     // carry over.
@@ -85,12 +86,12 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     };
 
                     // Check if total quantity exceed limit
-                    if (mItemCreate.CreateStockTakeCycleD != null && mItemCreate.CreateStockTakeCycleD.Sum(d => d.Quantity) > 99999)
+                    if (mItemCreate.StockTakeCycleDList != null && mItemCreate.StockTakeCycleDList.Sum(d => d.Quantity) > 99999)
                     {
                         // The database is only consulted before insert when the line quantities
                         // sum above 99999. For example, lines of 60000 and 50000 sum to 110000 and
                         // are checked, while a sum of 99999 goes straight to the insert.
-                        using (var connection = new SqlConnection(CheckWelroNiaSetupResponse.ConnectionString))
+                        using (var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
                         {
                             await connection.OpenAsync(cancellationToken);
 
@@ -98,8 +99,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                             var (exists, isMatching, existingTotalItems, existingTotalQuantity) = await CheckExistingDocumentWithTotals(
                                 connection, 
                                 mItemCreate.DocumentMID, 
-                                decimal.Parse(mItemCreate.TotalItem), 
-                                mItemCreate.CreateStockTakeCycleD.Sum(d => d.Quantity) // Calculate actual sum of quantities
+                                mItemCreate.TotalItem, 
+                                mItemCreate.StockTakeCycleDList.Sum(d => d.Quantity) // Calculate actual sum of quantities
                             );
 
                             if (exists)
@@ -129,7 +130,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                     execResponse = new ExecResponseWelroNia
                                     {
                                         Title = "Failure",
-                                        Message = $"Total quantity of items in document ({mItemCreate.CreateStockTakeCycleD.Sum(d => d.Quantity)}) exceed 99999 limit and existing document totals differ (Items: {existingTotalItems}, Quantity: {existingTotalQuantity})"
+                                        Message = $"Total quantity of items in document ({mItemCreate.StockTakeCycleDList.Sum(d => d.Quantity)}) exceed 99999 limit and existing document totals differ (Items: {existingTotalItems}, Quantity: {existingTotalQuantity})"
                                     };
 
                                     response = new SyncResponseWelroNia
@@ -143,13 +144,13 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                             }
 
                             // If database totals don't match, skip the document
-                            if (decimal.Parse(mItemCreate.TotalItem) != existingTotalItems || 
-                                mItemCreate.CreateStockTakeCycleD.Sum(d => d.Quantity) != existingTotalQuantity)
+                            if (mItemCreate.TotalItem != existingTotalItems || 
+                                mItemCreate.StockTakeCycleDList.Sum(d => d.Quantity) != existingTotalQuantity)
                             {
                                 response = new SyncResponseWelroNia
                                 {
                                     Title = "Skip",
-                                    Message = $"Document {mItemCreate.DocumentMID} exists with different totals (Expected Items: {decimal.Parse(mItemCreate.TotalItem)}, Actual: {existingTotalItems}, Expected Quantity: {mItemCreate.CreateStockTakeCycleD.Sum(d => d.Quantity)}, Actual: {existingTotalQuantity})",
+                                    Message = $"Document {mItemCreate.DocumentMID} exists with different totals (Expected Items: {mItemCreate.TotalItem}, Actual: {existingTotalItems}, Expected Quantity: {mItemCreate.StockTakeCycleDList.Sum(d => d.Quantity)}, Actual: {existingTotalQuantity})",
                                     KeyID = int.Parse(mItemCreate.RefId ?? "0")
                                 };
                                 continue;
@@ -159,7 +160,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
                     // If no existing document or totals match, proceed with creation
                     using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
-                    using (var connection = new SqlConnection(CheckWelroNiaSetupResponse.ConnectionString))
+                    using (var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
                     {
                         // The ambient scope and the local transaction wrap the header and all its
                         // lines. Leaving this block by continue or throw disposes the scope
@@ -177,14 +178,14 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 {
                                     AcWelroNiaStockTakeCycleMID = mItemCreate.DocumentMID!,
                                     DocumentDate = mItemCreate.DocumentDate,
-                                    AcWelroNiaStockTakeCycleID = mItemCreate.AcWelroNiaStockTakeCycleID!,
-                                    Status = int.Parse(mItemCreate.Status!),
-                                    AcDYMCompanyID = int.Parse(mItemCreate.AcDYMCompanyID!),
-                                    AcWelroNiaConnectionID = int.Parse(mItemCreate.AcWelroNiaConnectionID!),
-                                    AcDYMLocationID = int.Parse(mItemCreate.AcDYMLocationID!),
-                                    AcWelroNiaTerminalID = int.Parse(mItemCreate.AcWelroNiaTerminalID!),
+                                    AcWelroNiaStockTakeCycleID = mItemCreate.StockTakeCycleID!,
+                                    Status = mItemCreate.Status,
+                                    AcDYMCompanyID = CheckWelroNiaSetupResponse.CurrentConnection?.AcDYMCompanyID,
+                                    AcWelroNiaConnectionID = request.ConnectionID,
+                                    AcDYMLocationID = mItemCreate.LocationID,
+                                    AcWelroNiaTerminalID = request.TerminalID,
                                     Remark = mItemCreate.Remark,
-                                    TotalItem = decimal.Parse(mItemCreate.TotalItem!),
+                                    TotalItem = mItemCreate.TotalItem,
                                     CreatedOn = mItemCreate.CreatedOn,
                                     CreatedBy = userId,
                                 };
@@ -193,15 +194,14 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 // any line is written.
                                 await InsertStockTakeCycleMaster(connection, transaction, newMItem);
 
-                                newMItem.AcWelroNiaStockTakeCycleD = new List<AcWelroNiaStockTakeCycleD>();
-                                foreach (var dItemCreate in mItemCreate.CreateStockTakeCycleD)
+                                foreach (var dItemCreate in mItemCreate.StockTakeCycleDList)
                                 {
                                     AcWelroNiaStockTakeCycleD newDItem = new AcWelroNiaStockTakeCycleD()
                                     {
                                         AcWelroNiaStockTakeCycleDID = dItemCreate.DocumentDID!,
                                         AcWelroNiaStockTakeCycleMID = mItemCreate.DocumentMID!,
-                                        AcDYMStockID = int.Parse(dItemCreate.AcDYMStockID!),
-                                        AcDYMUOMID = int.Parse(dItemCreate.AcDYMUOMID!),
+                                        AcDYMStockID = dItemCreate.StockID,
+                                        AcDYMUOMID = dItemCreate.UnitID,
                                         StockBarcode = dItemCreate.StockBarcode,
                                         Quantity = dItemCreate.Quantity,
                                         ItemNo = dItemCreate.ItemNo,
@@ -214,7 +214,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                     // the catch below and is reported as a duplicate, and the
                                     // already inserted header is rolled back with it.
                                     await InsertStockTakeCycleDetail(connection, transaction, newDItem);
-                                    newMItem.AcWelroNiaStockTakeCycleD.Add(newDItem);
                                 }
 
                                 // Both calls are needed for the rows to persist.
@@ -243,20 +242,20 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                     // For an over-limit document, the stored totals are read back
                                     // into the message. Any other key violation is reported as a
                                     // plain duplicate.
-                                    if (mItemCreate.CreateStockTakeCycleD.Sum(d => d.Quantity) > 99999)
+                                    if (mItemCreate.StockTakeCycleDList.Sum(d => d.Quantity) > 99999)
                                     {
                                         // Get actual totals from database
                                         var (_, _, actualItems, actualQty) = await CheckExistingDocumentWithTotals(
                                             connection, 
                                             mItemCreate.DocumentMID, 
-                                            decimal.Parse(mItemCreate.TotalItem), 
-                                            mItemCreate.CreateStockTakeCycleD.Sum(d => d.Quantity)
+                                            mItemCreate.TotalItem, 
+                                            mItemCreate.StockTakeCycleDList.Sum(d => d.Quantity)
                                         );
 
                                         execResponse = new ExecResponseWelroNia
                                         {
                                             Title = "Failure",
-                                            Message = $"Total quantity of items in document ({mItemCreate.CreateStockTakeCycleD.Sum(d => d.Quantity)}) exceed 99999 limit. Existing document: Items: {actualItems}, Quantity: {actualQty}"
+                                            Message = $"Total quantity of items in document ({mItemCreate.StockTakeCycleDList.Sum(d => d.Quantity)}) exceed 99999 limit. Existing document: Items: {actualItems}, Quantity: {actualQty}"
                                         };
 
                                         response = new SyncResponseWelroNia
@@ -298,7 +297,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             {
                 // Logged and rethrown, so the caller receives the exception rather than an
                 // envelope.
-                await _exceptionLogService.LogExceptionAsync(ex, "Create Stock Take Cycle List");
+                await _exceptionLogService.LogExceptionError("Create Stock Take Cycle List", "Handle", ex.ToString(), JsonConvert.SerializeObject(request));
 
                 response = new SyncResponseWelroNia
                 {
@@ -308,16 +307,12 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 throw;
             }
 
-            return new Envelope<SyncResponseWelroNia>
+            return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia
             {
-                Result = new SyncResponseWelroNia
-                {
-                    Title = response.Title,
-                    Message = response.Message,
-                    KeyID = response.KeyID
-                },
-                EnableVersioning = true,
-            };
+                Title = response.Title,
+                Message = response.Message,
+                KeyID = response.KeyID
+            });
         }
 
         /// <summary>

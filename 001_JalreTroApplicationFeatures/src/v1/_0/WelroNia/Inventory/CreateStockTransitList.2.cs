@@ -5,11 +5,9 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
 using Dapper;
-using JalreTro.Application.Common.Utilities;
 using Microsoft.Data.SqlClient;
 using System.Data;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1._0.Shared.Commands;
 using System.Transactions;
 using JalreTro.Application.Common.Contracts.Application;
 using System.Text.Json;
@@ -52,6 +50,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         public DateTime CreatedOn { get; set; }
 
     }
+#if false
     public partial class CreateStockTransitListHandler : IRequestHandler<CreateStockTransitListCommand, Envelope<SyncResponseWelroNia>>
     {
         private readonly IHttpContextAccessor _httpContextAccessor;
@@ -643,4 +642,5 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         }
 
     }
+#endif
 }

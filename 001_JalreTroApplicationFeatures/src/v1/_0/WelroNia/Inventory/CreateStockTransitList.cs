@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
-using JalreTro.Domain.Aggregates.WelroNiaAgg;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 
@@ -38,6 +37,7 @@ public class CreateStockTransit
     public List<CreateStockTransitD>? StockTransitDList { get; set; } = [];
 }
 
+#if false
 public class CreateStockTransitListHandler : IRequestHandler<CreateStockTransitListCommand, Envelope<SyncResponseWelroNia>>
 {
     private readonly IHttpContextAccessor _httpContext;
@@ -448,3 +448,4 @@ public class CreateStockTransitListHandler : IRequestHandler<CreateStockTransitL
         return userName;
     }
 }
+#endif

@@ -21,6 +21,7 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Domain.Entities.WelroNia;
 using JalreTro.AppResources;
+using JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 
 namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier;
 

@@ -20,6 +20,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Transactions;
+using JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 
 namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
 {

@@ -21,6 +21,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Transactions;
+using JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 
 namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
 {

@@ -22,7 +22,6 @@ using Dapper;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json;
 using JalreTro.Application.Common.Services;
-using JalreTro.Domain.Entities.Tenant;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Customer
 {

@@ -12,7 +12,6 @@ using JalreTro.AppResources;
 using JalreTro.Application.Common.Contracts.Application;
 using Microsoft.AspNetCore.Http;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using static JalreTro.Application.Common.Services.ConnectionStringService;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 {

@@ -11,7 +11,6 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.WelroNia;
-using static JalreTro.Application.Common.Services.ConnectionStringService;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 {

@@ -1,4 +1,5 @@
 using FluentValidation;
+using JalreTro.Application.Features.v1_0.WelroNia.Supplier;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 

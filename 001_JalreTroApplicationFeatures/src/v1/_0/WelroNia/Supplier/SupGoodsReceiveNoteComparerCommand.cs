@@ -3,6 +3,7 @@ using MediatR;
 using JalreTro.Application.Common.Models;
 using JalreTro.Domain.Entities;
 using System;
+using JalreTro.Application.Features.v1_0.WelroNia.Supplier;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 

@@ -6,11 +6,9 @@ using Microsoft.AspNetCore.Http;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Helper;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
-using JalreTro.Domain.Entities.Galsaro;
 using MediatR;
 using Dapper;
 using Microsoft.Data.SqlClient;
@@ -18,9 +16,10 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using JalreTro.Domain.Entities.WelroNia;
 using System.Data;
-using JalreTro.Application.Common.Models.WelroNia;
 using System.Transactions;
 using System.Linq;
+using JalreTro.Application.Common.Extensions;
+using Newtonsoft.Json;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 
@@ -226,19 +225,13 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
     try
     {
         // Check WelroNia Setup
-        var StockSetupResponse = await CheckWelroNiaSetup.CheckAsync(_dbContext, _configuration, request.ConnectionID);
+        var StockSetupResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
         // Any status other than 200 from the setup check ends the call with that status and
         // message before the database is touched.
-        if (StockSetupResponse.StatusCode != 200)
+        if (!StockSetupResponse.IsWelroNiaSetup || StockSetupResponse.CurrentConnection == null)
         {
-            response = response.ApiResponse(StockSetupResponse.StatusCode, StockSetupResponse.Message);
-            return response;
+            return Envelope<SyncResponseWelroNia>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection));
         }
-
-        // ConstructorInfo is filled only once setup has passed; early returns leave it unset.
-        response.ConstructorInfo.Method = "WelroNia_CreateSupGoodsReceiveRecordList";
-        response.ConstructorInfo.ConnectionService = StockSetupResponse.ConnectionService;
-        response.ConstructorInfo.TerminalService = StockSetupResponse.TerminalService;
 
         // The ambient transaction must flow across awaits, hence AsyncFlowOption.Enabled. The
         // SqlConnection opened inside this scope enlists in it. An exception thrown anywhere
@@ -246,7 +239,7 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
         // back and the exception reaches the catch below.
         using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadCommitted }, TransactionScopeAsyncFlowOption.Enabled))
         {
-            using (SqlConnection connectionGalsaRo = new(_configuration.GetConnectionString("EldeNixAppConnection")))
+            using (SqlConnection connectionGalsaRo = new(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
             {
                 // Opened explicitly inside the scope so that it enlists before the first command.
                 await connectionGalsaRo.OpenAsync(cancellationToken);
@@ -268,7 +261,7 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
                             DocumentDate = currentMItem.DocumentDate,
                             Status = currentMItem.Status,
                             VehicleNumber = currentMItem.VehicleNumber,
-                            AcDYMCompanyID = StockSetupResponse.ConnectionService.AcDYMCompanyID,
+                            AcDYMCompanyID = StockSetupResponse.CurrentConnection.AcDYMCompanyID,
                             AcWelroNiaConnectionID = request.ConnectionID,
                             AcWelroNiaTerminalID = request.TerminalID,
                             DocumentFinalAmount = currentMItem.DocumentFinalAmount,
@@ -323,15 +316,12 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
                 var syncResponseList = await SyncSupGoodsReceiveRecordToGalsaRo(connectionGalsaRo, request.ConnectionID);
 
                 // SyncDateTime is server local time.
-                response.Result = new SyncResponseWelroNia()
+                // Reported as success even when entries in SyncGalsaRoResponseList carry IsSuccess false.
+                response = Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia()
                 {
-                    Method = "WelroNia_CreateSupGoodsReceiveRecordList",
-                    SyncDateTime = DateTime.Now,
-                    PostResponseList = syncResponseList,
-                };
-
-                // Reported as success even when entries in PostResponseList carry IsSuccess false.
-                response = response.ApiResponse((int)ResponseStatusCode.Ok, Resource.CreateSuccess);
+                    CheckWelroNiaSetup = StockSetupResponse,
+                    SyncGalsaRoResponseList = syncResponseList,
+                }, Resource.CreateSuccess);
             }
         }
     }
@@ -339,8 +329,8 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
     {
         // The error is both returned to the caller and logged. A null SupGoodsReceiveRecordList
         // also ends up here, through the foreach.
-        response = response.ExceptionResponse(ex);
-        _exceptionLogService.Log(ex, _httpContextAccessor);
+        response = Envelope<SyncResponseWelroNia>.Result.ServerError(ex.Message);
+        await _exceptionLogService.LogExceptionError("Create Goods Receive Record", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
     }
     return response;
 }

@@ -20,6 +20,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Transactions;
+using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 
 namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
@@ -54,42 +55,42 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
         public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupPurchaseOrderListCommand request, CancellationToken cancellationToken)
         {
             string cnString = "";
-            CheckWelroNiaSetupResponse cs = await _welroNiaService.CheckWelroNiaSetup(request.AcDYMTerminalID);
+            CheckWelroNiaSetupResponse cs = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
             
-               var syncErrorResponse = new SyncResponseWelroNia { StockList = null , SyncStatus = 0, ErrorMessage = "" };
+               var syncErrorResponse = new SyncResponseWelroNia { IsSuccess = true, ErrorMessage = "" };
 
-            var CreatePurchaseOrderListCount = request.CreatePurchaseOrderList.Count();
+            var CreatePurchaseOrderListCount = request.SupPurchaseOrderList.Count();
             // An empty list returns SyncStatus 0 with no message, the same status used for
             // success. The setup check above still runs first.
             if (CreatePurchaseOrderListCount == 0)
-                return new Envelope<SyncResponseWelroNia>(syncErrorResponse);
+                return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse);
 
             //--Check WelroNia Terminal Connection--
-            if (!cs.IsMapped)
+            if (!cs.IsWelroNiaSetup)
             {
                 // An unmapped terminal is rejected before any database work. The setup result also
                 // supplies the connection string used below.
-                syncErrorResponse = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "WelroNia Setup is not being configured. Please configure" };
-                return new Envelope<SyncResponseWelroNia>(syncErrorResponse);
+                syncErrorResponse = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = "WelroNia Setup is not being configured. Please configure" };
+                return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse);
             }
 
-            int docCtr = request.CreatePurchaseOrderList.Count();
+            int docCtr = request.SupPurchaseOrderList.Count();
 
             // Any exception from the loop ends the request with SyncStatus 1 and the exception
             // message. Orders processed before it are not undone.
             try
             {
-                foreach (CreateSupPurchaseOrder d in request.CreatePurchaseOrderList)
+                foreach (CreateSupPurchaseOrder d in request.SupPurchaseOrderList)
                 {
                     // An order with no lines stops the request at that point. Orders before it are
                     // already stored and synced.
-                    if (d.CreatePurchaseOrderD == null || d.CreatePurchaseOrderD.Count() == 0)
+                    if (d.SupPurchaseOrderDList == null || d.SupPurchaseOrderDList.Count() == 0)
                     {
-                        var syncSuccessResponse = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Scanned Item is zero" };
-                        return new Envelope<SyncResponseWelroNia>(syncSuccessResponse);
+                        var syncZeroItemResponse = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = "Scanned Item is zero" };
+                        return Envelope<SyncResponseWelroNia>.Result.Ok(syncZeroItemResponse);
                     }
                     // All orders use the same terminal database, taken from the setup check.
-                    cnString = cs.dbModel.ConnectionString;
+                    cnString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
                     // Each order gets its own scope, so an order whose writes fail is rolled back
                     // alone while orders before it in the list stay committed.
@@ -109,7 +110,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                         await connection.OpenAsync();  // Open connection here
 
                         // Check if document already exists and get totals
-                        var (existsAndMatches, isMatching, existingTotalItems, existingTotalQuantity, existingPostMID) = await CheckExistingDocumentWithTotals(connection, d.AcWelroNiaSupPurchaseOrderMID, d.TotalItem, d.CreatePurchaseOrderD.Sum(d => d.Quantity));
+                        var (existsAndMatches, isMatching, existingTotalItems, existingTotalQuantity, existingPostMID) = await CheckExistingDocumentWithTotals(connection, d.DocumentMID, d.TotalItem, d.SupPurchaseOrderDList.Sum(d => d.Quantity));
 
                         // An existing document with matching totals ends the whole request, so
                         // later orders in the list are neither stored nor synced. An existing
@@ -122,8 +123,8 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                         {
                             // Document exists and totals match
 
-                            var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = $"Document {d.AcWelroNiaSupPurchaseOrderMID} already exists with matching data." };
-                            return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
+                            var syncErrorResponse2 = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = $"Document {d.DocumentMID} already exists with matching data." };
+                            return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse2);
                         }
 
                         else if (!existsAndMatches)
@@ -131,25 +132,27 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                             // Document doesn't exist, create new
                             var newItem = new AcWelroNiaSupPurchaseOrderM
                             {
-                                AcWelroNiaSupPurchaseOrderMID = d.AcWelroNiaSupPurchaseOrderMID,
+                                AcWelroNiaSupPurchaseOrderMID = d.DocumentMID,
                                 DocumentDate = d.DocumentDate,
-                                DeliveryDate = d.DeliveryDate,
+                                DeliveryDate = d.CreatedOn,
                                 Status = d.Status,
-                                AcDYMCompanyID = d.AcDYMCompanyID,
-                                AcWelroNiaConnectionID = d.AcWelroNiaConnectionID,
-                                AcWelroNiaTerminalID = d.AcWelroNiaTerminalID,
-                                IsConsignmentINStockOnly = d.IsConsignmentINStockOnly,
-                                AcDYMSupplierID = d.AcDYMSupplierID,
-                                AcDYMTermID = d.AcDYMTermID,
-                                AcDYMCurrencyID = d.AcDYMCurrencyID,
-                                AcDYMCurrencyRate = d.AcDYMCurrencyRate,
-                                AcDYMLocationID = d.AcDYMLocationID,
+                                AcDYMCompanyID = cs.CurrentConnection.AcDYMCompanyID,
+                                AcWelroNiaConnectionID = request.ConnectionID,
+                                AcWelroNiaTerminalID = request.TerminalID,
+                                IsConsignmentINStockOnly = d.IsConsignmentINStockOnly ? "Y" : "N",
+                                AcDYMSupplierID = d.SupplierID,
+                                AcDYMTermID = d.TermID,
+                                AcDYMCurrencyID = d.CurrencyID,
+                                AcDYMCurrencyRate = d.CurrencyRate,
+                                AcDYMLocationID = d.LocationID,
                                 Remark = d.Remark,
                                 TotalItem = d.TotalItem,
                                 IsPendingApproval = d.IsPendingApproval,
-                                AcDYMStockDepartmentID = d.AcDYMStockDepartmentID,
+                                AcDYMStockDepartmentID = d.StockDepartmentID,
                                 TotalPrice = d.TotalPrice,
-                                PostMID = d.PostMID,
+                                PostMID = "",
+                                CreatedOn = d.CreatedOn,
+                                CreatedBy = _httpContextAccessor.GetUserId(),
                                 ShipToShipVia = d.ShipToShipVia,
                                 ShipToAddress1 = d.ShipToAddress1,
                                 ShipToAddress2 = d.ShipToAddress2,
@@ -170,17 +173,17 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                             // together.
                             await InsertSupPurchaseOrderMaster(connection, null, newItem); // Pass null for transaction
 
-                            foreach (CreateSupPurchaseOrderD dItem in d.CreatePurchaseOrderD)
+                            foreach (CreateSupPurchaseOrderD dItem in d.SupPurchaseOrderDList)
                             {
                                 var newDItem = new AcWelroNiaSupPurchaseOrderD
                                 {
-                                    AcWelroNiaSupPurchaseOrderDID = dItem.AcWelroNiaSupPurchaseOrderDID,
-                                    AcWelroNiaSupPurchaseOrderMID = dItem.AcWelroNiaSupPurchaseOrderMID,
-                                    AcDYMStockID = dItem.AcDYMStockID,
-                                    AcDYMUOMID = dItem.AcDYMUOMID,
+                                    AcWelroNiaSupPurchaseOrderDID = dItem.DocumentDID,
+                                    AcWelroNiaSupPurchaseOrderMID = d.DocumentMID,
+                                    AcDYMStockID = dItem.StockID,
+                                    AcDYMUOMID = dItem.UnitID,
                                     StockBarcode = dItem.StockBarcode,
                                     Quantity = dItem.Quantity,
-                                    AcDYMLocationID = dItem.AcDYMLocationID,
+                                    AcDYMLocationID = dItem.LocationID,
                                     ItemNo = dItem.ItemNo,
                                     Remark = dItem.Remark,
                                     IsMatch = dItem.IsMatch,
@@ -188,12 +191,14 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                                     MatchType = dItem.MatchType,
                                     MatchItemNo = dItem.MatchItemNo,
                                     UnitPrice = dItem.UnitPrice,
+                                    CreatedOn = dItem.CreateOn,
+                                    CreatedBy = _httpContextAccessor.GetUserId(),
                                 };
 
                                 await InsertSupPurchaseOrderDetail(connection, null, newDItem); // Pass null for transaction
                             }
                         }
-                        else if (isMatching && existingPostMID != d.PostMID)
+                        else if (isMatching && existingPostMID != "")
                         {
                             // First, try normal update
                             string updateQD = $@"
@@ -208,14 +213,14 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
 
                             // POST ID PART START
                             var recCtr = 1;
-                            foreach (CreateSupPurchaseOrderD dItem in d.CreatePurchaseOrderD)
+                            foreach (CreateSupPurchaseOrderD dItem in d.SupPurchaseOrderDList)
                             {
                                 using (var cmdQD = new SqlCommand(updateQD, connection))
                                 {
                                     cmdQD.CommandTimeout = 500;
                                     cmdQD.Parameters.AddWithValue("@PostDItemID", recCtr);
-                                    cmdQD.Parameters.AddWithValue("@PostMID", d.PostMID);
-                                    cmdQD.Parameters.AddWithValue("@DocumentMID", d.AcWelroNiaSupPurchaseOrderMID);
+                                    cmdQD.Parameters.AddWithValue("@PostMID", "");
+                                    cmdQD.Parameters.AddWithValue("@DocumentMID", d.DocumentMID);
                                     await cmdQD.ExecuteNonQueryAsync();
                                 }
                                 recCtr++;
@@ -224,8 +229,8 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                             using (var cmdQM = new SqlCommand(updateQM, connection))
                             {
                                 cmdQM.CommandTimeout = 500;
-                                cmdQM.Parameters.AddWithValue("@DocumentMID", d.AcWelroNiaSupPurchaseOrderMID);
-                                cmdQM.Parameters.AddWithValue("@PostMID", d.PostMID);
+                                cmdQM.Parameters.AddWithValue("@DocumentMID", d.DocumentMID);
+                                cmdQM.Parameters.AddWithValue("@PostMID", "");
                                 await cmdQM.ExecuteNonQueryAsync();
                             }
                             // POST ID PART END
@@ -237,7 +242,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                         scope.Complete();
                     }
                     //--Send data to WelroNia Sync Start--
-                    List<ExecResponseWelroNia> syncResult1 = await SyncSupPurchaseOrderToGalsaRo(new SqlConnection(cnString), d.AcWelroNiaConnectionID);
+                    List<ExecResponseWelroNia> syncResult1 = await SyncSupPurchaseOrderToGalsaRo(new SqlConnection(cnString), request.ConnectionID);
                     // The sync call above runs after the scope is disposed and on a new
                     // connection, so the routine works only on rows already committed. It receives
                     // only the order's connection id, not the document id, and runs once per order
@@ -251,24 +256,24 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                     // committed rows.
                     if (errorR != string.Empty)
                     {
-                        var syncErrorResponse3 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = errorR };
-                        return new Envelope<SyncResponseWelroNia>(syncErrorResponse3);
+                        var syncErrorResponse3 = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = errorR };
+                        return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse3);
                     }
                 }
 
                 // Reached only when every order in the list passed without a sync error.
-                var syncSuccessResponse = new SyncResponseWelroNia { StockList = null, SyncStatus = 0, ErrorMessage = "Purchase Order List sync to GalsaRo Complete." };
-                return new Envelope<SyncResponseWelroNia>(syncSuccessResponse);
+                var syncSuccessResponse = new SyncResponseWelroNia { IsSuccess = true, ErrorMessage = "Purchase Order List sync to GalsaRo Complete." };
+                return Envelope<SyncResponseWelroNia>.Result.Ok(syncSuccessResponse);
             }
             catch (SqlException sqlEx)
             {
-                var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Database operation failed: " + sqlEx.Message };
-                return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
+                var syncErrorResponse2 = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = "Database operation failed: " + sqlEx.Message };
+                return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse2);
             }
             catch (Exception ex)
             {
-                var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Database operation failed: " + ex.Message };
-                return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
+                var syncErrorResponse2 = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = "Database operation failed: " + ex.Message };
+                return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse2);
             }
         }
         /// <summary>

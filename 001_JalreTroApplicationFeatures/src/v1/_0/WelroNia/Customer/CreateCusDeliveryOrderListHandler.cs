@@ -13,6 +13,7 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.WelroNia;
 using System.Data;
 using System.Transactions;
+using Newtonsoft.Json;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Customer;
 
@@ -50,13 +51,12 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
 
         // The connection string, company ID and terminal ID all come from the stored setup for
         // this ConnectionID.
-        CheckWelroNiaSetupResponse setupDetailResponse = await CheckWelroNiaSetupFunction.GetDetail(_httpContextAccessor.HttpContext.Request, request.ConnectionID);
-        string Terminal = setupDetailResponse.TerminalID;
+        CheckWelroNiaSetupResponse setupDetailResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+        string Terminal = request.TerminalID;
 
         SyncResponseWelroNia SyncResponse = new SyncResponseWelroNia();
 
-        await _exceptionLogService.LogStep6Async(
-        executionSteps,
+        await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
         $"CreateCusDeliveryOrderListHandler - Starting sync process - ConnectionID: {request.ConnectionID}, TerminalID: {Terminal}"
         );
        
@@ -65,7 +65,7 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
         // connection is created and opened inside the scope so that it enlists. The procedure's
         // work and every insert therefore commit together only at scope.Complete.
         using (var scope = new TransactionScope(TransactionScopeOption.Required, TransactionScopeAsyncFlowOption.Enabled))
-        await using(SqlConnection connection = new(setupDetailResponse.SqlConnectionString))
+        await using(SqlConnection connection = new(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
         {
             try
             {
@@ -77,8 +77,7 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                 // Get list of selected item for posting
                 result = await SyncCusDeliveryOrderToGalsaRo(connection, request.ConnectionID);
 
-                await _exceptionLogService.LogStep6Async(
-                    executionSteps,
+                await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
                     $"CreateCusDeliveryOrderListHandler - Finished calling stored procedure SyncCusDeliveryOrderToGalsaRo"
                     );
 
@@ -103,8 +102,8 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                             newMItem.Status = item.Status;
                             newMItem.IsPendingApproval = item.IsPendingApproval;
                             newMItem.Remark = item.Remark;
-                            newMItem.AcDYMCompanyID = setupDetailResponse.CompanyID;
-                            newMItem.IsConsignmentINStockOnly = item.IsConsignmentINStockOnly;
+                            newMItem.AcDYMCompanyID = setupDetailResponse.CurrentConnection.AcDYMCompanyID;
+                            newMItem.IsConsignmentINStockOnly = item.IsConsignmentINStockOnly ? "Y" : "N";
                             newMItem.AcDYMCustomerID = item.CustomerID;
                             newMItem.AcDYMSalesmanID = item.SalesmanID;
                             newMItem.AcDYMTermID = item.TermID;
@@ -169,16 +168,14 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
 
                             }
 
-                            await _exceptionLogService.LogStep6Async(
-                                executionSteps,
+                            await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
                                 $"CreateCusDeliveryOrderListHandler - Saved Delivery Order to SQL DB - Document No.: {newMItem.PostMID}"
                                 );
 
                         }
                         catch (SqlException sqlEx)
                         {
-                            await _exceptionLogService.LogStep6Async(
-                               executionSteps,
+                            await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
                                $"CreateCusDeliveryOrderListHandler - Insert Delivery Order failed! to SQL DB - Document No.: {newMItem.PostMID} - Insert to SQL Table Failed"
                                );
 
@@ -194,8 +191,7 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                         }
                         catch (Exception ex)
                         {
-                            await _exceptionLogService.LogStep6Async(
-                               executionSteps,
+                            await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
                                $"CreateCusDeliveryOrderListHandler - Insert Delivery Order failed! to SQL DB - Document No.: {newMItem.PostMID} due to unexpected error - Insert to SQL Table Failed"
                                );
 
@@ -220,17 +216,15 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                 // above, so they do not prevent the commit.
                 scope.Complete();
 
-                await _exceptionLogService.LogStep6Async(
-                   executionSteps,
+                await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
                    $"CreateCusDeliveryOrderListHandler - Sync process overall completed - ConnectionID: {request.ConnectionID}"
                    );
             }
             catch (Exception ex)
             {
-                await _exceptionLogService.LogProcessAsync(
-                  executionSteps,
+                await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
                   $"CreateCusDeliveryOrderListHandler error: {ex.Message}",
-                  ex
+                  JsonConvert.SerializeObject(request)
                   );
                 throw;
             }
@@ -241,7 +235,7 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
 
         // The procedure's rows come first, then the per-document failure rows added during the
         // loop.
-        SyncResponse.ExecResponseWelroNia.AddRange(result);
+        SyncResponse.SyncGalsaRoResponseList.AddRange(result);
 
         return Envelope<SyncResponseWelroNia>.Result.Ok(SyncResponse);
 

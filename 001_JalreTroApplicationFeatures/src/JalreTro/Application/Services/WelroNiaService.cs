@@ -426,5 +426,17 @@ namespace JalreTro.Application.Services
             int maxParentCount = await bzn.ApplicationPermissions.Select(p => p.ParentId).Distinct().CountAsync();
             return maxParentCount;
         }
+
+        /// <summary>
+        /// True when a row of the AcDYM table has the given ID; the key column is the table name
+        /// followed by "ID" (AcDYMUOM → AcDYMUOMID).
+        /// </summary>
+        public async Task<bool> CheckIDExistsAsync(SqlConnection connection, string tableName, string id)
+        {
+            using var command = new SqlCommand($"SELECT COUNT(1) FROM [{tableName}] WITH (NOLOCK) WHERE [{tableName}ID] = @ID", connection);
+            command.Parameters.AddWithValue("@ID", id);
+            int count = (int)await command.ExecuteScalarAsync();
+            return count > 0;
+        }
     }
 }

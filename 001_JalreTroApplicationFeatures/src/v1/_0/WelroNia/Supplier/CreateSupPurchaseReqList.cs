@@ -99,31 +99,23 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
             try
             {
                 ///Get WelroNia Config Setting
-                var functionStockConfig = new CheckWelroNiaSetupFunction(_configuration);
-                welroNiaSetting = await functionStockConfig.Execute(request.ConnectionID, request.TerminalID);
+                welroNiaSetting = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
 
                 ///The Connection ID Not Exists in GalsaRo
                 if (welroNiaSetting == null)
                 {
-                    return Envelope<SyncResponseWelroNia>.Error("Connection not exists.");
+                    return Envelope<SyncResponseWelroNia>.Result.Error("Connection not exists.");
                 }
 
-                ///The Connection ID Exists in GalsaRo, but Terminal ID Not Exists in GalsaRo
-                if (welroNiaSetting.TerminalConfig == null || welroNiaSetting.TerminalConfigEx == null)
+                ///The Connection ID Exists, but WelroNia Not Set Up Yet
+                if (!welroNiaSetting.IsWelroNiaSetup || welroNiaSetting.CurrentConnection == null)
                 {
-                    return Envelope<SyncResponseWelroNia>.Error("Terminal not exists.");
-                }
-
-                ///The Connection ID Exists in GalsaRo, but ERP-IT Config Not Set Up Yet
-                if (welroNiaSetting.TerminalConfigEx.ERPAPIKey == "" || welroNiaSetting.TerminalConfigEx.ERPAPIKey == null ||
-                    welroNiaSetting.TerminalConfigEx.ERPEndPoint == "" || welroNiaSetting.TerminalConfigEx.ERPEndPoint == null ||
-                    welroNiaSetting.TerminalConfigEx.ERPInvoiceEndPoint == "" || welroNiaSetting.TerminalConfigEx.ERPInvoiceEndPoint == null)
-                {
-                    return Envelope<SyncResponseWelroNia>.Error("ERP-IT Config not set up. Please contact the administrator.");
+                    return Envelope<SyncResponseWelroNia>.Result.Error("Connection not exists.");
                 }
 
                 // Response initialization
-                var syncResult = new SyncResponseWelroNia('S');
+                var syncResult = new SyncResponseWelroNia();
+                int totalNew = 0, totalUpdate = 0, totalPending = 0, totalError = 0;
 
                 // Taken before processing, so the summary total always equals the number of
                 // documents received, including failed ones.
@@ -131,7 +123,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
 
                 // Validation Items 
-                using (var validateConnection = new SqlConnection(welroNiaSetting.GalsaroConfigurationEx.ConnectionString))
+                using (var validateConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
                 {
                     await validateConnection.OpenAsync(cancellationToken);
                     
@@ -145,13 +137,13 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
                             if (pDetail.UnitID == "")
                             {
-                                return Envelope<SyncResponseWelroNia>.Error($"UnitID(UOM) cannot be empty. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}" );
+                                return Envelope<SyncResponseWelroNia>.Result.Error($"UnitID(UOM) cannot be empty. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}" );
                             }
 
                             bool unitExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMUOM", pDetail.UnitID);
                             if (!unitExists)
                             {
-                                return Envelope<SyncResponseWelroNia>.Error($"The UOM {pDetail.UnitID} does not exist in the GalsaRo. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
+                                return Envelope<SyncResponseWelroNia>.Result.Error($"The UOM {pDetail.UnitID} does not exist in the GalsaRo. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
                             }
                         }
 
@@ -161,26 +153,26 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
                             if (pDetail.StockID == "")
                             {
-                                return Envelope<SyncResponseWelroNia>.Error($"StockID cannot be empty. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
+                                return Envelope<SyncResponseWelroNia>.Result.Error($"StockID cannot be empty. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
                             }
 
                             bool stockCodeExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMStock", pDetail.StockID);
                             if (!stockCodeExists)
                             {
-                                return Envelope<SyncResponseWelroNia>.Error($"The Stock Code {pDetail.StockID} does not exist in the Appication. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
+                                return Envelope<SyncResponseWelroNia>.Result.Error($"The Stock Code {pDetail.StockID} does not exist in the Appication. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
                             }
                         }
 
                         ///Validate Location Id
                         if (purchase.LocationID == "")
                         {
-                            return Envelope<SyncResponseWelroNia>.Error($"LocationID cannot be empty from doc no {purchase.DocumentMID}");
+                            return Envelope<SyncResponseWelroNia>.Result.Error($"LocationID cannot be empty from doc no {purchase.DocumentMID}");
                         }
 
                         bool locationExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMLocation", purchase.LocationID);
                         if (!locationExists)
                         {
-                            return Envelope<SyncResponseWelroNia>.Error($"The Location {purchase.LocationID} from doc no {purchase.DocumentMID} does not exist in the Application");
+                            return Envelope<SyncResponseWelroNia>.Result.Error($"The Location {purchase.LocationID} from doc no {purchase.DocumentMID} does not exist in the Application");
                         }
 
            
@@ -188,19 +180,19 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                         bool stockDepartmentIDExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMStockDepartment", purchase.StockDepartmentID); 
                         if (!stockDepartmentIDExists)
                         {
-                            return Envelope<SyncResponseWelroNia>.Error($"The Stock Department ID {purchase.StockDepartmentID} from doc no{purchase.DocumentMID} does not exist in the Appication");
+                            return Envelope<SyncResponseWelroNia>.Result.Error($"The Stock Department ID {purchase.StockDepartmentID} from doc no{purchase.DocumentMID} does not exist in the Appication");
                         }
 
                         ///Validate SupPOR ID
                         if (purchase.SupPORequestorID == "")
                         {
-                            return Envelope<SyncResponseWelroNia>.Error($"SupPO Requestor ID cannot be empty from doc no {purchase.DocumentMID}");
+                            return Envelope<SyncResponseWelroNia>.Result.Error($"SupPO Requestor ID cannot be empty from doc no {purchase.DocumentMID}");
                         }
 
                         bool supPORIDExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMSupPORequestor", purchase.SupPORequestorID);
                         if (!supPORIDExists)
                         {
-                            return Envelope<SyncResponseWelroNia>.Error($"The SupPO Requestor ID {purchase.SupPORequestorID} from doc no {purchase.DocumentMID} does not exist in the Application");
+                            return Envelope<SyncResponseWelroNia>.Result.Error($"The SupPO Requestor ID {purchase.SupPORequestorID} from doc no {purchase.DocumentMID} does not exist in the Application");
                         }
 
                         /// Check for zero amount in SupPurchaseReqDList                        
@@ -209,7 +201,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                         // and pass. A document with no lines sums to 0 and is rejected.
                         if (totalQuantity <= 0)
                         {
-                            return Envelope<SyncResponseWelroNia>.Error($"The quantity of items cannot be 0 from doc no {purchase.DocumentMID}");
+                            return Envelope<SyncResponseWelroNia>.Result.Error($"The quantity of items cannot be 0 from doc no {purchase.DocumentMID}");
                         }
      
                     }
@@ -251,7 +243,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                         // transaction; that is why the inserts pass a null SqlTransaction.
                         // TransactionScopeAsyncFlowOption.Enabled keeps the scope across the
                         // awaits.
-                        using (var connection = new SqlConnection(welroNiaSetting.GalsaroConfigurationEx.ConnectionString))
+                        using (var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
                         {
                             await connection.OpenAsync(cancellationToken);
 
@@ -423,7 +415,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                         DocumentDate = purchase.DocumentDate,
                                         DeliveryDate = purchase.DeliveryDate,
                                         Status = purchase.Status,
-                                        AcDYMCompanyID = welroNiaSetting.GalsaroConfigurationID,
+                                        AcDYMCompanyID = welroNiaSetting.CurrentConnection.AcDYMCompanyID,
                                         AcWelroNiaConnectionID = request.ConnectionID,
                                         AcWelroNiaTerminalID = request.TerminalID,
                                         AcDYMLocationID = purchase.LocationID,
@@ -433,9 +425,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                         TotalItem = Convert.ToInt32(mTotalItems),
                                         PostMID = "", // Reset for re-posting
                                         CreatedOn = currentTime,
-                                        UpdateOn = null,
+                                        ModifiedOn = null,
                                         CreatedBy = "SYNC_SERVICE",
-                                        UpdateBy = null
+                                        ModifiedBy = null
                                     };
 
                                     // Goes through the enlisted connection with no explicit
@@ -458,9 +450,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                             ItemNo = pDetail.ItemNo,
                                             Remark = pDetail.Remark,
                                             CreatedOn = currentTime,
-                                            UpdateOn = null,
+                                            ModifiedOn = null,
                                             CreatedBy = "SYNC_SERVICE",
-                                            UpdateBy = null
+                                            ModifiedBy = null
                                         };
 
                                         await InsertSupPurchaseReqDetail(connection, null, newDItem);
@@ -468,7 +460,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                 }
 
                                 // SP SYNC (Within Transaction Scope)
-                                var spResponse = await SyncSupPurchaseReqToGalsaRo(connection, welroNiaSetting.GalsaroConfigurationID);
+                                var spResponse = await SyncSupPurchaseReqToGalsaRo(connection, request.ConnectionID);
 
                                 // Only the first row returned by the procedure decides success.
                                 // The procedure runs on this connection inside the scope, and a
@@ -532,37 +524,37 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                     // documents, also counts as an error.
                     if (result.ValidationFailed)
                     {
-                        syncResult.TotalError++;
+                        totalError++;
                         continue;
                     }
 
                     if (result.IsNew)
                     {
-                        syncResult.TotalNew++;
+                        totalNew++;
                     }
                     else if (result.IsUpdate)
                     {
-                        syncResult.TotalUpdate++;
+                        totalUpdate++;
                     }
                     else
                     {
                         // Errors and Skips count as errors but don't stop processing
-                        syncResult.TotalError++;
+                        totalError++;
                     }
                 }
 
-                int totalSync = syncResult.TotalNew + syncResult.TotalUpdate;
+                int totalSync = totalNew + totalUpdate;
 
                 // For 4 documents with 2 new, 1 updated and 1 skipped, this shows Total 4, New 2,
                 // Update 1, Error 1.
                 string totalResponse = $" (Total: {totalDocuments}, " +
-                        $"New: {syncResult.TotalNew}, " +
-                        $"Update: {syncResult.TotalUpdate}, " +
-                        $"Pending: {syncResult.TotalPending}, " +
-                        $"Error: {syncResult.TotalError})";
+                        $"New: {totalNew}, " +
+                        $"Update: {totalUpdate}, " +
+                        $"Pending: {totalPending}, " +
+                        $"Error: {totalError})";
                                           
                 // Final response
-                if (syncResult.TotalNew == 0 && syncResult.TotalUpdate == 0)
+                if (totalNew == 0 && totalUpdate == 0)
                 {
                     // If nothing was stored and posted, the whole call is an error, even when
                     // every document was only skipped as already present.
@@ -577,14 +569,12 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 // Only exceptions outside the per-document catch end here, such as config or
                 // validation lookups. The caller gets a generic message, and the details go to the
                 // exception log.
-                var tS80 = await _exceptionLogService.InsertLogAsync(
+                await _exceptionLogService.LogExceptionError(
                     deviceName,
                     functionAction,
-                    ex.Message,
-                    ex.StackTrace,
                     ex.ToString());
 
-                return Envelope<SyncResponseWelroNia>.Error("Internal Error. Please refer to Exception Log.");
+                return Envelope<SyncResponseWelroNia>.Result.Error("Internal Error. Please refer to Exception Log.");
             }
         }
 

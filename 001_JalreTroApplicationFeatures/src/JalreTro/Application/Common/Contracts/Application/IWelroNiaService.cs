@@ -1,8 +1,11 @@
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
+using Microsoft.Data.SqlClient;
 
 namespace JalreTro.Application.Common.Contracts.Application;
 
 public interface IWelroNiaService
 {
     Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request);
+
+    Task<bool> CheckIDExistsAsync(SqlConnection connection, string tableName, string id);
 }

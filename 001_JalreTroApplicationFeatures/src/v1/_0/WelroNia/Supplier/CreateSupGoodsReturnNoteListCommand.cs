@@ -133,26 +133,20 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
         try
         {
             // Get CheckPath
-            if (!checkWelroNiaSetupRes.CheckPath())
+            if (!checkWelroNiaSetupRes.IsWelroNiaSetup)
             {
                 // Reload after create folder
                 checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
             }
 
-            // The setup is reloaded once after a failed path check. A second failure ends the
+            // The setup is reloaded once after a failed check. A second failure ends the
             // request before any database work is done.
-            if (!checkWelroNiaSetupRes.CheckPath()) return new SyncResponseWelroNia() { ErrorMessage = string.Format(Resource.WelroNia_FolderNotAvailable, string.Format(Resource.WelroNia_ConfigurationPath, checkWelroNiaSetupRes.CompanyConfigurationPath)) };
-            // The connection file must exist before any connection is opened.
-            if (!System.IO.File.Exists(checkWelroNiaSetupRes.GalsaRoConnectionPath)) return new SyncResponseWelroNia() { ErrorMessage = string.Format(Resource.WelroNia_FolderNotAvailable, "GalsaRo Connection File") };
-
-            // A successful run always reports an empty array here.
-            DataSyncRecord dataSyncRecord = new DataSyncRecord
-            {
-                WelroNiaToGalsaRo = "[]",
-            };
+            if (!checkWelroNiaSetupRes.IsWelroNiaSetup) return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia() { CheckWelroNiaSetup = checkWelroNiaSetupRes });
+            // The connection must exist before any connection is opened.
+            if (checkWelroNiaSetupRes.CurrentConnection == null) return Envelope<SyncResponseWelroNia>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection));
 
             // Process return notes with TransactionScope
-            using (SqlConnection galsaRoConnection = new SqlConnection(checkWelroNiaSetupRes.GalsaRoConnectionString))
+            using (SqlConnection galsaRoConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
             {
                 await galsaRoConnection.OpenAsync(cancellationToken);
                 
@@ -183,15 +177,6 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         // Add to processed MIDs
                         processedMIDs.Add(mItem.DocumentMID);
 
-                        // Check if DocumentDate is earlier than LastSyncOn
-                        if (mItem.DocumentDate < checkWelroNiaSetupRes.LastSyncOn)
-                        {
-                            // A note dated before the last sync is moved to one second after it.
-                            // For example, LastSyncOn 10:00:00 and DocumentDate 09:30:00 give
-                            // 10:00:01, so every stored note is dated after the last sync point.
-                            mItem.DocumentDate = checkWelroNiaSetupRes.LastSyncOn.AddSeconds(1);
-                        }
-
                         // Check if DocumentMID exists with totals checking
                         var existingCheck = await CheckExistingDocumentWithTotals(
                             galsaRoConnection,
@@ -205,7 +190,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         // and is flagged as inconsistent.
                         if (existingCheck.Exists)
                         {
-                            if (existingCheck.PostMID != null)
+                            if (!string.IsNullOrEmpty(existingCheck.PostMID))
                             {
                                 syncResponses.Add(new ExecResponseWelroNia()
                                 {
@@ -235,7 +220,6 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                             syncResponses.Add(new ExecResponseWelroNia()
                             {
                                 IsSuccess = false,
-                                HaveInconsistentResult = true,
                                 DocumentMID = mItem.DocumentMID,
                                 Message = $"Return Note {mItem.DocumentMID} exists but totals don't match. Expected: {mItem.TotalItem} items with {mItem.SupGoodsReturnNoteDList.Sum(d => d.Quantity)} total qty. Existing: {existingCheck.ExistingTotalItems} items with {existingCheck.ExistingTotalQuantity} total qty"
                             });
@@ -250,16 +234,14 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         {
                             // Each note gets its own connection and transaction, so a failure
                             // rolls back only that note's rows.
-                            connection = new SqlConnection(checkWelroNiaSetupRes.GalsaRoConnectionString);
+                            connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
                             await connection.OpenAsync(cancellationToken);
                             transaction = connection.BeginTransaction();
 
                             // Default Values
                             decimal CurrencyRate = mItem.CurrencyRate == 0 ? 1 : mItem.CurrencyRate;
 
-                            // PostMID joins company, connection and MID with underscores. The
-                            // terminal is appended only when it differs from CONST_NA. For
-                            // example, C1, K9, R100 and T2 give "C1_K9_R100_T2".
+                            // PostMID stays empty until the sync procedure posts the note.
                             // IsConsignmentINStockOnly is always stored as true and
                             // IsPendingApproval as false, whatever the caller sent.
                             AcWelroNiaSupGoodsReturnNoteM newMItem = new AcWelroNiaSupGoodsReturnNoteM()
@@ -267,10 +249,10 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                                 AcWelroNiaSupGoodsReturnNoteMID = mItem.DocumentMID,
                                 DocumentDate = mItem.DocumentDate,
                                 Status = mItem.Status,
-                                AcDYMCompanyID = checkWelroNiaSetupRes.CompanyID,
+                                AcDYMCompanyID = checkWelroNiaSetupRes.CurrentConnection.AcDYMCompanyID,
                                 AcWelroNiaConnectionID = request.ConnectionID,
                                 AcWelroNiaTerminalID = request.TerminalID ?? JsonSerializer.Serialize(new { Remarks = Resource.WelroNia_NoneTerminalSent }),
-                                IsConsignmentINStockOnly = true,
+                                IsConsignmentINStockOnly = "Y",
                                 AcDYMSupplierID = mItem.SupplierID,
                                 AcDYMTermID = mItem.TermID,
                                 AcDYMCurrencyID = mItem.CurrencyID,
@@ -280,7 +262,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                                 TotalItem = mItem.TotalItem,
                                 IsPendingApproval = false,
                                 AcDYMStockDepartmentID = mItem.StockDepartmentID,
-                                PostMID = checkWelroNiaSetupRes.CompanyID + "_" + request.ConnectionID + "_" + mItem.DocumentMID + (Constants.CONST_NA != request.TerminalID ? "_" + request.TerminalID : ""),
+                                PostMID = "",
                                 CreatedOn = mItem.CreatedOn,
                                 CreatedBy = "WelroNia"
                             };
@@ -359,7 +341,6 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                             syncResponses.Add(new ExecResponseWelroNia()
                             {
                                 IsSuccess = false,
-                                HaveInconsistentResult = true,
                                 DocumentMID = mItem.DocumentMID,
                                 Message = $"Return Note {mItem.DocumentMID} sync failed: {ex.Message}"
                             });
@@ -399,15 +380,15 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         // Create new envelope with comprehensive response
                         SyncResponseWelroNia syncResponse = new SyncResponseWelroNia
                         {
-                            ExecResponseWelroNia = syncResponses.OrderByDescending(x => x.IsSuccess).ThenBy(x => x.DocumentMID).ToList(),
-                            DataSyncRecord = dataSyncRecord
+                            SyncGalsaRoResponseList = syncResponses.OrderByDescending(x => x.IsSuccess).ThenBy(x => x.DocumentMID).ToList(),
+                            IsSuccess = syncResponses.All(x => x.IsSuccess)
                         };
 
                         // Take the scope complete
                         scope.Complete();
 
                         // Return response with summary information
-                        Envelope<SyncResponseWelroNia> returnResult = new Envelope<SyncResponseWelroNia>(syncResponse, syncResponses.All(x => x.IsSuccess));
+                        Envelope<SyncResponseWelroNia> returnResult = Envelope<SyncResponseWelroNia>.Result.Ok(syncResponse);
                         return returnResult;
                     }
                     catch (Exception exception)
@@ -421,19 +402,16 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
         }
         catch (Exception exception)
         {
-            // Logging runs with the setup response. Because the setup was loaded before the try, a
-            // failure in that first load is not caught here.
-            await _exceptionLogService.CreateExceptionLog(exception, checkWelroNiaSetupRes);
+            // Because the setup was loaded before the try, a failure in that first load is not
+            // caught here.
+            await _exceptionLogService.LogExceptionError("Create Goods Return Note", "Handle", exception.ToString(), JsonSerializer.Serialize(request));
 
-            return new SyncResponseWelroNia()
+            return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia()
             {
-                TotalDocSynced = [],
-                TotalSuccessDocSynced = [],
-                TotalFailedDocSynced = [],
-                DataSyncRecord = new DataSyncRecord() { WelroNiaToGalsaRo = Constants.CONST_SYMBOL_ARRAY },
-                ExecResponseWelroNia = [],
+                CheckWelroNiaSetup = checkWelroNiaSetupRes,
+                SyncGalsaRoResponseList = [],
                 ErrorMessage = $"Error during sync: {exception.Message}"
-            };
+            });
         }
     }
 

@@ -322,6 +322,7 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
                     CheckWelroNiaSetup = StockSetupResponse,
                     SyncGalsaRoResponseList = syncResponseList,
                 }, Resource.CreateSuccess);
+                transactionScope.Complete();
             }
         }
     }

@@ -315,7 +315,6 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
                 // from the connection ID, not from what this call inserted.
                 var syncResponseList = await SyncSupGoodsReceiveRecordToGalsaRo(connectionGalsaRo, request.ConnectionID);
 
-                // SyncDateTime is server local time.
                 // Reported as success even when entries in SyncGalsaRoResponseList carry IsSuccess false.
                 response = Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia()
                 {

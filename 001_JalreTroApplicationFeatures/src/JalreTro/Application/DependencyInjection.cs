@@ -36,6 +36,7 @@ public static class DependencyInjection
         services.AddScoped<IAuditService, AuditService>();
         services.AddScoped<IAuthService, AuthService>();
         services.AddScoped<IAppSettingsService, AppSettingsService>();
+        services.AddScoped<IWelroNiaService, WelroNiaService>();
         // Each handler sets its own connection string, so every consumer gets its own instance.
         services.AddTransient<DapperHelper>();
         services.AddSingleton<IApiLoggerFactory, ApiLoggerFactory>();

@@ -1,4 +1,5 @@
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
+using Microsoft.Data.SqlClient;
 
 namespace JalreTro.Application.Common.Contracts.Application;
 
@@ -7,4 +8,5 @@ public interface IWelroNiaService
     Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request);
     Task<IDisposable> AcquireLockAsync(string key);
     Task<string?> GetLatestAccessToken();
+    Task<bool> CheckIDExistsAsync(SqlConnection connection, string tableName, string id);
 }

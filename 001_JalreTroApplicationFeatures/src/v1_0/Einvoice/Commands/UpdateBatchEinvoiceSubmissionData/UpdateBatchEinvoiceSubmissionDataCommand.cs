@@ -15,7 +15,6 @@ using System.Net.Http;
 using System.Linq.Expressions;
 using System.Security.Claims;
 using Newtonsoft.Json;
-using LogLevel = JalreTro.Domain.Enums.LogLevel;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Security.Cryptography;

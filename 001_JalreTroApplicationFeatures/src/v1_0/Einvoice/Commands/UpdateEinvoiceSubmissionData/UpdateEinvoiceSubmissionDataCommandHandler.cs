@@ -11,7 +11,6 @@ using System.Data;
 using System.Net;
 using System.Text.Json;
 using System.Transactions;
-using static JalreTro.Application.Common.CqrsFilters.ExceptionLogging;
 
 namespace JalreTro.Application.Features.v1_0.Einvoice.Commands.UpdateEinvoiceSubmissionData
 {

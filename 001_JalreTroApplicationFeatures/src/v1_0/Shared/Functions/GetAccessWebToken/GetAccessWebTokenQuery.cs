@@ -8,7 +8,6 @@ using JalreTro.Application.Common.Models.Identity;
 using JalreTro.Domain.Common;
 using JalreTro.Domain.Entities;
 using JalreTro.Domain.Entities.Identity;
-using static JalreTro.Application.Common.Helpers.GLCONSTANT;
 using Microsoft.AspNetCore.Identity;
 using JalreTro.AppResources;
 using Microsoft.EntityFrameworkCore;

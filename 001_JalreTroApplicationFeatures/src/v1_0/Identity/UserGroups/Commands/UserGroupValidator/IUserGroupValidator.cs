@@ -4,6 +4,7 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Domain.Entities;
 using System.Threading.Tasks;
 using static Dapper.SqlMapper;
+using Microsoft.AspNetCore.Identity;
 
 namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Commands.UserGroupValidator
 {

@@ -7,7 +7,6 @@ using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Domain.Entities;
 using System.Security.Claims;
 using IdentityError = Microsoft.AspNetCore.Identity.IdentityError;
-using IdentityResult = JalreTro.Application.Common.Contracts.Infrastructure.Identity.IdentityResult;
 
 
 namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Commands.UserGroupValidator

@@ -1,6 +1,7 @@
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
 using System.Text.Json.Serialization;
+using MediatR;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Commands.CreateCustomer
 {

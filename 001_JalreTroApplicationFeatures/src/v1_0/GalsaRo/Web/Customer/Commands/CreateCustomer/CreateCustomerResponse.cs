@@ -1,4 +1,5 @@
 using JalreTro.Application.Common.Helpers;
+using SuccessApi = JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.SalesOrder.Commands.UpdateSalesOrder.ApiResult;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Commands.CreateCustomer;
 

@@ -8,7 +8,7 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Helpers;
 using JalreTro.Application.Services;
 using JalreTro.AppResources;
-using static JalreTro.Application.Common.Helpers.GalsaRoHelper;
+using MediatR;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Commands.UpdateCustomer;
 public class UpdateCustomerCommandHandler : IRequestHandler<UpdateCustomerCommand, Envelope<UpdateCustomerResponse>>

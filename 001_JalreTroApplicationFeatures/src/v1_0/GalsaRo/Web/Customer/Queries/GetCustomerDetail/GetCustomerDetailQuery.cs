@@ -1,10 +1,7 @@
 using MediatR;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
-using JalreTro.Application.Common.Exceptions;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Features.v1_0.GalsaRo.SystemData.Ungrouped.Commands.AddRole;
 using JalreTro.Domain.Entities;
-using JalreTro.Application.Common.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,36 +9,21 @@ using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using JalreTro.Application.Common.Contracts.Infrastructure.BackgroundTask;
-using JalreTro.Application.Common.Contracts.Infrastructure.Repository;
-using JalreTro.Application.Common.Contracts.Infrastructure.Services;
 using JalreTro.Application.Common.Enums;
 using JalreTro.Application.Common.Helpers;
-using JalreTro.Application.Common.Helpers.GalsaRo.SystemData;
-using JalreTro.Application.Common.Helpers.GalsaRo.SystemData.TransactionController;
-using JalreTro.Application.Common.Models.Controller;
-using JalreTro.Application.Common.Models.GalsaRo.SystemData;
-using JalreTro.Application.Features.v1_0.GalsaRo.Ungrouped.Queries.GetGroupList;
-using JalreTro.Application.Common.Models.FinEInvoice;
 using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Helpers;
 using Dapper;
 using Microsoft.Extensions.Options;
 using MediatR;
-using JalreTro.Domain.Events;
 using Microsoft.Data.SqlClient;
 using System.Data;
 
 using Microsoft.Extensions.Primitives;
 using FluentValidation;
 using JalreTro.Application.Common.Enums;
-using JalreTro.Application.Common.Exceptions;
 
-using JalreTro.Application.Common.Helpers.GalsaRo.SystemData;
 
-using JalreTro.Application.Common.Helpers.Conversion;
-using JalreTro.Application.Common.Helpers.Parsing;
-using static JalreTro.Application.Features.v1_0.GalsaRo.Ungrouped.Queries.GetCusClassificationList.GetCusClassificationListQuery;
 using JalreTro.Application.Common.Helpers.GalsaRo;
 using System.Data;
 using System.Text.Json;

@@ -25,7 +25,6 @@ using FluentValidation;
 using JalreTro.Application.Common.Enums;
 
 
-using static JalreTro.Application.Features.v1_0.GalsaRo.Ungrouped.Queries.GetCusClassificationList.GetCusClassificationListQuery;
 using JalreTro.Application.Common.Helpers.GalsaRo;
 using System.Data;
 using System.Text.Json;

@@ -17,7 +17,6 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Primitives;
 using FluentValidation;
 using JalreTro.Application.Common.Enums;
-using static JalreTro.Application.Features.v1_0.GalsaRo.Ungrouped.Queries.GetCusClassificationList.GetCusClassificationListQuery;
 using JalreTro.Application.Common.Helpers.GalsaRo;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web;

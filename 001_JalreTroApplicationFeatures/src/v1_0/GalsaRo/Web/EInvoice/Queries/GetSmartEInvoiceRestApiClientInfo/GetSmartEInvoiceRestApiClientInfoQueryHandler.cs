@@ -10,6 +10,7 @@ using JalreTro.Application.Common.Helpers.GalsaRo.Web;
 using JalreTro.Application.Common.Models;
 using SmartSEPRestClient.SmartSEPRestClient;
 using JalreTro.Application.Common.Services.EncryptionMethod;
+using CollectionUtilities = JalreTro.Application.NullOrEmptyExtensions;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.EInvoice.Queries.GetSmartEInvoiceRestApiClientInfo;
 

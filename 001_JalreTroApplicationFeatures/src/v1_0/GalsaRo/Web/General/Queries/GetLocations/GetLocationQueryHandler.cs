@@ -5,6 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
+using JalreTro.Application.Features.v1_0.GalsaRo.Web.Locations.Queries.GetLocations;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetLocations
 {

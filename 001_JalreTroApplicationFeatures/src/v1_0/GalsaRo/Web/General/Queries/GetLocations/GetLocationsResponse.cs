@@ -1,4 +1,5 @@
 using JalreTro.Application.Common.Helpers;
+using JalreTro.Application.Features.v1_0.GalsaRo.Web.Locations.Queries.GetLocations;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetLocations
 {

@@ -5,7 +5,6 @@ using JalreTro.Application.Helpers;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Dapper;
-using JalreTro.Application.Common.Helpers.GalsaRo.Web.AcIndicatorObjects;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.AcModuleObjects;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.SidebarMenu.Queries.GetSidebarMenu;

@@ -1,4 +1,3 @@
-using JalreTro.Application.Common.Helpers.GalsaRo.Web.AcIndicatorObjects;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.AcModuleObjects;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.SidebarMenu.Queries.GetSidebarMenu;

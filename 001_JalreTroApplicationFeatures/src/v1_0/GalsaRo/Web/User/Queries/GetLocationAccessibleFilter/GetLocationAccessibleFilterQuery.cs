@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using JalreTro.Application.Common.Services;
 using Newtonsoft.Json.Linq;
 using JalreTro.Application.Common.Helpers;
-using static JalreTro.Application.Common.Constants.QueryConstants;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.User.Queries.GetLocationAccessibleFilter
 {

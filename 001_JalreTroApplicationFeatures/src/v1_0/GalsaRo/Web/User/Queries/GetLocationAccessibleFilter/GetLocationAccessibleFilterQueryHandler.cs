@@ -12,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Helpers;
 using JalreTro.Application.Common.Models;
-using static JalreTro.Application.Common.Constants.QueryConstants;
 using JalreTro.Domain.Entities;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.User.Queries.GetLocationAccessibleFilter

@@ -16,6 +16,7 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CollectionUtilities = JalreTro.Application.NullOrEmptyExtensions;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Commands.CreateCreditNote
 {

@@ -9,7 +9,6 @@ using JalreTro.Application.Common.Helpers.GalsaRo.Web;
 using JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.Quotation;
 using JalreTro.Application.Common.Models;
 using System.Text.Json.Serialization;
-using ValidationException = JalreTro.Application.Common.Exceptions.ValidationException;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Commands.UpdateQuotation
 {

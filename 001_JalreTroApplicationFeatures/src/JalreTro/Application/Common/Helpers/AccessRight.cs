@@ -14,5 +14,6 @@ namespace JalreTro.Application.Common.Helpers
         public string UserGroup { get; set; }
         public bool IsAllow { get; set; }
         public bool IsEnable { get; set; }
+        public string? Claims { get; set; }
     }
 }

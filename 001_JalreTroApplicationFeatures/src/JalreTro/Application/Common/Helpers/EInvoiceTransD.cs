@@ -10,7 +10,7 @@ namespace JalreTro.Application.Common.Helpers
         public string AcEInvoiceItemTaxTypeID { get; set; }
         public string AcEInvoiceTransactionDID { get; set; }
         public string AcEInvoiceTransactionMID { get; set; }
-        public string DocumentItemNo { get; set; }
+        public int DocumentItemNo { get; set; }
         public string EInvoiceDocumentNumber { get; set; }
         public decimal EInvoiceItemAmountExemptedFromTax { get; set; }
         public string EInvoiceItemDescription { get; set; }
@@ -27,6 +27,6 @@ namespace JalreTro.Application.Common.Helpers
         public decimal EInvoiceItemTaxRate { get; set; }
         public decimal EInvoiceItemTotalExcludingTax { get; set; }
         public decimal EInvoiceItemUnitPrice { get; set; }
-        public string PositionNo { get; set; }
+        public int PositionNo { get; set; }
     }
 }

@@ -24,9 +24,9 @@ namespace JalreTro.Application.Common.Helpers
         public string AcEInvoiceSupplierMSICID_Supplier { get; set; }
         public string AcEInvoiceTransactionMID { get; set; }
         public string AcLocationID { get; set; }
-        public DateTime ConsolidatedEInvoiceEligibleSubmitDateFrom { get; set; }
-        public DateTime ConsolidatedEInvoiceEligibleSubmitDateTo { get; set; }
-        public DateTime ConsolidatedEInvoiceScheduledSubmitDate { get; set; }
+        public DateTime? ConsolidatedEInvoiceEligibleSubmitDateFrom { get; set; }
+        public DateTime? ConsolidatedEInvoiceEligibleSubmitDateTo { get; set; }
+        public DateTime? ConsolidatedEInvoiceScheduledSubmitDate { get; set; }
         public string DocumentCardID { get; set; }
         public DateTime DocumentDate { get; set; }
         public string DocumentNumber { get; set; }
@@ -46,9 +46,9 @@ namespace JalreTro.Application.Common.Helpers
         public string EInvoiceAddressPostalZone_Supplier { get; set; }
         public string EInvoiceAuthorisationNumberForCertifiedExporter { get; set; }
         public string EInvoiceBillReferenceNumber { get; set; }
-        public DateTime EInvoiceBillingPeriodEndDate { get; set; }
-        public DateTime EInvoiceBillingPeriodStartDate { get; set; }
-        public string EInvoiceBuyerIsMalaysian { get; set; }
+        public DateTime? EInvoiceBillingPeriodEndDate { get; set; }
+        public DateTime? EInvoiceBillingPeriodStartDate { get; set; }
+        public bool EInvoiceBuyerIsMalaysian { get; set; }
         public string EInvoiceBuyerRegNumber_ARMY { get; set; }
         public string EInvoiceBuyerRegNumber_BRN { get; set; }
         public string EInvoiceBuyerRegNumber_NRIC { get; set; }
@@ -58,33 +58,33 @@ namespace JalreTro.Application.Common.Helpers
         public decimal EInvoiceCurrencyRate { get; set; }
         public string EInvoiceCustomsFormNo2ReferenceNumber { get; set; }
         public string EInvoiceCustomsFormReferenceNumber { get; set; }
-        public DateTime EInvoiceDate { get; set; }
-        public DateTime EInvoiceDateTime { get; set; }
+        public DateTime? EInvoiceDate { get; set; }
+        public DateTime? EInvoiceDateTime { get; set; }
         public decimal EInvoiceDocumentAmountExemptedFromTax { get; set; }
         public string EInvoiceDocumentNumber { get; set; }
         public string EInvoiceDocumentNumber_Consolidated { get; set; }
         public decimal EInvoiceDocumentTaxAmountPerTaxType { get; set; }
         public string EInvoiceDocumentTaxExemptionDetails { get; set; }
         public decimal EInvoiceDocumentTotalTaxableAmountPerTaxType { get; set; }
-        public DateTime EInvoiceEligibleCancelDateFrom { get; set; }
-        public DateTime EInvoiceEligibleCancelDateTo { get; set; }
-        public DateTime EInvoiceEligibleRequestRejectDateFrom { get; set; }
-        public DateTime EInvoiceEligibleRequestRejectDateTo { get; set; }
-        public DateTime EInvoiceEligibleScheduledSubmitDate { get; set; }
-        public DateTime EInvoiceEligibleSubmitDateFrom { get; set; }
-        public DateTime EInvoiceEligibleSubmitDateTo { get; set; }
+        public DateTime? EInvoiceEligibleCancelDateFrom { get; set; }
+        public DateTime? EInvoiceEligibleCancelDateTo { get; set; }
+        public DateTime? EInvoiceEligibleRequestRejectDateFrom { get; set; }
+        public DateTime? EInvoiceEligibleRequestRejectDateTo { get; set; }
+        public DateTime? EInvoiceEligibleScheduledSubmitDate { get; set; }
+        public DateTime? EInvoiceEligibleSubmitDateFrom { get; set; }
+        public DateTime? EInvoiceEligibleSubmitDateTo { get; set; }
         public string EInvoiceFreeTradeAgreement { get; set; }
         public string EInvoiceIncoterms { get; set; }
-        public string EInvoiceIsBillingSameAsShipping { get; set; }
-        public string EInvoiceIsShippingRecipientApplicable { get; set; }
+        public bool EInvoiceIsBillingSameAsShipping { get; set; }
+        public bool EInvoiceIsShippingRecipientApplicable { get; set; }
         public string EInvoiceIssuerDigitalSignature { get; set; }
         public decimal EInvoiceOtherChargesAmount { get; set; }
-        public string EInvoiceOtherChargesIsEnabled { get; set; }
+        public bool EInvoiceOtherChargesIsEnabled { get; set; }
         public string EInvoiceOtherChargesReason { get; set; }
         public string EInvoicePaymentTerms { get; set; }
         public decimal EInvoicePrePaymentAmount { get; set; }
-        public DateTime EInvoicePrePaymentDate { get; set; }
-        public DateTime EInvoicePrePaymentDateTime { get; set; }
+        public DateTime? EInvoicePrePaymentDate { get; set; }
+        public DateTime? EInvoicePrePaymentDateTime { get; set; }
         public string EInvoicePrePaymentReferenceNumber { get; set; }
         public string EInvoiceRegBusinessActivityDescription_Supplier { get; set; }
         public string EInvoiceRegContactNumber_Buyer { get; set; }
@@ -106,7 +106,7 @@ namespace JalreTro.Application.Common.Helpers
         public string EInvoiceShippingRecipientAddressLine1 { get; set; }
         public string EInvoiceShippingRecipientAddressLine2 { get; set; }
         public string EInvoiceShippingRecipientAddressPostalZone { get; set; }
-        public string EInvoiceShippingRecipientIsMalaysian { get; set; }
+        public bool EInvoiceShippingRecipientIsMalaysian { get; set; }
         public string EInvoiceShippingRecipientName { get; set; }
         public string EInvoiceShippingRecipientRegNumber { get; set; }
         public string EInvoiceShippingRecipientRegNumber_ARMY { get; set; }
@@ -117,7 +117,7 @@ namespace JalreTro.Application.Common.Helpers
         public string EInvoiceShippingRecipientTIN { get; set; }
         public string EInvoiceSubmissionUUID { get; set; }
         public string EInvoiceSupplierBankAccountNumber { get; set; }
-        public string EInvoiceSupplierIsMalaysian { get; set; }
+        public bool EInvoiceSupplierIsMalaysian { get; set; }
         public string EInvoiceSupplierRegNumber_ARMY { get; set; }
         public string EInvoiceSupplierRegNumber_BRN { get; set; }
         public string EInvoiceSupplierRegNumber_NRIC { get; set; }
@@ -131,14 +131,14 @@ namespace JalreTro.Application.Common.Helpers
         public decimal EInvoiceTotalPayableAmount { get; set; }
         public decimal EInvoiceTotalTaxAmount { get; set; }
         public List<EInvoiceTransD> EInvoiceTransDList { get; set; }
-        public DateTime EInvoiceValidationDate { get; set; }
-        public DateTime EInvoiceValidationDateTime { get; set; }
+        public DateTime? EInvoiceValidationDate { get; set; }
+        public DateTime? EInvoiceValidationDateTime { get; set; }
         public string EInvoiceValidationLink { get; set; }
         public string EInvoiceValidationUUID { get; set; }
         public string EInvoiceValidationUUID_Original { get; set; }
         public string EInvoiceVersion { get; set; }
-        public string IsConsolidatedEInvoice { get; set; }
+        public bool IsConsolidatedEInvoice { get; set; }
         public string ReferenceNumber { get; set; }
-        public string YearMonthID { get; set; }
+        public int YearMonthID { get; set; }
     }
 }

@@ -6,6 +6,7 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Helpers;
 using JalreTro.Domain.Entities;
 using System.Net;
+using AcStockCategoryObjects = JalreTro.Application.Common.Helpers.GalsaRo.Inventory.AcStockCategoryObjects;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Inventory.AcStockCategory.Queries;
 

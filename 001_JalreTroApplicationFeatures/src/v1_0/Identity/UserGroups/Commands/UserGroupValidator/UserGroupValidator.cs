@@ -41,7 +41,7 @@ namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Commands.UserGr
 
             if (errors?.Count > 0)
             {
-                return IdentityResult.Failed(errors);
+                return IdentityResult.Failed(errors.ToArray());
             }
             return IdentityResult.Success;
         }

@@ -9,6 +9,7 @@ using JalreTro.Application.Helpers;
 using JalreTro.Application.Services;
 using JalreTro.AppResources;
 using MediatR;
+using Microsoft.EntityFrameworkCore;
 
 namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Commands.UpdateCustomer;
 public class UpdateCustomerCommandHandler : IRequestHandler<UpdateCustomerCommand, Envelope<UpdateCustomerResponse>>

@@ -107,7 +107,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Login.Queries.CheckGals
                         if (queryCheckDisplayResult != null)
                         {
                             response.galsaRoLogin.AcUserID = queryResult.AcUserID;
-                            response.galsaRoLogin.TimeSpan = ((DateTimeOffset)queryUserResult.RefreshTokenTimeSpan.AddHours(8)).ToUnixTimeSeconds();
+                            response.galsaRoLogin.TimeSpan = ((DateTimeOffset)queryUserResult.RefreshTokenTimeSpan.Value.AddHours(8)).ToUnixTimeSeconds();
                             response.galsaRoLogin.CompanySystemSetting = queryCheckDisplayResult;
                         }
 

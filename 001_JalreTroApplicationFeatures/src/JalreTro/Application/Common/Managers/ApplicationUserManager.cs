@@ -52,6 +52,14 @@ public class ApplicationUserManager : UserManager<ApplicationUser>
         await SendEmailAsync(user.Email!, Resource.General_ConfirmEmail, BuildBody(Resource.General_PleaseCheckYourEmailToConfirmYourAccount, user.Id, code));
     }
 
+    public async Task SendChangeEmailAsync(ApplicationUser user, string newEmail)
+    {
+        var token = await GenerateChangeEmailTokenAsync(user, newEmail);
+        var code = WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(token));
+
+        await SendEmailAsync(newEmail, Resource.General_EmailChangeConfirmation, BuildBody(Resource.General_ConfirmLinkToChangeEmail, user.Id, code));
+    }
+
     /// <summary>
     /// Throws when the stamp the client loaded no longer matches the stored one, meaning someone
     /// else saved the user in between.

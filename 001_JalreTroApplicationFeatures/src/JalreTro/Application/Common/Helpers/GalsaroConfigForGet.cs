@@ -1,3 +1,5 @@
+using JalreTro.Domain.Entities;
+
 namespace JalreTro.Application.Common.Helpers
 {
     /// <summary>
@@ -13,5 +15,24 @@ namespace JalreTro.Application.Common.Helpers
         public string? GalsaroConStr { get; set; }
         public bool IsUpdatedLatestVersion { get; set; }
         public string? ConcurrencyStamp { get; set; }
+        public List<GalsaroCompanyItem> GalsaroCompanies { get; set; } = new List<GalsaroCompanyItem>();
+        public List<GalsaroUserItem> GalsaroUsers { get; set; } = new List<GalsaroUserItem>();
+
+        public static GalsaroConfigForGet MapFromEntity(AcGalsaroConfigurations config, List<GalsaroCompanyItem> galsaroCompanies, List<GalsaroUserItem> galsaroUsers)
+        {
+            return new GalsaroConfigForGet
+            {
+                ID = config.ID.ToString(),
+                GalsaroDesc = config.GalsaroDesc,
+                GalsaroServer = config.GalsaroServer,
+                GalsaroUsername = config.GalsaroUsername,
+                GalsaroPwd = config.GalsaroPwd != null ? EncryptionService.DecryptData(config.GalsaroPwd, DataSecurityMethod.TripleDES_EldeNix) : null,
+                GalsaroConStr = config.GalsaroConStr,
+                IsUpdatedLatestVersion = config.IsUpdatedLatestVersion,
+                ConcurrencyStamp = config.ConcurrencyStamp,
+                GalsaroCompanies = galsaroCompanies,
+                GalsaroUsers = galsaroUsers
+            };
+        }
     }
 }

@@ -111,7 +111,7 @@ public class GetCompanyProfileListQueryHandler : IRequestHandler<GetERPCompanyPr
 
                                     // The fourth argument is Dapper's command timeout, 500
                                     // seconds.
-                                    var spResult = await sqlConnection.QueryAsync<GalsaroCompanyItem>(sql, null, null, 500);
+                                    var spResult = await sqlConnection.QueryAsync<GalsaroCompanyItem>(sql, param: null, transaction: null, commandTimeout: 500);
                                     processCompanyList = spResult.ToList();
                                 
                                     // Test Item List Scope

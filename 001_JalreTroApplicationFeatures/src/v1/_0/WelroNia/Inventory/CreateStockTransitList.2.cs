@@ -13,6 +13,7 @@ using JalreTro.Application.Common.Contracts.Application;
 using System.Text.Json;
 using JalreTro.Application.Common.Services;
 using JalreTro.Domain.Entities.WelroNia;
+using JalreTro.Application.Common.Extensions;
 
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
@@ -50,7 +51,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         public DateTime CreatedOn { get; set; }
 
     }
-#if false
     public partial class CreateStockTransitListHandler : IRequestHandler<CreateStockTransitListCommand, Envelope<SyncResponseWelroNia>>
     {
         private readonly IHttpContextAccessor _httpContextAccessor;
@@ -74,63 +74,54 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         /// <summary>
         /// Steps run in this order: setup check, one query for documents already synced, a
-        /// per-document insert loop, one delete call, and then the result list. Each document gets
+        /// per-document insert loop, and then the result list. Each document gets
         /// its own transaction, so a failure in one does not undo documents committed earlier in
         /// the batch.
         /// </summary>
         public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateStockTransitListCommand request, CancellationToken cancellationToken)
         {
-            CheckWelroNiaSetupResponse checkResponse = await _welroNiaService.CheckWelroNiaSetup( AppGlobal.SSActiveSetting, _configuration);
+            CheckWelroNiaSetupResponse checkResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+            using SqlConnection dynaConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
 
-            // A failed setup returns before any document is read or written. The response carries
-            // "N/A" in place of a document ID.
-            if (checkResponse.hasError)
-            {
-                SyncResponseWelroNia errdoc = new SyncResponseWelroNia
-                {
-                    IsSuccess = false,
-                    DocumentMID = "N/A",
-                    Message = checkResponse.message,
-
-                };
-                return Envelope.Instance(errdoc, "N/A");
-            }
+            // A failed setup returns before any document is read or written.
+            if (!checkResponse.IsWelroNiaSetup)
+                return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia { IsSuccess = false, CheckWelroNiaSetup = checkResponse });
 
             // This single response object is reused for every document in the batch. Each
             // iteration overwrites its fields, so after the loop it holds the outcome of the last
             // document processed.
-            SyncResponseWelroNia doc = new SyncResponseWelroNia();
+            ExecResponseWelroNia doc = new ExecResponseWelroNia();
             doc.IsSuccess = true;
             doc.DocumentMID = "N/A";
             List<CreateStockTransitD> TempDItemS = new();
 
-            string xCompanyID = checkResponse.companyID!;
-            string xConnectionID = checkResponse.connectionID!;
+            string xCompanyID = checkResponse.CurrentConnection.AcDYMCompanyID;
+            string xConnectionID = checkResponse.CurrentConnection.AcWelroNiaConnectionID;
 
             // Called once, before the loop. A request document whose DocumentMID appears in this
             // list is not inserted. Its message and existing totals come from the matching entry
             // instead.
-            List<ExecResponseWelroNia> spResponse = await SyncStockTransitToGalsaRo(checkResponse.dynaConnection!, xConnectionID);
+            List<ExecResponseWelroNia> spResponse = await SyncStockTransitToGalsaRo(dynaConnection!, xConnectionID);
 
-            foreach (CreateStockTransit d in request.createStockTransitData)
+            foreach (CreateStockTransit d in request.StockTransitList!)
             {
                 ExecResponseWelroNia eSync = spResponse.FirstOrDefault(o => o.DocumentMID == d.DocumentMID)!;
 
                 if (eSync is null)
                 {
                     // TotalItem is copied from the client as sent, not from the count of lines
-                    // that pass validation. New masters always start with Status "N".
+                    // that pass validation.
                     var newMItem = new AcWelroNiaStockTransitM()
                     {
                         AcWelroNiaStockTransitMID = d.DocumentMID.Trim(),
                         DocumentDate = d.DocumentDate,
-                        Status = "N",
+                        Status = d.Status,
                         AcWelroNiaConnectionID = xConnectionID,
                         Remark = d.Remark,
                         CreatedOn = d.CreatedOn,
-                        CreatedBy = d.CreatedBy.Trim(),
-                        AcWelroNiaTerminalID = d.TerminalID.Trim(),
-                        AcDYMLocationID = d.LocationID.Trim(),
+                        CreatedBy = _httpContextAccessor.GetUserId(),
+                        AcWelroNiaTerminalID = request.TerminalID!.Trim(),
+                        AcDYMLocationID = d.LocationFromID!.Trim(),
                         AcDYMLocationToID = d.LocationToID.Trim(),
                         AcDYMLocationTransitID = d.LocationTransitID.Trim(),
                         AcDYMCompanyID = xCompanyID.Trim(),
@@ -142,33 +133,25 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     {
                         // This is the only path that returns success = false. Unknown stock or
                         // unit codes never fail the document.
-                        if (checkResponse.dynaConnection == null)
+                        if (dynaConnection == null)
                             return (false, 0, 0, new List<CreateStockTransitD>());
 
-                        if (checkResponse.dynaConnection.State != ConnectionState.Open)
-                            await checkResponse.dynaConnection.OpenAsync();
+                        if (dynaConnection.State != ConnectionState.Open)
+                            await dynaConnection.OpenAsync();
 
                         // A line-count mismatch is only logged. The document still goes ahead with
                         // the lines actually sent.
-                        if (d.TotalItemLine != d.CreateStockTransitDList.Count)
+                        if (d.TotalItem != d.StockTransitDList!.Count)
                         {
                             var logPayload = new
                             {
                                 DocumentMID = d.DocumentMID,
-                                DocumentNo = d.DocumentNo,
                                 Reason = "Total item line MisMatch",
-                                TotalItemLine = d.TotalItemLine,
-                                DetailListCount = d.CreateStockTransitDList.Count
+                                TotalItemLine = d.TotalItem,
+                                DetailListCount = d.StockTransitDList!.Count
                             };
 
-                            _exceptionLogService.QueueId1Info(
-                                AppGlobal.CompanyId,
-                                "WelroNia.Sync.Inventory",
-                                "",
-                                "Stock Transit , Data Validation -> Detail List Not Match",
-                                checkResponse.connectionID,
-                                logPayload
-                            );
+                            await _exceptionLogService.LogExceptionError("WelroNia.Sync.Inventory", "Stock Transit , Data Validation -> Detail List Not Match", "", JsonSerializer.Serialize(logPayload));
                         }
 
                         var validItems = new List<CreateStockTransitD>();
@@ -176,58 +159,42 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         decimal calculatedTotalQuantity = 0;
                         int detailItemNo = 1;
 
-                        foreach (var dItem in d.CreateStockTransitDList)
+                        foreach (var dItem in d.StockTransitDList!)
                         {
                             // The lookup runs on the open transaction with nolock. When no row
                             // matches, the result is null and the line is skipped.
-                            string stockID = await checkResponse.dynaConnection.QueryFirstOrDefaultAsync<string>(@"SELECT AcDYMStockID FROM AcDYMStock WITH (nolock) WHERE AcDYMStockCode = @StockCode", new { StockCode = dItem.StockCode }, transaction: transaction);
+                            string stockID = await dynaConnection.QueryFirstOrDefaultAsync<string>(@"SELECT AcDYMStockID FROM AcDYMStock WITH (nolock) WHERE AcDYMStockID = @StockID", new { StockID = dItem.StockID }, transaction: transaction);
 
                             if (stockID == null)
                             {
                                 var logPayload = new
                                 {
                                     DocumentMID = d.DocumentMID,
-                                    DocumentNo = d.DocumentNo,
-                                    Reason = "StockCode not found in database",
+                                    Reason = "StockID not found in database",
                                     DetailID = dItem.DocumentDID,
                                     ItemNo = dItem.ItemNo,
-                                    StockCode = dItem.StockCode
+                                    StockID = dItem.StockID
                                 };
 
-                                _exceptionLogService.QueueId1Info(
-                                    AppGlobal.CompanyId,
-                                    "WelroNia.Sync.Inventory",
-                                    "",
-                                    "Stock Transit , Data Validation -> Stock Not Found",
-                                    checkResponse.connectionID,
-                                    logPayload
-                                );
+                                await _exceptionLogService.LogExceptionError("WelroNia.Sync.Inventory", "Stock Transit , Data Validation -> Stock Not Found", "", JsonSerializer.Serialize(logPayload));
                                 // A skipped line is logged and left out of validItems, so it is
                                 // never inserted. The rest of the document is still committed.
                                 continue;
                             }
 
-                            string unitID = await checkResponse.dynaConnection.QueryFirstOrDefaultAsync<string>("SELECT AcDYMUOMID FROM AcDYMUOM WITH (nolock) WHERE AcDYMUOMCode = @UOMCode", new { UOMCode = dItem.UOMCode }, transaction: transaction);
+                            string unitID = await dynaConnection.QueryFirstOrDefaultAsync<string>("SELECT AcDYMUOMID FROM AcDYMUOM WITH (nolock) WHERE AcDYMUOMID = @UnitID", new { UnitID = dItem.UnitID }, transaction: transaction);
                             if (unitID == null)
                             {
                                 var logPayload = new
                                 {
                                     DocumentMID = d.DocumentMID,
-                                    DocumentNo = d.DocumentNo,
-                                    Reason = "UOMCode not found in database",
+                                    Reason = "UnitID not found in database",
                                     DetailID = dItem.DocumentDID,
                                     ItemNo = dItem.ItemNo,
-                                    UOMCode = dItem.UOMCode
+                                    UnitID = dItem.UnitID
                                 };
 
-                                _exceptionLogService.QueueId1Info(
-                                    AppGlobal.CompanyId,
-                                    "WelroNia.Sync.Inventory",
-                                    "",
-                                    "Stock Transit , Data Validation -> UOM Not Found",
-                                    checkResponse.connectionID,
-                                    logPayload
-                                );
+                                await _exceptionLogService.LogExceptionError("WelroNia.Sync.Inventory", "Stock Transit , Data Validation -> UOM Not Found", "", JsonSerializer.Serialize(logPayload));
                                 continue;
                             }
 
@@ -253,8 +220,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         return (true, calculatedTotalItem, calculatedTotalQuantity, validItems);
                     }
 
-                    string InvokePostSPStockAdj = "";
-                    int AvgGenType = 1;
                     SqlTransaction sqlTrans = null!;
 
                     (bool success, decimal totalItem, decimal totalQuantity, List<CreateStockTransitD> validItems) results;
@@ -265,8 +230,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         // The connection is opened unconditionally. The finally block closes it at
                         // the end of every iteration, so each document starts from a closed
                         // connection.
-                        await checkResponse.dynaConnection.OpenAsync();
-                        sqlTrans = (SqlTransaction)await checkResponse.dynaConnection.BeginTransactionAsync();
+                        await dynaConnection.OpenAsync();
+                        sqlTrans = (SqlTransaction)await dynaConnection.BeginTransactionAsync();
 
 
                         // The lookups share the insert transaction, so validation and writes use
@@ -289,7 +254,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         // The master is inserted before its details so the detail rows' MID refers
                         // to a row already written in the same transaction. An exception before
                         // the commit rolls back both master and details.
-                        await InsertStockTransitMaster(checkResponse.dynaConnection!, (SqlTransaction)sqlTrans, newMItem);
+                        await InsertStockTransitMaster(dynaConnection!, (SqlTransaction)sqlTrans, newMItem);
 
 
                         foreach (var dItem in results.validItems)
@@ -311,35 +276,19 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 CreatedOn = dItem.CreatedOn,
                                 CreatedBy = newMItem.CreatedBy.Trim()
                             };
-                            await InsertStockTransitDetail(checkResponse.dynaConnection!, (SqlTransaction)sqlTrans, newDItem);
+                            await InsertStockTransitDetail(dynaConnection!, (SqlTransaction)sqlTrans, newDItem);
 
                         }
 
-                        // Committed before numbering. The sequence step below runs with no
-                        // transaction passed in, so the stored document does not depend on it.
                         await sqlTrans!.CommitAsync();
-
-                        // Numbering applies only when the database name, lowercased and trimmed,
-                        // is in this list. List entries must therefore be lowercase to match.
-                        if(AppGlobal.DefaultApplyGenSequenceSettingIDs.Contains(checkResponse.dynaConnection.Database.ToLower().Trim().ToString()))
-                        {
-                            // The setting must exist. A missing key gives null, and ToUpper then
-                            // throws.
-                            var xSaveInTransaction = _configuration["WelroNia:StockTransit:SaveInTransaction"]!;
-                            var genSeqResult = await ApplyGenSequenceSetting(checkResponse.dynaConnection!, xSaveInTransaction.ToUpper(), AppGlobal.CompanyId, "SvcSyncStockTransits", newMItem.AcDYMLocationID, "AcWelroNiaStockTransitM", d.DocumentMID, InvokePostSPStockAdj, AvgGenType, _exceptionLogService);
-                        }
 
                         doc.IsSuccess = true;
                         doc.DocumentMID = d.DocumentMID;
                         doc.Message = "Success";
-                        doc.MatchFound = false;
-                        doc.CurrentTotalItems = results.totalItem;
-                        doc.CurrentTotalQuantity = results.totalQuantity;
                         // For a newly inserted document, the existing totals are reported equal to
                         // the totals just stored.
                         doc.ExistingTotalItems = results.totalItem;
                         doc.ExistingTotalQuantity = results.totalQuantity;
-                        doc.PostDocumentMID = InvokePostSPStockAdj;
 
                     }
                     catch (SqlException sqlEx)
@@ -359,9 +308,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     finally
                     {
                         // Runs after success, continue and errors alike, leaving the connection
-                        // closed for the next document and for the delete call.
-                        if (checkResponse.dynaConnection!.State != ConnectionState.Closed)
-                            await checkResponse.dynaConnection.CloseAsync();
+                        // closed for the next document.
+                        if (dynaConnection!.State != ConnectionState.Closed)
+                            await dynaConnection.CloseAsync();
                     }
 
                 }
@@ -369,7 +318,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 {
                     // For already-synced documents, their lines are queued so the second result
                     // block lists each line ID.
-                    TempDItemS.AddRange(d.CreateStockTransitDList);
+                    TempDItemS.AddRange(d.StockTransitDList!);
                     doc.ExistingTotalItems = eSync.ExistingTotalItems;
                     doc.ExistingTotalQuantity = eSync.ExistingTotalQuantity;
                     doc.IsSuccess = false;
@@ -378,74 +327,36 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 }
             }
 
-            // Runs once after every document has been handled, whatever the individual outcomes.
-            List<ExecResponseWelroNia> spResponseDeleteStockTransits = await DeleteStockTransitFromGalsaRo(checkResponse.dynaConnection!, xConnectionID);
-
-            // One entry per request document. The status, totals and sequence fields are copied
-            // from the shared response object, so every entry carries the same values.
-            List<SyncResponseWelroNia> ItemResult = request.createStockTransitData
-                .Select(s => new SyncResponseWelroNia
+            // One entry per request document. The status and totals are copied from the shared
+            // response object, so every entry carries the same values.
+            List<ExecResponseWelroNia> ItemResult = request.StockTransitList!
+                .Select(s => new ExecResponseWelroNia
                 {
                     DocumentMID = s.DocumentMID,
-                    DocumentNo = s.DocumentNo,
-                    AcceptedAt = null,
                     IsSuccess = doc.IsSuccess,
                     Message = doc.Message,
-                    PostDocumentMID = doc.PostDocumentMID,
-                    PostDocumentNo = doc.PostDocumentNo,
-                    MatchFound = doc.MatchFound,
-                    IsMatching = doc.IsMatching,
                     ExistingTotalItems = doc.ExistingTotalItems,
-                    ExistingTotalQuantity = doc.ExistingTotalQuantity,
-                    CurrentTotalItems = doc.CurrentTotalItems,
-                    CurrentTotalQuantity = doc.CurrentTotalQuantity,
-                    GenSequenceResult = new GenSequenceResult
-                    {
-                        IsSettingFound = doc.GenSequenceResult.IsSettingFound,
-                        DocNo = doc.GenSequenceResult.DocNo,
-                        DocSeriesNo = doc.GenSequenceResult.DocSeriesNo,
-                        LuhnCheckDigit = doc.GenSequenceResult.LuhnCheckDigit,
-                        Message = doc.GenSequenceResult.Message,
-                        ResultInt = doc.GenSequenceResult.ResultInt
-                    }
+                    ExistingTotalQuantity = doc.ExistingTotalQuantity
                 })
                 .ToList();
 
             // Queued lines are de-duplicated by DocumentDID, keeping the first. Each entry reports
-            // the line ID as both DocumentMID and DocumentNo, with IsSuccess false and ResultInt
-            // -1.
+            // the line ID as DocumentMID, with IsSuccess false.
             ItemResult.AddRange(
                 TempDItemS
                     .GroupBy(d => d.DocumentDID)
                     .Select(g => g.First())
-                    .Select(d => new SyncResponseWelroNia
+                    .Select(d => new ExecResponseWelroNia
                     {
                         DocumentMID = d.DocumentDID,
-                        DocumentNo = d.DocumentDID,
-                        AcceptedAt = null,
                         IsSuccess = false,
                         Message = "Success",
-                        PostDocumentMID = "",
-                        PostDocumentNo = "",
-                        MatchFound = false,
-                        IsMatching = false,
                         ExistingTotalItems = 0,
-                        ExistingTotalQuantity = 0,
-                        CurrentTotalItems = 0,   
-                        CurrentTotalQuantity = 0,
-                        GenSequenceResult = new GenSequenceResult
-                        {
-                            IsSettingFound = false,
-                            DocNo = "",
-                            DocSeriesNo = "",
-                            LuhnCheckDigit = "",
-                            Message = "",
-                            ResultInt = -1
-                        }
+                        ExistingTotalQuantity = 0
                     })
             );
 
-            return Envelope.Instance(doc, ItemResult, "Success");
+            return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia { IsSuccess = doc.IsSuccess, Message = doc.Message, SyncGalsaRoResponseList = ItemResult });
         }
 
 
@@ -642,5 +553,4 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         }
 
     }
-#endif
 }

@@ -2,16 +2,12 @@ using FluentValidation;
 using MediatR;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;
-using JalreTro.Application.Common.Constants.FeatureName;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
-using JalreTro.Application.Common.Models.WelroNia;
 using JalreTro.Application.Common.Services;
-using JalreTro.Application.Features;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.AppResources;
-using JalreTro.Domain.Entities.Company;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -20,6 +16,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
+using System.Text.Json;
 using JalreTro.Domain.Entities.WelroNia;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
@@ -142,65 +139,33 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             string TraceId = _httpContextAccessor.HttpContext?.TraceIdentifier ?? Guid.NewGuid().ToString();
             CheckWelroNiaSetupResponse response1 = new CheckWelroNiaSetupResponse();
             SyncResponseWelroNia response = new SyncResponseWelroNia();
-            // These GUIDs are new on every call, so a repeated sync of the same documents gets
-            // different IDs.
-            string SyncGUID = Guid.NewGuid().ToString();
-            string QueueGUID = Guid.NewGuid().ToString();
 
             try
             {
 
-                // The positional flags choose which parts of the connection's setup are checked.
-                // When the check fails, the payload carries only the SyncGUID, without retry
-                // settings or a QueueGUID.
-                response1 = await _welroNiaService.CheckWelroNiaSetup(request.ConnectionID, true, false, true, false, false, false, false, false);
-                if (!response1.Status)
+                // When the check fails, the payload carries the setup check.
+                response1 = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+                if (!response1.IsWelroNiaSetup)
                 {
-                    var result1 = Envelope<SyncResponseWelroNia>.Result.Error(response1.ResultMessage);
+                    var result1 = Envelope<SyncResponseWelroNia>.Result.Error(string.Format(Resource.Item_NotFound, Resource.WelroNia_SysSetup));
                     result1.Payload = new SyncResponseWelroNia
                     {
-                        SyncGUID = SyncGUID
+                        CheckWelroNiaSetup = response1
                     };
                     return result1;                    
                 }
 
-                foreach (var doc in request.StockAdjustmentList)
-                {
-                    // Every document's LocationID is overwritten with the location from the
-                    // connection's stock-adjustment setup, so whatever the terminal sent for that
-                    // field is ignored. A null StockAdjustmentList throws here and is reported
-                    // through the catch block.
-                    doc.LocationID = response1.GalsaroStockAdjustmentConfig.AcDYMLocationID;
-                }
+                response.IsSuccess = true;
 
-                response.Status = true;
-                response.RetryHours = response1.GalsaroStockAdjustmentConfig.AcDYM_RetryHours;
-                response.RetryMinutes = response1.GalsaroStockAdjustmentConfig.AcDYM_RetryMinutes;
-                response.RetryCount = response1.GalsaroStockAdjustmentConfig.AcDYM_RetryCount;
-                response.SyncGUID = SyncGUID;
-                response.QueueGUID = QueueGUID;
-
-                var result = Envelope<SyncResponseWelroNia>.Result.Ok(response1.GalsaroStockAdjustmentConfig.AcDYM_GalsaRoStockAdjustSuccessData);
-                result.Payload = response;
-                return result;
+                return Envelope<SyncResponseWelroNia>.Result.Ok(response);
             }
             catch (Exception ex)
             {
-                // SyncGUID and QueueGUID go into the log entry so it can be matched to the GUIDs
-                // in the response that was returned.
-                await _exceptionLogService.LogExceptionAsync(
-                    ex,
-                    featureName: AppFeatures.CreateStockAdjustment,
-                    errorSource: "CreateStockAdjustmentListHandler.Handle",
-                    connectionId: request.ConnectionID,
-                    terminalId: request.TerminalID,
-                    additionalData: new { SyncGUID = SyncGUID, QueueGUID = QueueGUID }
-                );
+                await _exceptionLogService.LogExceptionError("CreateStockAdjustmentListHandler.Handle", "CreateStockAdjustment", ex.ToString(), JsonSerializer.Serialize(request));
 
-                // If the setup call itself threw, response1 is still the freshly constructed
-                // default, so the message comes from that default object. The payload is whatever
-                // part of the response had been filled before the exception.
-                var result = Envelope<SyncResponseWelroNia>.Result.Error(response1.ResultMessage);
+                // The payload is whatever part of the response had been filled before the
+                // exception.
+                var result = Envelope<SyncResponseWelroNia>.Result.Error(ex.Message);
                 result.Payload = response;
                 return result;
             }

@@ -5,6 +5,7 @@ using Microsoft.IdentityModel.Tokens;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
+using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Features.v1._0.WelroNia.Customer;
 using JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 using JalreTro.Application.Features.v1._0.WelroNia.Supplier;
@@ -461,6 +462,25 @@ namespace JalreTro.Application.Services
             command.Parameters.AddWithValue("@ID", id);
             int count = (int)await command.ExecuteScalarAsync();
             return count > 0;
+        }
+
+        /// <summary>
+        /// Updates a stored stock take's header totals, remark and status. Returns null when done, or
+        /// the failure response when no header has that ID.
+        /// </summary>
+        public async Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, string? remark, int status)
+        {
+            var stockTakeM = await bzn.AcWelroNiaStockTakeM.FirstOrDefaultAsync(p => p.AcWelroNiaStockTakeMID == documentMID);
+            if (stockTakeM == null)
+                return new ExecResponseWelroNia { DocumentMID = documentMID, Status = "4", IsSuccess = false, StatusDescription = "NOT FOUND" };
+
+            stockTakeM.TotalItem = totalItem;
+            stockTakeM.Remark = remark;
+            stockTakeM.Status = status;
+            stockTakeM.ModifiedOn = DateTime.Now;
+            stockTakeM.ModifiedBy = _httpContextAccessor.GetUserId();
+            await bzn.SaveChangesAsync();
+            return null;
         }
     }
 }

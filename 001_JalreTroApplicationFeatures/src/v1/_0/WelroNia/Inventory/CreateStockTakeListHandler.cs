@@ -16,11 +16,12 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using System.Security.Claims;
 using System.Transactions;
 using System.Text.Json;
+using JalreTro.Application.Common.Extensions;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 
 /// <summary>
-/// Handles one stock-take count from a terminal. It returns status 0 when created, 1 when skipped
+/// Handles a terminal's stock-take counts. Each count gets status 0 when created, 1 when skipped
 /// because the totals match, 2 when edited, and 4 on error.
 /// </summary>
 public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCommand, Envelope<SyncResponseWelroNia>>
@@ -42,27 +43,30 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
     public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateStockTakeListCommand request, CancellationToken cancellationToken)
     {
-        var resultRequest = StockDocumentExtensions.MapToResultStockTakeRequest(request.Data);
-
-        var AcCompanyID = resultRequest.AcDYMCompanyID;
-        var AcT2GCompanyID = resultRequest.AcWelroNiaConnectionID;
         // Validate all required IDs match
-        var terminalResponse = await StockDocumentExtensions.ValidateWelroNiaSetup(AcCompanyID, AcT2GCompanyID, _welroniaService, cancellationToken);
-        if (terminalResponse != null)
+        var terminalResponse = await _welroniaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+        if (!terminalResponse.IsWelroNiaSetup)
         {
-            return Envelope<SyncResponseWelroNia>.Create(data: terminalResponse, status: SharedResponseStatus.Failed);
+            return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia { IsSuccess = false, CheckWelroNiaSetup = terminalResponse });
         }
-        var resultRequest1 = StockDocumentExtensions.ValidateList(request.Data);
-        if (resultRequest1 != null)
+        var responses = new List<ExecResponseWelroNia>();
+        foreach (var resultRequest in request.StockTakeList)
         {
-            return Envelope<SyncResponseWelroNia>.Create(data: resultRequest1, status: SharedResponseStatus.Failed);
+            responses.Add(await CreateStockTakeDocument(request, resultRequest, terminalResponse.CurrentConnection.AcDYMCompanyID));
         }
+        return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia { IsSuccess = responses.All(x => x.IsSuccess), SyncGalsaRoResponseList = responses });
+    }
+
+    private async Task<ExecResponseWelroNia> CreateStockTakeDocument(CreateStockTakeListCommand request, CreateStockTake resultRequest, string companyID)
+    {
         try
         {
             // ✅ Check if document exists
+            await using var checkConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
+            await checkConnection.OpenAsync();
             var (documentExists, matchingData, existingTotalItems, existingTotalQuantity, existingPostMID) = await CheckExistingDocumentWithTotals(
-               (SqlConnection)_welroniaService.Connection, resultRequest.AcWelroNiaStockTakeMID,
-               resultRequest.TotalItem, resultRequest.TotalQuantity);
+               checkConnection, resultRequest.DocumentMID,
+               resultRequest.TotalItem, resultRequest.StockTakeDList.Sum(d => d.Quantity));
 
             if (documentExists)
             {                
@@ -70,48 +74,43 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                 {
                     var skipResponse = new ExecResponseWelroNia
                     {
-                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                        Status = 1, // 1 = Skipped
+                        DocumentMID = resultRequest.DocumentMID,
+                        Status = "1", // 1 = Skipped
+                        IsSuccess = true,
                         StatusDescription = $"DATA MATCHING"
 
                     };
-                    return new Envelope<SyncResponseWelroNia>(skipResponse, SharedResponseStatus.Success);
+                    return skipResponse;
                 }
                 else
                 { 
 
-                    // The edit reads the stored PostMID through LicenseNo, so it must be set
-                    // before the call. The create path below resets it to empty.
-                    _welroniaService.LicenseNo = existingPostMID;
-                    var EditResult = await _welroniaService.EditExistingStockTakeWithTotals(resultRequest.AcWelroNiaStockTakeMID, resultRequest.TotalItem, resultRequest.TotalQuantity, resultRequest.Remark, resultRequest.Status);
+                    var EditResult = await _welroniaService.EditExistingStockTakeWithTotals(resultRequest.DocumentMID, resultRequest.TotalItem, resultRequest.Remark, resultRequest.Status);
                     // A non-null result from the edit is its failure response and is returned as
                     // is. Null means the edit succeeded.
                     if (EditResult != null)
                     {
-                        return new Envelope<SyncResponseWelroNia>(EditResult, SharedResponseStatus.Failed);
+                        return EditResult;
                     }
 
-                    return new Envelope<SyncResponseWelroNia>(
-                        new ExecResponseWelroNia
-                        {
-                            AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                            Status = 2, // 2 = Edited
-                            StatusDescription = $"EDITED"
+                    return new ExecResponseWelroNia
+                    {
+                        DocumentMID = resultRequest.DocumentMID,
+                        Status = "2", // 2 = Edited
+                        IsSuccess = true,
+                        StatusDescription = $"EDITED"
 
-                        },
-                        SharedResponseStatus.Success
-                    );
+                    };
                 }                
             }            
 
             // Create new document
-            _welroniaService.LicenseNo = string.Empty;
             // Suppress keeps the new connection out of any ambient transaction, so the explicit
             // SqlTransaction below is the only unit of work. Async flow must be enabled because
             // the scope spans awaits; otherwise disposing it after a resumed await throws.
             using var transactionScope = new TransactionScope(TransactionScopeOption.Suppress, TransactionScopeAsyncFlowOption.Enabled);
 
-            await using var connPooled = new SqlConnection(_configuration.GetConnectionString("IxdavelDatabase"));
+            await using var connPooled = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
             var connection = connPooled; // open per pooling
             if (connection.State == ConnectionState.Open)
             {
@@ -126,20 +125,20 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
             var newMItem = new AcWelroNiaStockTakeM
             {
-                AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                AcDYMCompanyID = resultRequest.AcDYMCompanyID,
-                AcWelroNiaConnectionID = resultRequest.AcWelroNiaConnectionID,
+                AcWelroNiaStockTakeMID = resultRequest.DocumentMID,
+                AcDYMCompanyID = companyID,
+                AcWelroNiaConnectionID = request.ConnectionID,
                 Remark = resultRequest.Remark,
                 Status = resultRequest.Status,
                 DocumentDate = resultRequest.DocumentDate,
 
-                AcDYMLocationID = resultRequest.AcDYMLocationID,
-                AcWelroNiaTerminalID = resultRequest.AcWelroNiaTerminalID,
+                AcDYMLocationID = resultRequest.LocationID,
+                AcWelroNiaTerminalID = request.TerminalID,
 
                 TotalItem = resultRequest.TotalItem,
-                PostMID = resultRequest.PostMID,
+                PostMID = string.Empty,
 
-                CreatedBy = resultRequest.CreatedBy,
+                CreatedBy = _httpContextAccessor.GetUserId(),
                 CreatedOn = resultRequest.CreatedOn,
 
             };
@@ -149,21 +148,21 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
             // Line IDs come from the terminal. A line ID that repeats within one request, or that
             // already exists, raises 2627 and rolls back the whole document.
-            foreach (var d in resultRequest.CreateStockTakeD)
+            foreach (var d in resultRequest.StockTakeDList)
             {
                 var newDItem = new AcWelroNiaStockTakeD
                 {
-                    AcWelroNiaStockTakeDID = d.AcWelroNiaStockTakeDID,
-                    AcWelroNiaStockTakeMID = d.AcWelroNiaStockTakeMID,
-                    AcDYMStockID = d.AcDYMStockID,
-                    AcDYMUOMID = d.AcDYMUOMID,
+                    AcWelroNiaStockTakeDID = d.DocumentDID,
+                    AcWelroNiaStockTakeMID = resultRequest.DocumentMID,
+                    AcDYMStockID = d.StockID,
+                    AcDYMUOMID = d.UnitID,
                     ItemNo = d.ItemNo,
                     StockBarcode = d.StockBarcode,
 
                     Quantity = d.Quantity,
                     Remark = d.Remark,
                     Description = d.Description,
-                    CreatedBy = d.CreatedBy,
+                    CreatedBy = newMItem.CreatedBy,
                     CreatedOn = d.CreatedOn,
                     ActualCreatedOn = d.ActualCreatedOn,                    
 
@@ -180,12 +179,13 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
             var successResponse = new ExecResponseWelroNia
             {
-                AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                Status = 0, // 0 = Created
+                DocumentMID = resultRequest.DocumentMID,
+                Status = "0", // 0 = Created
+                IsSuccess = true,
                 StatusDescription = "SUCCESS"
 
             };
-            return new Envelope<SyncResponseWelroNia>(successResponse, SharedResponseStatus.Success);
+            return successResponse;
         }
         catch (SqlException sqlEx)
         {
@@ -199,77 +199,83 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
                     var responseObjec28 = new ExecResponseWelroNia
                     {
-                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                        Status = 4, // 2627
+                        DocumentMID = resultRequest.DocumentMID,
+                        Status = "4", // 2627
+                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Unique Key Violation caused issue: {sqlEx.Message}"
 
 
                     };
 
-                    return new Envelope<SyncResponseWelroNia>(responseObjec28, SharedResponseStatus.Failed);
+                    return responseObjec28;
                 case 5011: // Trigger Error
 
                     var responseObjec2 = new ExecResponseWelroNia
                     {
-                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                        Status = 4, // 5011
+                        DocumentMID = resultRequest.DocumentMID,
+                        Status = "4", // 5011
+                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Trigger Error {sqlEx.Message}"
 
 
                     };
 
-                    return new Envelope<SyncResponseWelroNia>(responseObjec2, SharedResponseStatus.Failed);
+                    return responseObjec2;
 
                 case 1205: // Deadlock
 
                     var responseObjec = new ExecResponseWelroNia
                     {
-                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                        Status = 4, // 1205
+                        DocumentMID = resultRequest.DocumentMID,
+                        Status = "4", // 1205
+                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Deadlock detected in {100}: {sqlEx.Message}"
 
 
                     };
 
-                    return new Envelope<SyncResponseWelroNia>(responseObjec, SharedResponseStatus.Failed);
+                    return responseObjec;
 
                 case -2: // Timeout
 
                     var responseObject1 = new ExecResponseWelroNia
                     {
-                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                        Status = 4, // -2
+                        DocumentMID = resultRequest.DocumentMID,
+                        Status = "4", // -2
+                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Timeout in {100}: {sqlEx.Message}"
 
 
                     };
 
-                    return new Envelope<SyncResponseWelroNia>(responseObject1, SharedResponseStatus.Failed);
+                    return responseObject1;
 
                 default: // Generic SQL Error
 
                     var responseObject0 = new ExecResponseWelroNia
                     {
-                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                        Status = 4, // sqlEx.Number
+                        DocumentMID = resultRequest.DocumentMID,
+                        Status = "4", // sqlEx.Number
+                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, SQL error in {100} (Number {sqlEx.Number}): {sqlEx.Message}"
 
 
                     };
 
-                    return new Envelope<SyncResponseWelroNia>(responseObject0, SharedResponseStatus.Failed);
+                    return responseObject0;
             }
         }
         catch (Exception exc)
         {
             var responseObject = new ExecResponseWelroNia
             {
-                AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
-                Status = 4,
+                DocumentMID = resultRequest.DocumentMID,
+                Status = "4",
+                IsSuccess = false,
                 StatusDescription = $"ERROR : 9999, Exception Error: {exc.Message}"
 
             };
-            return new Envelope<SyncResponseWelroNia>(responseObject, SharedResponseStatus.Failed);
+            return responseObject;
         }
     }
 

@@ -1,5 +1,6 @@
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using Microsoft.Data.SqlClient;
+using JalreTro.Application.Common.Models;
 
 namespace JalreTro.Application.Common.Contracts.Application;
 
@@ -9,4 +10,5 @@ public interface IWelroNiaService
     Task<IDisposable> AcquireLockAsync(string key);
     Task<string?> GetLatestAccessToken();
     Task<bool> CheckIDExistsAsync(SqlConnection connection, string tableName, string id);
+    Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, string? remark, int status);
 }

@@ -9,5 +9,7 @@ namespace JalreTro.Application.Common.Helpers
         public const string CashSales = "Cash Sales";
         public const string PurchaseOrder = "Purchase Order";
         public const string CustomerInvoice = "Customer Invoice";
+        public const string STK = "STOCK TAKE";
+        public const string STKCYC = "STOCK TAKE CYCLE";
     }
 }

@@ -10,5 +10,6 @@ public interface IWelroNiaService
     Task<IDisposable> AcquireLockAsync(string key);
     Task<string?> GetLatestAccessToken();
     Task<bool> CheckIDExistsAsync(SqlConnection connection, string tableName, string id);
+    Task<string> GenerateNewPostDocumentNo(SqlConnection connection, string connectionID, string locationID, string type, SqlTransaction? transaction = null);
     Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, string? remark, int status);
 }

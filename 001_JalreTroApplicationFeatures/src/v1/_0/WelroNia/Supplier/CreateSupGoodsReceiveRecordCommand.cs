@@ -13,11 +13,13 @@ using static System.Runtime.InteropServices.JavaScript.JSType;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 {
+#if false
     public record CreateSupGoodsReceiveRecordListCommand(
           string ConnectionID
           , string TerminalID
           , List<CreateSupGoodsReceiveRecord> SupGoodsReceiveRecordList
           ) : IRequest<Result<string>>;
+#endif
 
     /// <summary>
     /// Validates a receipt batch before it is saved. The rules for the IDs, the list and each

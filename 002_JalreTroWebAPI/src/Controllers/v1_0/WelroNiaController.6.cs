@@ -185,7 +185,7 @@ public partial class WelroNiaController : ApiController
         return TryGetResult(response);
     }
 
-    [BpAuthorize(Policy = "CanProcessPurchaseReq")]
+    [BpAuthorize(Policy = "CanProcessPurchaseRequisition")]
     [ProducesResponseType(typeof(ApiSuccessResponse<SyncResponseWelroNia>), 200)]
     [ProducesResponseType(typeof(ApiErrorResponse), 500)]
     [HttpPost("SyncSupPurchaseReqList")]

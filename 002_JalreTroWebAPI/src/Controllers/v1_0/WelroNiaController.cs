@@ -17,7 +17,7 @@ namespace JalreTro.WebAPI.Controllers.v1_0
     /// Renaming the class changes every URL.
     /// </summary>
     [Route("api/v1.0/[controller]")]
-    public class WelroNiaController : ApiController
+    public partial class WelroNiaController : ApiController
     {
 
         #region Inventory

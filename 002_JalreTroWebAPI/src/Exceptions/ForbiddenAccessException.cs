@@ -1,0 +1,3 @@
+namespace JalreTro.WebAPI.Exceptions;
+
+public class ForbiddenAccessException(string message) : Exception(message);

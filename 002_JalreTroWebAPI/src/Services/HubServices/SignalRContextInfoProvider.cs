@@ -1,0 +1,9 @@
+namespace JalreTro.WebAPI.Services.HubServices;
+
+public interface ISignalRContextInfoProvider
+{
+}
+
+public class SignalRContextInfoProvider : ISignalRContextInfoProvider
+{
+}

@@ -1,0 +1,217 @@
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using JalreTro.Application.Common.Contracts.Infrastructure;
+using JalreTro.Application.Common.Enums;
+using JalreTro.Application.Common.Managers;
+using JalreTro.Domain.Entities;
+using JalreTro.Domain.Entities.Identity;
+using JalreTro.Infrastructure.Contracts.Persistence;
+using JalreTro.Infrastructure.Persistence;
+
+namespace JalreTro.Infrastructure.Services;
+
+/// <summary>
+/// Creates the database and its tables, runs the procedure scripts shipped in the Procedures folder
+/// and seeds what a first sign-in needs: the host tenant, the permissions the policies name, an
+/// administrator role holding them all, the administrator ("AppOptions:AdminEmail" and
+/// "AppOptions:AdminPassword"), the settings rows and the system version row. Existing rows are
+/// kept, so it runs at every start.
+/// </summary>
+public class DatabaseInitializerService(ApplicationDbContext dbContext,
+                                        ApplicationUserManager userManager,
+                                        ApplicationRoleManager roleManager,
+                                        IAppOptionsService appOptionsService,
+                                        IConfiguration configuration) : IDatabaseInitializerService
+{
+    private const string AdminRoleName = "Admin";
+
+    private static readonly Dictionary<string, string[]> Permissions = new()
+    {
+        ["Integration.WelroNiaSetup"] = ["ACCESS", "ADD", "EDIT", "DELETE"],
+        ["Integration.StockAdjustment"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.StockTake"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS", "COMPLETE MASTER", "ASSIGN MASTER", "ASSIGN DETAILS", "DELETE DETAILS"],
+        ["Integration.StockTakeCycle"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.StockTransfer"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.StockTransit"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.GoodReceiveNote"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.GoodReceiveRecord"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.GoodReturnNote"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.PurchaseRequisition"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.PurchaseOrder"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Integration.DeliveryOrder"] = ["ACCESS", "ADD", "EDIT", "DELETE", "PROCESS"],
+        ["Common.Users"] = ["ACCESS", "ADD", "EDIT", "DELETE"],
+        ["Common.UserGroups"] = ["ACCESS", "ADD", "EDIT", "DELETE"],
+        ["Common.Company"] = ["ACCESS", "ADD", "EDIT", "DELETE"],
+        ["Integration.StockTakeCycleDocument"] = ["ADD", "EDIT", "DELETE"],
+    };
+
+    public async Task CreateSingleTenantDatabase()
+    {
+        await CreateAndSeedDatabase();
+    }
+
+    public async Task InitializeMultiTenantDatabase(DataIsolationStrategy dataIsolationStrategy)
+    {
+        await CreateAndSeedDatabase();
+
+        if (dataIsolationStrategy != DataIsolationStrategy.SeparateDatabasePerTenant)
+            return;
+
+        var hostTenantName = configuration["AppOptions:AppTenantOptions:HostTenantName"];
+        var tenantNames = await dbContext.Tenants.Where(t => t.SubdomainName != hostTenantName).Select(t => t.SubdomainName).ToListAsync();
+        foreach (var tenantName in tenantNames)
+        {
+            if (dbContext.TrySwitchToTenantDatabase(tenantName))
+                await dbContext.EnsureTenantDatabaseCreated();
+        }
+        dbContext.TrySwitchToHostDatabase();
+    }
+
+    private async Task CreateAndSeedDatabase()
+    {
+        await dbContext.Database.EnsureCreatedAsync();
+        await RunProcedureScripts();
+
+        var hostTenant = await SeedHostTenant();
+        await SeedPermissions();
+        await SeedAdministrator(hostTenant);
+        await SeedSettings();
+    }
+
+    private async Task RunProcedureScripts()
+    {
+        var folder = Path.Combine(AppContext.BaseDirectory, "Procedures");
+        if (!Directory.Exists(folder))
+            return;
+
+        foreach (var file in Directory.GetFiles(folder, "*.sql").OrderBy(f => f))
+        {
+            var batches = Regex.Split(await File.ReadAllTextAsync(file), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            foreach (var batch in batches.Where(b => !string.IsNullOrWhiteSpace(b)))
+                await dbContext.Database.ExecuteSqlRawAsync(batch);
+        }
+    }
+
+    private async Task<Tenant> SeedHostTenant()
+    {
+        var hostTenantName = configuration["AppOptions:AppTenantOptions:HostTenantName"]!;
+        var hostTenant = await dbContext.Tenants.FirstOrDefaultAsync(t => t.SubdomainName == hostTenantName);
+        if (hostTenant == null)
+        {
+            hostTenant = new Tenant
+            {
+                Id = Guid.NewGuid(),
+                SubdomainName = hostTenantName,
+                Enabled = true,
+                CreatedBy = "System",
+                CreatedOn = DateTime.UtcNow,
+                ConcurrencyStamp = Guid.NewGuid().ToString()
+            };
+            dbContext.Tenants.Add(hostTenant);
+            await dbContext.SaveChangesAsync();
+        }
+        return hostTenant;
+    }
+
+    private async Task SeedPermissions()
+    {
+        var existing = await dbContext.ApplicationPermissions.ToDictionaryAsync(p => p.Name);
+
+        ApplicationPermission GetOrAdd(string name, Guid? parentId)
+        {
+            if (!existing.TryGetValue(name, out var permission))
+            {
+                permission = new ApplicationPermission { Id = Guid.NewGuid(), Name = name, ParentId = parentId };
+                dbContext.ApplicationPermissions.Add(permission);
+                existing.Add(name, permission);
+            }
+            return permission;
+        }
+
+        foreach (var (objectName, actions) in Permissions)
+        {
+            var module = GetOrAdd(objectName.Split('.')[0], null);
+            var parent = GetOrAdd(objectName, module.Id);
+            foreach (var action in actions)
+                GetOrAdd($"{objectName}.{action}", parent.Id);
+        }
+        await dbContext.SaveChangesAsync();
+    }
+
+    private async Task SeedAdministrator(Tenant hostTenant)
+    {
+        var role = await roleManager.FindByNameAsync(AdminRoleName);
+        if (role == null)
+        {
+            role = new ApplicationRole
+            {
+                Name = AdminRoleName,
+                IsStatic = true,
+                TenantId = hostTenant.Id,
+                CreatedBy = "System",
+                CreatedOn = DateTime.UtcNow
+            };
+            EnsureSucceeded(await roleManager.CreateAsync(role));
+        }
+
+        var permissionNames = Permissions.SelectMany(p => p.Value.Select(action => $"{p.Key}.{action}")).ToList();
+        var roleClaims = await dbContext.RoleClaims.Where(rc => rc.RoleId == role.Id && rc.ClaimType == "permissions").Select(rc => rc.ClaimValue).ToListAsync();
+        foreach (var permissionName in permissionNames.Except(roleClaims))
+            dbContext.RoleClaims.Add(new ApplicationRoleClaim { RoleId = role.Id, ClaimType = "permissions", ClaimValue = permissionName });
+        await dbContext.SaveChangesAsync();
+
+        var adminEmail = configuration["AppOptions:AdminEmail"]!;
+        if (await userManager.FindByNameAsync(adminEmail) != null)
+            return;
+
+        var admin = new ApplicationUser
+        {
+            UserName = adminEmail,
+            Email = adminEmail,
+            EmailConfirmed = true,
+            Name = "Administrator",
+            IsSuperAdmin = true,
+            IsStatic = true,
+            TenantId = hostTenant.Id,
+            CreatedBy = "System",
+            CreatedOn = DateTime.UtcNow
+        };
+        EnsureSucceeded(await userManager.CreateAsync(admin, configuration["AppOptions:AdminPassword"]!));
+        EnsureSucceeded(await userManager.AddToRoleAsync(admin, AdminRoleName));
+    }
+
+    private async Task SeedSettings()
+    {
+        if (!await dbContext.UserSettings.AnyAsync())
+            dbContext.UserSettings.Add(appOptionsService.GetAppUserOptions().MapToEntity());
+        if (!await dbContext.PasswordSettings.AnyAsync())
+            dbContext.PasswordSettings.Add(appOptionsService.GetAppPasswordOptions().MapToEntity());
+        if (!await dbContext.LockoutSettings.AnyAsync())
+            dbContext.LockoutSettings.Add(appOptionsService.GetAppLockoutOptions().MapToEntity());
+        if (!await dbContext.SignInSettings.AnyAsync())
+            dbContext.SignInSettings.Add(appOptionsService.GetAppSignInOptions().MapToEntity());
+        if (!await dbContext.TokenSettings.AnyAsync())
+            dbContext.TokenSettings.Add(appOptionsService.GetAppTokenOptions().MapToEntity());
+        if (!await dbContext.FileStorageSettings.AnyAsync())
+            dbContext.FileStorageSettings.Add(appOptionsService.GetAppFileStorageOptions().MapToEntity());
+        if (!await dbContext.AcSystemTellaNex.AnyAsync())
+            dbContext.AcSystemTellaNex.Add(new AcSystemTellaNex
+            {
+                SystemDesc = "TellaNex",
+                SystemVersion = configuration["AppOptions:SystemVersion"],
+                SystemBuildNumber = configuration["AppOptions:SystemBuildNumber"],
+                CreatedBy = "System",
+                CreatedOn = DateTime.UtcNow,
+                ConcurrencyStamp = Guid.NewGuid().ToString()
+            });
+        await dbContext.SaveChangesAsync();
+    }
+
+    private static void EnsureSucceeded(IdentityResult result)
+    {
+        if (!result.Succeeded)
+            throw new InvalidOperationException(string.Join(" ", result.Errors.Select(e => e.Description)));
+    }
+}

@@ -38,7 +38,8 @@ internal class Program
 
         #region Services
 
-        System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
+        if (OperatingSystem.IsWindows())
+            System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
 
         builder.Logging.ClearProviders();
         builder.Logging.AddConsole();

@@ -104,6 +104,7 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
 
         builder.Entity<AcGalsaroUsers>().HasKey(e => e.AcGalsaroUserLinkID);
         builder.Entity<AcStock>().HasKey(e => new { e.AcWelroNiaConnectionID, e.AcDYMStockID, e.AcDYMUOMID });
+        builder.Entity<AcWelroNiaConnections>().HasKey(e => e.AcWelroNiaConnectionID);
         builder.Entity<AcWelroNiaSysSettings>().HasKey(e => e.AcWelroNiaSysSettingID);
         builder.Entity<AcWelroNiaSysBarcodeScanRule>().HasKey(e => e.AcWelroNiaBarcodeScanRuleID);
 

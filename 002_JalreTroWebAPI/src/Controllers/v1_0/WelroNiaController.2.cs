@@ -1,7 +1,6 @@
 using MediatR.Wrappers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using JalreTro.Application.Common.Interfaces;
 using JalreTro.Application.Features.v1._0.WelroNia.GalsaRo;
 using JalreTro.WebAPI.Filters;
 using JalreTro.WebAPI.Models;

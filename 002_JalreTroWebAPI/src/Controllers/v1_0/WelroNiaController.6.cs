@@ -4,6 +4,7 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 using JalreTro.Application.Features.v1._0.WelroNia.Supplier;
 using JalreTro.WebAPI.Controllers;
+using JalreTro.Application.Features.v1_0.WelroNia.Supplier;
 using JalreTro.WebAPI.Filters;
 using JalreTro.WebAPI.Models;
 

@@ -6,6 +6,7 @@ using JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 using JalreTro.Application.Features.v1._0.WelroNia.Inventory.Commands;
 using JalreTro.Application.Features.v1._0.WelroNia.Shared;
 using JalreTro.Application.Features.v1._0.WelroNia.Supplier;
+using JalreTro.Application.Features.v1_0.WelroNia.Supplier;
 using JalreTro.WebAPI.Filters;
 using JalreTro.WebAPI.Models;
 

@@ -1,6 +1,7 @@
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 using JalreTro.Application.Features.v1._0.WelroNia.Shared;
+using JalreTro.Application.Features.v1_0.WelroNia.Inventory;
 using JalreTro.WebAPI.Filters;
 using JalreTro.WebAPI.Models;
 using Microsoft.AspNetCore.Mvc;

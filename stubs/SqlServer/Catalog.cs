@@ -283,9 +283,14 @@ static class Catalog
                 throw new SqlError(208, $"Invalid object name '{schema}.{name}'. The SQL Server stand-in has no such catalog view.");
         }
         var sb = new StringBuilder("(SELECT ");
-        sb.Append(string.Join(", ", cols.Select(c => "NULL AS " + Q(c.Name)))).Append(" WHERE 0");
-        foreach (var r in rows)
-            sb.Append(" UNION ALL SELECT ").Append(string.Join(", ", r.Select(v => v switch { null => "NULL", string s => Lit(s), _ => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) })));
-        return (sb.Append(')').ToString(), cols);
+        if (rows.Count == 0)
+        {
+            sb.Append(string.Join(", ", cols.Select(c => "NULL AS " + Q(c.Name)))).Append(" WHERE 0");
+            return (sb.Append(')').ToString(), cols);
+        }
+        // A multi-row VALUES is not bound by SQLite's limit on compound SELECT terms.
+        sb.Append(string.Join(", ", cols.Select((c, i) => $"column{i + 1} AS " + Q(c.Name)))).Append(" FROM (VALUES ");
+        sb.Append(string.Join(", ", rows.Select(r => "(" + string.Join(", ", r.Select(v => v switch { null => "NULL", string s => Lit(s), _ => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) })) + ")")));
+        return (sb.Append("))").ToString(), cols);
     }
 }

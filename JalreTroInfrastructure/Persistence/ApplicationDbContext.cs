@@ -1,9 +1,12 @@
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
+using JalreTro.Application.Common.Extensions;
+using JalreTro.Domain.Common.Contracts;
 using JalreTro.Domain.Entities;
 using JalreTro.Domain.Entities.Identity;
 using JalreTro.Domain.Entities.Settings;
 using JalreTro.Domain.Entities.Settings.IdentitySettings;
 using JalreTro.Domain.Entities.WelroNia;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
@@ -14,10 +17,12 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
     ApplicationUserRole, ApplicationUserLogin, ApplicationRoleClaim, ApplicationUserToken>, IApplicationDbContext
 {
     private readonly string _hostConnectionString;
+    private readonly IHttpContextAccessor? _httpContextAccessor;
 
-    public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options) : base(options)
+    public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options, IHttpContextAccessor? httpContextAccessor = null) : base(options)
     {
         _hostConnectionString = Database.GetConnectionString() ?? string.Empty;
+        _httpContextAccessor = httpContextAccessor;
     }
 
     public DbSet<ApplicationUserAttachment> ApplicationUserAttachments { get; set; }
@@ -111,6 +116,28 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
         foreach (var property in builder.Model.GetEntityTypes().SelectMany(t => t.GetProperties())
                      .Where(p => p.ClrType == typeof(decimal) || p.ClrType == typeof(decimal?)))
             property.SetColumnType("decimal(18,6)");
+    }
+
+    /// <summary>
+    /// Stamps IAuditable rows: who and when on insert and on update, where the caller left it unset.
+    /// </summary>
+    public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+    {
+        var userId = _httpContextAccessor?.GetUserId() ?? "System";
+        foreach (var entry in ChangeTracker.Entries<IAuditable>())
+        {
+            if (entry.State == EntityState.Added)
+            {
+                if (string.IsNullOrEmpty(entry.Entity.CreatedBy)) entry.Entity.CreatedBy = userId;
+                if (entry.Entity.CreatedOn == default) entry.Entity.CreatedOn = DateTime.UtcNow;
+            }
+            else if (entry.State == EntityState.Modified)
+            {
+                if (!entry.Property(e => e.ModifiedBy).IsModified) entry.Entity.ModifiedBy = userId;
+                if (!entry.Property(e => e.ModifiedOn).IsModified) entry.Entity.ModifiedOn = DateTime.UtcNow;
+            }
+        }
+        return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
     }
 
     public async Task<bool> EnsureTenantDatabaseCreated()

@@ -49,6 +49,30 @@ public class SignInTests : IClassFixture<ApiFixture>
     }
 
     [Fact]
+    public async Task A_role_created_by_the_administrator_is_listed_with_its_creator()
+    {
+        var signIn = await _client.PostAsJsonAsync(SignInRoute,
+            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "1.0 Build 1" });
+        var token = (await signIn.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("accessToken").GetString();
+        var name = "Clerk" + Guid.NewGuid().ToString("N")[..6];
+
+        var created = await _client.SendAsync(WithToken(HttpMethod.Post, "/api/v1.0/identity/Roles/CreateRole", token, new { name }));
+        var listed = await _client.SendAsync(WithToken(HttpMethod.Post, "/api/v1.0/identity/Roles/GetRoleList", token, new { }));
+
+        Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+        var roles = (await listed.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("roles");
+        var role = roles.EnumerateArray().Single(r => r.GetProperty("name").GetString() == name);
+        Assert.False(string.IsNullOrEmpty(role.GetProperty("createdBy").GetString()));
+    }
+
+    private static HttpRequestMessage WithToken(HttpMethod method, string route, string? token, object body)
+    {
+        var request = new HttpRequestMessage(method, route) { Content = JsonContent.Create(body) };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return request;
+    }
+
+    [Fact]
     public async Task A_wrong_password_gives_the_error_envelope_and_no_token()
     {
         var signIn = await _client.PostAsJsonAsync(SignInRoute,

@@ -282,65 +282,71 @@ sealed class TokenWriter
     }
 }
 
-/// <summary>One client connection: reads messages, runs them in its session, writes the replies.</summary>
+/// <summary>
+/// One client connection: reads messages, runs them in its session, writes the replies. With MARS the client
+/// switches to the Session Multiplexing Protocol (MS-SMP) after login: each SMP session carries its own TDS stream,
+/// served by its own thread; all of them run in the connection's one Session (its database and transaction), one
+/// request at a time, each reply written once its request is done.
+/// </summary>
 sealed class TdsConnection(Socket socket, Engine engine)
 {
     readonly NetworkStream net = new(socket, true);
     int packetSize = 4096;
+    bool mars;
     Session session;
 
     public void Run()
     {
         try
         {
+            var plain = new TdsStream(net);
             while (true)
             {
-                var (type, status, msg) = ReadMessage();
+                int first = net.ReadByte();
+                if (first < 0) break;
+                if (first == 0x53 && mars && session != null) { RunSmp(); break; }
+                var (type, status, msg) = plain.ReadMessage((byte)first);
                 if (msg == null) break;
-                var w = new TokenWriter();
-                switch (type)
-                {
-                    case 0x12: PreLogin(w); break;
-                    case 0x10: if (!Login(msg, w)) { Send(w); return; } break;
-                    case 0x06: w.Done(0xFD, TokenWriter.DoneAttn, 0, 0); break;
-                    default:
-                        if (session == null) return;
-                        if ((status & 0x18) != 0) session.Reset(w, (status & 0x10) != 0);
-                        session.Handle(type, msg, w);
-                        break;
-                }
-                Send(w);
+                var w = Reply(type, status, msg, out bool close);
+                WritePackets(w.Ms.ToArray(), p => { lock (net) net.Write(p); });
+                if (close) break;
             }
         }
         catch (IOException) { }
+        catch (ObjectDisposedException) { }
         catch (Exception e) { Console.Error.WriteLine("connection: " + e); }
-        finally { session?.Dispose(); socket.Dispose(); }
+        finally { Close(); }
     }
 
-    (byte, byte, byte[]) ReadMessage()
+    int closed;
+    void Close()
     {
-        var ms = new MemoryStream(); byte type = 0, first = 0; bool start = true;
-        var head = new byte[8];
-        while (true)
-        {
-            if (!ReadFull(head)) return (0, 0, null);
-            int len = head[2] << 8 | head[3];
-            var body = new byte[len - 8];
-            if (!ReadFull(body)) return (0, 0, null);
-            if (start) { type = head[0]; first = head[1]; start = false; }
-            ms.Write(body);
-            if ((head[1] & 1) != 0) return (type, first, ms.ToArray());
-        }
+        if (Interlocked.Exchange(ref closed, 1) == 1) return;
+        lock (this) session?.Dispose();
+        socket.Dispose();
+        lock (smp) foreach (var s in smp.Values) s.In.CompleteAdding();
     }
 
-    bool ReadFull(byte[] b)
+    /// <summary>Runs one request message and returns its reply; requests of all SMP sessions take turns.</summary>
+    TokenWriter Reply(byte type, byte status, byte[] msg, out bool close)
     {
-        for (int off = 0; off < b.Length;) { int n = net.Read(b, off, b.Length - off); if (n <= 0) return false; off += n; }
-        return true;
+        var w = new TokenWriter(); close = false;
+        lock (this)
+            switch (type)
+            {
+                case 0x12: PreLogin(msg, w); break;
+                case 0x10: close = !Login(msg, w); break;
+                case 0x06: w.Done(0xFD, TokenWriter.DoneAttn, 0, 0); break;
+                default:
+                    if (session == null) { close = true; break; }
+                    if ((status & 0x18) != 0) session.Reset(w, (status & 0x10) != 0);
+                    session.Handle(type, msg, w);
+                    break;
+            }
+        return w;
     }
 
-    void Send(TokenWriter w) => Send(w.Ms.ToArray());
-    void Send(byte[] data)
+    void WritePackets(byte[] data, Action<byte[]> put)
     {
         int max = packetSize - 8, off = 0; byte id = 1;
         do
@@ -348,14 +354,132 @@ sealed class TdsConnection(Socket socket, Engine engine)
             int n = Math.Min(max, data.Length - off); bool last = off + n >= data.Length;
             var p = new byte[n + 8];
             p[0] = 0x04; p[1] = (byte)(last ? 1 : 0); p[2] = (byte)((n + 8) >> 8); p[3] = (byte)(n + 8); p[6] = id++;
-            Array.Copy(data, off, p, 8, n); net.Write(p); off += n;
+            Array.Copy(data, off, p, 8, n); put(p); off += n;
         } while (off < data.Length);
     }
 
-    void PreLogin(TokenWriter w)
+    // ---------------- SMP (MS-SMP) ----------------
+    const byte Syn = 0x01, Ack = 0x02, Fin = 0x04, Data = 0x08;
+    const int Window = 4;   // DATA packets a peer may send beyond the last one taken by the reader
+
+    /// <summary>One SMP session: its incoming TDS bytes, and the sequence numbers and windows both ways.</summary>
+    sealed class SmpSession(ushort id)
     {
+        public readonly ushort Id = id;
+        public readonly System.Collections.Concurrent.BlockingCollection<byte[]> In = new();
+        public uint SeqForSend, HighWaterForSend = Window, Taken, HighWaterForRecv = Window;
+    }
+
+    readonly Dictionary<ushort, SmpSession> smp = new();
+
+    void RunSmp()
+    {
+        var head = new byte[16]; head[0] = 0x53;
+        var reader = new TdsStream(net);
+        for (int from = 1; ; from = 0)
+        {
+            if (!reader.ReadFull(head, from)) return;
+            byte flags = head[1];
+            ushort sid = BinaryPrimitives.ReadUInt16LittleEndian(head.AsSpan(2));
+            int len = BinaryPrimitives.ReadInt32LittleEndian(head.AsSpan(4));
+            uint seq = BinaryPrimitives.ReadUInt32LittleEndian(head.AsSpan(8)), wndw = BinaryPrimitives.ReadUInt32LittleEndian(head.AsSpan(12));
+            var body = new byte[len - 16];
+            if (!reader.ReadFull(body)) return;
+            SmpSession s;
+            lock (smp)
+            {
+                if (flags == Syn)
+                {
+                    s = smp[sid] = new SmpSession(sid) { HighWaterForSend = wndw };
+                    new Thread(() => ServeSmp(s)) { IsBackground = true }.Start();
+                    continue;
+                }
+                if (!smp.TryGetValue(sid, out s)) continue;
+                s.HighWaterForSend = wndw;
+                Monitor.PulseAll(smp);
+            }
+            if (flags == Data) s.In.Add(body);
+            else if (flags == Fin) { s.In.CompleteAdding(); lock (smp) smp.Remove(sid); }
+        }
+    }
+
+    /// <summary>The TDS request loop of one SMP session.</summary>
+    void ServeSmp(SmpSession s)
+    {
+        try
+        {
+            var tds = new TdsStream(new SmpReadStream(s, this));
+            while (true)
+            {
+                var (type, status, msg) = tds.ReadMessage();
+                if (msg == null) return;
+                var w = Reply(type, status, msg, out bool close);
+                WritePackets(w.Ms.ToArray(), p => SendSmp(s, Data, p));
+                if (close) { Close(); return; }
+            }
+        }
+        catch (Exception e) when (e is IOException or ObjectDisposedException or InvalidOperationException) { }
+        catch (Exception e) { Console.Error.WriteLine("SMP session: " + e); Close(); }
+    }
+
+    /// <summary>Sends one SMP packet; a DATA packet waits until the peer's window lets it go.</summary>
+    void SendSmp(SmpSession s, byte flags, byte[] payload)
+    {
+        var p = new byte[16 + payload.Length];
+        lock (smp)
+        {
+            if (flags == Data)
+            {
+                while (s.SeqForSend + 1 > s.HighWaterForSend && closed == 0) Monitor.Wait(smp, 1000);
+                if (closed != 0) throw new IOException("closed");
+                s.SeqForSend++;
+            }
+            p[0] = 0x53; p[1] = flags;
+            BinaryPrimitives.WriteUInt16LittleEndian(p.AsSpan(2), s.Id);
+            BinaryPrimitives.WriteInt32LittleEndian(p.AsSpan(4), p.Length);
+            BinaryPrimitives.WriteUInt32LittleEndian(p.AsSpan(8), s.SeqForSend);
+            BinaryPrimitives.WriteUInt32LittleEndian(p.AsSpan(12), s.HighWaterForRecv);
+        }
+        payload.CopyTo(p, 16);
+        lock (net) net.Write(p);
+    }
+
+    /// <summary>The bytes of one SMP session's DATA packets as a stream; each packet taken opens the window by one.</summary>
+    sealed class SmpReadStream(SmpSession s, TdsConnection c) : Stream
+    {
+        byte[] cur = []; int pos;
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            if (pos == cur.Length)
+            {
+                if (!s.In.TryTake(out cur, Timeout.Infinite)) return 0;
+                pos = 0;
+                lock (c.smp) s.HighWaterForRecv = ++s.Taken + Window;
+                c.SendSmp(s, Ack, []);
+            }
+            int n = Math.Min(count, cur.Length - pos);
+            Array.Copy(cur, pos, buffer, offset, n); pos += n;
+            return n;
+        }
+        public override bool CanRead => true; public override bool CanSeek => false; public override bool CanWrite => false;
+        public override long Length => throw new NotSupportedException();
+        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public override void Flush() { }
+        public override long Seek(long o, SeekOrigin so) => throw new NotSupportedException();
+        public override void SetLength(long v) => throw new NotSupportedException();
+        public override void Write(byte[] b, int o, int n) => throw new NotSupportedException();
+    }
+
+    // ---------------- login ----------------
+    void PreLogin(byte[] m, TokenWriter w)
+    {
+        // the client's MARS option (token 4) is answered as asked
+        byte marsAsked = 0;
+        for (int i = 0; i + 5 <= m.Length && m[i] != 0xFF; i += 5)
+            if (m[i] == 4 && (m[i + 3] << 8 | m[i + 4]) >= 1) marsAsked = m[m[i + 1] << 8 | m[i + 2]];
+        mars = marsAsked == 1;
         // VERSION, ENCRYPTION (not supported), INSTOPT, THREADID, MARS, then the terminator
-        byte[][] opts = [[16, 0, 0x10, 0x04, 0, 0], [2], [0], [], [0]];
+        byte[][] opts = [[16, 0, 0x10, 0x04, 0, 0], [2], [0], [], [marsAsked]];
         byte[] ids = [0, 1, 2, 3, 4];
         int off = ids.Length * 5 + 1;
         for (int i = 0; i < ids.Length; i++)
@@ -390,6 +514,34 @@ sealed class TdsConnection(Socket socket, Engine engine)
         w.EnvChange(4, packetSize.ToString(), "4096");
         w.LoginAck();
         w.Done(0xFD, 0, 0, 0);
+        return true;
+    }
+}
+
+/// <summary>Reads TDS packets from a stream and joins them into messages.</summary>
+sealed class TdsStream(Stream net)
+{
+    public (byte, byte, byte[]) ReadMessage(byte? firstByte = null)
+    {
+        var ms = new MemoryStream(); byte type = 0, first = 0; bool start = true;
+        var head = new byte[8];
+        while (true)
+        {
+            int from = 0;
+            if (firstByte is byte fb) { head[0] = fb; from = 1; firstByte = null; }
+            if (!ReadFull(head, from)) return (0, 0, null);
+            int len = head[2] << 8 | head[3];
+            var body = new byte[len - 8];
+            if (!ReadFull(body)) return (0, 0, null);
+            if (start) { type = head[0]; first = head[1]; start = false; }
+            ms.Write(body);
+            if ((head[1] & 1) != 0) return (type, first, ms.ToArray());
+        }
+    }
+
+    public bool ReadFull(byte[] b, int from = 0)
+    {
+        for (int off = from; off < b.Length;) { int n = net.Read(b, off, b.Length - off); if (n <= 0) return false; off += n; }
         return true;
     }
 }

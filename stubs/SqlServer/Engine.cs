@@ -9,6 +9,7 @@ sealed class Engine
     public readonly string Dir;
     public int SchemaGeneration;   // raised on every DDL, so sessions drop their cached table definitions
     public readonly System.Collections.Concurrent.ConcurrentDictionary<Session, byte> Sessions = new();
+    public readonly System.Collections.Concurrent.ConcurrentDictionary<string, GlobalTx> GlobalTxs = new();
     int nextSpid = 51;
     public int NewSpid() => Interlocked.Increment(ref nextSpid);
 

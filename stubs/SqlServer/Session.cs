@@ -25,28 +25,35 @@ sealed partial class Session : IDisposable
     public readonly Engine Engine;
     public string Db { get; private set; }
     readonly string loginDb;
-    public SqliteConnection Conn;
+    /// <summary>A SQLite connection with its write transaction, attached databases and savepoints.</summary>
+    sealed class Store { public SqliteConnection Conn; public string MainDb; public bool Tx; public readonly Dictionary<string, string> Attached = new(StringComparer.OrdinalIgnoreCase); public readonly HashSet<string> Savepoints = new(StringComparer.OrdinalIgnoreCase); }
+    readonly Store own = new();
+    Store store;   // the session's own, or that of the global transaction it has joined
+    public SqliteConnection Conn => store.Conn;
+    bool sqliteTx { get => store.Tx; set => store.Tx = value; }
+    Dictionary<string, string> attached => store.Attached;
+    HashSet<string> savepoints => store.Savepoints;
     public readonly int Spid;
     public Action Kill;
-    public int TranCount; bool sqliteTx; long txDesc; static long txCounter;
+    public int TranCount; long txDesc; static long txCounter;
     public bool NoCount; public long RowCount; public long? LastIdentity; public int LastError;
     readonly Dictionary<string, TableDef> temps = new(StringComparer.OrdinalIgnoreCase);
-    readonly Dictionary<string, string> attached = new(StringComparer.OrdinalIgnoreCase);
     TokenWriter Out;
     List<(List<Col> Cols, List<object[]> Rows)> capture;
     int tableVarSeq;
 
     public Session(Engine engine, string db)
     {
-        Engine = engine; Db = loginDb = db; Spid = engine.NewSpid();
+        Engine = engine; Db = loginDb = db; Spid = engine.NewSpid(); store = own;
         engine.Sessions[this] = 0;
         OpenConnection();
     }
 
     void OpenConnection()
     {
+        if (store != own) { cache.Clear(); return; }   // inside a joined global transaction: Prefix reaches the database
         Conn?.Dispose(); attached.Clear(); temps.Clear();
-        Conn = Engine.Open(Engine.PathOf(Db));
+        own.Conn = Engine.Open(Engine.PathOf(Db)); own.MainDb = Db;
         Functions.Register(Conn);
         // SQL Server's default collation: case-insensitive, trailing spaces ignored
         Conn.CreateCollation("CI", (a, b) => string.Compare(a.TrimEnd(' '), b.TrimEnd(' '), StringComparison.OrdinalIgnoreCase));
@@ -55,21 +62,25 @@ sealed partial class Session : IDisposable
             var path = Engine.PathOf(Db) + (name != null && name.EndsWith("_log") ? "-wal" : "");
             return File.Exists(path) ? new FileInfo(path).Length / 8192 : 0L;
         });
-        Sql("PRAGMA synchronous=NORMAL; PRAGMA legacy_alter_table=ON; PRAGMA foreign_keys=OFF; PRAGMA case_sensitive_like=OFF;" + Catalog.MetaDdl);
+        Sql("PRAGMA synchronous=NORMAL; PRAGMA legacy_alter_table=ON; PRAGMA foreign_keys=OFF; PRAGMA case_sensitive_like=OFF;");
+        // the catalog tables are written only where missing, so a login does not wait for another session's write
+        if (Rows("SELECT 1 FROM sqlite_master WHERE name = '__schemas'").Count == 0) Sql(Catalog.MetaDdl);
     }
 
     public void Dispose()
     {
+        if (Global != null) try { EndGlobal(false); } catch (Exception) { }
         try { if (sqliteTx) Sql("ROLLBACK"); } catch (SqliteException) { }
         Engine.ReleaseAll(this, false);
         Engine.Sessions.TryRemove(this, out _);
-        Conn?.Dispose();
+        own.Conn?.Dispose();
     }
 
     // ================= requests =================
     public void Handle(byte type, byte[] msg, TokenWriter w)
     {
         Out = w;
+        TellEnded(w);
         var r = new TdsReader(msg);
         switch (type)
         {
@@ -124,6 +135,9 @@ sealed partial class Session : IDisposable
 
     public void Reset(TokenWriter w, bool keepTran)
     {
+        TellEnded(w);
+        Out = w;
+        if (!keepTran && Global != null) EndGlobal(false);
         if (!keepTran && TranCount > 0) { TranCount = 0; EndSqliteTx(false); Engine.ReleaseAll(this, true); }
         foreach (var t in temps.Values.ToList()) DropTemp(t.Name);
         NoCount = XactAbort = false; RowCount = 0; LastIdentity = null; LastError = 0; tryDepth = 0; cursors.Clear();
@@ -218,7 +232,9 @@ sealed partial class Session : IDisposable
                 case 7: r.BVarChar(); if (CommitAndMaybeBegin(r, true)) { } break;
                 case 8: r.BVarChar(); CommitAndMaybeBegin(r, false); break;
                 case 9: Save(r.BVarChar()); break;
-                default: throw new SqlError(8509, "Distributed transactions are not available in the SQL Server stand-in.");
+                case 6: Promote(); break;
+                case 1: Join(r.Bytes(r.U16())); break;
+                default: throw new SqlError(8509, "MSDTC is not available in the SQL Server stand-in; transactions over several connections are promoted as global transactions.");
             }
             Out.Done(0xFD, 0, 0, 0);
         }
@@ -246,6 +262,7 @@ sealed partial class Session : IDisposable
     {
         if (TranCount == 0) throw new SqlError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
         if (--TranCount > 0) return;
+        if (Global != null) { EndGlobal(true); return; }
         EndSqliteTx(true);
         Engine.ReleaseAll(this, true);
         Out.EnvChangeBytes(9, [], BitConverter.GetBytes(txDesc));
@@ -260,13 +277,13 @@ sealed partial class Session : IDisposable
             schemaDirty = true;
             return;
         }
+        if (Global != null) { EndGlobal(false); return; }
         TranCount = 0;
         EndSqliteTx(false);
         Engine.ReleaseAll(this, true);
         Out.EnvChangeBytes(10, [], BitConverter.GetBytes(txDesc));
     }
 
-    readonly HashSet<string> savepoints = new(StringComparer.OrdinalIgnoreCase);
     void Save(string name)
     {
         if (TranCount == 0) throw new SqlError(628, "Cannot issue SAVE TRANSACTION when there is no active transaction.");
@@ -418,7 +435,8 @@ sealed partial class Session : IDisposable
     /// <summary>The SQLite schema prefix of a database ("" for the session's own).</summary>
     public string Prefix(string db)
     {
-        if (db == null || db.Equals(Db, StringComparison.OrdinalIgnoreCase)) return "";
+        db ??= Db;
+        if (db.Equals(store.MainDb, StringComparison.OrdinalIgnoreCase)) return "";
         if (db.Equals("tempdb", StringComparison.OrdinalIgnoreCase)) return "temp.";
         if (attached.TryGetValue(db, out var alias)) return Catalog.Q(alias) + ".";
         var real = Engine.FindDatabase(db) ?? throw new SqlError(911, $"Database '{db}' does not exist. Make sure that the name is entered correctly.");

@@ -150,6 +150,10 @@ sealed class TokenWriter
         w.U8(type); w.U8(newV.Length); w.Raw(newV); w.U8(oldV.Length); w.Raw(oldV);
     });
 
+    /// <summary>An ENVCHANGE whose new value has a 4-byte length (PROMOTE TRANSACTION). Its length counts the type
+    /// and the new value; the empty old value follows it, as SqlClient reads the token.</summary>
+    public void EnvChangeLong(int type, byte[] newV) { U8(0xE3); U16(5 + newV.Length); U8(type); I32(newV.Length); Raw(newV); U8(0); }
+
     public void Message(bool error, int number, int state, int cls, string text, string proc = "", int line = 1) =>
         Sized(error ? 0xAA : 0xAB, w =>
         {
@@ -513,8 +517,21 @@ sealed class TdsConnection(Socket socket, Engine engine)
         w.EnvChange(2, "us_english", "");
         w.EnvChange(4, packetSize.ToString(), "4096");
         w.LoginAck();
+        if (AskedFeatures(m).Contains(0x05)) { w.U8(0xAE); w.U8(0x05); w.I32(1); w.U8(1); w.U8(0xFF); }   // GLOBALTRANSACTIONS, enabled
         w.Done(0xFD, 0, 0, 0);
         return true;
+    }
+
+    /// <summary>The feature ids of LOGIN7's FeatureExt block.</summary>
+    static List<byte> AskedFeatures(byte[] m)
+    {
+        var ids = new List<byte>();
+        if ((m[27] & 0x10) == 0) return ids;
+        int at = BinaryPrimitives.ReadUInt16LittleEndian(m.AsSpan(56));
+        if (BinaryPrimitives.ReadUInt16LittleEndian(m.AsSpan(58)) < 4) return ids;
+        for (int i = BinaryPrimitives.ReadInt32LittleEndian(m.AsSpan(at)); i < m.Length && m[i] != 0xFF; i += 5 + BinaryPrimitives.ReadInt32LittleEndian(m.AsSpan(i + 1)))
+            ids.Add(m[i]);
+        return ids;
     }
 }
 

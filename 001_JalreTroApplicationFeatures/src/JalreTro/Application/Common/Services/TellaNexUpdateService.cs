@@ -360,6 +360,7 @@ namespace JalreTro.Application.Common.Services
         public async Task<bool> InitSystemTablesAndData(AcGalsaroConfigurations config = null)
         {
             // ENABLE DISTRIBUTED TRANSACTIONS
+            if (OperatingSystem.IsWindows())
             System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
 
             try
@@ -1389,6 +1390,7 @@ namespace JalreTro.Application.Common.Services
         private async Task<bool> ExecuteNonQuery(string query, string connectionString = null)
         {
             // ENABLE DISTRIBUTED TRANSACTIONS
+            if (OperatingSystem.IsWindows())
             System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
 
             if (!string.IsNullOrEmpty(connectionString))
@@ -1448,6 +1450,7 @@ namespace JalreTro.Application.Common.Services
         private async Task<bool> ExecuteNonQueryWithParameters(string query, IConfiguration configuration, Dictionary<string, object> parameters, string connectionString = null)
         {
             // ENABLE DISTRIBUTED TRANSACTIONS
+            if (OperatingSystem.IsWindows())
             System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
 
             if (!string.IsNullOrEmpty(connectionString))

@@ -46,6 +46,7 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
         if (!CheckValidationErrors(_validationErrors))
         {
             // START TRANSACTION SCOPE
+            if (OperatingSystem.IsWindows())
             TransactionManager.ImplicitDistributedTransactions = true;
             List<string> notFoundDocuments = [];
 

@@ -42,6 +42,7 @@ namespace JalreTro.Application.Features.v1_0.Einvoice.Commands.UpdateEinvoiceGet
             if (!CheckValidationErrors(validationErrors))
             {
                 //to enable transaction on multiple entity context
+                if (OperatingSystem.IsWindows())
                 TransactionManager.ImplicitDistributedTransactions = true;
 
                 //get galsaro config

@@ -50,6 +50,7 @@ namespace JalreTro.Application.Features.v1_0.Einvoice.Commands.UpdateEinvoiceSub
             {
                 // This is a process-wide static setting. It allows the scope to escalate to a
                 // distributed transaction for every request, not just this one.
+                if (OperatingSystem.IsWindows())
                 TransactionManager.ImplicitDistributedTransactions = true;
                 var galsaroConfig = _dbContext.AcGalsaroConfigurations.FirstOrDefault(x => x.ID == request.AcGalsaroConfigurationID);
                 var response = new UpdateEinvoiceSubmissionDataResponse();

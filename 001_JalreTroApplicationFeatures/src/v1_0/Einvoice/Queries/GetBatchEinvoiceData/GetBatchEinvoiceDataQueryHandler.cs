@@ -41,6 +41,7 @@ namespace JalreTro.Application.Features.v1_0.Einvoice.Queries.GetBatchEinvoiceDa
 				return Envelope<GetBatchEinvoiceDataResponse>.Result.AddErrors(validationErrors, HttpStatusCode.UnprocessableEntity);
 			}
 
+			if (OperatingSystem.IsWindows())
 			TransactionManager.ImplicitDistributedTransactions = true;
 			var galsaroConfig = _dbContext.AcGalsaroConfigurations
 				.FirstOrDefault(x => x.ID == request.AcGalsaroConfigurationID);

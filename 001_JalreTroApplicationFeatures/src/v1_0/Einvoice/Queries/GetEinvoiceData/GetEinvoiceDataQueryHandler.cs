@@ -68,6 +68,7 @@ namespace JalreTro.Application.Features.v1_0.Einvoice.Queries.GetEinvoiceData
                 // This is a static, process-wide setting. It affects every TransactionScope in the
                 // process, not only this one, and lets a scope be promoted to a distributed
                 // transaction when more than one connection enlists.
+                if (OperatingSystem.IsWindows())
                 TransactionManager.ImplicitDistributedTransactions = true;
 
                 // This lookup runs outside the transaction scope, through the application's own

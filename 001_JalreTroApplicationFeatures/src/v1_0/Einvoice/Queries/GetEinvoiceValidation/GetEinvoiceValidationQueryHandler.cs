@@ -49,6 +49,7 @@ namespace JalreTro.Application.Features.v1_0.Einvoice.Queries.GetEinvoiceValidat
             {
                 // This is a process-wide static setting. It lets the ambient scope below escalate
                 // to a distributed transaction if a second connection enlists.
+                if (OperatingSystem.IsWindows())
                 TransactionManager.ImplicitDistributedTransactions = true;
                 var galsaroConfig = _dbContext.AcGalsaroConfigurations.FirstOrDefault(x => x.ID == request.AcGalsaroConfigurationID);
                 var response = new GetEinvoiceValidationResponse();

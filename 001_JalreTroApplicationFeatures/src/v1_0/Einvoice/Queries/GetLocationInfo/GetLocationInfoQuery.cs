@@ -43,6 +43,7 @@ public class GetLocationInfoQueryHandler : IRequestHandler<GetLocationInfoQuery,
             return Envelope<GetLocationInfoResponse>.Result.AddErrors(validationErrors, HttpStatusCode.UnprocessableEntity);
         }
 
+        if (OperatingSystem.IsWindows())
         TransactionManager.ImplicitDistributedTransactions = true;
 
         LocationInfo location = new();

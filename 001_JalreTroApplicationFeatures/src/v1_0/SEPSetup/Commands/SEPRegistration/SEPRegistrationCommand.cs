@@ -217,6 +217,7 @@ namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRegistration
                                                      string companyName,
                                                      CancellationToken cancellationToken)
             {
+                if (OperatingSystem.IsWindows())
                 TransactionManager.ImplicitDistributedTransactions = true;
                 var galsaroConfigs = await dbContext.AcGalsaroConfigurations.IgnoreQueryFilters().Where(x => x.TenantID == Guid.Parse(request.erpInfo.ERPTenantID)).ToListAsync();
                 foreach (var config in galsaroConfigs)

@@ -43,6 +43,7 @@ public class UpdateLocationConfigurationCommandHandler : IRequestHandler<UpdateL
 
     public async Task<Envelope<UpdateLocationConfigurationResponse>> Handle(UpdateLocationConfigurationCommand request, CancellationToken cancellationToken)
     {
+        if (OperatingSystem.IsWindows())
         TransactionManager.ImplicitDistributedTransactions = true;
 
         string updateQuery = string.Empty;

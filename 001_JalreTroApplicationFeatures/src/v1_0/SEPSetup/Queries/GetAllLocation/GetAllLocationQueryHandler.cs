@@ -29,6 +29,7 @@ public class GetAllLocationQueryHandler : IRequestHandler<GetAllLocationQuery, E
 	{
 		// Lets the TransactionScope below be promoted to a distributed transaction; without this,
 		// .NET throws when promotion is needed.
+		if (OperatingSystem.IsWindows())
 		TransactionManager.ImplicitDistributedTransactions = true;
 
 		// Ordered by description, which is the same key used for the final sort, so the IsFirst

@@ -49,6 +49,7 @@ public class GetCompanyProfileQueryHandler : IRequestHandler<GetCompanyProfileQu
             return Envelope<GetCompanyProfileResponse>.Result.ServerError(Resource.APIError_TenantNotFound, false);
         }
 
+        if (OperatingSystem.IsWindows())
         System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
         List<CompanyProfile> companyProfiles = new List<CompanyProfile>();
         GetCompanyProfileResponse companyProfileResponse = new GetCompanyProfileResponse();

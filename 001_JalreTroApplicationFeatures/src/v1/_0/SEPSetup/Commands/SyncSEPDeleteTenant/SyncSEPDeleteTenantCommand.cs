@@ -36,6 +36,7 @@ public class SyncSEPDeleteTenantCommandHandler : IRequestHandler<SyncSEPDeleteTe
 
         // This is a process-wide static setting. It lets this and every later TransactionScope in
         // the process escalate to a distributed transaction.
+        if (OperatingSystem.IsWindows())
         TransactionManager.ImplicitDistributedTransactions = true;
         var response = new SyncSEPDeleteTenantResponse();
 

@@ -57,6 +57,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.B2B.Commands.CreatePOReques
             master.EditBy = master.CreateBy;
             master.EditDate = master.CreateDate;
 
+            if (OperatingSystem.IsWindows())
             TransactionManager.ImplicitDistributedTransactions = true;
             using var connection = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr));
             await connection.OpenAsync(cancellationToken);

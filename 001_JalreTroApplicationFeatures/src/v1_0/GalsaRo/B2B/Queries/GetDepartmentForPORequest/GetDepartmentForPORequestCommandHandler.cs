@@ -49,6 +49,7 @@ public class GetDepartmentForPORequestCommandHandler : IRequestHandler<GetDepart
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
             // Process-wide static setting, affecting every transaction in the process.
+            if (OperatingSystem.IsWindows())
             System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
             using (var conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
             {

@@ -47,6 +47,7 @@ public class GetDepartmentListByVendorCommandHandler : IRequestHandler<GetDepart
 
             // This is a process-wide static setting. It applies to every transaction in the
             // process, not just this handler.
+            if (OperatingSystem.IsWindows())
             System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
             // The stored connection string is Base64-encoded and is decoded before use.
             using (var conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

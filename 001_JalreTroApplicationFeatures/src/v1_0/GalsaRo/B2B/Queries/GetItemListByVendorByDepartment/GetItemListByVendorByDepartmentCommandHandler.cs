@@ -44,6 +44,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.B2B.Queries.GetItemListByVe
 
                 // This is a process-wide static setting, so it affects every transaction scope in
                 // the process.
+                if (OperatingSystem.IsWindows())
                 System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
 
                 // The department tree is flattened to IDs first, and then one query runs per ID.

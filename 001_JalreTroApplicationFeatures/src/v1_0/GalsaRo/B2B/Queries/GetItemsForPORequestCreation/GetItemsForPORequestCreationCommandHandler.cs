@@ -51,6 +51,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.B2B.Queries.GetItemsForPORe
 
                 // This is a process-wide static setting, so it affects every transaction scope in
                 // the process, not only this handler.
+                if (OperatingSystem.IsWindows())
                 System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
                 using (var conn = new Microsoft.Data.SqlClient.SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig!.GalsaroConStr)))
                 {

@@ -47,6 +47,7 @@ public class GetUserGroupListForPOApprovalCommandHandler : IRequestHandler<GetUs
                                    && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
             // This is a process-wide static setting, not scoped to this request.
+            if (OperatingSystem.IsWindows())
             TransactionManager.ImplicitDistributedTransactions = true;
             if (request.departmentList.Where(d => d.NodeLevel == 2).Any())
             {

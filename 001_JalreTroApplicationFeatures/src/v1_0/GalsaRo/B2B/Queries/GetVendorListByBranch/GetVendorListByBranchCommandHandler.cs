@@ -29,6 +29,7 @@ public class GetVendorListByBranchCommandHandler : IRequestHandler<GetVendorList
 
             AcGalsaroConfigurations galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+            if (OperatingSystem.IsWindows())
             TransactionManager.ImplicitDistributedTransactions = true;
 
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr))) {

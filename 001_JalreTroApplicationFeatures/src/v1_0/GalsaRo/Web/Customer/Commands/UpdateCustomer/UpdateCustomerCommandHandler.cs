@@ -34,6 +34,7 @@ public class UpdateCustomerCommandHandler : IRequestHandler<UpdateCustomerComman
                 .FirstOrDefaultAsync(cancellationToken);
 
             // Enable distributed transactions
+            if (OperatingSystem.IsWindows())
             System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
 
                     using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

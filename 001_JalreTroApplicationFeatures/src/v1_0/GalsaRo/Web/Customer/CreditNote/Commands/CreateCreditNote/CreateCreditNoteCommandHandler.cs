@@ -51,6 +51,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
                     return Envelope<CreateCreditNoteResponse>.Result.BadRequest("Invalid tenant or configuration ID");
                 }
 
+                if (OperatingSystem.IsWindows())
                 System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
                 using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
                 {

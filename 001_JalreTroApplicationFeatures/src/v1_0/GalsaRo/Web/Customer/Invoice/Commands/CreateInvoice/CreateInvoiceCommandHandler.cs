@@ -68,6 +68,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
 
                 // This is a process-wide static setting. Assigning it here affects every
                 // System.Transactions transaction in the process, not only this request.
+                if (OperatingSystem.IsWindows())
                 System.Transactions.TransactionManager.ImplicitDistributedTransactions = true;
                 // The connection string is stored Base64-encoded in the configuration row and is
                 // decoded on every request.

@@ -62,6 +62,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                 // This is a process-wide static switch in System.Transactions, not a
                 // per-connection option, so setting it here changes it for every transaction scope
                 // in the process.
+                if (OperatingSystem.IsWindows())
                 TransactionManager.ImplicitDistributedTransactions = true;
                 // Decode and use connection string
                 var connectionString = EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr);

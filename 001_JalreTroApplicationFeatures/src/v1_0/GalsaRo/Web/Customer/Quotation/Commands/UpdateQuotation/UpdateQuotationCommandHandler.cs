@@ -43,6 +43,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                     return Envelope<UpdateQuotationResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
                 }
 
+                if (OperatingSystem.IsWindows())
                 TransactionManager.ImplicitDistributedTransactions = true;
 
                 using (var conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

@@ -61,6 +61,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.SalesOrder.Com
                 // This is a process-wide static setting. It lets any System.Transactions scope
                 // anywhere in the process escalate to a distributed transaction, not just this
                 // handler's work.
+                if (OperatingSystem.IsWindows())
                 TransactionManager.ImplicitDistributedTransactions = true;
 
                 // The stored connection string is Base64-encoded and must be decoded before

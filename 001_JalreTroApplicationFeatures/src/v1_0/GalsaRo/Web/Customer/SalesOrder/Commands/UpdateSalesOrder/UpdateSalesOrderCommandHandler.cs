@@ -52,6 +52,7 @@ public class UpdateSalesOrderCommandHandler : IRequestHandler<UpdateSalesOrderCo
             }
 
             // Update sales order in a transaction
+            if (OperatingSystem.IsWindows())
             TransactionManager.ImplicitDistributedTransactions = true;
             
             // The tenant's connection string is stored encoded in its configuration row and is

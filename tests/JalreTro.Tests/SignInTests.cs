@@ -63,6 +63,11 @@ public class SignInTests : IClassFixture<ApiFixture>
         var roles = (await listed.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("roles");
         var role = roles.EnumerateArray().Single(r => r.GetProperty("name").GetString() == name);
         Assert.False(string.IsNullOrEmpty(role.GetProperty("createdBy").GetString()));
+
+        // the administrator holds Admin, so the role list marks it as one that can't be deleted
+        var withUsers = await _client.SendAsync(WithToken(HttpMethod.Post, "/api/v1.0/identity/Roles/GetRoles", token, new { searchText = "Admin" }));
+        var items = (await withUsers.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("roles").GetProperty("items");
+        Assert.True(items.EnumerateArray().Single(r => r.GetProperty("name").GetString() == "Admin").GetProperty("isNotAllowDelete").GetBoolean());
     }
 
     private static HttpRequestMessage WithToken(HttpMethod method, string route, string? token, object body)

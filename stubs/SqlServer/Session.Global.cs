@@ -35,6 +35,7 @@ sealed partial class Session
     /// transaction's SQLite connection, so its reads see the transaction's writes and its writes end with it.</summary>
     void Join(byte[] token)
     {
+        if (token.Length == 0) { Defect(); return; }
         if (!Engine.GlobalTxs.TryGetValue(Convert.ToHexString(token), out var g))
             throw new SqlError(8504, "The transaction token names no active transaction.");
         if (TranCount > 0) throw new SqlError(3910, "Transaction context in use by another session.");
@@ -50,6 +51,21 @@ sealed partial class Session
         TranCount = 1;
         txDesc = Interlocked.Increment(ref txCounter);
         Out.EnvChangeBytes(11, BitConverter.GetBytes(txDesc), []);
+    }
+
+    /// <summary>An empty TM_PROPAGATE_XACT token: the client takes the connection out of its transaction (as a pooled
+    /// connection is when it is used again); a session still in a global transaction it joined leaves it.</summary>
+    void Defect()
+    {
+        var g = Global;
+        if (g == null) return;
+        if (g.Sessions[0] == this) throw new SqlError(3910, "The session that promoted the transaction cannot leave it.");
+        lock (g)
+        {
+            g.Sessions.Remove(this);
+            TranCount = 0; Global = null; store = own; cache.Clear();
+            Engine.ReleaseAll(this, true);
+        }
     }
 
     /// <summary>Commits or rolls back a global transaction in every session in it.</summary>

@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Starts the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1,14330, then the API on http://127.0.0.1:5080.
+# Starts the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1,14330 and the SMTP stand-in (stubs/Smtp) on
+# 127.0.0.1:2525 (each mail a file in ./maildata), then the API on http://127.0.0.1:5080.
 set -euo pipefail
 cd "$(dirname "$0")"
 # Triple DES key and IV for the stored ERP passwords (this machine's own; set them to the ERP's where one is shared)
@@ -10,6 +11,9 @@ dotnet build stubs/SqlServer/SqlServerStandIn.csproj -v q -nologo
 mkdir -p sqldata
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServerStandIn.dll 14330 ./sqldata > sqldata/standin.log 2>&1 &
 standin=$!
-trap 'kill $standin 2>/dev/null || true' EXIT
+dotnet build stubs/Smtp/SmtpStandIn.csproj -v q -nologo
+dotnet stubs/Smtp/bin/Debug/net10.0/SmtpStandIn.dll 2525 ./maildata > sqldata/smtp.log 2>&1 &
+smtp=$!
+trap 'kill $standin $smtp 2>/dev/null || true' EXIT
 for _ in $(seq 60); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 1; done
 dotnet run --project 002_JalreTroWebAPI --urls http://127.0.0.1:5080

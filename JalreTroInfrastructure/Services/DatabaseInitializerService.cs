@@ -15,9 +15,10 @@ namespace JalreTro.Infrastructure.Services;
 /// <summary>
 /// Creates the database and its tables, runs the procedure scripts shipped in the Procedures folder
 /// and seeds what a first sign-in needs: the host tenant, the permissions the policies name, an
-/// administrator role holding them all, the administrator ("AppOptions:AdminEmail" and
-/// "AppOptions:AdminPassword"), the settings rows and the system version row. Existing rows are
-/// kept, so it runs at every start.
+/// administrator role holding them all, the menu (modules, objects and their rights, named as the
+/// permissions are: "Module.Object.Right") with an administrator user group allowed every right, the
+/// administrator ("AppOptions:AdminEmail" and "AppOptions:AdminPassword") in that group, the
+/// settings rows and the system version row. Existing rows are kept, so it runs at every start.
 /// </summary>
 public class DatabaseInitializerService(ApplicationDbContext dbContext,
                                         ApplicationUserManager userManager,
@@ -26,6 +27,7 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
                                         IConfiguration configuration) : IDatabaseInitializerService
 {
     private const string AdminRoleName = "Admin";
+    private const string AdminUserGroupId = "ADMIN";
 
     private static readonly Dictionary<string, string[]> Permissions = new()
     {
@@ -76,6 +78,7 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
 
         var hostTenant = await SeedHostTenant();
         await SeedPermissions();
+        await SeedMenu(hostTenant);
         await SeedAdministrator(hostTenant);
         await SeedSettings();
     }
@@ -140,6 +143,47 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
         await dbContext.SaveChangesAsync();
     }
 
+    /// <summary>
+    /// One menu module per permission module (Integration, Common), one object per permission
+    /// object, one menu entry per object that has an ACCESS right, one object right per action, and
+    /// the administrator user group allowed all of them.
+    /// </summary>
+    private async Task SeedMenu(Tenant hostTenant)
+    {
+        var moduleIds = await dbContext.AcTellaNexModuleH.Select(h => h.AcTellaNexModuleHID).ToListAsync();
+        var objectIds = await dbContext.AcTellaNexObject.Select(o => o.AcTellaNexObjectID).ToListAsync();
+        var entryIds = await dbContext.AcTellaNexModuleD.Select(d => d.AcTellaNexModuleDID).ToListAsync();
+        var rightIds = await dbContext.AcTellaNexObjectSecurityAs.Select(r => r.AcTellaNexObjectSecurityAsID).ToListAsync();
+        var groupRightIds = await dbContext.AcTellaNexUserGroupSecurityAs.Select(r => r.AcTellaNexUserGroupSecurityAsID).ToListAsync();
+        if (!await dbContext.AcTellaNexUserGroup.AnyAsync(g => g.AcTellaNexUserGroupID == AdminUserGroupId))
+            dbContext.AcTellaNexUserGroup.Add(new AcTellaNexUserGroup { AcTellaNexUserGroupID = AdminUserGroupId, AcTellaNexUserGroupDesc = "Administrators", TenantId = hostTenant.Id, IsActive = "Y", EnablePortalLogin = "Y", IsStatic = "Y", CreatedBy = "System" });
+
+        var sequence = 0;
+        foreach (var (name, actions) in Permissions)
+        {
+            var (moduleId, objectId, caption) = (name.Split('.')[0], name.Split('.')[1], Regex.Replace(name.Split('.')[1], "(?<=[a-z])(?=[A-Z])", " "));
+            sequence++;
+            if (!moduleIds.Contains(moduleId))
+            {
+                dbContext.AcTellaNexModuleH.Add(new AcTellaNexModuleH { AcTellaNexModuleHID = moduleId, AcTellaNexModuleHDesc = moduleId, ModuleHDisplaySeq = moduleIds.Count + 1, CreatedBy = "System" });
+                moduleIds.Add(moduleId);
+            }
+            if (!objectIds.Contains(objectId))
+                dbContext.AcTellaNexObject.Add(new AcTellaNexObject { AcTellaNexObjectID = objectId, AcTellaNexObjectDesc = caption, AcTellaNexObjectCaption = caption, AcTellaNexObjectTypeID = "Screen", AcTellaNexObjectModuleID = moduleId, CreatedBy = "System" });
+            if (actions.Contains("ACCESS") && !entryIds.Contains(name))
+                dbContext.AcTellaNexModuleD.Add(new AcTellaNexModuleD { AcTellaNexModuleDID = name, AcTellaNexModuleDDesc = caption, AcTellaNexModuleHID = moduleId, AcTellaNexModuleDHref = $"/{moduleId}/{objectId}", AcTellaNexModuleDPage = objectId, AcTellaNexModuleDIDParentID = "0", AcTellaNexObjectID = objectId, ModuleDDisplaySeq = sequence, CreatedBy = "System" });
+            foreach (var action in actions)
+            {
+                if (!rightIds.Contains($"{objectId}.{action}"))
+                    dbContext.AcTellaNexObjectSecurityAs.Add(new AcTellaNexObjectSecurityAs { AcTellaNexObjectSecurityAsID = $"{objectId}.{action}", AcTellaNexObjectID = objectId, AcTellaNexObjectSecurityID = action, CreatedBy = "System" });
+                if (!groupRightIds.Contains($"{AdminUserGroupId}.{objectId}.{action}"))
+                    dbContext.AcTellaNexUserGroupSecurityAs.Add(new AcTellaNexUserGroupSecurityAs { AcTellaNexUserGroupSecurityAsID = $"{AdminUserGroupId}.{objectId}.{action}", AcTellaNexUserGroupID = AdminUserGroupId, AcTellaNexObjectID = objectId, AcTellaNexObjectSecurityID = action, IsAllow = "Y", TenantId = hostTenant.Id, CreatedBy = "System" });
+                // Saved in small batches: one statement's parameter list stays under 4,000 characters.
+                await dbContext.SaveChangesAsync();
+            }
+        }
+    }
+
     private async Task SeedAdministrator(Tenant hostTenant)
     {
         var role = await roleManager.FindByNameAsync(AdminRoleName);
@@ -174,6 +218,7 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
             Name = "Administrator",
             IsSuperAdmin = true,
             IsStatic = true,
+            AcTellaNexUserGroupID = AdminUserGroupId,
             TenantId = hostTenant.Id,
             CreatedBy = "System",
             CreatedOn = DateTime.UtcNow
@@ -202,6 +247,7 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
                 SystemDesc = "TellaNex",
                 SystemVersion = configuration["AppOptions:SystemVersion"],
                 SystemBuildNumber = configuration["AppOptions:SystemBuildNumber"],
+                IsUpdatedLatestVersion = true,
                 CreatedBy = "System",
                 CreatedOn = DateTime.UtcNow,
                 ConcurrencyStamp = Guid.NewGuid().ToString()

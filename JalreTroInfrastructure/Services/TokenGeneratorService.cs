@@ -16,7 +16,8 @@ namespace JalreTro.Infrastructure.Services;
 
 /// <summary>
 /// Access tokens carry the claims the API reads: "UserId", one "permissions" claim per permission
-/// of the user's roles, "IsHostUser", the tenant name and the user's own claims. Their lifetime
+/// of the user's roles and per right the user's group allows ("Module.Object.Right", as the menu
+/// reads them), "IsHostUser", the tenant name and the user's own claims. Their lifetime
 /// comes from the token settings.
 /// </summary>
 public class TokenGeneratorService(IApplicationDbContext dbContext, IAppSettingsService appSettingsService, IConfiguration configuration) : ITokenGeneratorService
@@ -43,7 +44,12 @@ public class TokenGeneratorService(IApplicationDbContext dbContext, IAppSettings
                                                    .Select(rc => rc.ClaimValue)
                                                    .Distinct()
                                                    .ToListAsync();
-        claims.AddRange(permissions.Select(p => new Claim("permissions", p!)));
+        var groupRights = await (from gs in dbContext.AcTellaNexUserGroupSecurityAs
+                                 join o in dbContext.AcTellaNexObject on gs.AcTellaNexObjectID equals o.AcTellaNexObjectID
+                                 where gs.AcTellaNexUserGroupID == user.AcTellaNexUserGroupID && gs.IsAllow == "Y"
+                                 select o.AcTellaNexObjectModuleID + "." + gs.AcTellaNexObjectID + "." + gs.AcTellaNexObjectSecurityID)
+                                .ToListAsync();
+        claims.AddRange(permissions.Union(groupRights).Select(p => new Claim("permissions", p!)));
 
         var userClaims = await dbContext.UserClaims.Where(c => c.UserId == user.Id).ToListAsync();
         claims.AddRange(userClaims.Select(c => new Claim(c.ClaimType!, c.ClaimValue ?? string.Empty)));

@@ -10,6 +10,10 @@ public static class Policies
     public const string CanEditCompany = "CanEditCompany";
     public const string CanDeleteCompany = "CanDeleteCompany";
 
+    public const string CanViewUser = "CanViewUser";
+    public const string CanEditUser = "CanEditUser";
+    public const string CanDeleteUser = "CanDeleteUser";
+
     public const string CanViewUserGroup = "CanViewUserGroup";
     public const string CanAddUserGroup = "CanAddUserGroup";
     public const string CanEditUserGroup = "CanEditUserGroup";

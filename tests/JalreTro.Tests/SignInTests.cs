@@ -18,6 +18,8 @@ public sealed class ApiFixture : IDisposable
 
     public HttpClient Client { get; }
 
+    public IServiceProvider Services => _factory.Services;
+
     public void Dispose() => _factory.Dispose();
 }
 

@@ -16,4 +16,5 @@ dotnet stubs/Smtp/bin/Debug/net10.0/SmtpStandIn.dll 2525 ./maildata > sqldata/sm
 smtp=$!
 trap 'kill $standin $smtp 2>/dev/null || true' EXIT
 for _ in $(seq 60); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 1; done
+for _ in $(seq 30); do (echo > /dev/tcp/127.0.0.1/2525) 2>/dev/null && break; sleep 1; done
 dotnet run --project 002_JalreTroWebAPI --urls http://127.0.0.1:5080

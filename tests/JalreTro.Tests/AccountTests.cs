@@ -20,7 +20,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     [Fact]
     public async Task J01_GetAccessToken_lists_the_tenant_ERP_database_that_cannot_be_opened()
     {
-        var admin = await Token("admin@jalretro.local", "Admin@12345");
+        var admin = await AdminToken();
         var database = "Erp" + Unique();
         var conStr = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"Server=127.0.0.1,1;Database={database};User Id=sa;Password=x;Encrypt=False;Connect Timeout=2"));
         await Send(HttpMethod.Post, "Tenants/CreateTenant", admin, new { subdomainName = "t" + Unique(), enabled = true, galsaroConfigs = new[] { new { galsaroDesc = "ERP", galsaroConStr = conStr, databaseName = database } } });
@@ -80,7 +80,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     [Fact]
     public async Task J04_roles_are_created_refused_twice_updated_with_permissions_and_deleted()
     {
-        var admin = await Token("admin@jalretro.local", "Admin@12345");
+        var admin = await AdminToken();
         var (first, second) = ("Role" + Unique(), "Role" + Unique());
         var id = (await Send(HttpMethod.Post, "identity/Roles/CreateRole", admin, new { name = first })).GetProperty("id").GetString();
         await Send(HttpMethod.Post, "identity/Roles/CreateRole", admin, new { name = second });
@@ -99,7 +99,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     [Fact]
     public async Task J05_user_group_rights_are_flipped_by_row_and_a_duplicate_or_empty_name_refused()
     {
-        var admin = await Token("admin@jalretro.local", "Admin@12345");
+        var admin = await AdminToken();
         var (first, second) = ("G" + Unique(), "G" + Unique());
         await Send(HttpMethod.Post, "identity/UserGroups/CreateUserGroup", admin, Group(first, "StockTake"));
         await Send(HttpMethod.Post, "identity/UserGroups/CreateUserGroup", admin, Group(second, "StockTake"));
@@ -121,7 +121,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     [Fact]
     public async Task J06_a_restricted_group_sees_only_its_menu_entry_and_is_refused_the_user_list()
     {
-        var admin = await Token("admin@jalretro.local", "Admin@12345");
+        var admin = await AdminToken();
         var group = "G" + Unique();
         await Send(HttpMethod.Post, "identity/UserGroups/CreateUserGroup", admin, Group(group, "StockAdjustment"));
         var clerk = await Token(await NewUser(group));
@@ -137,7 +137,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     [Fact]
     public async Task J07_tenants_are_created_with_their_ERP_configuration_updated_and_deleted()
     {
-        var admin = await Token("admin@jalretro.local", "Admin@12345");
+        var admin = await AdminToken();
         var (first, second) = ("t" + Unique(), "t" + Unique());
         var config = new { galsaroDesc = "ERP", galsaroConStr = "eA==", databaseName = "ErpA" };
         var id = (await Send(HttpMethod.Post, "Tenants/CreateTenant", admin, new { subdomainName = first, enabled = true, galsaroConfigs = new[] { config } })).GetProperty("id").GetString();
@@ -172,7 +172,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     [Fact]
     public async Task Users_are_listed_updated_linked_to_ERP_users_and_deleted()
     {
-        var admin = await Token("admin@jalretro.local", "Admin@12345");
+        var admin = await AdminToken();
         var email = await NewUser();
         await NewUser();
         var users = await Send(HttpMethod.Post, "identity/Users/GetUsers", admin, new { searchText = email });
@@ -194,7 +194,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     [Fact]
     public async Task Login_from_a_device_is_logged_and_a_wrong_password_refused()
     {
-        var admin = await Token("admin@jalretro.local", "Admin@12345");
+        var admin = await AdminToken();
         var email = await NewUser();
         var login = await Send(HttpMethod.Post, "account/Account/Login", null, new { email, password = Password, isMobileLogin = true, deviceID = "D1", deviceName = "Scanner", appType = "WelroNia", appVersion = "1.0" });
         await Send(HttpMethod.Post, "account/Account/Login", null, new { email, password = "Wrong@12345" }, HttpStatusCode.InternalServerError);
@@ -236,6 +236,8 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
         using var scope = api.Services.CreateScope();
         return (await scope.ServiceProvider.GetRequiredService<ApplicationUserManager>().FindByNameAsync(email))!.ConcurrencyStamp;
     }
+
+    private Task<string> AdminToken() => Token("admin@jalretro.local", "Admin@12345");
 
     private async Task<string> Token(string email, string password = Password) =>
         (await Send(HttpMethod.Post, "Functions/GetAccessWebToken", null, new { email, password, compatibleVersion = "1.0 Build 1" })).GetProperty("accessToken").GetString()!;

@@ -111,6 +111,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
         await Send(HttpMethod.Put, "identity/UserGroups/UpdateUserGroup", admin, new { id = first, desc = first, accessRights = flipped });
         var rights = await Send(HttpMethod.Post, "identity/UserGroups/GetUserGroupAccessRights", admin, new { userGroupId = first });
         var list = await Send(HttpMethod.Post, "identity/UserGroups/GetUserGroupList", admin, new { });
+        await Send(HttpMethod.Post, "identity/UserGroups/GetUserGroups", admin, new { });
         await Send(HttpMethod.Delete, $"identity/UserGroups/DeleteUserGroup?id={second}", admin);
 
         Assert.Equal(["StockTransfer"], rights.GetProperty("accessRights").EnumerateArray().Where(r => r.GetProperty("isAllow").GetBoolean()).Select(r => r.GetProperty("objectID").GetString()));

@@ -5,6 +5,9 @@ using System.Text.Json;
 using JalreTro.WebAPI;
 using Microsoft.AspNetCore.Mvc.Testing;
 
+// Each test class starts the program on the one stand-in database: they run one at a time, so only the first start creates it.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JalreTro.Tests;
 
 /// <summary>

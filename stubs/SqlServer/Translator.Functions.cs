@@ -193,6 +193,15 @@ sealed partial class Translator
                     var (v, _) = s.CatalogView(null, "sys", "schemas");
                     return new($"(SELECT name FROM {v} WHERE schema_id = {A(0).S})", SqlType.SysName);
                 }
+            case "OBJECTPROPERTY":
+                {
+                    // The properties callers ask: IsUserTable, IsView, IsProcedure; NULL for an unknown object.
+                    var p = ((string)Const(ps[1], out _) ?? "").ToLowerInvariant();
+                    var type = p switch { "isusertable" or "istable" => "U", "isview" => "V", "isprocedure" => "P",
+                        _ => throw Lacks($"OBJECTPROPERTY {p}") };
+                    var (v, _) = s.CatalogView(null, "sys", "objects");
+                    return new($"(SELECT CASE WHEN type = '{type}' THEN 1 ELSE 0 END FROM {v} WHERE object_id = {A(0).S})", SqlType.Int);
+                }
             case "OBJECT_NAME": case "OBJECT_SCHEMA_NAME":
                 {
                     var (v, _) = s.CatalogView(ps.Count > 1 ? (string)Const(ps[1], out _) : null, "sys", "objects");

@@ -328,6 +328,15 @@ sealed partial class Translator(Session s, Frame f)
             sql = "temp." + Q(t.Name);
             return new Src { Alias = alias, Out = Q(alias), Cols = t.Cols, Def = t, BaseName = name };
         }
+        if (name.Equals("sysobjects", StringComparison.OrdinalIgnoreCase) && (schema == null || schema.Equals("dbo", StringComparison.OrdinalIgnoreCase) || schema.Equals("sys", StringComparison.OrdinalIgnoreCase)))
+        {
+            // The old compatibility view (dbo.sysobjects): sys.objects under its old column names.
+            var (osql, ocols) = s.CatalogView(db, "sys", "objects");
+            (string Old, string New)[] names = [("name", "name"), ("id", "object_id"), ("xtype", "type"), ("type", "type"), ("uid", "schema_id"), ("parent_obj", "parent_object_id"), ("crdate", "create_date")];
+            sql = $"(SELECT {string.Join(", ", names.Select(n => $"{Q(n.New)} AS {Q(n.Old)}"))} FROM {osql})";
+            var ncols = names.Select(n => new Col(n.Old, ocols.First(c => c.Name == n.New).Type)).ToList();
+            return new Src { Alias = alias, Out = Q(alias), Cols = ncols, BaseName = name };
+        }
         if (schema != null && (schema.Equals("sys", StringComparison.OrdinalIgnoreCase) || schema.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)))
         {
             var (vsql, vcols) = s.CatalogView(db, schema, name);

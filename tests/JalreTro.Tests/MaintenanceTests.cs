@@ -35,6 +35,7 @@ public sealed class MaintenanceFixture : IDisposable
 /// <summary>
 /// Maintenance jobs, run on the SQL Server, FTP (update server) and HTTPS (licence server) stand-ins that CI starts.
 /// </summary>
+[Collection("Programs started alone")]
 public class MaintenanceTests : IClassFixture<MaintenanceFixture>
 {
     private const string Functions = "/api/v1.0/Functions/";
@@ -117,7 +118,8 @@ public class MaintenanceTests : IClassFixture<MaintenanceFixture>
 
 /// <summary>
 /// Runs its classes one by one after all the others. Hangfire keeps its logger and storage process-wide, set by
-/// the program started last, and a second start or a sign-in of the administrator must not race another class.
+/// the program started last; a second start or a sign-in of the administrator must not race another class, nor a
+/// first start another first start on a fresh database.
 /// </summary>
 [CollectionDefinition("Programs started alone", DisableParallelization = true)]
 public class ProgramsStartedAloneCollection
@@ -125,13 +127,13 @@ public class ProgramsStartedAloneCollection
 }
 
 [Collection("Programs started alone")]
-public class StartAndHubTests : IClassFixture<MaintenanceFixture>
+public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
 {
     private const string Functions = "/api/v1.0/Functions/";
     private readonly MaintenanceFixture _api;
     private readonly HttpClient _client;
 
-    public StartAndHubTests(MaintenanceFixture api)
+    public StartVersionAndHubTests(MaintenanceFixture api)
     {
         _api = api;
         _client = api.Client;
@@ -142,6 +144,24 @@ public class StartAndHubTests : IClassFixture<MaintenanceFixture>
         var signIn = await client.PostAsJsonAsync(Functions + "GetAccessWebToken",
             new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "1.0 Build 1" });
         return (await signIn.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("accessToken").GetString()!;
+    }
+
+    [Fact(Skip = "Needs the SQL Server stand-in's global transactions (h-mars) and ntext RPC parameters: SqlClient sends a statement over 4000 characters as ntext (RegisterScript)")]
+    public async Task J10_CheckVersion_sets_up_the_version_tables_and_reports_the_database_behind_this_build()
+    {
+        var check = await _client.PostAsJsonAsync(Functions + "CheckVersion", new { });
+        var sandbox = await _client.PostAsJsonAsync(Functions + "UpdateSystemSetting", new { isSandbox = true });
+        var version = (await (await _client.PostAsJsonAsync(Functions + "GetSystemVersion", new { })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");
+        await _client.PostAsJsonAsync(Functions + "UpdateSystemSetting", new { isSandbox = false });
+
+        Assert.Equal(HttpStatusCode.OK, check.StatusCode);
+        var payload = (await check.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");
+        Assert.Equal("DatabaseNotUpdate", payload.GetProperty("versionStatus").GetString());
+        Assert.Equal("1.0 Build 1", payload.GetProperty("currentDbVersion").GetString());
+        Assert.Equal("2025.4 Build 0001", payload.GetProperty("currentAppVersion").GetString());
+        Assert.Equal(HttpStatusCode.OK, sandbox.StatusCode);
+        Assert.True(version.GetProperty("isSandbox").GetBoolean());
+        Assert.False(version.GetProperty("isUpdatedLatestVersion").GetBoolean());
     }
 
     [Fact]

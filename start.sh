@@ -1,20 +1,24 @@
 #!/usr/bin/env bash
-# Starts the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1,14330 and the SMTP stand-in (stubs/Smtp) on
-# 127.0.0.1:2525 (each mail a file in ./maildata), then the API on http://127.0.0.1:5080.
+# Starts the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1,14330, the SMTP stand-in (stubs/Smtp) on
+# 127.0.0.1:2525 (each mail a file in ./maildata), the update server stand-in (stubs/Ftp) on port 21,
+# the HTTPS stand-in (stubs/Https) on port 443, then the API on http://127.0.0.1:5080.
 set -euo pipefail
 cd "$(dirname "$0")"
 # Triple DES key and IV for the stored ERP passwords (this machine's own; set them to the ERP's where one is shared)
 export JALRETRO_TRIPLEDES_KEY="${JALRETRO_TRIPLEDES_KEY:-E7LJkTYvI7mztnSf7dU5JIjWQEu7xYZx}" JALRETRO_TRIPLEDES_IV="${JALRETRO_TRIPLEDES_IV:-zTz+denCwR0=}"
 hosts="api.license.example license-portal.example ftp.updates.example api.certportal.example api.sep.example sandbox-api.sep.example submit.sep.example sandbox-submit.sep.example"
 grep -q "api.license.example" /etc/hosts 2>/dev/null || echo "127.0.0.1 $hosts" >> /etc/hosts || true
+bash stubs/Https/make-cert.sh $hosts
 dotnet build stubs/SqlServer/SqlServerStandIn.csproj -v q -nologo
-mkdir -p sqldata
-dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServerStandIn.dll 14330 ./sqldata > sqldata/standin.log 2>&1 &
-standin=$!
 dotnet build stubs/Smtp/SmtpStandIn.csproj -v q -nologo
-dotnet stubs/Smtp/bin/Debug/net10.0/SmtpStandIn.dll 2525 ./maildata > sqldata/smtp.log 2>&1 &
-smtp=$!
-trap 'kill $standin $smtp 2>/dev/null || true' EXIT
-for _ in $(seq 60); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 1; done
-for _ in $(seq 30); do (echo > /dev/tcp/127.0.0.1/2525) 2>/dev/null && break; sleep 1; done
+dotnet build stubs/Ftp/FtpStandIn.csproj -v q -nologo
+dotnet build stubs/Https/HttpsStandIn.csproj -v q -nologo
+mkdir -p sqldata
+pids=""
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServerStandIn.dll 14330 ./sqldata > sqldata/standin.log 2>&1 & pids="$pids $!"
+dotnet stubs/Smtp/bin/Debug/net10.0/SmtpStandIn.dll 2525 ./maildata > sqldata/smtp.log 2>&1 & pids="$pids $!"
+dotnet stubs/Ftp/bin/Debug/net10.0/FtpStandIn.dll 21 > sqldata/ftp.log 2>&1 & pids="$pids $!"
+dotnet stubs/Https/bin/Debug/net10.0/HttpsStandIn.dll 443 > sqldata/https.log 2>&1 & pids="$pids $!"
+trap 'kill $pids 2>/dev/null || true' EXIT
+for port in 14330 2525 21 443; do for _ in $(seq 60); do (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 1; done; done
 dotnet run --project 002_JalreTroWebAPI --urls http://127.0.0.1:5080

@@ -146,7 +146,7 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
         return (await signIn.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("accessToken").GetString()!;
     }
 
-    [Fact(Skip = "Needs the SQL Server stand-in's global transactions (h-mars) and ntext RPC parameters: SqlClient sends a statement over 4000 characters as ntext (RegisterScript)")]
+    [Fact]
     public async Task J10_CheckVersion_sets_up_the_version_tables_and_reports_the_database_behind_this_build()
     {
         var check = await _client.PostAsJsonAsync(Functions + "CheckVersion", new { });

@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace JalreTro.Tests;
@@ -149,10 +150,14 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
     [Fact]
     public async Task J10_CheckVersion_sets_up_the_version_tables_and_reports_the_database_behind_this_build()
     {
-        var check = await _client.PostAsJsonAsync(Functions + "CheckVersion", new { });
-        var sandbox = await _client.PostAsJsonAsync(Functions + "UpdateSystemSetting", new { isSandbox = true });
-        var version = (await (await _client.PostAsJsonAsync(Functions + "GetSystemVersion", new { })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");
-        await _client.PostAsJsonAsync(Functions + "UpdateSystemSetting", new { isSandbox = false });
+        // on a database of its own: a database behind this build turns sign-in away, which the other tests need
+        var shared = _api.Services.GetRequiredService<IConfiguration>().GetConnectionString("MultiTenantSharedDbConnection")!;
+        using var own = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b.ConfigureAppConfiguration((_, c) => c.AddInMemoryCollection(
+            new Dictionary<string, string?> { ["ConnectionStrings:MultiTenantSharedDbConnection"] = shared.Replace("Database=JalreTro;", "Database=JalreTroVersion;") })));
+        var client = own.CreateClient();
+        var check = await client.PostAsJsonAsync(Functions + "CheckVersion", new { });
+        var sandbox = await client.PostAsJsonAsync(Functions + "UpdateSystemSetting", new { isSandbox = true });
+        var version = (await (await client.PostAsJsonAsync(Functions + "GetSystemVersion", new { })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");
 
         Assert.Equal(HttpStatusCode.OK, check.StatusCode);
         var payload = (await check.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");

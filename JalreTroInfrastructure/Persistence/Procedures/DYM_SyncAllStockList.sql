@@ -1,0 +1,17 @@
+-- Runs DYM_SyncStockList for every enabled WelroNia connection (Hangfire job SyncAllStockList).
+CREATE OR ALTER PROCEDURE DYM_SyncAllStockList
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @Rows TABLE (RowNo int IDENTITY(1, 1), ConnectionID nvarchar(50));
+    INSERT INTO @Rows (ConnectionID) SELECT AcWelroNiaConnectionID FROM AcWelroNiaConnections WHERE Enabled = 1;
+    DECLARE @Results TABLE (ActionType nvarchar(20), IsMasterBarcode bit, ItemCount int);
+
+    DECLARE @i int = 1, @n int = (SELECT COUNT(*) FROM @Rows), @ConnectionID nvarchar(50);
+    WHILE @i <= @n
+    BEGIN
+        SELECT @ConnectionID = ConnectionID FROM @Rows WHERE RowNo = @i;
+        INSERT INTO @Results (ActionType, IsMasterBarcode, ItemCount) EXEC DYM_SyncStockList @ConnectionID;
+        SET @i = @i + 1;
+    END
+END

@@ -21,4 +21,6 @@ dotnet stubs/Ftp/bin/Debug/net10.0/FtpStandIn.dll 21 > sqldata/ftp.log 2>&1 & pi
 dotnet stubs/Https/bin/Debug/net10.0/HttpsStandIn.dll 443 > sqldata/https.log 2>&1 & pids="$pids $!"
 trap 'kill $pids 2>/dev/null || true' EXIT
 for port in 14330 2525 21 443; do for _ in $(seq 60); do (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 1; done; done
+# the ERP stand-in database (GalsaRoDemo) from stubs/GalsaRo, loaded on the first start
+[ -e sqldata/GalsaRoDemo.db ] || dotnet run --project stubs/GalsaRo -- 14330
 dotnet run --project 002_JalreTroWebAPI --urls http://127.0.0.1:5080

@@ -108,7 +108,7 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
         builder.Entity<ApplicationPermission>().HasOne(p => p.Parent).WithMany(p => p.Permissions).HasForeignKey(p => p.ParentId);
 
         builder.Entity<AcGalsaroUsers>().HasKey(e => e.AcGalsaroUserLinkID);
-        builder.Entity<AcStock>().HasKey(e => new { e.AcWelroNiaConnectionID, e.AcDYMStockID, e.AcDYMUOMID });
+        builder.Entity<AcStock>().HasKey(e => new { e.AcWelroNiaConnectionID, e.AcDYMStockID, e.AcDYMUOMID, e.StockBarcode });
         builder.Entity<AcWelroNiaConnections>().HasKey(e => e.AcWelroNiaConnectionID);
         builder.Entity<AcWelroNiaSysSettings>().HasKey(e => e.AcWelroNiaSysSettingID);
         builder.Entity<AcWelroNiaSysBarcodeScanRule>().HasKey(e => e.AcWelroNiaBarcodeScanRuleID);
@@ -116,6 +116,11 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
         foreach (var property in builder.Model.GetEntityTypes().SelectMany(t => t.GetProperties())
                      .Where(p => p.ClrType == typeof(decimal) || p.ClrType == typeof(decimal?)))
             property.SetColumnType("decimal(18,6)");
+
+        // IConcurrencyStamp declares the stamp nullable; rows written by inline SQL leave it out.
+        foreach (var property in builder.Model.GetEntityTypes().Where(t => typeof(IConcurrencyStamp).IsAssignableFrom(t.ClrType))
+                     .Select(t => t.FindProperty(nameof(IConcurrencyStamp.ConcurrencyStamp))).Where(p => p != null))
+            property!.IsNullable = true;
     }
 
     /// <summary>

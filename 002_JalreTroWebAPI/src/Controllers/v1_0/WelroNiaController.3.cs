@@ -171,6 +171,16 @@ namespace JalreTro.WebAPI.Controllers.v1_0
         }
 
         [BpAuthorize]
+        [HttpPost("GetGalsaRoStockQtyDetails")]
+        [ProducesResponseType(typeof(ApiSuccessResponse<GetGalsaRoStockQtyDetailsResponse>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
+        public async Task<IActionResult> GetGalsaRoStockQtyDetails(GetGalsaRoStockQtyDetailsQuery request)
+        {
+            var response = await Sender.Send((request));
+            return TryGetResult(response);
+        }
+
+        [BpAuthorize]
         [HttpPost("GetGalsaRoStockListByBatch")]
         [ProducesResponseType(typeof(ApiSuccessResponse<GetGalsaRoStockListByBatchResponse>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]

@@ -1,0 +1,41 @@
+CREATE OR ALTER PROCEDURE DYM_GetCusSalesOrderDList
+    @ConnectionID nvarchar(50),
+    @AcCusSalesOrderMID nvarchar(50)
+AS
+BEGIN
+    SET NOCOUNT ON;
+
+    -- The connection row names the ERP database (GalsaroName, the Initial Catalog/Database of its
+    -- configuration's connection string, stored at setup) and the ERP company of the connection.
+    DECLARE @Db nvarchar(128), @CompanyID nvarchar(50);
+    SELECT @Db = GalsaroName, @CompanyID = AcDYMCompanyID
+    FROM AcWelroNiaConnections
+    WHERE AcWelroNiaConnectionID = @ConnectionID;
+    IF @Db IS NULL OR @Db = N''
+        THROW 50000, N'The WelroNia connection was not found.', 1;
+
+    DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
+
+    -- The lines of one sales order with the quantity already delivered and the quantity still open.
+    DECLARE @sql nvarchar(max) = N'
+SELECT d.AcCusSalesOrderMID, d.AcCusSalesOrderDID, m.AcLocationID, m.DocumentDate, m.DeliveryDate,
+       d.AcStockID, d.AcStockUOMID, d.StockBarcode,
+       CAST(d.ItemQuantity AS decimal(19, 4)) AS ItemQuantity,
+       CAST(CASE WHEN d.ItemQuantity > ISNULL(mt.Qty, 0) THEN d.ItemQuantity - ISNULL(mt.Qty, 0) ELSE 0 END AS decimal(19, 4)) AS BalanceQuantity,
+       CAST(ISNULL(mt.Qty, 0) AS decimal(19, 4)) AS TotalMatchQuantity,
+       CAST(d.ItemNo AS int) AS ItemNo, sc.StockDescription1
+FROM ' + @E + N'AcCusSalesOrderD d
+JOIN ' + @E + N'AcCusSalesOrderM m ON m.AcCusSalesOrderMID = d.AcCusSalesOrderMID
+LEFT JOIN ' + @E + N'AcStockCompany sc ON sc.AcStockID = d.AcStockID AND sc.AcStockUOMID = d.AcStockUOMID AND sc.AcCompanyID = m.AcCompanyID
+LEFT JOIN (SELECT MatchDocumentNo, MatchItemNo, SUM(Qty) AS Qty FROM (
+            SELECT MatchDocumentNo, MatchItemNo, ItemQuantity AS Qty FROM ' + @E + N'AcCusDeliveryOrderD WHERE MatchDocumentNo IS NOT NULL AND MatchDocumentNo <> ''''
+            UNION ALL SELECT MatchDocumentNo, MatchItemNo, ItemQuantity AS Qty FROM ' + @E + N'AcCusInvoiceD WHERE MatchDocumentNo IS NOT NULL AND MatchDocumentNo <> ''''
+            UNION ALL SELECT od.MatchDocumentNo, od.MatchItemNo, od.Quantity FROM AcWelroNiaCusDeliveryOrderD od JOIN AcWelroNiaCusDeliveryOrderM om ON om.AcWelroNiaCusDeliveryOrderMID = od.AcWelroNiaCusDeliveryOrderMID
+                  WHERE od.IsMatch = 1 AND od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
+                    AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
+      GROUP BY MatchDocumentNo, MatchItemNo) mt ON mt.MatchDocumentNo = d.AcCusSalesOrderMID AND mt.MatchItemNo = d.ItemNo
+WHERE d.AcCusSalesOrderMID = @MID AND m.AcCompanyID = @CompanyID
+ORDER BY d.ItemNo';
+    EXEC sp_executesql @sql, N'@ConnectionID nvarchar(50), @CompanyID nvarchar(50), @MID nvarchar(50)',
+        @ConnectionID = @ConnectionID, @CompanyID = @CompanyID, @MID = @AcCusSalesOrderMID;
+END

@@ -1,0 +1,42 @@
+CREATE OR ALTER PROCEDURE DYM_GetStockPOSDetailsByLocation
+    @ConnectionID nvarchar(50),
+    @LocationID nvarchar(50),
+    @Barcode nvarchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+
+    -- The connection row names the ERP database (GalsaroName, the Initial Catalog/Database of its
+    -- configuration's connection string, stored at setup) and the ERP company of the connection.
+    DECLARE @Db nvarchar(128), @CompanyID nvarchar(50);
+    SELECT @Db = GalsaroName, @CompanyID = AcDYMCompanyID
+    FROM AcWelroNiaConnections
+    WHERE AcWelroNiaConnectionID = @ConnectionID;
+    IF @Db IS NULL OR @Db = N''
+        THROW 50000, N'The WelroNia connection was not found.', 1;
+
+    DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
+    -- The stock and UOM the barcode (master or sub barcode) stands for in the company, with its
+    -- balance and selling price at the location.
+    DECLARE @sql nvarchar(max) = N'
+SELECT TOP (1) sc.AcStockID, sc.AcStockUOMID, @Barcode AS StockBarcode, sc.StockDescription1, sc.StockImage,
+       CAST(ISNULL(bl.BalanceQuantity, 0) AS decimal(19, 4)) AS BalanceQuantity,
+       CAST(ISNULL(sc.StockCost, 0) AS decimal(19, 4)) AS StockCost,
+       CAST(ISNULL(sc.StockPrice1, 0) AS decimal(19, 4)) AS StockPrice1, CAST(ISNULL(sc.StockPrice2, 0) AS decimal(19, 4)) AS StockPrice2,
+       CAST(ISNULL(sc.StockPrice3, 0) AS decimal(19, 4)) AS StockPrice3, CAST(ISNULL(sc.StockPrice4, 0) AS decimal(19, 4)) AS StockPrice4,
+       CAST(ISNULL(sc.StockPrice5, 0) AS decimal(19, 4)) AS StockPrice5,
+       CAST(ISNULL(lp.StockPOSPrice, ISNULL(sc.StockPrice1, 0)) AS decimal(19, 4)) AS StockPOSPrice,
+       CAST(ISNULL(lp.StockPOSPrice, ISNULL(sc.StockPrice1, 0)) AS decimal(19, 4)) AS StockPOSPromoPrice,
+       CAST(ISNULL(lp.StockPOSPrice, ISNULL(sc.StockPrice1, 0)) AS decimal(19, 4)) AS StockPOSPromoMemberPrice,
+       CAST(0 AS decimal(19, 4)) AS StockDiscountAmount, CAST(0 AS decimal(19, 4)) AS StockDiscountAmountForMember,
+       CAST(0 AS bit) AS HasPromo, CAST(NULL AS datetime) AS PromoStartDate, CAST(NULL AS datetime) AS PromoEndDate,
+       CAST(CASE WHEN sc.StockIsActive = ''Y'' THEN 1 ELSE 0 END AS bit) AS IsActive
+FROM ' + @E + N'AcStockCompany sc
+LEFT JOIN ' + @E + N'AcStockBarcode b ON b.AcStockID = sc.AcStockID AND b.AcStockUOMID = sc.AcStockUOMID AND b.StockBarcode = @Barcode
+LEFT JOIN ' + @E + N'AcStockBalanceLocation bl ON bl.AcStockID = sc.AcStockID AND bl.AcStockUOMID = sc.AcStockUOMID AND bl.AcLocationID = @LocationID
+LEFT JOIN ' + @E + N'AcStockLocationPrice lp ON lp.AcStockID = sc.AcStockID AND lp.AcStockUOMID = sc.AcStockUOMID AND lp.AcLocationID = @LocationID
+WHERE sc.AcCompanyID = @CompanyID AND (sc.StockBarcode = @Barcode OR b.StockBarcode IS NOT NULL)
+ORDER BY sc.AcStockID, sc.AcStockUOMID';
+    EXEC sp_executesql @sql, N'@CompanyID nvarchar(50), @Barcode nvarchar(100), @LocationID nvarchar(50)',
+        @CompanyID = @CompanyID, @Barcode = @Barcode, @LocationID = @LocationID;
+END

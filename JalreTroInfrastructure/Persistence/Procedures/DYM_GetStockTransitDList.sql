@@ -1,0 +1,44 @@
+CREATE OR ALTER PROCEDURE DYM_GetStockTransitDList
+    @ConnectionID nvarchar(50),
+    @AcStockTransitMID nvarchar(50)
+AS
+BEGIN
+    SET NOCOUNT ON;
+
+    -- The connection row names the ERP database (GalsaroName, the Initial Catalog/Database of its
+    -- configuration's connection string, stored at setup) and the ERP company of the connection.
+    DECLARE @Db nvarchar(128), @CompanyID nvarchar(50);
+    SELECT @Db = GalsaroName, @CompanyID = AcDYMCompanyID
+    FROM AcWelroNiaConnections
+    WHERE AcWelroNiaConnectionID = @ConnectionID;
+    IF @Db IS NULL OR @Db = N''
+        THROW 50000, N'The WelroNia connection was not found.', 1;
+
+    DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
+
+    -- The lines of one stock transit with the quantity already received and the quantity still open.
+    DECLARE @sql nvarchar(max) = N'
+SELECT d.AcStockTransitMID, d.AcStockTransitDID, m.AcLocationFromID, m.AcLocationToID, m.DocumentDate,
+       d.AcStockID, d.AcStockUOMID, d.StockBarcode,
+       CAST(d.ItemQuantity AS decimal(19, 4)) AS ItemQuantity,
+       CAST(CASE WHEN d.ItemQuantity > ISNULL(mt.Qty, 0) THEN d.ItemQuantity - ISNULL(mt.Qty, 0) ELSE 0 END AS decimal(19, 4)) AS BalanceQuantity,
+       CAST(ISNULL(mt.Qty, 0) AS decimal(19, 4)) AS TotalMatchQuantity,
+       sc.StockDescription1, CAST(d.ItemNo AS int) AS ItemNo
+FROM ' + @E + N'AcStockTransitD d
+JOIN ' + @E + N'AcStockTransitM m ON m.AcStockTransitMID = d.AcStockTransitMID
+LEFT JOIN ' + @E + N'AcStockCompany sc ON sc.AcStockID = d.AcStockID AND sc.AcStockUOMID = d.AcStockUOMID AND sc.AcCompanyID = m.AcCompanyID
+LEFT JOIN (SELECT MatchDocumentNo, MatchItemNo, SUM(Qty) AS Qty FROM (
+            SELECT MatchDocumentNo, MatchItemNo, ItemQuantity AS Qty FROM ' + @E + N'AcStockTransferD WHERE MatchDocumentNo IS NOT NULL AND MatchDocumentNo <> ''''
+            UNION ALL SELECT MatchDocumentNo, MatchItemNo, ItemQuantity AS Qty FROM ' + @E + N'AcStockTransitD WHERE MatchDocumentNo IS NOT NULL AND MatchDocumentNo <> ''''
+            UNION ALL SELECT od.MatchDocumentNo, od.MatchItemNo, od.Quantity FROM AcWelroNiaStockTransferD od JOIN AcWelroNiaStockTransferM om ON om.AcWelroNiaStockTransferMID = od.AcWelroNiaStockTransferMID
+                  WHERE od.IsMatch = 1 AND od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
+                    AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID
+            UNION ALL SELECT od.MatchDocumentNo, od.MatchItemNo, od.Quantity FROM AcWelroNiaStockTransitD od JOIN AcWelroNiaStockTransitM om ON om.AcWelroNiaStockTransitMID = od.AcWelroNiaStockTransitMID
+                  WHERE od.IsMatch = 1 AND od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
+                    AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
+      GROUP BY MatchDocumentNo, MatchItemNo) mt ON mt.MatchDocumentNo = d.AcStockTransitMID AND mt.MatchItemNo = d.ItemNo
+WHERE d.AcStockTransitMID = @MID AND m.AcCompanyID = @CompanyID
+ORDER BY d.ItemNo';
+    EXEC sp_executesql @sql, N'@ConnectionID nvarchar(50), @CompanyID nvarchar(50), @MID nvarchar(50)',
+        @ConnectionID = @ConnectionID, @CompanyID = @CompanyID, @MID = @AcStockTransitMID;
+END

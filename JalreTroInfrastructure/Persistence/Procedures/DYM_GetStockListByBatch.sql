@@ -20,7 +20,7 @@ BEGIN
 
     DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
 
-    -- One row per barcode of the company's stock (its master barcode, then any sub barcodes), with
+    -- One row per barcode of the company's stock (master barcode first, then sub barcodes), with
     -- the company balance and the balance at the location, one page at a time. Pages count from 1
     -- (0 is the first page too); a page size under 1 gives every row. The keyword is searched in
     -- the field KeywordType names (BARCODE, STOCKID or DESCRIPTION), or in all three.
@@ -42,20 +42,21 @@ SELECT sc.AcStockID, sc.AcStockUOMID, s.StockBarcode, sc.StockDescription1, sc.S
        CAST(ISNULL(sc.StockPrice1, 0) AS decimal(19, 4)) AS StockPrice1, CAST(ISNULL(sc.StockPrice2, 0) AS decimal(19, 4)) AS StockPrice2,
        CAST(ISNULL(sc.StockPrice3, 0) AS decimal(19, 4)) AS StockPrice3, CAST(ISNULL(sc.StockPrice4, 0) AS decimal(19, 4)) AS StockPrice4,
        CAST(ISNULL(sc.StockPrice5, 0) AS decimal(19, 4)) AS StockPrice5,
-       CAST(ISNULL(lp.StockPOSPrice, ISNULL(sc.StockPrice1, 0)) AS decimal(19, 4)) AS StockPOSPrice,
+       CAST(ISNULL(sc.StockPOSPrice, 0) AS decimal(19, 4)) AS StockPOSPrice,
        CAST(ISNULL(bc.BalanceQuantity, 0) AS decimal(19, 4)) AS BalanceQuantity,
        CAST(ISNULL(bl.BalanceQuantity, 0) AS decimal(19, 4)) AS BalanceQuantityLocation
 FROM ' + @E + N'AcStockCompany sc
-JOIN (SELECT x.AcStockID, x.AcStockUOMID, x.StockBarcode, CAST(1 AS bit) AS IsMasterBarcode
-      FROM ' + @E + N'AcStockCompany x WHERE x.AcCompanyID = @CompanyID AND ISNULL(x.StockBarcode, N'''') <> N''''
-      UNION
-      SELECT b.AcStockID, b.AcStockUOMID, b.StockBarcode, CAST(0 AS bit)
+JOIN (SELECT b.AcStockID, b.AcStockUOMID, b.StockBarcode,
+             CAST(CASE WHEN b.IsMasterBarcode = ''Y'' THEN 1 ELSE 0 END AS bit) AS IsMasterBarcode
       FROM ' + @E + N'AcStockBarcode b
-      JOIN ' + @E + N'AcStockCompany y ON y.AcStockID = b.AcStockID AND y.AcStockUOMID = b.AcStockUOMID AND y.AcCompanyID = @CompanyID
-      WHERE b.StockBarcode <> ISNULL(y.StockBarcode, N'''')) s ON s.AcStockID = sc.AcStockID AND s.AcStockUOMID = sc.AcStockUOMID
+      UNION ALL
+      SELECT x.AcStockID, x.AcStockUOMID, x.StockBarcode, CAST(1 AS bit)
+      FROM ' + @E + N'AcStockCompany x
+      WHERE x.AcCompanyID = @CompanyID AND ISNULL(x.StockBarcode, N'''') <> N''''
+        AND NOT EXISTS (SELECT 1 FROM ' + @E + N'AcStockBarcode y
+                        WHERE y.AcStockID = x.AcStockID AND y.AcStockUOMID = x.AcStockUOMID AND y.StockBarcode = x.StockBarcode)) s ON s.AcStockID = sc.AcStockID AND s.AcStockUOMID = sc.AcStockUOMID
 LEFT JOIN ' + @E + N'AcStockBalanceCompany bc ON bc.AcStockID = sc.AcStockID AND bc.AcStockUOMID = sc.AcStockUOMID AND bc.AcCompanyID = sc.AcCompanyID
 LEFT JOIN ' + @E + N'AcStockBalanceLocation bl ON bl.AcStockID = sc.AcStockID AND bl.AcStockUOMID = sc.AcStockUOMID AND bl.AcLocationID = @LocationID
-LEFT JOIN ' + @E + N'AcStockLocationPrice lp ON lp.AcStockID = sc.AcStockID AND lp.AcStockUOMID = sc.AcStockUOMID AND lp.AcLocationID = @LocationID
 WHERE sc.AcCompanyID = @CompanyID
   AND (@Keyword IS NULL OR @Keyword = N''''
        OR (@Type = N''BARCODE'' AND s.StockBarcode LIKE @Like)

@@ -18,7 +18,7 @@ BEGIN
     DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
 
     -- One row per location of the company for one stock and UOM: its balance there, its open
-    -- sales and incoming quantities there, and its selling price there.
+    -- sales and incoming quantities there, and its POS price.
     -- SalesQuantity is what open sales orders of the location still have to deliver, IncomingQuantity
     -- what open purchase orders of the location still have to receive (ERP matches and terminal
     -- documents not yet synced taken off).
@@ -27,11 +27,10 @@ SELECT sc.AcStockID, sc.AcStockUOMID, l.AcLocationID, l.AcLocationDesc,
        CAST(ISNULL(bl.BalanceQuantity, 0) AS decimal(19, 4)) AS BalanceQuantity,
        CAST(ISNULL(so.Qty, 0) AS decimal(19, 4)) AS SalesQuantity,
        CAST(ISNULL(po.Qty, 0) AS decimal(19, 4)) AS IncomingQuantity,
-       CAST(ISNULL(lp.StockPOSPrice, sc.StockPrice1) AS decimal(19, 4)) AS StockPosPrice
+       CAST(ISNULL(sc.StockPOSPrice, 0) AS decimal(19, 4)) AS StockPosPrice
 FROM ' + @E + N'AcStockCompany sc
 JOIN ' + @E + N'AcLocation l ON l.AcCompanyID = sc.AcCompanyID
 LEFT JOIN ' + @E + N'AcStockBalanceLocation bl ON bl.AcStockID = sc.AcStockID AND bl.AcStockUOMID = sc.AcStockUOMID AND bl.AcLocationID = l.AcLocationID
-LEFT JOIN ' + @E + N'AcStockLocationPrice lp ON lp.AcStockID = sc.AcStockID AND lp.AcStockUOMID = sc.AcStockUOMID AND lp.AcLocationID = l.AcLocationID
 LEFT JOIN (SELECT m.AcLocationID, d.AcStockID, d.AcStockUOMID,
                   SUM(CASE WHEN d.ItemQuantity > ISNULL(mt.Qty, 0) THEN d.ItemQuantity - ISNULL(mt.Qty, 0) ELSE 0 END) AS Qty
            FROM ' + @E + N'AcCusSalesOrderD d
@@ -55,7 +54,7 @@ LEFT JOIN (SELECT m.AcLocationID, d.AcStockID, d.AcStockUOMID,
                   WHERE od.IsMatch = 1 AND od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
                     AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
       GROUP BY MatchDocumentNo, MatchItemNo) mt ON mt.MatchDocumentNo = d.AcSupPurchaseOrderMID AND mt.MatchItemNo = d.ItemNo
-           WHERE m.AcCompanyID = @CompanyID AND ISNULL(m.IsCancel, ''N'') = ''N''
+           WHERE m.AcCompanyID = @CompanyID
            GROUP BY m.AcLocationID, d.AcStockID, d.AcStockUOMID) po ON po.AcLocationID = l.AcLocationID AND po.AcStockID = sc.AcStockID AND po.AcStockUOMID = sc.AcStockUOMID
 WHERE sc.AcCompanyID = @CompanyID AND sc.AcStockID = @AcStockID AND sc.AcStockUOMID = @AcStockUOMID
 ORDER BY l.AcLocationID';

@@ -17,7 +17,7 @@ BEGIN
 
     DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
     -- The stock and UOM the barcode (master or sub barcode) stands for in the company, with its
-    -- balance and selling price at the location.
+    -- balance at the location and the promotion running there today, if any.
     DECLARE @sql nvarchar(max) = N'
 SELECT TOP (1) sc.AcStockID, sc.AcStockUOMID, @Barcode AS StockBarcode, sc.StockDescription1, sc.StockImage,
        CAST(ISNULL(bl.BalanceQuantity, 0) AS decimal(19, 4)) AS BalanceQuantity,
@@ -25,17 +25,21 @@ SELECT TOP (1) sc.AcStockID, sc.AcStockUOMID, @Barcode AS StockBarcode, sc.Stock
        CAST(ISNULL(sc.StockPrice1, 0) AS decimal(19, 4)) AS StockPrice1, CAST(ISNULL(sc.StockPrice2, 0) AS decimal(19, 4)) AS StockPrice2,
        CAST(ISNULL(sc.StockPrice3, 0) AS decimal(19, 4)) AS StockPrice3, CAST(ISNULL(sc.StockPrice4, 0) AS decimal(19, 4)) AS StockPrice4,
        CAST(ISNULL(sc.StockPrice5, 0) AS decimal(19, 4)) AS StockPrice5,
-       CAST(ISNULL(lp.StockPOSPrice, ISNULL(sc.StockPrice1, 0)) AS decimal(19, 4)) AS StockPOSPrice,
-       CAST(ISNULL(lp.StockPOSPrice, ISNULL(sc.StockPrice1, 0)) AS decimal(19, 4)) AS StockPOSPromoPrice,
-       CAST(ISNULL(lp.StockPOSPrice, ISNULL(sc.StockPrice1, 0)) AS decimal(19, 4)) AS StockPOSPromoMemberPrice,
-       CAST(0 AS decimal(19, 4)) AS StockDiscountAmount, CAST(0 AS decimal(19, 4)) AS StockDiscountAmountForMember,
-       CAST(0 AS bit) AS HasPromo, CAST(NULL AS datetime) AS PromoStartDate, CAST(NULL AS datetime) AS PromoEndDate,
+       CAST(ISNULL(sc.StockPOSPrice, 0) AS decimal(19, 4)) AS StockPOSPrice,
+       CAST(ISNULL(p.StockPOSPromoPrice, ISNULL(sc.StockPOSPrice, 0)) AS decimal(19, 4)) AS StockPOSPromoPrice,
+       CAST(ISNULL(p.StockPOSPromoMemberPrice, ISNULL(sc.StockPOSPrice, 0)) AS decimal(19, 4)) AS StockPOSPromoMemberPrice,
+       CAST(ISNULL(p.StockDiscountAmount, 0) AS decimal(19, 4)) AS StockDiscountAmount,
+       CAST(ISNULL(p.StockDiscountAmountForMember, 0) AS decimal(19, 4)) AS StockDiscountAmountForMember,
+       CAST(CASE WHEN p.AcStockID IS NULL THEN 0 ELSE 1 END AS bit) AS HasPromo, p.PromoStartDate, p.PromoEndDate,
        CAST(CASE WHEN sc.StockIsActive = ''Y'' THEN 1 ELSE 0 END AS bit) AS IsActive
 FROM ' + @E + N'AcStockCompany sc
-LEFT JOIN ' + @E + N'AcStockBarcode b ON b.AcStockID = sc.AcStockID AND b.AcStockUOMID = sc.AcStockUOMID AND b.StockBarcode = @Barcode
 LEFT JOIN ' + @E + N'AcStockBalanceLocation bl ON bl.AcStockID = sc.AcStockID AND bl.AcStockUOMID = sc.AcStockUOMID AND bl.AcLocationID = @LocationID
-LEFT JOIN ' + @E + N'AcStockLocationPrice lp ON lp.AcStockID = sc.AcStockID AND lp.AcStockUOMID = sc.AcStockUOMID AND lp.AcLocationID = @LocationID
-WHERE sc.AcCompanyID = @CompanyID AND (sc.StockBarcode = @Barcode OR b.StockBarcode IS NOT NULL)
+LEFT JOIN ' + @E + N'AcStockPromotion p ON p.AcStockID = sc.AcStockID AND p.AcStockUOMID = sc.AcStockUOMID AND p.AcLocationID = @LocationID
+      AND GETDATE() BETWEEN p.PromoStartDate AND p.PromoEndDate
+WHERE sc.AcCompanyID = @CompanyID
+  AND (sc.StockBarcode = @Barcode
+       OR EXISTS (SELECT 1 FROM ' + @E + N'AcStockBarcode b
+                  WHERE b.AcStockID = sc.AcStockID AND b.AcStockUOMID = sc.AcStockUOMID AND b.StockBarcode = @Barcode))
 ORDER BY sc.AcStockID, sc.AcStockUOMID';
     EXEC sp_executesql @sql, N'@CompanyID nvarchar(50), @Barcode nvarchar(100), @LocationID nvarchar(50)',
         @CompanyID = @CompanyID, @Barcode = @StockBarcode, @LocationID = @AcLocationID;

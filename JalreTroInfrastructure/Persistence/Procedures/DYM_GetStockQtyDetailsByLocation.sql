@@ -54,7 +54,7 @@ LEFT JOIN (SELECT m.AcLocationID, d.AcStockID, d.AcStockUOMID,
                   WHERE od.IsMatch = 1 AND od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
                     AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
       GROUP BY MatchDocumentNo, MatchItemNo) mt ON mt.MatchDocumentNo = d.AcSupPurchaseOrderMID AND mt.MatchItemNo = d.ItemNo
-           WHERE m.AcCompanyID = @CompanyID AND ISNULL(m.IsCancel, ''N'') = ''N''
+           WHERE m.AcCompanyID = @CompanyID
            GROUP BY m.AcLocationID, d.AcStockID, d.AcStockUOMID) po ON po.AcLocationID = @LocationID AND po.AcStockID = sc.AcStockID AND po.AcStockUOMID = sc.AcStockUOMID
 WHERE sc.AcCompanyID = @CompanyID AND sc.AcStockID = @AcStockID AND sc.AcStockUOMID = @AcStockUOMID';
     EXEC sp_executesql @sql, N'@ConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @AcStockID nvarchar(50), @AcStockUOMID nvarchar(50)',

@@ -22,7 +22,7 @@ BEGIN
 SELECT m.AcStockTransitMID, m.AcLocationFromID, m.AcLocationToID, m.RefDocumentNo, m.DocumentDate,
        m.AcStockTransitMID AS DocumentMID
 FROM ' + @E + N'AcStockTransitM m
-WHERE m.AcCompanyID = @CompanyID AND m.AcLocationToID = @LocationToID AND ISNULL(m.IsCancel, ''N'') = ''N''
+WHERE m.AcCompanyID = @CompanyID AND m.AcLocationToID = @LocationToID
   AND EXISTS (SELECT 1 FROM ' + @E + N'AcStockTransitD d
               LEFT JOIN (SELECT MatchDocumentNo, MatchItemNo, SUM(Qty) AS Qty FROM (
             SELECT MatchDocumentNo, MatchItemNo, ItemQuantity AS Qty FROM ' + @E + N'AcStockTransferD WHERE MatchDocumentNo IS NOT NULL AND MatchDocumentNo <> ''''

@@ -30,7 +30,7 @@ BEGIN
 SELECT sc.AcStockID, sc.AcStockUOMID, sc.StockBarcode,
        CAST(ISNULL(sc.QuantityMinimumLevel, 0) AS decimal(19, 4)) AS QuantityMinimumLevel,
        CAST(ISNULL(sc.QuantityReorderLevel, 0) AS decimal(19, 4)) AS QuantityReorderLevel,
-       CAST(ISNULL(sc.QuantityReorderDefaultValue, 0) AS decimal(19, 4)) AS QuantityReoderDefaultValue,
+       CAST(ISNULL(sc.QuantityReoderDefaultValue, 0) AS decimal(19, 4)) AS QuantityReoderDefaultValue,
        CAST(ISNULL(bl.BalanceQuantity, 0) AS decimal(19, 4)) AS BalanceQuantity,
        CAST(ISNULL(so.Qty, 0) AS decimal(19, 4)) AS SalesQuantity,
        CAST(ISNULL(po.Qty, 0) AS decimal(19, 4)) AS IncomingQuantity
@@ -59,7 +59,7 @@ LEFT JOIN (SELECT m.AcLocationID, d.AcStockID, d.AcStockUOMID,
                   WHERE od.IsMatch = 1 AND od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
                     AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
       GROUP BY MatchDocumentNo, MatchItemNo) mt ON mt.MatchDocumentNo = d.AcSupPurchaseOrderMID AND mt.MatchItemNo = d.ItemNo
-           WHERE m.AcCompanyID = @CompanyID AND ISNULL(m.IsCancel, ''N'') = ''N''
+           WHERE m.AcCompanyID = @CompanyID
            GROUP BY m.AcLocationID, d.AcStockID, d.AcStockUOMID) po ON po.AcLocationID = @LocationID AND po.AcStockID = sc.AcStockID AND po.AcStockUOMID = sc.AcStockUOMID
 WHERE sc.AcCompanyID = @CompanyID AND sc.AcStockUDGroup' + @G + N'ID = @StockUDGroupID
 ORDER BY sc.AcStockID, sc.AcStockUOMID';

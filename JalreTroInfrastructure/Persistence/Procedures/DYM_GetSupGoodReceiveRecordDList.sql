@@ -27,8 +27,7 @@ SELECT r.AcSupGoodsReceiveRecordMID, d.AcSupPurchaseOrderMID, CAST(d.ItemNo AS i
        CAST(ISNULL(mt.Qty, 0) AS decimal(19, 4)) AS TotalMatchQuantity,
        CAST(d.ItemUnitPrice AS decimal(19, 4)) AS UnitPrice, sc.StockDescription1
 FROM ' + @E + N'AcSupGoodsReceiveRecordM r
-JOIN ' + @E + N'AcSupGoodsReceiveRecordD rd ON rd.AcSupGoodsReceiveRecordMID = r.AcSupGoodsReceiveRecordMID
-JOIN ' + @E + N'AcSupPurchaseOrderM m ON m.AcSupPurchaseOrderMID = rd.AcSupPurchaseOrderMID
+JOIN ' + @E + N'AcSupPurchaseOrderM m ON m.AcSupPurchaseOrderMID = @POMID
 JOIN ' + @E + N'AcSupPurchaseOrderD d ON d.AcSupPurchaseOrderMID = m.AcSupPurchaseOrderMID
 LEFT JOIN ' + @E + N'AcStockCompany sc ON sc.AcStockID = d.AcStockID AND sc.AcStockUOMID = d.AcStockUOMID AND sc.AcCompanyID = m.AcCompanyID
 LEFT JOIN (SELECT MatchDocumentNo, MatchItemNo, SUM(Qty) AS Qty FROM (
@@ -37,7 +36,10 @@ LEFT JOIN (SELECT MatchDocumentNo, MatchItemNo, SUM(Qty) AS Qty FROM (
                   WHERE od.IsMatch = 1 AND od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
                     AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
       GROUP BY MatchDocumentNo, MatchItemNo) mt ON mt.MatchDocumentNo = d.AcSupPurchaseOrderMID AND mt.MatchItemNo = d.ItemNo
-WHERE r.AcSupGoodsReceiveRecordMID = @GRRMID AND rd.AcSupPurchaseOrderMID = @POMID AND r.AcCompanyID = @CompanyID
+WHERE r.AcSupGoodsReceiveRecordMID = @GRRMID AND r.AcCompanyID = @CompanyID
+  AND (r.AcSupPurchaseOrderMID = @POMID
+       OR EXISTS (SELECT 1 FROM ' + @E + N'AcSupGoodsReceiveRecordD rd
+                  WHERE rd.AcSupGoodsReceiveRecordMID = r.AcSupGoodsReceiveRecordMID AND rd.AcSupPurchaseOrderMID = @POMID))
 ORDER BY d.ItemNo';
     EXEC sp_executesql @sql, N'@ConnectionID nvarchar(50), @CompanyID nvarchar(50), @GRRMID nvarchar(50), @POMID nvarchar(50)',
         @ConnectionID = @ConnectionID, @CompanyID = @CompanyID, @GRRMID = @AcSupGoodReceiveRecordMID, @POMID = @AcSupPurchaseOrderMID;

@@ -19,30 +19,22 @@ BEGIN
 
     DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
 
-    -- One row per purchase order a goods receive record of the location and supplier covers, while
-    -- no goods receive note (ERP, or terminal not yet synced) has been made from that record and
-    -- order.
+    -- Goods receive records of the location and supplier from which no goods receive note has been
+    -- made yet (the project's goods receive notes keep the record they were made from).
     DECLARE @sql nvarchar(max) = N'
 SELECT m.AcSupGoodsReceiveRecordMID, m.DocumentDate, m.AcSupplierID, s.AcSupplierName, m.RefDocumentNo, m.AcLocationID,
-       m.AcStockDepartmentID, d.SupplierDONumber AS GRRSupplierDONumber, d.AcSupPurchaseOrderMID AS GRRAcSupPurchaseOrderMID,
-       d.SupplierInvoiceNumber AS GRRSupplierInvoiceNumber, d.SupplierInvoiceDate AS GRRSupplierInvoiceDate,
+       m.AcStockDepartmentID, m.SupplierDONumber AS GRRSupplierDONumber, m.AcSupPurchaseOrderMID AS GRRAcSupPurchaseOrderMID,
+       m.SupplierInvoiceNumber AS GRRSupplierInvoiceNumber, m.SupplierInvoiceDate AS GRRSupplierInvoiceDate,
        CAST(ISNULL(m.DocumentFinalAmount, 0) AS decimal(19, 4)) AS DocumentFinalAmount,
        m.AcSupGoodsReceiveRecordMID AS DocumentMID
 FROM ' + @E + N'AcSupGoodsReceiveRecordM m
-JOIN ' + @E + N'AcSupGoodsReceiveRecordD d ON d.AcSupGoodsReceiveRecordMID = m.AcSupGoodsReceiveRecordMID
 LEFT JOIN ' + @E + N'AcSupplier s ON s.AcSupplierID = m.AcSupplierID
 WHERE m.AcCompanyID = @CompanyID AND m.AcLocationID = @LocationID AND m.AcSupplierID = @SupplierID
-  AND ISNULL(m.IsCancel, ''N'') = ''N''
   AND (@IsFilterStockDepartment <> N''Y'' OR m.AcStockDepartmentID = @FilterStockDepartmentID)
-  AND NOT EXISTS (SELECT 1 FROM ' + @E + N'AcSupGoodsReceiveNoteM n
-                  WHERE n.AcSupGoodsReceiveRecordMID = m.AcSupGoodsReceiveRecordMID
-                    AND n.GRRAcSupPurchaseOrderMID = d.AcSupPurchaseOrderMID AND ISNULL(n.IsCancel, ''N'') = ''N'')
   AND NOT EXISTS (SELECT 1 FROM AcWelroNiaSupGoodsReceiveNoteM om
                   WHERE om.AcSupGoodsReceiveRecordMID = m.AcSupGoodsReceiveRecordMID
-                    AND om.GRRAcSupPurchaseOrderMID = d.AcSupPurchaseOrderMID
-                    AND om.AcWelroNiaConnectionID = @ConnectionID AND om.DeletedOn IS NULL
-                    AND om.PostDate IS NULL AND om.Status <> 2)
-ORDER BY m.DocumentDate, m.AcSupGoodsReceiveRecordMID, d.ItemNo';
+                    AND om.AcWelroNiaConnectionID = @ConnectionID AND om.DeletedOn IS NULL AND om.Status <> 2)
+ORDER BY m.DocumentDate, m.AcSupGoodsReceiveRecordMID';
     EXEC sp_executesql @sql,
         N'@ConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @SupplierID nvarchar(50), @IsFilterStockDepartment nvarchar(1), @FilterStockDepartmentID nvarchar(50)',
         @ConnectionID = @ConnectionID, @CompanyID = @CompanyID, @LocationID = @LocationID, @SupplierID = @SupplierID,

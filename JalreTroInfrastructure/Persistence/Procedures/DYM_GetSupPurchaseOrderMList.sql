@@ -22,29 +22,27 @@ BEGIN
 
     -- Purchase orders of the location and supplier still open: for a goods receive note ('N'), a
     -- line not yet fully received (ERP goods receive note lines and unsynced terminal ones); for a
-    -- goods receive record ('Y'), an amount not yet fully recorded (ERP goods receive record lines
+    -- goods receive record ('Y'), an amount not yet fully recorded (ERP goods receive records
     -- and unsynced terminal ones).
     DECLARE @sql nvarchar(max) = N'
 SELECT m.AcSupPurchaseOrderMID, m.DocumentDate, m.RefDocumentNo, m.AcSupplierID, s.AcSupplierName, m.DeliveryDate,
        m.AcLocationID, m.AcStockDepartmentID, m.AcSupPurchaseOrderMID AS DocumentMID,
-       CAST(ISNULL(pt.Total, 0) AS decimal(19, 4)) AS ItemTotalPriceWithGST,
+       CAST(ISNULL(m.DocumentFinalAmount, 0) AS decimal(19, 4)) AS ItemTotalPriceWithGST,
        CAST(ISNULL(m.CurrencyRate, 1) AS decimal(19, 8)) AS ItemCurrencyRate,
-       CAST(ISNULL(pt.LocalTotal, 0) AS decimal(19, 4)) AS ItemLocalTotalPriceWithGST
+       CAST(ISNULL(m.DocumentFinalAmount, 0) * ISNULL(m.CurrencyRate, 1) AS decimal(19, 4)) AS ItemLocalTotalPriceWithGST
 FROM ' + @E + N'AcSupPurchaseOrderM m
 LEFT JOIN ' + @E + N'AcSupplier s ON s.AcSupplierID = m.AcSupplierID
-LEFT JOIN (SELECT AcSupPurchaseOrderMID, SUM(ItemTotalPriceWithGST) AS Total, SUM(ItemLocalTotalPriceWithGST) AS LocalTotal
-           FROM ' + @E + N'AcSupPurchaseOrderD GROUP BY AcSupPurchaseOrderMID) pt ON pt.AcSupPurchaseOrderMID = m.AcSupPurchaseOrderMID
 LEFT JOIN (SELECT PurchaseOrderMID, SUM(Amount) AS Amount FROM (
-            SELECT AcSupPurchaseOrderMID AS PurchaseOrderMID, ItemTotalPriceWithGST AS Amount FROM ' + @E + N'AcSupGoodsReceiveRecordD
+            SELECT AcSupPurchaseOrderMID AS PurchaseOrderMID, DocumentFinalAmount AS Amount FROM ' + @E + N'AcSupGoodsReceiveRecordM
             UNION ALL SELECT od.AcDYMPurchaseOrderMID, od.ItemTotalPriceWithGST FROM AcWelroNiaSupGoodsReceiveRecordD od
                   JOIN AcWelroNiaSupGoodsReceiveRecordM om ON om.AcWelroNiaSupGoodsReceiveRecordMID = od.AcWelroNiaSupGoodsReceiveRecordMID
                   WHERE od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
                     AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
       GROUP BY PurchaseOrderMID) ga ON ga.PurchaseOrderMID = m.AcSupPurchaseOrderMID
 WHERE m.AcCompanyID = @CompanyID AND m.AcLocationID = @LocationID AND m.AcSupplierID = @SupplierID
-  AND ISNULL(m.IsCancel, ''N'') = ''N''
+ 
   AND (@IsFilterStockDepartment <> N''Y'' OR m.AcStockDepartmentID = @FilterStockDepartmentID)
-  AND ((@IsForGRR = N''Y'' AND ISNULL(pt.Total, 0) > ISNULL(ga.Amount, 0))
+  AND ((@IsForGRR = N''Y'' AND ISNULL(m.DocumentFinalAmount, 0) > ISNULL(ga.Amount, 0))
        OR (@IsForGRR <> N''Y'' AND EXISTS (SELECT 1 FROM ' + @E + N'AcSupPurchaseOrderD d
               LEFT JOIN (SELECT MatchDocumentNo, MatchItemNo, SUM(Qty) AS Qty FROM (
             SELECT MatchDocumentNo, MatchItemNo, ItemQuantity AS Qty FROM ' + @E + N'AcSupGoodsReceiveNoteD WHERE MatchDocumentNo IS NOT NULL AND MatchDocumentNo <> ''''

@@ -20,28 +20,26 @@ BEGIN
     DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
 
     -- Purchase orders of the location and supplier whose amount (with tax) is not yet fully
-    -- recorded by ERP goods receive record lines and unsynced terminal ones.
+    -- recorded by ERP goods receive records and unsynced terminal ones.
     DECLARE @sql nvarchar(max) = N'
 SELECT m.AcSupPurchaseOrderMID, m.DocumentDate, m.DeliveryDate, m.RefDocumentNo, m.AcSupplierID, s.AcSupplierName,
        m.AcLocationID, m.AcStockDepartmentID, m.AcSupPurchaseOrderMID AS DocumentMID,
-       CAST(ISNULL(pt.Total, 0) AS decimal(19, 4)) AS ItemTotalPriceWithGST,
+       CAST(ISNULL(m.DocumentFinalAmount, 0) AS decimal(19, 4)) AS ItemTotalPriceWithGST,
        CAST(ISNULL(ga.Amount, 0) AS decimal(19, 4)) AS TotalMatchAmount,
-       CAST(ISNULL(pt.Total, 0) - ISNULL(ga.Amount, 0) AS decimal(19, 4)) AS BalanceAmount
+       CAST(ISNULL(m.DocumentFinalAmount, 0) - ISNULL(ga.Amount, 0) AS decimal(19, 4)) AS BalanceAmount
 FROM ' + @E + N'AcSupPurchaseOrderM m
 LEFT JOIN ' + @E + N'AcSupplier s ON s.AcSupplierID = m.AcSupplierID
-LEFT JOIN (SELECT AcSupPurchaseOrderMID, SUM(ItemTotalPriceWithGST) AS Total, SUM(ItemLocalTotalPriceWithGST) AS LocalTotal
-           FROM ' + @E + N'AcSupPurchaseOrderD GROUP BY AcSupPurchaseOrderMID) pt ON pt.AcSupPurchaseOrderMID = m.AcSupPurchaseOrderMID
 LEFT JOIN (SELECT PurchaseOrderMID, SUM(Amount) AS Amount FROM (
-            SELECT AcSupPurchaseOrderMID AS PurchaseOrderMID, ItemTotalPriceWithGST AS Amount FROM ' + @E + N'AcSupGoodsReceiveRecordD
+            SELECT AcSupPurchaseOrderMID AS PurchaseOrderMID, DocumentFinalAmount AS Amount FROM ' + @E + N'AcSupGoodsReceiveRecordM
             UNION ALL SELECT od.AcDYMPurchaseOrderMID, od.ItemTotalPriceWithGST FROM AcWelroNiaSupGoodsReceiveRecordD od
                   JOIN AcWelroNiaSupGoodsReceiveRecordM om ON om.AcWelroNiaSupGoodsReceiveRecordMID = od.AcWelroNiaSupGoodsReceiveRecordMID
                   WHERE od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL
                     AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
       GROUP BY PurchaseOrderMID) ga ON ga.PurchaseOrderMID = m.AcSupPurchaseOrderMID
 WHERE m.AcCompanyID = @CompanyID AND m.AcLocationID = @LocationID AND m.AcSupplierID = @SupplierID
-  AND ISNULL(m.IsCancel, ''N'') = ''N''
+ 
   AND (@IsFilterStockDepartment <> N''Y'' OR m.AcStockDepartmentID = @FilterStockDepartmentID)
-  AND ISNULL(pt.Total, 0) > ISNULL(ga.Amount, 0)
+  AND ISNULL(m.DocumentFinalAmount, 0) > ISNULL(ga.Amount, 0)
 ORDER BY m.DocumentDate, m.AcSupPurchaseOrderMID';
     EXEC sp_executesql @sql,
         N'@ConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @SupplierID nvarchar(50), @IsFilterStockDepartment nvarchar(1), @FilterStockDepartmentID nvarchar(50)',

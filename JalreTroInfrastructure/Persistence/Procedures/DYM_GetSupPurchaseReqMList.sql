@@ -24,7 +24,7 @@ BEGIN
 SELECT m.AcSupPurchaseOrderReqMID, m.RefDocumentNo, m.DocumentDate, m.DeliveryDate, m.AcLocationID,
        m.AcStockDepartmentID, m.AcSupPurchaseOrderReqMID AS DocumentMID
 FROM ' + @E + N'AcSupPurchaseOrderReqM m
-WHERE m.AcCompanyID = @CompanyID AND m.AcLocationID = @LocationID AND ISNULL(m.IsCancel, ''N'') = ''N''
+WHERE m.AcCompanyID = @CompanyID AND m.AcLocationID = @LocationID
   AND (@IsFilterStockDepartment <> N''Y'' OR m.AcStockDepartmentID = @FilterStockDepartmentID)
   AND EXISTS (SELECT 1 FROM ' + @E + N'AcSupPurchaseOrderReqD d
               LEFT JOIN (SELECT MatchDocumentNo, MatchItemNo, SUM(Qty) AS Qty FROM (

@@ -40,7 +40,6 @@ LEFT JOIN (SELECT PurchaseOrderMID, SUM(Amount) AS Amount FROM (
                     AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
       GROUP BY PurchaseOrderMID) ga ON ga.PurchaseOrderMID = m.AcSupPurchaseOrderMID
 WHERE m.AcCompanyID = @CompanyID AND m.AcLocationID = @LocationID AND m.AcSupplierID = @SupplierID
- 
   AND (@IsFilterStockDepartment <> N''Y'' OR m.AcStockDepartmentID = @FilterStockDepartmentID)
   AND ((@IsForGRR = N''Y'' AND ISNULL(m.DocumentFinalAmount, 0) > ISNULL(ga.Amount, 0))
        OR (@IsForGRR <> N''Y'' AND EXISTS (SELECT 1 FROM ' + @E + N'AcSupPurchaseOrderD d

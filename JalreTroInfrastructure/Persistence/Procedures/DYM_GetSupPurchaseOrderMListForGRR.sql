@@ -37,7 +37,6 @@ LEFT JOIN (SELECT PurchaseOrderMID, SUM(Amount) AS Amount FROM (
                     AND om.Status <> 2 AND om.AcWelroNiaConnectionID = @ConnectionID) x
       GROUP BY PurchaseOrderMID) ga ON ga.PurchaseOrderMID = m.AcSupPurchaseOrderMID
 WHERE m.AcCompanyID = @CompanyID AND m.AcLocationID = @LocationID AND m.AcSupplierID = @SupplierID
- 
   AND (@IsFilterStockDepartment <> N''Y'' OR m.AcStockDepartmentID = @FilterStockDepartmentID)
   AND ISNULL(m.DocumentFinalAmount, 0) > ISNULL(ga.Amount, 0)
 ORDER BY m.DocumentDate, m.AcSupPurchaseOrderMID';

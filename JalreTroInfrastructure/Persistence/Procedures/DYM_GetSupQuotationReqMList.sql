@@ -27,7 +27,6 @@ SELECT m.AcSupQuotationReqMID, m.RefDocumentNo, m.DocumentDate, m.AcLocationID, 
 FROM ' + @E + N'AcSupQuotationReqM m
 LEFT JOIN ' + @E + N'AcSupplier s ON s.AcSupplierID = m.AcSupplierID
 WHERE m.AcCompanyID = @CompanyID AND m.AcLocationID = @LocationID AND m.AcSupplierID = @SupplierID
- 
   AND (@IsFilterStockDepartment <> N''Y'' OR m.AcStockDepartmentID = @FilterStockDepartmentID)
   AND EXISTS (SELECT 1 FROM ' + @E + N'AcSupQuotationReqD d
               LEFT JOIN (SELECT MatchDocumentNo, MatchItemNo, SUM(Qty) AS Qty FROM (

@@ -66,7 +66,7 @@ public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
         // No route links a user of this program to an ERP user, so the link row is written here.
         var me = await ErpFixture.Payload(await _erp.Client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "/api/v1.0/account/Manage/GetCurrentUser")
         { Headers = { Authorization = new("Bearer", _erp.Token) } }));
-        await using (var db = new SqlConnection(new SqlConnectionStringBuilder(_erp.ErpConnectionString) { InitialCatalog = "JalreTro" }.ConnectionString))
+        await using (var db = new SqlConnection(_erp.SharedConnectionString))
         {
             await db.OpenAsync();
             var link = new SqlCommand("INSERT INTO AcGalsaroUsers (AcGalsaroUserLinkID, AcERPUserID, AcGalsaroUserID, AcGalsaroConfigurationID, CreatedBy, CreatedOn) " +

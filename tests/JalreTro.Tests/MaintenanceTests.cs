@@ -172,6 +172,9 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
     [Fact]
     public async Task J86_a_second_start_over_the_same_database_doubles_nothing_and_loses_nothing()
     {
+        using var scope = _api.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
+        var tenants = await db.Tenants.IgnoreQueryFilters().CountAsync();
         using (var second = new WebApplicationFactory<Program>())
         {
             var client = second.CreateClient();
@@ -179,9 +182,7 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
             Assert.False(string.IsNullOrEmpty(token));
         }
 
-        using var scope = _api.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
-        Assert.Equal(1, await db.Tenants.IgnoreQueryFilters().CountAsync());
+        Assert.Equal(tenants, await db.Tenants.IgnoreQueryFilters().CountAsync());
         Assert.Equal(1, await db.AcSystemTellaNex.IgnoreQueryFilters().CountAsync(x => x.SystemDesc == "TellaNex"));
         var permissions = await db.ApplicationPermissions.Select(p => p.Name).ToListAsync();
         Assert.Equal(permissions.Count, permissions.Distinct().Count());

@@ -163,10 +163,12 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         {
             sysSettingID = id, connectionID = _erp.ConnectionId, stockTakeUDGroup = "UDG3", supPOReqUDGroup = "UDG1", isEnableStockTakeProcess = true
         });
+        var badGroup = await _erp.Post("/api/v1.0/WelroNia/UpdateSysSettings", new { sysSettingID = id, connectionID = _erp.ConnectionId, stockTakeUDGroup = "UDG9", supPOReqUDGroup = "UDG1" });
         var read = await Ok("/api/v1.0/WelroNia/GetSysSettings", new { sysSettingID = id });
         var list = await Ok("/api/v1.0/WelroNia/GetSysSettingsList", new { connectionID = _erp.ConnectionId, pageNumber = 1, rowsPerPage = 10 });
 
         Assert.Equal(HttpStatusCode.OK, updated.StatusCode);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, badGroup.StatusCode);
         Assert.Equal("UDG3", read.GetProperty("stockTakeUDGroup").GetString());
         Assert.True(read.GetProperty("isEnableStockTakeProcess").GetBoolean());
         Assert.True(read.GetProperty("isEnableLocationControl").GetBoolean());
@@ -195,11 +197,13 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         await Sql("DELETE FROM AcStocks WHERE AcWelroNiaConnectionID = @c", ("@c", _erp.ConnectionId));
         var first = await Ok("/api/v1.0/WelroNia/SyncStockList", new { connectionID = _erp.ConnectionId });
         var again = await Ok("/api/v1.0/WelroNia/SyncStockList", new { connectionID = _erp.ConnectionId });
+        var unknown = await Ok("/api/v1.0/WelroNia/SyncStockList", new { connectionID = "no-such-connection" });
         var stock = await StockList();
 
         Assert.Contains("5 main barcode items inserted", first.GetProperty("response").GetProperty("message").GetString());
         Assert.Contains("1 sub barcode items inserted", first.GetProperty("response").GetProperty("message").GetString());
         Assert.DoesNotContain("inserted", again.GetProperty("response").GetProperty("message").GetString());
+        Assert.False(unknown.GetProperty("checkWelroNiaSetup").GetProperty("isWelroNiaSetup").GetBoolean());
         Assert.Equal(6, stock.GetArrayLength());
         var extra = stock.EnumerateArray().Single(s => s.GetProperty("stockBarcode").GetString() == "9550000000042");
         Assert.Equal(("ITEM002", false, 60m), (extra.GetProperty("acDYMStockID").GetString(), extra.GetProperty("isMasterBarcode").GetBoolean(), extra.GetProperty("balanceQuantity").GetDecimal()));
@@ -209,8 +213,10 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     public async Task J24_a_new_post_id_draws_the_next_number_of_the_locations_series()
     {
         var generated = await Ok("/api/v1.0/WelroNia/GenerateNewPostID", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", documentMID = "M1", documentType = "STOCK TAKE" });
+        var unknown = await Ok("/api/v1.0/WelroNia/GenerateNewPostID", new { connectionID = "no-such-connection", locationID = "HQ-02", documentMID = "M1", documentType = "STOCK TAKE" });
         var list = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 1, rowsPerPage = 50 });
 
+        Assert.False(unknown.GetProperty("checkWelroNiaSetup").GetProperty("isWelroNiaSetup").GetBoolean());
         Assert.True(generated.GetProperty("syncExecResponse").GetProperty("execResult").GetBoolean());
         var series = list.GetProperty("sysDocNoList").GetProperty("items").EnumerateArray().Single(r => r.GetProperty("docType").GetString() == "STOCK TAKE");
         Assert.Equal(1, series.GetProperty("lastNumber").GetInt32());
@@ -228,25 +234,54 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
 
         var page = await Ok("/api/v1.0/WelroNia/GetWelroNiaDetailsLogList", new { connectionID = _erp.ConnectionId, documentDID = line, detailsType = "STOCK TAKE", pageNumber = 1, rowsPerPage = 2 });
 
+        var noLine = await _erp.Post("/api/v1.0/WelroNia/GetWelroNiaDetailsLogList", new { connectionID = _erp.ConnectionId, documentDID = "", detailsType = "STOCK TAKE" });
+
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, noLine.StatusCode);
         var logs = page.GetProperty("logList");
         Assert.Equal((3, 2), (logs.GetProperty("totalRows").GetInt32(), logs.GetProperty("totalPages").GetInt32()));
         Assert.Equal([1m, 2m], logs.GetProperty("items").EnumerateArray().Select(i => i.GetProperty("oldQuantity").GetDecimal()));
+    }
+}
+
+/// <summary>
+/// The recurring syncs started from the Hangfire dashboard. Hangfire keeps its logger in a static, which the last API
+/// started sets, so these run on their own after the other tests' hosts are gone.
+/// </summary>
+[CollectionDefinition("Hangfire dashboard", DisableParallelization = true)]
+public class HangfireDashboardCollection;
+
+[Collection("Hangfire dashboard")]
+public class ErpRecurringSyncTests : IClassFixture<ErpFixture>
+{
+    private readonly ErpFixture _erp;
+
+    public ErpRecurringSyncTests(ErpFixture erp) => _erp = erp;
+
+    private async Task<JsonElement> Ok(string route, object body) => await ErpFixture.Payload(await _erp.Post(route, body));
+
+    private async Task<JsonElement> StockList() =>
+        JsonDocument.Parse(await (await _erp.Post("/api/v1.0/WelroNia/GetStockList", new { connectionID = _erp.ConnectionId })).Content.ReadAsStringAsync()).RootElement;
+
+    private async Task Sql(string sql)
+    {
+        await using var connection = new SqlConnection(_erp.SharedConnectionString);
+        await connection.OpenAsync();
+        await using var command = new SqlCommand(sql, connection);
+        command.Parameters.AddWithValue("@c", _erp.ConnectionId);
+        await command.ExecuteNonQueryAsync();
     }
 
     [Fact]
     public async Task The_recurring_syncs_triggered_from_the_dashboard_refresh_settings_and_stock()
     {
-        await Sql("UPDATE AcWelroNiaSysSettings SET IsEnableLocationControl = 0 WHERE AcWelroNiaConnectionID = @c", ("@c", _erp.ConnectionId));
-        await Sql("DELETE FROM AcStocks WHERE AcWelroNiaConnectionID = @c AND StockBarcode = '9550000000059'", ("@c", _erp.ConnectionId));
+        await Sql("UPDATE AcWelroNiaSysSettings SET IsEnableLocationControl = 0 WHERE AcWelroNiaConnectionID = @c");
+        await Sql("DELETE FROM AcStocks WHERE AcWelroNiaConnectionID = @c AND StockBarcode = '9550000000059'");
 
-        // Each API start re-registers the recurring jobs (other test hosts start too), so the trigger is repeated.
-        HttpResponseMessage? triggered = null;
+        var triggered = await _erp.Client.PostAsync("/hangfire/recurring/trigger",
+            new FormUrlEncodedContent([new("jobs[]", "SyncAllSettingsList"), new("jobs[]", "SyncAllStockList")]));
         bool done = false;
         for (var i = 0; i < 60 && !done; i++)
         {
-            if (i % 10 == 0)
-                triggered = await _erp.Client.PostAsync("/hangfire/recurring/trigger",
-                    new FormUrlEncodedContent([new("jobs[]", "SyncAllSettingsList"), new("jobs[]", "SyncAllStockList")]));
             await Task.Delay(500);
             var settings = await Ok("/api/v1.0/WelroNia/GetSysSettingsByConnection", new { connectionID = _erp.ConnectionId });
             var stock = await StockList();
@@ -254,7 +289,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
                 && stock.EnumerateArray().Any(s => s.GetProperty("stockBarcode").GetString() == "9550000000059");
         }
 
-        Assert.Equal(HttpStatusCode.NoContent, triggered!.StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, triggered.StatusCode);
         Assert.True(done);
     }
 }

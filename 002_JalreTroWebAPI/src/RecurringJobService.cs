@@ -245,6 +245,14 @@ public class RecurringJobService : IRecurringJobService
                         options);
                     break;
 
+                case "syncdatatogalsaro":
+                    RecurringJob.AddOrUpdate<HangfireService>(
+                        "SyncDataToGalsaRo",
+                        service => service.SyncDataToGalsaRoList(),
+                        jobConfig.CronExpression,
+                        options);
+                    break;
+
                 case "processstocktakelist":
                     RecurringJob.AddOrUpdate<HangfireService>(
                         "ProcessStockTakeList",

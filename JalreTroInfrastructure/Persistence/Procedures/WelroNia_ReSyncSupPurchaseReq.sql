@@ -1,0 +1,136 @@
+CREATE OR ALTER PROCEDURE WelroNia_ReSyncSupPurchaseReq
+    @ConnectionID nvarchar(50) = NULL,
+    @SelectedDocumentMID nvarchar(50) = N''
+AS
+BEGIN
+    -- Posts one purchase requisition to the ERP again, synced or not: an ERP copy of it is replaced by what
+    -- the terminal sent, under the same document number. Always one row: DocumentMID, IsSuccess,
+    -- Message. A failure leaves the document and its ERP copy as they were.
+    SET NOCOUNT ON;
+
+    DECLARE @DocConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @DocType nvarchar(50),
+            @PostMID nvarchar(50), @PostDate datetime, @Status int, @Db nvarchar(128), @E nvarchar(300), @sql nvarchar(max),
+            @DocNoID nvarchar(50), @Found int, @Message nvarchar(max), @TranCount int;
+    DECLARE @MID nvarchar(50) = @SelectedDocumentMID;
+
+    SELECT @DocConnectionID = M.AcWelroNiaConnectionID, @CompanyID = C.AcDYMCompanyID, @LocationID = M.AcDYMLocationID,
+           @DocType = N'PO REQUISITION', @PostMID = NULLIF(M.PostMID, N''), @PostDate = M.PostDate, @Status = M.Status,
+           @Db = C.GalsaroName
+    FROM AcWelroNiaSupPurchaseReqM M
+    JOIN AcWelroNiaConnections C ON C.AcWelroNiaConnectionID = M.AcWelroNiaConnectionID
+    WHERE M.AcWelroNiaSupPurchaseReqMID = @MID
+      AND (ISNULL(@ConnectionID, N'') = N'' OR C.AcWelroNiaConnectionID = @ConnectionID OR C.AcGalsaroConfigurationID = @ConnectionID);
+    SET @E = QUOTENAME(@Db) + N'.dbo.';
+
+    IF @Status IS NULL
+    BEGIN
+        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, N'Purchase requisition ' + ISNULL(@MID, N'') + N' not found.' AS Message;
+        RETURN;
+    END
+    IF @Status <> 0
+    BEGIN
+        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, N'Purchase requisition ' + @MID + N' is a draft or void and is not posted.' AS Message;
+        RETURN;
+    END
+
+    SET @TranCount = @@TRANCOUNT;
+    BEGIN TRY
+        IF @TranCount = 0
+            BEGIN TRANSACTION;
+        ELSE
+            SAVE TRANSACTION ReSyncDocument;
+
+        -- A document already in the ERP is taken out first (lines, then header) and posted afresh under
+        -- the same number, so the ERP copy is again what the terminal sent.
+        IF @PostDate IS NOT NULL AND @PostMID IS NOT NULL
+        BEGIN
+            SET @sql = N'DELETE FROM ' + @E + N'AcSupPurchaseOrderReqD WHERE AcSupPurchaseOrderReqMID = @PostMID;
+        DELETE FROM ' + @E + N'AcSupPurchaseOrderReqM WHERE AcSupPurchaseOrderReqMID = @PostMID;';
+            EXEC sp_executesql @sql, N'@PostMID nvarchar(50)', @PostMID = @PostMID;
+        END
+
+        -- The ERP document number: the one the document already carries, else the next of the
+        -- connection's series for the document type (the location's series, else the default one).
+        IF @PostMID IS NULL
+        BEGIN
+            SET @DocNoID = NULL;
+            SELECT TOP 1 @DocNoID = AcWelroNiaSysDocNoID
+            FROM AcWelroNiaSysDocNo
+            WHERE AcWelroNiaConnectionID = @DocConnectionID AND AcDYMCompanyID = @CompanyID AND DocType = @DocType
+              AND (AcLocationID = @LocationID OR IsDefault = 1)
+            ORDER BY CASE WHEN AcLocationID = @LocationID THEN 0 ELSE 1 END;
+            IF @DocNoID IS NULL
+            BEGIN
+                SET @Message = N'No document number series ' + @DocType + N' for the connection.';
+                THROW 50001, @Message, 1;
+            END
+            WHILE @PostMID IS NULL
+            BEGIN
+                UPDATE AcWelroNiaSysDocNo SET LastNumber = LastNumber + 1 WHERE AcWelroNiaSysDocNoID = @DocNoID;
+                SELECT @PostMID = Prefix + RIGHT(REPLICATE(N'0', Digits) + CAST(LastNumber AS nvarchar(20)), Digits)
+                                  + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
+                FROM AcWelroNiaSysDocNo
+                WHERE AcWelroNiaSysDocNoID = @DocNoID;
+                IF EXISTS (SELECT 1 FROM AcWelroNiaSupPurchaseReqM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
+                    SET @PostMID = NULL;
+            END
+        END
+
+        SET @Found = 0;
+        SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupPurchaseOrderReqM WHERE AcSupPurchaseOrderReqMID = @PostMID';
+        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+        IF @Found > 0
+        BEGIN
+            SET @Message = N'Document number ' + @PostMID + N' already exists in GalsaRo.';
+            THROW 50003, @Message, 1;
+        END
+
+        SET @sql = N'INSERT INTO ' + @E + N'AcSupPurchaseOrderReqM (AcSupPurchaseOrderReqMID, AcCompanyID, AcLocationID, DocumentDate, DeliveryDate, AcSupPORequestorID, AcStockDepartmentID, RefDocumentNo, DocumentRemark, IsCancel, CreateBy, CreateDate)
+        SELECT @PostMID,
+               M.AcDYMCompanyID,
+               M.AcDYMLocationID,
+               M.DocumentDate,
+               M.DeliveryDate,
+               M.AcDYMSupPORequestorID,
+               M.AcDYMStockDepartmentID,
+               M.AcWelroNiaSupPurchaseReqMID,
+               M.Remark,
+               N''N'',
+               M.AcWelroNiaTerminalID,
+               GETDATE()
+        FROM AcWelroNiaSupPurchaseReqM M
+        WHERE M.AcWelroNiaSupPurchaseReqMID = @MID;
+        INSERT INTO ' + @E + N'AcSupPurchaseOrderReqD (AcSupPurchaseOrderReqDID, AcSupPurchaseOrderReqMID, ItemNo, AcCompanyID, AcLocationID, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, ItemRemark1, CreateBy, CreateDate)
+        SELECT D.AcWelroNiaSupPurchaseReqDID,
+               @PostMID,
+               D.ItemNo,
+               M.AcDYMCompanyID,
+               M.AcDYMLocationID,
+               D.AcDYMStockID,
+               D.AcDYMUOMID,
+               D.StockBarcode,
+               D.Quantity,
+               D.Remark,
+               M.AcWelroNiaTerminalID,
+               GETDATE()
+        FROM AcWelroNiaSupPurchaseReqD D
+        JOIN AcWelroNiaSupPurchaseReqM M ON M.AcWelroNiaSupPurchaseReqMID = D.AcWelroNiaSupPurchaseReqMID
+        WHERE M.AcWelroNiaSupPurchaseReqMID = @MID
+        ORDER BY D.ItemNo;';
+        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50)', @PostMID = @PostMID, @MID = @MID;
+
+        UPDATE AcWelroNiaSupPurchaseReqM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupPurchaseReqMID = @MID;
+        UPDATE AcWelroNiaSupPurchaseReqD SET PostDate = GETDATE() WHERE AcWelroNiaSupPurchaseReqMID = @MID;
+
+        IF @TranCount = 0
+            COMMIT TRANSACTION;
+        SELECT @MID AS DocumentMID, CAST(1 AS bit) AS IsSuccess, N'Purchase requisition ' + @MID + N' resynced to GalsaRo as ' + @PostMID + N'.' AS Message;
+    END TRY
+    BEGIN CATCH
+        IF @TranCount = 0 AND @@TRANCOUNT > 0
+            ROLLBACK TRANSACTION;
+        ELSE IF @TranCount > 0 AND XACT_STATE() = 1
+            ROLLBACK TRANSACTION ReSyncDocument;
+        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, ERROR_MESSAGE() AS Message;
+    END CATCH
+END

@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
+using System.Reflection;
 
 namespace JalreTro.Infrastructure.Persistence;
 
@@ -116,6 +117,27 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
         foreach (var property in builder.Model.GetEntityTypes().SelectMany(t => t.GetProperties())
                      .Where(p => p.ClrType == typeof(decimal) || p.ClrType == typeof(decimal?)))
             property.SetColumnType("decimal(18,6)");
+
+        // IConcurrencyStamp declares the stamp nullable; rows written by inline SQL leave it out.
+        foreach (var property in builder.Model.GetEntityTypes().Where(t => typeof(IConcurrencyStamp).IsAssignableFrom(t.ClrType))
+                     .Select(t => t.FindProperty(nameof(IConcurrencyStamp.ConcurrencyStamp))).Where(p => p != null))
+            property!.IsNullable = true;
+
+        // Rows written by inline SQL leave the stamp and, where an entity declares them non-nullable,
+        // who modified and deleted out; the database fills them so that reading such rows back works.
+        var nullability = new NullabilityInfoContext();
+        foreach (var entityType in builder.Model.GetEntityTypes())
+        {
+            if (typeof(IConcurrencyStamp).IsAssignableFrom(entityType.ClrType))
+                entityType.FindProperty(nameof(IConcurrencyStamp.ConcurrencyStamp))?.SetDefaultValueSql("CONVERT(nvarchar(36), NEWID())");
+            if (!typeof(IAuditable).IsAssignableFrom(entityType.ClrType))
+                continue;
+            foreach (var property in new[] { entityType.FindProperty(nameof(IAuditable.ModifiedBy)), entityType.FindProperty(nameof(IAuditable.DeletedBy)) })
+                if (property?.PropertyInfo != null && nullability.Create(property.PropertyInfo).WriteState == NullabilityState.NotNull)
+                    property.SetDefaultValue("");
+        }
+        // The goods receive record upload writes its lines without a remark.
+        builder.Entity<AcWelroNiaSupGoodsReceiveRecordD>().Property(e => e.Remark).HasDefaultValue("");
     }
 
     /// <summary>

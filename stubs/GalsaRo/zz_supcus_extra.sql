@@ -3,7 +3,8 @@
 -- resync and compare procedures (JalreTroInfrastructure/Persistence/Procedures) write and read.
 -- Run after the other GalsaRo scripts, against the ERP database: it creates each table the other
 -- scripts do not have and adds each column they lack, so it can run on either.
-
+USE GalsaRoDemo;
+GO
 IF OBJECT_ID(N'AcSupPurchaseOrderReqM', N'U') IS NULL
     CREATE TABLE AcSupPurchaseOrderReqM (
         AcSupPurchaseOrderReqMID nvarchar(50) NOT NULL PRIMARY KEY
@@ -15,8 +16,7 @@ IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'DeliveryDate') IS NULL ALTER TABLE Ac
 IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'AcSupPORequestorID') IS NULL ALTER TABLE AcSupPurchaseOrderReqM ADD AcSupPORequestorID nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'AcStockDepartmentID') IS NULL ALTER TABLE AcSupPurchaseOrderReqM ADD AcStockDepartmentID nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'RefDocumentNo') IS NULL ALTER TABLE AcSupPurchaseOrderReqM ADD RefDocumentNo nvarchar(50) NULL;
-IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'DocumentRemark') IS NULL ALTER TABLE AcSupPurchaseOrderReqM ADD DocumentRemark nvarchar(max) NULL;
-IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'IsCancel') IS NULL ALTER TABLE AcSupPurchaseOrderReqM ADD IsCancel nvarchar(1) NULL;
+IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'Remark') IS NULL ALTER TABLE AcSupPurchaseOrderReqM ADD Remark nvarchar(max) NULL;
 IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'CreateBy') IS NULL ALTER TABLE AcSupPurchaseOrderReqM ADD CreateBy nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupPurchaseOrderReqM', N'CreateDate') IS NULL ALTER TABLE AcSupPurchaseOrderReqM ADD CreateDate datetime NULL;
 GO
@@ -66,8 +66,7 @@ IF COL_LENGTH(N'AcSupPurchaseOrderM', N'ShipToContact1') IS NULL ALTER TABLE AcS
 IF COL_LENGTH(N'AcSupPurchaseOrderM', N'ShipToContact2') IS NULL ALTER TABLE AcSupPurchaseOrderM ADD ShipToContact2 nvarchar(200) NULL;
 IF COL_LENGTH(N'AcSupPurchaseOrderM', N'ShipToAttention') IS NULL ALTER TABLE AcSupPurchaseOrderM ADD ShipToAttention nvarchar(200) NULL;
 IF COL_LENGTH(N'AcSupPurchaseOrderM', N'RefDocumentNo') IS NULL ALTER TABLE AcSupPurchaseOrderM ADD RefDocumentNo nvarchar(50) NULL;
-IF COL_LENGTH(N'AcSupPurchaseOrderM', N'DocumentRemark') IS NULL ALTER TABLE AcSupPurchaseOrderM ADD DocumentRemark nvarchar(max) NULL;
-IF COL_LENGTH(N'AcSupPurchaseOrderM', N'IsCancel') IS NULL ALTER TABLE AcSupPurchaseOrderM ADD IsCancel nvarchar(1) NULL;
+IF COL_LENGTH(N'AcSupPurchaseOrderM', N'Remark') IS NULL ALTER TABLE AcSupPurchaseOrderM ADD Remark nvarchar(max) NULL;
 IF COL_LENGTH(N'AcSupPurchaseOrderM', N'CreateBy') IS NULL ALTER TABLE AcSupPurchaseOrderM ADD CreateBy nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupPurchaseOrderM', N'CreateDate') IS NULL ALTER TABLE AcSupPurchaseOrderM ADD CreateDate datetime NULL;
 GO
@@ -115,8 +114,7 @@ IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'SupplierInvoiceNumber') IS NULL ALTER
 IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'SupplierInvoiceDate') IS NULL ALTER TABLE AcSupGoodsReceiveNoteM ADD SupplierInvoiceDate datetime NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'DocumentFinalAmount') IS NULL ALTER TABLE AcSupGoodsReceiveNoteM ADD DocumentFinalAmount decimal(19, 4) NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'RefDocumentNo') IS NULL ALTER TABLE AcSupGoodsReceiveNoteM ADD RefDocumentNo nvarchar(50) NULL;
-IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'DocumentRemark') IS NULL ALTER TABLE AcSupGoodsReceiveNoteM ADD DocumentRemark nvarchar(max) NULL;
-IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'IsCancel') IS NULL ALTER TABLE AcSupGoodsReceiveNoteM ADD IsCancel nvarchar(1) NULL;
+IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'Remark') IS NULL ALTER TABLE AcSupGoodsReceiveNoteM ADD Remark nvarchar(max) NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'CreateBy') IS NULL ALTER TABLE AcSupGoodsReceiveNoteM ADD CreateBy nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveNoteM', N'CreateDate') IS NULL ALTER TABLE AcSupGoodsReceiveNoteM ADD CreateDate datetime NULL;
 GO
@@ -157,8 +155,7 @@ IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'CurrencyRate') IS NULL ALTER TABLE AcS
 IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'AcStockDepartmentID') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD AcStockDepartmentID nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'IsConsignmentINStockOnly') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD IsConsignmentINStockOnly nvarchar(1) NULL;
 IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'RefDocumentNo') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD RefDocumentNo nvarchar(50) NULL;
-IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'DocumentRemark') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD DocumentRemark nvarchar(max) NULL;
-IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'IsCancel') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD IsCancel nvarchar(1) NULL;
+IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'Remark') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD Remark nvarchar(max) NULL;
 IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'CreateBy') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD CreateBy nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'CreateDate') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD CreateDate datetime NULL;
 GO
@@ -197,9 +194,12 @@ IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'AcStockDepartmentID') IS NULL ALTER
 IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'VehicleNumber') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD VehicleNumber nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'DocumentFinalAmount') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD DocumentFinalAmount decimal(19, 4) NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'DocumentLocalFinalAmount') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD DocumentLocalFinalAmount decimal(19, 4) NULL;
+IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'AcSupPurchaseOrderMID') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD AcSupPurchaseOrderMID nvarchar(50) NULL;
+IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'SupplierDONumber') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD SupplierDONumber nvarchar(50) NULL;
+IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'SupplierInvoiceNumber') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD SupplierInvoiceNumber nvarchar(50) NULL;
+IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'SupplierInvoiceDate') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD SupplierInvoiceDate datetime NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'RefDocumentNo') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD RefDocumentNo nvarchar(50) NULL;
-IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'DocumentRemark') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD DocumentRemark nvarchar(max) NULL;
-IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'IsCancel') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD IsCancel nvarchar(1) NULL;
+IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'Remark') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD Remark nvarchar(max) NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'CreateBy') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD CreateBy nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupGoodsReceiveRecordM', N'CreateDate') IS NULL ALTER TABLE AcSupGoodsReceiveRecordM ADD CreateDate datetime NULL;
 GO
@@ -253,8 +253,7 @@ IF COL_LENGTH(N'AcCusDeliveryOrderM', N'ShipToContact1') IS NULL ALTER TABLE AcC
 IF COL_LENGTH(N'AcCusDeliveryOrderM', N'ShipToContact2') IS NULL ALTER TABLE AcCusDeliveryOrderM ADD ShipToContact2 nvarchar(200) NULL;
 IF COL_LENGTH(N'AcCusDeliveryOrderM', N'ShipToAttention') IS NULL ALTER TABLE AcCusDeliveryOrderM ADD ShipToAttention nvarchar(200) NULL;
 IF COL_LENGTH(N'AcCusDeliveryOrderM', N'RefDocumentNo') IS NULL ALTER TABLE AcCusDeliveryOrderM ADD RefDocumentNo nvarchar(50) NULL;
-IF COL_LENGTH(N'AcCusDeliveryOrderM', N'DocumentRemark') IS NULL ALTER TABLE AcCusDeliveryOrderM ADD DocumentRemark nvarchar(max) NULL;
-IF COL_LENGTH(N'AcCusDeliveryOrderM', N'IsCancel') IS NULL ALTER TABLE AcCusDeliveryOrderM ADD IsCancel nvarchar(1) NULL;
+IF COL_LENGTH(N'AcCusDeliveryOrderM', N'Remark') IS NULL ALTER TABLE AcCusDeliveryOrderM ADD Remark nvarchar(max) NULL;
 IF COL_LENGTH(N'AcCusDeliveryOrderM', N'CreateBy') IS NULL ALTER TABLE AcCusDeliveryOrderM ADD CreateBy nvarchar(50) NULL;
 IF COL_LENGTH(N'AcCusDeliveryOrderM', N'CreateDate') IS NULL ALTER TABLE AcCusDeliveryOrderM ADD CreateDate datetime NULL;
 GO

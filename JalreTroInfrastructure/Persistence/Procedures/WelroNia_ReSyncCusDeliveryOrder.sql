@@ -71,8 +71,17 @@ BEGIN
                                   + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
                 FROM AcWelroNiaSysDocNo
                 WHERE AcWelroNiaSysDocNoID = @DocNoID;
+                -- A number already used, by the connection or in the ERP, is skipped.
                 IF EXISTS (SELECT 1 FROM AcWelroNiaCusDeliveryOrderM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
                     SET @PostMID = NULL;
+                ELSE
+                BEGIN
+                    SET @Found = 0;
+                    SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcCusDeliveryOrderM WHERE AcCusDeliveryOrderMID = @PostMID';
+                    EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+                    IF @Found > 0
+                        SET @PostMID = NULL;
+                END
             END
         END
 
@@ -85,9 +94,9 @@ BEGIN
             THROW 50003, @Message, 1;
         END
 
-        SET @sql = N'INSERT INTO ' + @E + N'AcCusDeliveryOrderM (AcCusDeliveryOrderMID, AcCompanyID, AcCustomerID, AcSalesmanID, AcLocationID, DocumentDate, DeliveryDate, AcTermID, AcCurrencyID, CurrencyRate, IsConsignmentINStockOnly, DocumentFinalAmount, ShipToRemark, ShipToShipVia, ShipToAddress1, ShipToAddress2, ShipToAddress3, ShipToAddress4, ShipToPhone1, ShipToPhone2, ShipToFax, ShipToContact1, ShipToContact2, ShipToAttention, RefDocumentNo, DocumentRemark, IsCancel, CreateBy, CreateDate)
+        SET @sql = N'INSERT INTO ' + @E + N'AcCusDeliveryOrderM (AcCusDeliveryOrderMID, AcCompanyID, AcCustomerID, AcSalesmanID, AcLocationID, DocumentDate, DeliveryDate, AcTermID, AcCurrencyID, CurrencyRate, IsConsignmentINStockOnly, DocumentFinalAmount, ShipToRemark, ShipToShipVia, ShipToAddress1, ShipToAddress2, ShipToAddress3, ShipToAddress4, ShipToPhone1, ShipToPhone2, ShipToFax, ShipToContact1, ShipToContact2, ShipToAttention, RefDocumentNo, Remark, CreateBy, CreateDate)
         SELECT @PostMID,
-               M.AcDYMCompanyID,
+               @CompanyID,
                M.AcDYMCustomerID,
                M.AcDYMSalesmanID,
                M.AcDYMLocationID,
@@ -112,7 +121,6 @@ BEGIN
                M.ShipToAttention,
                M.AcWelroNiaCusDeliveryOrderMID,
                M.Remark,
-               N''N'',
                M.AcWelroNiaTerminalID,
                GETDATE()
         FROM AcWelroNiaCusDeliveryOrderM M
@@ -121,7 +129,7 @@ BEGIN
         SELECT D.AcWelroNiaCusDeliveryOrderDID,
                @PostMID,
                D.ItemNo,
-               M.AcDYMCompanyID,
+               @CompanyID,
                M.AcDYMLocationID,
                D.AcDYMStockID,
                D.AcDYMUOMID,
@@ -137,7 +145,8 @@ BEGIN
         JOIN AcWelroNiaCusDeliveryOrderM M ON M.AcWelroNiaCusDeliveryOrderMID = D.AcWelroNiaCusDeliveryOrderMID
         WHERE M.AcWelroNiaCusDeliveryOrderMID = @MID
         ORDER BY D.ItemNo;';
-        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50)', @PostMID = @PostMID, @MID = @MID;
+        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
+            @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
 
         UPDATE AcWelroNiaCusDeliveryOrderM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaCusDeliveryOrderMID = @MID;
         UPDATE AcWelroNiaCusDeliveryOrderD SET PostDate = GETDATE() WHERE AcWelroNiaCusDeliveryOrderMID = @MID;

@@ -87,8 +87,17 @@ BEGIN
                                   + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
                 FROM AcWelroNiaSysDocNo
                 WHERE AcWelroNiaSysDocNoID = @DocNoID;
+                -- A number already used, by the connection or in the ERP, is skipped.
                 IF EXISTS (SELECT 1 FROM AcWelroNiaSupGoodsReceiveRecordM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
                     SET @PostMID = NULL;
+                ELSE
+                BEGIN
+                    SET @Found = 0;
+                    SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReceiveRecordM WHERE AcSupGoodsReceiveRecordMID = @PostMID';
+                    EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+                    IF @Found > 0
+                        SET @PostMID = NULL;
+                END
             END
         END
 
@@ -101,9 +110,9 @@ BEGIN
             THROW 50003, @Message, 1;
         END
 
-        SET @sql = N'INSERT INTO ' + @E + N'AcSupGoodsReceiveRecordM (AcSupGoodsReceiveRecordMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, VehicleNumber, DocumentFinalAmount, DocumentLocalFinalAmount, RefDocumentNo, DocumentRemark, IsCancel, CreateBy, CreateDate)
+        SET @sql = N'INSERT INTO ' + @E + N'AcSupGoodsReceiveRecordM (AcSupGoodsReceiveRecordMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, VehicleNumber, DocumentFinalAmount, DocumentLocalFinalAmount, AcSupPurchaseOrderMID, SupplierDONumber, SupplierInvoiceNumber, SupplierInvoiceDate, RefDocumentNo, Remark, CreateBy, CreateDate)
         SELECT @PostMID,
-               M.AcDYMCompanyID,
+               @CompanyID,
                M.AcDYMSupplierID,
                M.AcDYMLocationID,
                M.DocumentDate,
@@ -114,18 +123,25 @@ BEGIN
                M.VehicleNumber,
                M.DocumentFinalAmount,
                M.DocumentLocalFinalAmount,
+               F.AcDYMPurchaseOrderMID,
+               F.SupplierDONumber,
+               F.SupplierInvoiceNumber,
+               F.SupplierInvoiceDate,
                M.AcWelroNiaSupGoodsReceiveRecordMID,
                M.Remark,
-               N''N'',
                M.AcWelroNiaTerminalID,
                GETDATE()
         FROM AcWelroNiaSupGoodsReceiveRecordM M
+        OUTER APPLY (SELECT TOP 1 X.AcDYMPurchaseOrderMID, X.SupplierDONumber, X.SupplierInvoiceNumber, X.SupplierInvoiceDate
+                     FROM AcWelroNiaSupGoodsReceiveRecordD X
+                     WHERE X.AcWelroNiaSupGoodsReceiveRecordMID = M.AcWelroNiaSupGoodsReceiveRecordMID
+                     ORDER BY X.ItemNo) F
         WHERE M.AcWelroNiaSupGoodsReceiveRecordMID = @MID;
         INSERT INTO ' + @E + N'AcSupGoodsReceiveRecordD (AcSupGoodsReceiveRecordDID, AcSupGoodsReceiveRecordMID, ItemNo, AcCompanyID, AcLocationID, AcSupPurchaseOrderMID, SupplierDONumber, SupplierInvoiceNumber, SupplierInvoiceDate, ItemTotalPriceWithGST, ItemCurrencyRate, ItemLocalTotalPriceWithGST, MatchType, MatchDocumentNo, ItemRemark1, CreateBy, CreateDate)
         SELECT D.AcWelroNiaSupGoodsReceiveRecordDID,
                @PostMID,
                D.ItemNo,
-               M.AcDYMCompanyID,
+               @CompanyID,
                D.AcDYMLocationID,
                D.AcDYMPurchaseOrderMID,
                D.SupplierDONumber,
@@ -143,7 +159,8 @@ BEGIN
         JOIN AcWelroNiaSupGoodsReceiveRecordM M ON M.AcWelroNiaSupGoodsReceiveRecordMID = D.AcWelroNiaSupGoodsReceiveRecordMID
         WHERE M.AcWelroNiaSupGoodsReceiveRecordMID = @MID
         ORDER BY D.ItemNo;';
-        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50)', @PostMID = @PostMID, @MID = @MID;
+        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
+            @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
 
         UPDATE AcWelroNiaSupGoodsReceiveRecordM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReceiveRecordMID = @MID;
         UPDATE AcWelroNiaSupGoodsReceiveRecordD SET PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReceiveRecordMID = @MID;

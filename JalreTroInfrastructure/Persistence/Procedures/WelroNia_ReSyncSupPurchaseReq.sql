@@ -71,8 +71,17 @@ BEGIN
                                   + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
                 FROM AcWelroNiaSysDocNo
                 WHERE AcWelroNiaSysDocNoID = @DocNoID;
+                -- A number already used, by the connection or in the ERP, is skipped.
                 IF EXISTS (SELECT 1 FROM AcWelroNiaSupPurchaseReqM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
                     SET @PostMID = NULL;
+                ELSE
+                BEGIN
+                    SET @Found = 0;
+                    SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupPurchaseOrderReqM WHERE AcSupPurchaseOrderReqMID = @PostMID';
+                    EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+                    IF @Found > 0
+                        SET @PostMID = NULL;
+                END
             END
         END
 
@@ -85,9 +94,9 @@ BEGIN
             THROW 50003, @Message, 1;
         END
 
-        SET @sql = N'INSERT INTO ' + @E + N'AcSupPurchaseOrderReqM (AcSupPurchaseOrderReqMID, AcCompanyID, AcLocationID, DocumentDate, DeliveryDate, AcSupPORequestorID, AcStockDepartmentID, RefDocumentNo, DocumentRemark, IsCancel, CreateBy, CreateDate)
+        SET @sql = N'INSERT INTO ' + @E + N'AcSupPurchaseOrderReqM (AcSupPurchaseOrderReqMID, AcCompanyID, AcLocationID, DocumentDate, DeliveryDate, AcSupPORequestorID, AcStockDepartmentID, RefDocumentNo, Remark, CreateBy, CreateDate)
         SELECT @PostMID,
-               M.AcDYMCompanyID,
+               @CompanyID,
                M.AcDYMLocationID,
                M.DocumentDate,
                M.DeliveryDate,
@@ -95,7 +104,6 @@ BEGIN
                M.AcDYMStockDepartmentID,
                M.AcWelroNiaSupPurchaseReqMID,
                M.Remark,
-               N''N'',
                M.AcWelroNiaTerminalID,
                GETDATE()
         FROM AcWelroNiaSupPurchaseReqM M
@@ -104,7 +112,7 @@ BEGIN
         SELECT D.AcWelroNiaSupPurchaseReqDID,
                @PostMID,
                D.ItemNo,
-               M.AcDYMCompanyID,
+               @CompanyID,
                M.AcDYMLocationID,
                D.AcDYMStockID,
                D.AcDYMUOMID,
@@ -117,7 +125,8 @@ BEGIN
         JOIN AcWelroNiaSupPurchaseReqM M ON M.AcWelroNiaSupPurchaseReqMID = D.AcWelroNiaSupPurchaseReqMID
         WHERE M.AcWelroNiaSupPurchaseReqMID = @MID
         ORDER BY D.ItemNo;';
-        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50)', @PostMID = @PostMID, @MID = @MID;
+        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
+            @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
 
         UPDATE AcWelroNiaSupPurchaseReqM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupPurchaseReqMID = @MID;
         UPDATE AcWelroNiaSupPurchaseReqD SET PostDate = GETDATE() WHERE AcWelroNiaSupPurchaseReqMID = @MID;

@@ -72,8 +72,17 @@ BEGIN
                                       + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
                     FROM AcWelroNiaSysDocNo
                     WHERE AcWelroNiaSysDocNoID = @DocNoID;
+                    -- A number already used, by the connection or in the ERP, is skipped.
                     IF EXISTS (SELECT 1 FROM AcWelroNiaSupGoodsReceiveNoteM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
                         SET @PostMID = NULL;
+                    ELSE
+                    BEGIN
+                        SET @Found = 0;
+                        SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReceiveNoteM WHERE AcSupGoodsReceiveNoteMID = @PostMID';
+                        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+                        IF @Found > 0
+                            SET @PostMID = NULL;
+                    END
                 END
             END
 
@@ -86,9 +95,9 @@ BEGIN
                 THROW 50003, @Message, 1;
             END
 
-            SET @sql = N'INSERT INTO ' + @E + N'AcSupGoodsReceiveNoteM (AcSupGoodsReceiveNoteMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, SupplierDONumber, IsConsignmentINStockOnly, AcSupGoodsReceiveRecordMID, SupplierInvoiceNumber, SupplierInvoiceDate, DocumentFinalAmount, RefDocumentNo, DocumentRemark, IsCancel, CreateBy, CreateDate)
+            SET @sql = N'INSERT INTO ' + @E + N'AcSupGoodsReceiveNoteM (AcSupGoodsReceiveNoteMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, SupplierDONumber, IsConsignmentINStockOnly, AcSupGoodsReceiveRecordMID, SupplierInvoiceNumber, SupplierInvoiceDate, DocumentFinalAmount, RefDocumentNo, Remark, CreateBy, CreateDate)
             SELECT @PostMID,
-                   M.AcDYMCompanyID,
+                   @CompanyID,
                    M.AcDYMSupplierID,
                    M.AcDYMLocationID,
                    M.DocumentDate,
@@ -104,7 +113,6 @@ BEGIN
                    (SELECT ISNULL(SUM(CASE WHEN X.IsFOC = 1 THEN 0 ELSE X.UnitPrice * X.Quantity END), 0) FROM AcWelroNiaSupGoodsReceiveNoteD X WHERE X.AcWelroNiaSupGoodsReceiveNoteMID = M.AcWelroNiaSupGoodsReceiveNoteMID),
                    M.AcWelroNiaSupGoodsReceiveNoteMID,
                    M.Remark,
-                   N''N'',
                    M.AcWelroNiaTerminalID,
                    GETDATE()
             FROM AcWelroNiaSupGoodsReceiveNoteM M
@@ -113,7 +121,7 @@ BEGIN
             SELECT D.AcWelroNiaSupGoodsReceiveNoteDID,
                    @PostMID,
                    D.ItemNo,
-                   M.AcDYMCompanyID,
+                   @CompanyID,
                    M.AcDYMLocationID,
                    D.AcDYMStockID,
                    D.AcDYMUOMID,
@@ -132,7 +140,8 @@ BEGIN
             JOIN AcWelroNiaSupGoodsReceiveNoteM M ON M.AcWelroNiaSupGoodsReceiveNoteMID = D.AcWelroNiaSupGoodsReceiveNoteMID
             WHERE M.AcWelroNiaSupGoodsReceiveNoteMID = @MID
             ORDER BY D.ItemNo;';
-            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50)', @PostMID = @PostMID, @MID = @MID;
+            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
+                @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
 
             UPDATE AcWelroNiaSupGoodsReceiveNoteM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReceiveNoteMID = @MID;
             UPDATE AcWelroNiaSupGoodsReceiveNoteD SET PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReceiveNoteMID = @MID;

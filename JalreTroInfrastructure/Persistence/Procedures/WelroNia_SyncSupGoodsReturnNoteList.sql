@@ -72,8 +72,17 @@ BEGIN
                                       + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
                     FROM AcWelroNiaSysDocNo
                     WHERE AcWelroNiaSysDocNoID = @DocNoID;
+                    -- A number already used, by the connection or in the ERP, is skipped.
                     IF EXISTS (SELECT 1 FROM AcWelroNiaSupGoodsReturnNoteM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
                         SET @PostMID = NULL;
+                    ELSE
+                    BEGIN
+                        SET @Found = 0;
+                        SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReturnNoteM WHERE AcSupGoodsReturnNoteMID = @PostMID';
+                        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+                        IF @Found > 0
+                            SET @PostMID = NULL;
+                    END
                 END
             END
 
@@ -86,9 +95,9 @@ BEGIN
                 THROW 50003, @Message, 1;
             END
 
-            SET @sql = N'INSERT INTO ' + @E + N'AcSupGoodsReturnNoteM (AcSupGoodsReturnNoteMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, IsConsignmentINStockOnly, RefDocumentNo, DocumentRemark, IsCancel, CreateBy, CreateDate)
+            SET @sql = N'INSERT INTO ' + @E + N'AcSupGoodsReturnNoteM (AcSupGoodsReturnNoteMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, IsConsignmentINStockOnly, RefDocumentNo, Remark, CreateBy, CreateDate)
             SELECT @PostMID,
-                   M.AcDYMCompanyID,
+                   @CompanyID,
                    M.AcDYMSupplierID,
                    M.AcDYMLocationID,
                    M.DocumentDate,
@@ -99,7 +108,6 @@ BEGIN
                    ISNULL(M.IsConsignmentINStockOnly, N''N''),
                    M.AcWelroNiaSupGoodsReturnNoteMID,
                    M.Remark,
-                   N''N'',
                    M.AcWelroNiaTerminalID,
                    GETDATE()
             FROM AcWelroNiaSupGoodsReturnNoteM M
@@ -108,7 +116,7 @@ BEGIN
             SELECT D.AcWelroNiaSupGoodsReturnNoteDID,
                    @PostMID,
                    D.ItemNo,
-                   M.AcDYMCompanyID,
+                   @CompanyID,
                    M.AcDYMLocationID,
                    D.AcDYMStockID,
                    D.AcDYMUOMID,
@@ -124,7 +132,8 @@ BEGIN
             JOIN AcWelroNiaSupGoodsReturnNoteM M ON M.AcWelroNiaSupGoodsReturnNoteMID = D.AcWelroNiaSupGoodsReturnNoteMID
             WHERE M.AcWelroNiaSupGoodsReturnNoteMID = @MID
             ORDER BY D.ItemNo;';
-            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50)', @PostMID = @PostMID, @MID = @MID;
+            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
+                @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
 
             UPDATE AcWelroNiaSupGoodsReturnNoteM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReturnNoteMID = @MID;
             UPDATE AcWelroNiaSupGoodsReturnNoteD SET PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReturnNoteMID = @MID;

@@ -72,8 +72,17 @@ BEGIN
                                       + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
                     FROM AcWelroNiaSysDocNo
                     WHERE AcWelroNiaSysDocNoID = @DocNoID;
+                    -- A number already used, by the connection or in the ERP, is skipped.
                     IF EXISTS (SELECT 1 FROM AcWelroNiaSupPurchaseOrderM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
                         SET @PostMID = NULL;
+                    ELSE
+                    BEGIN
+                        SET @Found = 0;
+                        SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupPurchaseOrderM WHERE AcSupPurchaseOrderMID = @PostMID';
+                        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+                        IF @Found > 0
+                            SET @PostMID = NULL;
+                    END
                 END
             END
 
@@ -86,9 +95,9 @@ BEGIN
                 THROW 50003, @Message, 1;
             END
 
-            SET @sql = N'INSERT INTO ' + @E + N'AcSupPurchaseOrderM (AcSupPurchaseOrderMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, DeliveryDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, IsConsignmentINStockOnly, ApprovalStatus, DocumentFinalAmount, DocumentLocalFinalAmount, ShipToShipVia, ShipToAddress1, ShipToAddress2, ShipToAddress3, ShipToAddress4, ShipToPhone1, ShipToPhone2, ShipToFax, ShipToContact1, ShipToContact2, ShipToAttention, RefDocumentNo, DocumentRemark, IsCancel, CreateBy, CreateDate)
+            SET @sql = N'INSERT INTO ' + @E + N'AcSupPurchaseOrderM (AcSupPurchaseOrderMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, DeliveryDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, IsConsignmentINStockOnly, ApprovalStatus, DocumentFinalAmount, DocumentLocalFinalAmount, ShipToShipVia, ShipToAddress1, ShipToAddress2, ShipToAddress3, ShipToAddress4, ShipToPhone1, ShipToPhone2, ShipToFax, ShipToContact1, ShipToContact2, ShipToAttention, RefDocumentNo, Remark, CreateBy, CreateDate)
             SELECT @PostMID,
-                   M.AcDYMCompanyID,
+                   @CompanyID,
                    M.AcDYMSupplierID,
                    M.AcDYMLocationID,
                    M.DocumentDate,
@@ -114,7 +123,6 @@ BEGIN
                    M.ShipToAttention,
                    M.AcWelroNiaSupPurchaseOrderMID,
                    M.Remark,
-                   N''N'',
                    M.AcWelroNiaTerminalID,
                    GETDATE()
             FROM AcWelroNiaSupPurchaseOrderM M
@@ -123,7 +131,7 @@ BEGIN
             SELECT D.AcWelroNiaSupPurchaseOrderDID,
                    @PostMID,
                    D.ItemNo,
-                   M.AcDYMCompanyID,
+                   @CompanyID,
                    D.AcDYMLocationID,
                    D.AcDYMStockID,
                    D.AcDYMUOMID,
@@ -144,7 +152,8 @@ BEGIN
             JOIN AcWelroNiaSupPurchaseOrderM M ON M.AcWelroNiaSupPurchaseOrderMID = D.AcWelroNiaSupPurchaseOrderMID
             WHERE M.AcWelroNiaSupPurchaseOrderMID = @MID
             ORDER BY D.ItemNo;';
-            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50)', @PostMID = @PostMID, @MID = @MID;
+            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
+                @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
 
             UPDATE AcWelroNiaSupPurchaseOrderM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupPurchaseOrderMID = @MID;
             UPDATE AcWelroNiaSupPurchaseOrderD SET PostDate = GETDATE() WHERE AcWelroNiaSupPurchaseOrderMID = @MID;

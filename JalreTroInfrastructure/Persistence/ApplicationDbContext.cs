@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
-using System.Reflection;
 
 namespace JalreTro.Infrastructure.Persistence;
 
@@ -123,21 +122,14 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
                      .Select(t => t.FindProperty(nameof(IConcurrencyStamp.ConcurrencyStamp))).Where(p => p != null))
             property!.IsNullable = true;
 
-        // Rows written by inline SQL leave the stamp and, where an entity declares them non-nullable,
-        // who modified and deleted out; the database fills them so that reading such rows back works.
-        var nullability = new NullabilityInfoContext();
-        foreach (var entityType in builder.Model.GetEntityTypes())
-        {
-            if (typeof(IConcurrencyStamp).IsAssignableFrom(entityType.ClrType))
-                entityType.FindProperty(nameof(IConcurrencyStamp.ConcurrencyStamp))?.SetDefaultValueSql("CONVERT(nvarchar(36), NEWID())");
-            if (!typeof(IAuditable).IsAssignableFrom(entityType.ClrType))
-                continue;
-            foreach (var property in new[] { entityType.FindProperty(nameof(IAuditable.ModifiedBy)), entityType.FindProperty(nameof(IAuditable.DeletedBy)) })
-                if (property?.PropertyInfo != null && nullability.Create(property.PropertyInfo).WriteState == NullabilityState.NotNull)
-                    property.SetDefaultValue("");
-        }
+        // IAuditable declares who modified and deleted nullable; rows written by inline SQL leave them out.
+        foreach (var property in builder.Model.GetEntityTypes().Where(t => typeof(IAuditable).IsAssignableFrom(t.ClrType))
+                     .SelectMany(t => new[] { t.FindProperty(nameof(IAuditable.ModifiedBy)), t.FindProperty(nameof(IAuditable.DeletedBy)) })
+                     .Where(p => p != null))
+            property!.IsNullable = true;
+
         // The goods receive record upload writes its lines without a remark.
-        builder.Entity<AcWelroNiaSupGoodsReceiveRecordD>().Property(e => e.Remark).HasDefaultValue("");
+        builder.Entity<AcWelroNiaSupGoodsReceiveRecordD>().Property(e => e.Remark).IsRequired(false);
     }
 
     /// <summary>

@@ -121,6 +121,15 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
         foreach (var property in builder.Model.GetEntityTypes().Where(t => typeof(IConcurrencyStamp).IsAssignableFrom(t.ClrType))
                      .Select(t => t.FindProperty(nameof(IConcurrencyStamp.ConcurrencyStamp))).Where(p => p != null))
             property!.IsNullable = true;
+
+        // IAuditable declares who modified and deleted nullable; rows written by inline SQL leave them out.
+        foreach (var property in builder.Model.GetEntityTypes().Where(t => typeof(IAuditable).IsAssignableFrom(t.ClrType))
+                     .SelectMany(t => new[] { t.FindProperty(nameof(IAuditable.ModifiedBy)), t.FindProperty(nameof(IAuditable.DeletedBy)) })
+                     .Where(p => p != null))
+            property!.IsNullable = true;
+
+        // The goods receive record upload writes its lines without a remark.
+        builder.Entity<AcWelroNiaSupGoodsReceiveRecordD>().Property(e => e.Remark).IsRequired(false);
     }
 
     /// <summary>

@@ -505,6 +505,9 @@ sealed class TdsConnection(Socket socket, Engine engine)
         foreach (var o in opts) w.Raw(o);
     }
 
+    /// <summary>The one login's password: SQLSTANDIN_PASSWORD, or "x" as the settings' connection strings give it.</summary>
+    static readonly string Password = Environment.GetEnvironmentVariable("SQLSTANDIN_PASSWORD") ?? "x";
+
     bool Login(byte[] m, TokenWriter w)
     {
         var r = new TdsReader(m);
@@ -512,6 +515,14 @@ sealed class TdsConnection(Socket socket, Engine engine)
         string Str(int at) { r.Pos = at; int ib = r.U16(), cch = r.U16(); r.Pos = ib; return r.Ucs2(cch); }
         string user = Str(40), db = Str(68);
         if (string.IsNullOrEmpty(db)) db = "master";
+        // LOGIN7 sends the password with each byte's nibbles swapped and XORed with 0xA5
+        string password = new(Str(44).Select(c => (char)(((c ^ 0xA5A5) & 0x0F0F) << 4 | ((c ^ 0xA5A5) & 0xF0F0) >> 4)).ToArray());
+        if (password != Password)
+        {
+            w.Message(true, 18456, 1, 14, $"Login failed for user '{user}'.");
+            w.Done(0xFD, TokenWriter.DoneError, 0, 0);
+            return false;
+        }
         var name = engine.FindDatabase(db);
         if (name == null)
         {

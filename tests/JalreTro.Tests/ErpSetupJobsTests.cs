@@ -42,6 +42,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
 
         var tested = await Ok("/api/v1.0/Functions/TestConnection", new { server, username = "sa", password = "x", databaseName = ErpFixture.ErpDatabase });
         var unknown = await Ok("/api/v1.0/Functions/TestConnection", new { server, username = "sa", password = "x", databaseName = "NoSuchErp" });
+        var wrongPassword = await Ok("/api/v1.0/Functions/TestConnection", new { server, username = "sa", password = "wrong", databaseName = ErpFixture.ErpDatabase });
         var instance = await Ok("/api/v1.0/Functions/GetInstanceName", login);
         var databases = await Ok("/api/v1.0/Functions/GetDatabaseName", login);
 
@@ -49,6 +50,8 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         Assert.Equal(ErpFixture.ErpDatabase, tested.GetProperty("databaseName").GetString());
         Assert.False(unknown.GetProperty("isSuccess").GetBoolean());
         Assert.Contains("NoSuchErp", unknown.GetProperty("message").GetString());
+        Assert.False(wrongPassword.GetProperty("isSuccess").GetBoolean());
+        Assert.Contains("Login failed", wrongPassword.GetProperty("message").GetString());
         Assert.False(string.IsNullOrEmpty(instance.GetProperty("serverName").GetString()));
         Assert.Contains(ErpFixture.ErpDatabase, databases.GetProperty("databaseNames").EnumerateArray().Select(d => d.GetString()));
     }

@@ -14,6 +14,9 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.Identity;
 using System.Collections.Concurrent;
 using System.Data;
+using JalreTro.Application.Common.Helpers;
+using JalreTro.AppResources;
+using Microsoft.Extensions.Configuration;
 
 namespace JalreTro.Application.Services
 {
@@ -25,11 +28,13 @@ namespace JalreTro.Application.Services
     {
         private readonly IApplicationDbContext bzn;
         private readonly IHttpContextAccessor _httpContextAccessor;
+        private readonly IConfiguration _configuration;
 
-        public WelroNiaService(IApplicationDbContext dbContext, IHttpContextAccessor httpContextAccessor)
+        public WelroNiaService(IApplicationDbContext dbContext, IHttpContextAccessor httpContextAccessor, IConfiguration configuration)
         {
             bzn = dbContext;
             _httpContextAccessor = httpContextAccessor;
+            _configuration = configuration;
         }
 
         /// <summary>
@@ -55,6 +60,16 @@ namespace JalreTro.Application.Services
                     // row.
                     response.CurrentConnection = await bzn.AcWelroNiaConnections.Where(p => p.AcWelroNiaConnectionID == request.ConnectionID).FirstOrDefaultAsync();
                 }
+
+                if (response.CurrentConnection != null)
+                {
+                    response.ConnectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
+                    var galsaroConfiguration = await bzn.AcGalsaroConfigurations.FirstOrDefaultAsync(p => p.ID.ToString() == response.CurrentConnection.AcGalsaroConfigurationID);
+                    if (!string.IsNullOrEmpty(galsaroConfiguration?.GalsaroConStr))
+                        response.GalsaRoConnectionString = EncryptionService.DecodeFromBase64(galsaroConfiguration.GalsaroConStr);
+                }
+                if (!response.IsWelroNiaSetup)
+                    response.Message = Resource.WelroNia_SetupInvalid_or_SetupNotFound_Message;
                 
                 return response;
             }

@@ -57,21 +57,21 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
             string cnString = "";
             CheckWelroNiaSetupResponse cs = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
             
-               var syncErrorResponse = new SyncResponseWelroNia { IsSuccess = true, ErrorMessage = "" };
+               var syncErrorResponse = new SyncResponseWelroNia { StockList = null , SyncStatus = 0, ErrorMessage = "" };
 
             var CreatePurchaseOrderListCount = request.SupPurchaseOrderList.Count();
             // An empty list returns SyncStatus 0 with no message, the same status used for
             // success. The setup check above still runs first.
             if (CreatePurchaseOrderListCount == 0)
-                return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse);
+                return new Envelope<SyncResponseWelroNia>(syncErrorResponse);
 
             //--Check WelroNia Terminal Connection--
             if (!cs.IsWelroNiaSetup)
             {
                 // An unmapped terminal is rejected before any database work. The setup result also
                 // supplies the connection string used below.
-                syncErrorResponse = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = "WelroNia Setup is not being configured. Please configure" };
-                return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse);
+                syncErrorResponse = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "WelroNia Setup is not being configured. Please configure" };
+                return new Envelope<SyncResponseWelroNia>(syncErrorResponse);
             }
 
             int docCtr = request.SupPurchaseOrderList.Count();
@@ -86,11 +86,11 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                     // already stored and synced.
                     if (d.SupPurchaseOrderDList == null || d.SupPurchaseOrderDList.Count() == 0)
                     {
-                        var syncZeroItemResponse = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = "Scanned Item is zero" };
-                        return Envelope<SyncResponseWelroNia>.Result.Ok(syncZeroItemResponse);
+                        var syncZeroItemResponse = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Scanned Item is zero" };
+                        return new Envelope<SyncResponseWelroNia>(syncZeroItemResponse);
                     }
                     // All orders use the same terminal database, taken from the setup check.
-                    cnString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
+                    cnString = cs.ConnectionString;
 
                     // Each order gets its own scope, so an order whose writes fail is rolled back
                     // alone while orders before it in the list stay committed.
@@ -123,8 +123,8 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                         {
                             // Document exists and totals match
 
-                            var syncErrorResponse2 = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = $"Document {d.DocumentMID} already exists with matching data." };
-                            return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse2);
+                            var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = $"Document {d.DocumentMID} already exists with matching data." };
+                            return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
                         }
 
                         else if (!existsAndMatches)
@@ -134,9 +134,9 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                             {
                                 AcWelroNiaSupPurchaseOrderMID = d.DocumentMID,
                                 DocumentDate = d.DocumentDate,
-                                DeliveryDate = d.CreatedOn,
+                                DeliveryDate = d.DeliveryDate,
                                 Status = d.Status,
-                                AcDYMCompanyID = cs.CurrentConnection.AcDYMCompanyID,
+                                AcDYMCompanyID = d.AcDYMCompanyID,
                                 AcWelroNiaConnectionID = request.ConnectionID,
                                 AcWelroNiaTerminalID = request.TerminalID,
                                 IsConsignmentINStockOnly = d.IsConsignmentINStockOnly ? "Y" : "N",
@@ -150,7 +150,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                                 IsPendingApproval = d.IsPendingApproval,
                                 AcDYMStockDepartmentID = d.StockDepartmentID,
                                 TotalPrice = d.TotalPrice,
-                                PostMID = "",
+                                PostMID = d.PostMID,
                                 CreatedOn = d.CreatedOn,
                                 CreatedBy = _httpContextAccessor.GetUserId(),
                                 ShipToShipVia = d.ShipToShipVia,
@@ -198,7 +198,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                                 await InsertSupPurchaseOrderDetail(connection, null, newDItem); // Pass null for transaction
                             }
                         }
-                        else if (isMatching && existingPostMID != "")
+                        else if (isMatching && existingPostMID != d.PostMID)
                         {
                             // First, try normal update
                             string updateQD = $@"
@@ -219,7 +219,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                                 {
                                     cmdQD.CommandTimeout = 500;
                                     cmdQD.Parameters.AddWithValue("@PostDItemID", recCtr);
-                                    cmdQD.Parameters.AddWithValue("@PostMID", "");
+                                    cmdQD.Parameters.AddWithValue("@PostMID", d.PostMID);
                                     cmdQD.Parameters.AddWithValue("@DocumentMID", d.DocumentMID);
                                     await cmdQD.ExecuteNonQueryAsync();
                                 }
@@ -230,7 +230,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                             {
                                 cmdQM.CommandTimeout = 500;
                                 cmdQM.Parameters.AddWithValue("@DocumentMID", d.DocumentMID);
-                                cmdQM.Parameters.AddWithValue("@PostMID", "");
+                                cmdQM.Parameters.AddWithValue("@PostMID", d.PostMID);
                                 await cmdQM.ExecuteNonQueryAsync();
                             }
                             // POST ID PART END
@@ -256,24 +256,24 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                     // committed rows.
                     if (errorR != string.Empty)
                     {
-                        var syncErrorResponse3 = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = errorR };
-                        return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse3);
+                        var syncErrorResponse3 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = errorR };
+                        return new Envelope<SyncResponseWelroNia>(syncErrorResponse3);
                     }
                 }
 
                 // Reached only when every order in the list passed without a sync error.
-                var syncSuccessResponse = new SyncResponseWelroNia { IsSuccess = true, ErrorMessage = "Purchase Order List sync to GalsaRo Complete." };
-                return Envelope<SyncResponseWelroNia>.Result.Ok(syncSuccessResponse);
+                var syncSuccessResponse = new SyncResponseWelroNia { StockList = null, SyncStatus = 0, ErrorMessage = "Purchase Order List sync to GalsaRo Complete." };
+                return new Envelope<SyncResponseWelroNia>(syncSuccessResponse);
             }
             catch (SqlException sqlEx)
             {
-                var syncErrorResponse2 = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = "Database operation failed: " + sqlEx.Message };
-                return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse2);
+                var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Database operation failed: " + sqlEx.Message };
+                return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
             }
             catch (Exception ex)
             {
-                var syncErrorResponse2 = new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = "Database operation failed: " + ex.Message };
-                return Envelope<SyncResponseWelroNia>.Result.Ok(syncErrorResponse2);
+                var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Database operation failed: " + ex.Message };
+                return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
             }
         }
         /// <summary>

@@ -23,6 +23,10 @@ public class Envelope<T>
 
     public bool IsShowContactSupport { get; set; }
 
+    public Envelope() { }
+
+    public Envelope(T payload) => Payload = payload;
+
     public static class Result
     {
         public static Envelope<T> Ok() => new() { HttpStatusCode = HttpStatusCode.OK };

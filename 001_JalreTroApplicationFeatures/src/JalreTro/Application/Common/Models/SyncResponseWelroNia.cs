@@ -25,4 +25,14 @@ public class SyncResponseWelroNia
     public int SkipCount { get; set; }
 
     public int KeyID { get; set; }
+
+    /// <summary>
+    /// Stock rows sent back with the sync; null when the sync returns none.
+    /// </summary>
+    public List<object>? StockList { get; set; }
+
+    /// <summary>
+    /// 0 when the sync succeeded, 1 when it failed (the reason is in ErrorMessage).
+    /// </summary>
+    public int SyncStatus { get; set; }
 }

@@ -31,6 +31,9 @@ public class CreateSupPurchaseOrder
 {
     public string DocumentMID { get; set; }
     public DateTime DocumentDate { get; set; }
+    public DateTime DeliveryDate { get; set; }
+    public string AcDYMCompanyID { get; set; }
+    public string? PostMID { get; set; }
     public bool IsConsignmentINStockOnly { get; set; } = false;
     /// <summary>
     /// "NA_LEVEL2" applies whenever the sender leaves the department unset.

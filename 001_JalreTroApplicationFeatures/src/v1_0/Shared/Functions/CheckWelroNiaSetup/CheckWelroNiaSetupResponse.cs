@@ -1,5 +1,6 @@
 using JalreTro.Domain.Entities.WelroNia;
 using JalreTro.Domain.Entities;
+using System.Text.Json.Serialization;
 
 
 namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
@@ -20,5 +21,24 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
         public bool IsWelroNiaSysSettingsExist { get; set; } = false;
 
         public AcWelroNiaConnections CurrentConnection { get; set; }
+
+        /// <summary>
+        /// Why the check failed; empty when the setup is complete.
+        /// </summary>
+        public string Message { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The database that keeps the connection's documents and runs the WelroNia procedures,
+        /// which reach the connection's ERP database themselves. Null when no connection was found.
+        /// </summary>
+        [JsonIgnore]
+        public string? ConnectionString { get; set; }
+
+        /// <summary>
+        /// The connection's ERP database (its GalsaRo configuration's connection string, decoded).
+        /// Null when the configuration or its connection string is missing.
+        /// </summary>
+        [JsonIgnore]
+        public string? GalsaRoConnectionString { get; set; }
     }
 }

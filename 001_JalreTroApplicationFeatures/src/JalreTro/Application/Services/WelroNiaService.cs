@@ -48,6 +48,7 @@ namespace JalreTro.Application.Services
             {
                 bool isConnectionIDExist = !string.IsNullOrEmpty(request.ConnectionID) ? true : false;
                 CheckWelroNiaSetupResponse response = new CheckWelroNiaSetupResponse();
+                response.TerminalID = request.TerminalID;
                 response.IsWelroNiaDBConnectionExist = isConnectionIDExist ? await bzn.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaConnections.AnyAsync();
                 response.IsWelroNiaDBConnectionActivate = isConnectionIDExist ? await bzn.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID && p.Enabled == true).AnyAsync() : await bzn.AcWelroNiaConnections.Where(p => p.Enabled == true).AnyAsync();
                 response.IsWelroNiaSysDocNoExist = isConnectionIDExist ? await bzn.AcWelroNiaSysDocNo.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaSysDocNo.AnyAsync();

@@ -27,6 +27,26 @@ public class Envelope<T>
 
     public Envelope(T payload) => Payload = payload;
 
+    /// <summary>
+    /// What produced the payload: the procedure, the connection and the terminal.
+    /// </summary>
+    public EnvelopeConstructorInfo ConstructorInfo { get; set; } = new();
+
+    /// <summary>
+    /// Sets the status and message; a status of 400 or above marks the envelope as an error.
+    /// </summary>
+    public Envelope<T> ApiResponse(int statusCode, string message)
+    {
+        HttpStatusCode = (HttpStatusCode)statusCode;
+        Message = message;
+        IsError = statusCode >= 400;
+        ErrorMessage = IsError ? message : null;
+        return this;
+    }
+
+    public Envelope<T> ExceptionResponse(Exception exception)
+        => ApiResponse((int)HttpStatusCode.InternalServerError, exception.Message);
+
     public static class Result
     {
         public static Envelope<T> Ok() => new() { HttpStatusCode = HttpStatusCode.OK };

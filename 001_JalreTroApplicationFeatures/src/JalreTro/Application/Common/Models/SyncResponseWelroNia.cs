@@ -35,4 +35,11 @@ public class SyncResponseWelroNia
     /// 0 when the sync succeeded, 1 when it failed (the reason is in ErrorMessage).
     /// </summary>
     public int SyncStatus { get; set; }
+
+    /// <summary>
+    /// The procedure the sync ran.
+    /// </summary>
+    public string? Method { get; set; }
+
+    public DateTime? SyncDateTime { get; set; }
 }

@@ -1,5 +1,6 @@
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Domain.Entities;
+using Microsoft.AspNetCore.Http;
 
 namespace JalreTro.Application.Common.Services
 {
@@ -29,5 +30,34 @@ namespace JalreTro.Application.Common.Services
             // Saving here also commits any other pending changes tracked by the injected context.
             await _dbcontext.SaveChangesAsync();
         }
+
+        /// <summary>
+        /// Logs the exception under the request's path and method, with the request's query as the body.
+        /// </summary>
+        public void Log(Exception exception, IHttpContextAccessor httpContextAccessor)
+        {
+            var request = httpContextAccessor.HttpContext?.Request;
+            _dbcontext.SysExceptionErrorLogs.Add(new SysExceptionErrorLog
+            {
+                ID = Guid.NewGuid(),
+                FunctionName = request?.Path.Value ?? string.Empty,
+                ActionType = request?.Method ?? string.Empty,
+                RequestBody = request?.QueryString.Value ?? string.Empty,
+                ErrorMessage = exception.ToString()
+            });
+            _dbcontext.SaveChangesAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// One row per step of a sync run: the step trail as the function, the step's message as the text.
+        /// </summary>
+        public Task LogStep6Async(string executionSteps, string message)
+            => LogExceptionError(executionSteps, "Step", message);
+
+        /// <summary>
+        /// The failure of a whole sync run, with the exception's full text as the body.
+        /// </summary>
+        public Task LogProcessAsync(string executionSteps, string message, Exception exception)
+            => LogExceptionError(executionSteps, "Process", message, exception.ToString());
     }
 }

@@ -51,12 +51,13 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
 
         // The connection string, company ID and terminal ID all come from the stored setup for
         // this ConnectionID.
-        CheckWelroNiaSetupResponse setupDetailResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
-        string Terminal = request.TerminalID;
+        CheckWelroNiaSetupResponse setupDetailResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID, TerminalID = request.TerminalID });
+        string Terminal = setupDetailResponse.TerminalID;
 
         SyncResponseWelroNia SyncResponse = new SyncResponseWelroNia();
 
-        await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
+        await _exceptionLogService.LogStep6Async(
+        executionSteps,
         $"CreateCusDeliveryOrderListHandler - Starting sync process - ConnectionID: {request.ConnectionID}, TerminalID: {Terminal}"
         );
        
@@ -65,7 +66,7 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
         // connection is created and opened inside the scope so that it enlists. The procedure's
         // work and every insert therefore commit together only at scope.Complete.
         using (var scope = new TransactionScope(TransactionScopeOption.Required, TransactionScopeAsyncFlowOption.Enabled))
-        await using(SqlConnection connection = new(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+        await using(SqlConnection connection = new(setupDetailResponse.ConnectionString))
         {
             try
             {
@@ -77,7 +78,8 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                 // Get list of selected item for posting
                 result = await SyncCusDeliveryOrderToGalsaRo(connection, request.ConnectionID);
 
-                await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
+                await _exceptionLogService.LogStep6Async(
+                    executionSteps,
                     $"CreateCusDeliveryOrderListHandler - Finished calling stored procedure SyncCusDeliveryOrderToGalsaRo"
                     );
 
@@ -168,14 +170,16 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
 
                             }
 
-                            await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
+                            await _exceptionLogService.LogStep6Async(
+                                executionSteps,
                                 $"CreateCusDeliveryOrderListHandler - Saved Delivery Order to SQL DB - Document No.: {newMItem.PostMID}"
                                 );
 
                         }
                         catch (SqlException sqlEx)
                         {
-                            await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
+                            await _exceptionLogService.LogStep6Async(
+                               executionSteps,
                                $"CreateCusDeliveryOrderListHandler - Insert Delivery Order failed! to SQL DB - Document No.: {newMItem.PostMID} - Insert to SQL Table Failed"
                                );
 
@@ -191,7 +195,8 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                         }
                         catch (Exception ex)
                         {
-                            await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
+                            await _exceptionLogService.LogStep6Async(
+                               executionSteps,
                                $"CreateCusDeliveryOrderListHandler - Insert Delivery Order failed! to SQL DB - Document No.: {newMItem.PostMID} due to unexpected error - Insert to SQL Table Failed"
                                );
 
@@ -216,15 +221,17 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                 // above, so they do not prevent the commit.
                 scope.Complete();
 
-                await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
+                await _exceptionLogService.LogStep6Async(
+                   executionSteps,
                    $"CreateCusDeliveryOrderListHandler - Sync process overall completed - ConnectionID: {request.ConnectionID}"
                    );
             }
             catch (Exception ex)
             {
-                await _exceptionLogService.LogExceptionError("CreateCusDeliveryOrderListHandler", executionSteps,
+                await _exceptionLogService.LogProcessAsync(
+                  executionSteps,
                   $"CreateCusDeliveryOrderListHandler error: {ex.Message}",
-                  JsonConvert.SerializeObject(request)
+                  ex
                   );
                 throw;
             }

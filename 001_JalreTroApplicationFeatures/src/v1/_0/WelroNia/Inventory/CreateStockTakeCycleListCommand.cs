@@ -75,7 +75,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 if (!checkSetupDetailResult.IsWelroNiaSetup)
                 {
                     Response.IsError = true;
-                    Response.ErrorMessage = string.Format(Resource.Item_NotFound, Resource.WelroNia_SysSetup);
+                    Response.ErrorMessage = checkSetupDetailResult.Message;
 
                     return Response;
                 }
@@ -93,7 +93,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     {
                         // The target database is the one named in the setup result for this
                         // ConnectionID, not the application's own context.
-                        using (SqlConnection connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+                        using (SqlConnection connection = new SqlConnection(checkSetupDetailResult.ConnectionString))
                         {
                             await connection.OpenAsync();
 

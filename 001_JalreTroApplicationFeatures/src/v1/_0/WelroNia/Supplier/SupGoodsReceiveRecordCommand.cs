@@ -16,6 +16,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using JalreTro.Domain.Entities.WelroNia;
 using System.Data;
+using JalreTro.Application.Common.Models.WelroNia;
 using System.Transactions;
 using System.Linq;
 using JalreTro.Application.Common.Extensions;
@@ -225,13 +226,19 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
     try
     {
         // Check WelroNia Setup
-        var StockSetupResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+        var StockSetupResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID, TerminalID = request.TerminalID });
         // Any status other than 200 from the setup check ends the call with that status and
         // message before the database is touched.
-        if (!StockSetupResponse.IsWelroNiaSetup || StockSetupResponse.CurrentConnection == null)
+        if (StockSetupResponse.StatusCode != 200)
         {
-            return Envelope<SyncResponseWelroNia>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection));
+            response = response.ApiResponse(StockSetupResponse.StatusCode, StockSetupResponse.Message);
+            return response;
         }
+
+        // ConstructorInfo is filled only once setup has passed; early returns leave it unset.
+        response.ConstructorInfo.Method = "WelroNia_CreateSupGoodsReceiveRecordList";
+        response.ConstructorInfo.ConnectionService = StockSetupResponse.CurrentConnection;
+        response.ConstructorInfo.TerminalService = StockSetupResponse.TerminalID;
 
         // The ambient transaction must flow across awaits, hence AsyncFlowOption.Enabled. The
         // SqlConnection opened inside this scope enlists in it. An exception thrown anywhere
@@ -315,12 +322,16 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
                 // from the connection ID, not from what this call inserted.
                 var syncResponseList = await SyncSupGoodsReceiveRecordToGalsaRo(connectionGalsaRo, request.ConnectionID);
 
-                // Reported as success even when entries in SyncGalsaRoResponseList carry IsSuccess false.
-                response = Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia()
+                // SyncDateTime is server local time.
+                response.Payload = new SyncResponseWelroNia()
                 {
-                    CheckWelroNiaSetup = StockSetupResponse,
+                    Method = "WelroNia_CreateSupGoodsReceiveRecordList",
+                    SyncDateTime = DateTime.Now,
                     SyncGalsaRoResponseList = syncResponseList,
-                }, Resource.CreateSuccess);
+                };
+
+                // Reported as success even when entries in SyncGalsaRoResponseList carry IsSuccess false.
+                response = response.ApiResponse((int)ResponseStatusCode.Ok, Resource.CreateSuccess);
                 transactionScope.Complete();
             }
         }
@@ -329,8 +340,8 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
     {
         // The error is both returned to the caller and logged. A null SupGoodsReceiveRecordList
         // also ends up here, through the foreach.
-        response = Envelope<SyncResponseWelroNia>.Result.ServerError(ex.Message);
-        await _exceptionLogService.LogExceptionError("Create Goods Receive Record", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+        response = response.ExceptionResponse(ex);
+        _exceptionLogService.Log(ex, _httpContextAccessor);
     }
     return response;
 }

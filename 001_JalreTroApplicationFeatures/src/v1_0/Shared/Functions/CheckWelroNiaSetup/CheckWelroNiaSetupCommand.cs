@@ -23,5 +23,10 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
     public class CheckWelroNiaSetupCommand : IRequest<Envelope<CheckWelroNiaSetupResponse>>
     {
         public string ConnectionID { get; set; }
+
+        /// <summary>
+        /// The terminal that sent the request, echoed in the response; the check does not read it.
+        /// </summary>
+        public string? TerminalID { get; set; }
     }
 }

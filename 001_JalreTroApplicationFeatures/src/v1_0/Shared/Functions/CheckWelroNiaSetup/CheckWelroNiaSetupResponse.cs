@@ -28,6 +28,16 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
         public string Message { get; set; } = string.Empty;
 
         /// <summary>
+        /// 200 when the setup is complete, 400 otherwise.
+        /// </summary>
+        public int StatusCode => IsWelroNiaSetup ? 200 : 400;
+
+        /// <summary>
+        /// The terminal the check was made for, as the request named it.
+        /// </summary>
+        public string? TerminalID { get; set; }
+
+        /// <summary>
         /// The database that keeps the connection's documents and runs the WelroNia procedures,
         /// which reach the connection's ERP database themselves. Null when no connection was found.
         /// </summary>

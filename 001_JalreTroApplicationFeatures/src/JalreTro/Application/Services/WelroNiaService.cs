@@ -81,6 +81,15 @@ namespace JalreTro.Application.Services
         }
 
         /// <summary>
+        /// The same check for the given connection, whatever the command names.
+        /// </summary>
+        public Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request, string connectionID)
+        {
+            request.ConnectionID = connectionID;
+            return CheckWelroNiaSetup(request);
+        }
+
+        /// <summary>
         /// Without a caller transaction, this method opens its own and the stored procedure commits
         /// it. With a caller transaction, needCommit is false and the caller owns the commit. If
         /// generation fails, the local transaction is disposed uncommitted, which rolls it back.

@@ -23,6 +23,11 @@ public class Envelope<T>
 
     public bool IsShowContactSupport { get; set; }
 
+    /// <summary>
+    /// The API version the payload was made for, when the handler names one.
+    /// </summary>
+    public string? Version { get; set; }
+
     public Envelope() { }
 
     public Envelope(T payload) => Payload = payload;
@@ -43,6 +48,9 @@ public class Envelope<T>
         ErrorMessage = IsError ? message : null;
         return this;
     }
+
+    public static Task<Envelope<T>> ResultAsync(T data, string version)
+        => Task.FromResult(new Envelope<T> { Payload = data, Version = version });
 
     public Envelope<T> ExceptionResponse(Exception exception)
         => ApiResponse((int)HttpStatusCode.InternalServerError, exception.Message);

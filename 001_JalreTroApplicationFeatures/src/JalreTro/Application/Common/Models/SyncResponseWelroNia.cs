@@ -42,4 +42,11 @@ public class SyncResponseWelroNia
     public string? Method { get; set; }
 
     public DateTime? SyncDateTime { get; set; }
+
+    public bool HasError { get; set; }
+
+    /// <summary>
+    /// One entry per document the upload handled, with its outcome.
+    /// </summary>
+    public List<SyncedDocument> DocumentSynced { get; set; } = new();
 }

@@ -49,6 +49,12 @@ namespace JalreTro.Application.Common.Services
         }
 
         /// <summary>
+        /// Keeps a request as received: its source as the function, the payload as the body.
+        /// </summary>
+        public Task LogRequestAsync(string source, string payload)
+            => LogExceptionError(source, "Request", string.Empty, payload);
+
+        /// <summary>
         /// One row per step of a sync run: the step trail as the function, the step's message as the text.
         /// </summary>
         public Task LogStep6Async(string executionSteps, string message)

@@ -105,12 +105,12 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             if (request.ConnectionID != null)
             {
                 // Check Default WelroNia Setup
-                checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+                checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand(), request.ConnectionID);
                 if (!checkDefaultSetup.IsWelroNiaSetup)
                 {
-                    Item.IsSuccess = false;
-                    Item.CheckWelroNiaSetup = checkDefaultSetup;
-                    return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
+                    Item.HasError = true;
+                    Item.Message = checkDefaultSetup.Message;
+                    return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
                 }
             }
             else
@@ -119,9 +119,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand());
                 if (!checkDefaultSetup.IsWelroNiaSetup)
                 {
-                    Item.IsSuccess = false;
-                    Item.CheckWelroNiaSetup = checkDefaultSetup;
-                    return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
+                    Item.HasError = true;
+                    Item.Message = checkDefaultSetup.Message;
+                    return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
                 }
             }
 
@@ -131,9 +131,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 // before anything is written.
                 if (getLatestAccessToken == null)
                 {
-                    Item.IsSuccess = false;
+                    Item.HasError = true;
                     Item.Message = "WelroNia Access Token Expired.";
-                    return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
+                    return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
                 }
 
                 // A null list returns one failed placeholder entry with all counts at zero. An
@@ -144,26 +144,26 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     Item.SuccessCount = 0;
                     Item.FailedCount = 0;
                     Item.SkipCount = 0;
-                    Item.SyncGalsaRoResponseList = new List<ExecResponseWelroNia>(1){new ExecResponseWelroNia()
+                    Item.DocumentSynced = new List<SyncedDocument>(1){new SyncedDocument()
                 {
                     DocumentMID = "",
                     Status = "Failed",
-                    Message = "No any Stock Transfer found in WelroNia"
+                    ErrorMessage = "No any Stock Transfer found in WelroNia"
                 }};
                     Item.Message = "No any Stock Transfer found in WelroNia";
-                    return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
+                    return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
                 }
 
-                await _exceptionLogService.LogExceptionError(
-                    "WelroNia - Get Stock Transfer - " + request.StockTransferList.Count + " ", "Handle", string.Empty,
-                    JsonSerializer.Serialize(request)
+                await _exceptionLogService.LogRequestAsync(
+                    source: "WelroNia - Get Stock Transfer - " + request.StockTransferList.Count + " ",
+                    payload: JsonSerializer.Serialize(request)
                 );
             }
             catch (Exception ex)
             {
-                Item.IsSuccess = false;
-                Item.CheckWelroNiaSetup = checkDefaultSetup;
-                return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
+                Item.HasError = true;
+                Item.Message = checkDefaultSetup.Message;
+                return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
             }
 
             // Start database processing
@@ -388,7 +388,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     }
                 }
 
-                List<ExecResponseWelroNia> SyncedDocumentList = new List<ExecResponseWelroNia>();
+                List<SyncedDocument> SyncedDocumentList = new List<SyncedDocument>();
 
                 int successCount = 0;
                 int failedCount = 0;
@@ -421,7 +421,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     {
                         item.Message = "Success";
                     }
-                    SyncedDocumentList.Add(new ExecResponseWelroNia()
+                    SyncedDocumentList.Add(new SyncedDocument()
                     {
                         DocumentMID = item.DocumentMID,
                         Status = item.IsSuccess ? "Success" : "Failed",
@@ -435,19 +435,18 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 Item.FailedCount = failedCount;
                 // SkipCount is always 0; fully synced documents are counted in SuccessCount.
                 Item.SkipCount = 0;
-                Item.SyncGalsaRoResponseList = SyncedDocumentList;
-                Item.IsSuccess = true;
+                Item.DocumentSynced = SyncedDocumentList;
 
 
             }
             catch (Exception ex)
             {
-                Item.IsSuccess = false;
+                Item.HasError = true;
                 Item.Message = ex.Message;
-                return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
+                return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
             }
 
-            return Envelope<SyncResponseWelroNia>.Result.Ok(Item);
+            return await Envelope<SyncResponseWelroNia>.ResultAsync(data: Item, version: "v1.0.0");
         }
 
         /// <summary>

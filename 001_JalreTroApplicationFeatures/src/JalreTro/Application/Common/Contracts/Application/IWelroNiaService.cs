@@ -7,6 +7,7 @@ namespace JalreTro.Application.Common.Contracts.Application;
 public interface IWelroNiaService
 {
     Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request);
+    Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request, string connectionID);
     Task<IDisposable> AcquireLockAsync(string key);
     Task<string?> GetLatestAccessToken();
     Task<bool> CheckIDExistsAsync(SqlConnection connection, string tableName, string id);

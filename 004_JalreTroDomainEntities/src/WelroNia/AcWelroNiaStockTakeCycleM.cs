@@ -1,4 +1,5 @@
 using JalreTro.Domain.Common.Contracts;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace JalreTro.Domain.Entities.WelroNia;
 
@@ -32,4 +33,10 @@ public class AcWelroNiaStockTakeCycleM : IAuditable, IConcurrencyStamp
     /// </summary>
     public string Bay { get; set; } = "NA";
     public string Shelf { get; set; } = "NA";
+
+    /// <summary>
+    /// The lines written with this header in one upload; not a stored column.
+    /// </summary>
+    [NotMapped]
+    public List<AcWelroNiaStockTakeCycleD> AcWelroNiaStockTakeCycleD { get; set; }
 }

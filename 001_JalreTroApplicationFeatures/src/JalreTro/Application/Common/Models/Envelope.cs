@@ -28,6 +28,11 @@ public class Envelope<T>
     /// </summary>
     public string? Version { get; set; }
 
+    /// <summary>
+    /// Whether the client should read the payload by the version it names.
+    /// </summary>
+    public bool EnableVersioning { get; set; }
+
     public Envelope() { }
 
     public Envelope(T payload) => Payload = payload;

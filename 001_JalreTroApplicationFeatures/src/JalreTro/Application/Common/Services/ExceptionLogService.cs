@@ -49,6 +49,12 @@ namespace JalreTro.Application.Common.Services
         }
 
         /// <summary>
+        /// Logs an exception under the feature it was raised in.
+        /// </summary>
+        public Task LogExceptionAsync(Exception exception, string featureName)
+            => LogExceptionError(featureName, exception.GetType().Name, exception.ToString());
+
+        /// <summary>
         /// Keeps a request as received: its source as the function, the payload as the body.
         /// </summary>
         public Task LogRequestAsync(string source, string payload)

@@ -35,6 +35,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         public string? RefId { get; set; }
         public DateTime DocumentDate { get; set; }
         public string StockTakeCycleID { get; set; }
+        public string? AcDYMCompanyID { get; set; }
         public string LocationID { get; set; }
         /// <summary>
         /// Bay and Shelf default to "NA" when the payload omits them. They are null only if sent as

@@ -12,7 +12,7 @@ using JalreTro.Domain.Entities.WelroNia;
 using System.Data;
 using System.Transactions;
 using Dapper;
-using Newtonsoft.Json;
+using SmartSEPRestClient.Model.Jsons;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 {
@@ -91,7 +91,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         // The database is only consulted before insert when the line quantities
                         // sum above 99999. For example, lines of 60000 and 50000 sum to 110000 and
                         // are checked, while a sum of 99999 goes straight to the insert.
-                        using (var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+                        using (var connection = new SqlConnection(CheckWelroNiaSetupResponse.ConnectionString))
                         {
                             await connection.OpenAsync(cancellationToken);
 
@@ -160,7 +160,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
                     // If no existing document or totals match, proceed with creation
                     using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
-                    using (var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+                    using (var connection = new SqlConnection(CheckWelroNiaSetupResponse.ConnectionString))
                     {
                         // The ambient scope and the local transaction wrap the header and all its
                         // lines. Leaving this block by continue or throw disposes the scope
@@ -180,7 +180,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                     DocumentDate = mItemCreate.DocumentDate,
                                     AcWelroNiaStockTakeCycleID = mItemCreate.StockTakeCycleID!,
                                     Status = mItemCreate.Status,
-                                    AcDYMCompanyID = CheckWelroNiaSetupResponse.CurrentConnection?.AcDYMCompanyID,
+                                    AcDYMCompanyID = mItemCreate.AcDYMCompanyID!,
                                     AcWelroNiaConnectionID = request.ConnectionID,
                                     AcDYMLocationID = mItemCreate.LocationID,
                                     AcWelroNiaTerminalID = request.TerminalID,
@@ -194,6 +194,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 // any line is written.
                                 await InsertStockTakeCycleMaster(connection, transaction, newMItem);
 
+                                newMItem.AcWelroNiaStockTakeCycleD = new List<AcWelroNiaStockTakeCycleD>();
                                 foreach (var dItemCreate in mItemCreate.StockTakeCycleDList)
                                 {
                                     AcWelroNiaStockTakeCycleD newDItem = new AcWelroNiaStockTakeCycleD()
@@ -214,6 +215,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                     // the catch below and is reported as a duplicate, and the
                                     // already inserted header is rolled back with it.
                                     await InsertStockTakeCycleDetail(connection, transaction, newDItem);
+                                    newMItem.AcWelroNiaStockTakeCycleD.Add(newDItem);
                                 }
 
                                 // Both calls are needed for the rows to persist.
@@ -297,7 +299,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             {
                 // Logged and rethrown, so the caller receives the exception rather than an
                 // envelope.
-                await _exceptionLogService.LogExceptionError("Create Stock Take Cycle List", "Handle", ex.ToString(), JsonConvert.SerializeObject(request));
+                await _exceptionLogService.LogExceptionAsync(ex, "Create Stock Take Cycle List");
 
                 response = new SyncResponseWelroNia
                 {
@@ -307,12 +309,16 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 throw;
             }
 
-            return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia
+            return new Envelope<SyncResponseWelroNia>
             {
-                Title = response.Title,
-                Message = response.Message,
-                KeyID = response.KeyID
-            });
+                Payload = new SyncResponseWelroNia
+                {
+                    Title = response.Title,
+                    Message = response.Message,
+                    KeyID = response.KeyID
+                },
+                EnableVersioning = true,
+            };
         }
 
         /// <summary>

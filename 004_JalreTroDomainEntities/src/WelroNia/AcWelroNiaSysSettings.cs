@@ -64,6 +64,10 @@ public class AcWelroNiaSysSettings : IAuditable, IConcurrencyStamp
 
     public bool IsEnableStockAdjustmentClosingTime { get; set; } = false;
     public string? StockAdjustmentClosingTime { get; set; } = null!;
+    public string? StockAdjustmentLocationID { get; set; } //The location every uploaded stock adjustment is booked to.
+    public int? StockAdjustmentRetryHours { get; set; }
+    public int? StockAdjustmentRetryMinutes { get; set; }
+    public int? StockAdjustmentRetryCount { get; set; }
 
 
     public string CreatedBy { get; set; } = null!;

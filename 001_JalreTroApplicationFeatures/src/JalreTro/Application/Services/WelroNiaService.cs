@@ -64,6 +64,14 @@ namespace JalreTro.Application.Services
 
                 if (response.CurrentConnection != null)
                 {
+                    var sysSettings = await bzn.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
+                    if (sysSettings != null)
+                    {
+                        response.GalsaroStockAdjustmentConfig.AcDYMLocationID = sysSettings.StockAdjustmentLocationID;
+                        response.GalsaroStockAdjustmentConfig.AcDYM_RetryHours = sysSettings.StockAdjustmentRetryHours ?? 0;
+                        response.GalsaroStockAdjustmentConfig.AcDYM_RetryMinutes = sysSettings.StockAdjustmentRetryMinutes ?? 0;
+                        response.GalsaroStockAdjustmentConfig.AcDYM_RetryCount = sysSettings.StockAdjustmentRetryCount ?? 0;
+                    }
                     response.ConnectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
                     var galsaroConfiguration = await bzn.AcGalsaroConfigurations.FirstOrDefaultAsync(p => p.ID.ToString() == response.CurrentConnection.AcGalsaroConfigurationID);
                     if (!string.IsNullOrEmpty(galsaroConfiguration?.GalsaroConStr))

@@ -46,6 +46,24 @@ public class SyncResponseWelroNia
     public bool HasError { get; set; }
 
     /// <summary>
+    /// True once the upload was accepted.
+    /// </summary>
+    public bool Status { get; set; }
+
+    /// <summary>
+    /// New for every upload call, so a log entry can be matched to the response.
+    /// </summary>
+    public string? SyncGUID { get; set; }
+
+    public string? QueueGUID { get; set; }
+
+    public int RetryHours { get; set; }
+
+    public int RetryMinutes { get; set; }
+
+    public int RetryCount { get; set; }
+
+    /// <summary>
     /// One entry per document the upload handled, with its outcome.
     /// </summary>
     public List<SyncedDocument> DocumentSynced { get; set; } = new();

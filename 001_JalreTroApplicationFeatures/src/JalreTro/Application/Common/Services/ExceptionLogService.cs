@@ -55,6 +55,13 @@ namespace JalreTro.Application.Common.Services
             => LogExceptionError(featureName, exception.GetType().Name, exception.ToString());
 
         /// <summary>
+        /// Logs an exception under its feature and source, with the connection, terminal and any
+        /// extra data as the body.
+        /// </summary>
+        public Task LogExceptionAsync(Exception exception, string featureName, string errorSource, string connectionId, string terminalId, object additionalData)
+            => LogExceptionError(featureName, errorSource, exception.ToString(), System.Text.Json.JsonSerializer.Serialize(new { ConnectionId = connectionId, TerminalId = terminalId, AdditionalData = additionalData }));
+
+        /// <summary>
         /// Keeps a request as received: its source as the function, the payload as the body.
         /// </summary>
         public Task LogRequestAsync(string source, string payload)

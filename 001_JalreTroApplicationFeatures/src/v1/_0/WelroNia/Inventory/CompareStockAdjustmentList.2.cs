@@ -2,10 +2,13 @@ using FluentValidation;
 using MediatR;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;
+using JalreTro.Application.Common.Constants.FeatureName;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Application.Common.Models;
+using JalreTro.Application.Common.Models.WelroNia;
 using JalreTro.Application.Common.Services;
+using JalreTro.Application.Features;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.AppResources;
 using System;
@@ -16,7 +19,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
-using System.Text.Json;
+using JalreTro.Application.Common.Extensions;
 using JalreTro.Domain.Entities.WelroNia;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
@@ -139,33 +142,82 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             string TraceId = _httpContextAccessor.HttpContext?.TraceIdentifier ?? Guid.NewGuid().ToString();
             CheckWelroNiaSetupResponse response1 = new CheckWelroNiaSetupResponse();
             SyncResponseWelroNia response = new SyncResponseWelroNia();
+            // These GUIDs are new on every call, so a repeated sync of the same documents gets
+            // different IDs.
+            string SyncGUID = Guid.NewGuid().ToString();
+            string QueueGUID = Guid.NewGuid().ToString();
 
             try
             {
 
-                // When the check fails, the payload carries the setup check.
+                // The positional flags choose which parts of the connection's setup are checked.
+                // When the check fails, the payload carries only the SyncGUID, without retry
+                // settings or a QueueGUID.
                 response1 = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
                 if (!response1.IsWelroNiaSetup)
                 {
-                    var result1 = Envelope<SyncResponseWelroNia>.Result.Error(string.Format(Resource.Item_NotFound, Resource.WelroNia_SysSetup));
+                    var result1 = Envelope<SyncResponseWelroNia>.Result.Error(response1.Message);
                     result1.Payload = new SyncResponseWelroNia
                     {
-                        CheckWelroNiaSetup = response1
+                        SyncGUID = SyncGUID
                     };
                     return result1;                    
                 }
 
-                response.IsSuccess = true;
+                foreach (var doc in request.StockAdjustmentList)
+                {
+                    // Every document's LocationID is overwritten with the location from the
+                    // connection's stock-adjustment setup, so whatever the terminal sent for that
+                    // field is ignored. A null StockAdjustmentList throws here and is reported
+                    // through the catch block.
+                    doc.LocationID = response1.GalsaroStockAdjustmentConfig.AcDYMLocationID;
+                }
 
-                return Envelope<SyncResponseWelroNia>.Result.Ok(response);
+                response.Status = true;
+                response.RetryHours = response1.GalsaroStockAdjustmentConfig.AcDYM_RetryHours;
+                response.RetryMinutes = response1.GalsaroStockAdjustmentConfig.AcDYM_RetryMinutes;
+                response.RetryCount = response1.GalsaroStockAdjustmentConfig.AcDYM_RetryCount;
+                response.SyncGUID = SyncGUID;
+                response.QueueGUID = QueueGUID;
+
+                // Each document not stored yet is written with its lines on one transaction; one
+                // already stored is left as it is.
+                using (var connection = new SqlConnection(response1.ConnectionString))
+                {
+                    await connection.OpenAsync(cancellationToken);
+                    foreach (var doc in request.StockAdjustmentList)
+                    {
+                        if ((await CheckExistingDocumentWithTotals(connection, doc.DocumentMID, doc.TotalItem, doc.StockAdjustmentDList.Sum(d => d.Quantity))).Exists)
+                            continue;
+                        using var transaction = connection.BeginTransaction();
+                        await InsertStockAdjustmentMaster(connection, transaction, new AcWelroNiaStockAdjustmentM { AcWelroNiaStockAdjustmentMID = doc.DocumentMID, DocumentDate = doc.DocumentDate, Status = doc.Status, AcDYMCompanyID = response1.CurrentConnection.AcDYMCompanyID, AcWelroNiaConnectionID = request.ConnectionID, AcDYMLocationID = doc.LocationID, AcWelroNiaTerminalID = request.TerminalID, Remark = doc.Remark, TotalItem = doc.TotalItem, IsPendingApproval = doc.IsPendingApproval, AcDYMStockDepartmentID = doc.StockDepartmentID, PostMID = "", CreatedOn = doc.CreatedOn, CreatedBy = _httpContextAccessor.GetUserId() });
+                        foreach (var d in doc.StockAdjustmentDList)
+                            await InsertStockAdjustmentDetail(connection, transaction, new AcWelroNiaStockAdjustmentD { AcWelroNiaStockAdjustmentDID = d.DocumentDID, AcWelroNiaStockAdjustmentMID = doc.DocumentMID, AcDYMStockID = d.StockID, AcDYMUOMID = d.UnitID, Quantity = d.Quantity, AcDYMAdjustmentTypeID = d.AcAdjustmentTypeID, AcDYMAdjustmentTypeDesc = d.AcDYMAdjustmentTypeDesc, AcDYMAdjustmentType = d.AcDYMAdjustmentType, AcDYMAdjustmentTypeFactor = d.AcDYMAdjustmentTypeFactor, ItemNo = d.ItemNo, Remark = d.Remark, CreatedOn = d.CreatedOn, CreatedBy = _httpContextAccessor.GetUserId() });
+                        await transaction.CommitAsync(cancellationToken);
+                    }
+                }
+
+                var result = Envelope<SyncResponseWelroNia>.Result.Ok(response1.GalsaroStockAdjustmentConfig.AcDYM_GalsaRoStockAdjustSuccessData);
+                result.Payload = response;
+                return result;
             }
             catch (Exception ex)
             {
-                await _exceptionLogService.LogExceptionError("CreateStockAdjustmentListHandler.Handle", "CreateStockAdjustment", ex.ToString(), JsonSerializer.Serialize(request));
+                // SyncGUID and QueueGUID go into the log entry so it can be matched to the GUIDs
+                // in the response that was returned.
+                await _exceptionLogService.LogExceptionAsync(
+                    ex,
+                    featureName: AppFeatures.CreateStockAdjustment,
+                    errorSource: "CreateStockAdjustmentListHandler.Handle",
+                    connectionId: request.ConnectionID,
+                    terminalId: request.TerminalID,
+                    additionalData: new { SyncGUID = SyncGUID, QueueGUID = QueueGUID }
+                );
 
-                // The payload is whatever part of the response had been filled before the
-                // exception.
-                var result = Envelope<SyncResponseWelroNia>.Result.Error(ex.Message);
+                // If the setup call itself threw, response1 is still the freshly constructed
+                // default, so the message comes from that default object. The payload is whatever
+                // part of the response had been filled before the exception.
+                var result = Envelope<SyncResponseWelroNia>.Result.Error(response1.Message);
                 result.Payload = response;
                 return result;
             }

@@ -1,6 +1,7 @@
 using JalreTro.Domain.Entities.WelroNia;
 using JalreTro.Domain.Entities;
 using System.Text.Json.Serialization;
+using JalreTro.Application.Common.Models.WelroNia;
 
 
 namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
@@ -36,6 +37,11 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
         /// The terminal the check was made for, as the request named it.
         /// </summary>
         public string? TerminalID { get; set; }
+
+        /// <summary>
+        /// The connection's stock-adjustment settings; empty when it has no settings row.
+        /// </summary>
+        public GalsaroStockAdjustmentConfig GalsaroStockAdjustmentConfig { get; set; } = new();
 
         /// <summary>
         /// The database that keeps the connection's documents and runs the WelroNia procedures,

@@ -4,6 +4,26 @@ namespace JalreTro.Application.Common.Models;
 
 public class SyncResponseWelroNia
 {
+    public SyncResponseWelroNia() { }
+
+    /// <summary>
+    /// A response for one kind of sync: 'S' when the terminal sent the documents.
+    /// </summary>
+    public SyncResponseWelroNia(char syncType) => SyncType = syncType;
+
+    public char SyncType { get; set; }
+
+    /// <summary>
+    /// Documents stored new, updated, left pending and failed in this sync.
+    /// </summary>
+    public int TotalNew { get; set; }
+
+    public int TotalUpdate { get; set; }
+
+    public int TotalPending { get; set; }
+
+    public int TotalError { get; set; }
+
     public CheckWelroNiaSetupResponse CheckWelroNiaSetup { get; set; }
 
     public List<ExecResponseWelroNia> SyncGalsaRoResponseList { get; set; } = new();

@@ -62,6 +62,25 @@ namespace JalreTro.Application.Common.Services
             => LogExceptionError(featureName, errorSource, exception.ToString(), System.Text.Json.JsonSerializer.Serialize(new { ConnectionId = connectionId, TerminalId = terminalId, AdditionalData = additionalData }));
 
         /// <summary>
+        /// Logs an error raised on a device during an action, with its stack trace and full text as
+        /// the body. Returns the ID of the stored row.
+        /// </summary>
+        public async Task<Guid> InsertLogAsync(string deviceName, string functionAction, string message, string? stackTrace, string detail)
+        {
+            var row = new SysExceptionErrorLog
+            {
+                ID = Guid.NewGuid(),
+                FunctionName = deviceName,
+                ActionType = functionAction,
+                ErrorMessage = message,
+                RequestBody = stackTrace + Environment.NewLine + detail
+            };
+            await _dbcontext.SysExceptionErrorLogs.AddAsync(row);
+            await _dbcontext.SaveChangesAsync();
+            return row.ID;
+        }
+
+        /// <summary>
         /// Keeps a request as received: its source as the function, the payload as the body.
         /// </summary>
         public Task LogRequestAsync(string source, string payload)

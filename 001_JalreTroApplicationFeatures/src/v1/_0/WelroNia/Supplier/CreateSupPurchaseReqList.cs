@@ -99,23 +99,28 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
             try
             {
                 ///Get WelroNia Config Setting
-                welroNiaSetting = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+                welroNiaSetting = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID, TerminalID = request.TerminalID });
 
                 ///The Connection ID Not Exists in GalsaRo
-                if (welroNiaSetting == null)
+                if (welroNiaSetting == null || welroNiaSetting.CurrentConnection == null)
                 {
                     return Envelope<SyncResponseWelroNia>.Result.Error("Connection not exists.");
                 }
 
-                ///The Connection ID Exists, but WelroNia Not Set Up Yet
-                if (!welroNiaSetting.IsWelroNiaSetup || welroNiaSetting.CurrentConnection == null)
+                ///The Connection ID Exists in GalsaRo, but Terminal ID Not Exists in GalsaRo
+                if (string.IsNullOrEmpty(welroNiaSetting.TerminalID))
                 {
-                    return Envelope<SyncResponseWelroNia>.Result.Error("Connection not exists.");
+                    return Envelope<SyncResponseWelroNia>.Result.Error("Terminal not exists.");
+                }
+
+                ///The Connection ID Exists in GalsaRo, but ERP-IT Config Not Set Up Yet
+                if (string.IsNullOrEmpty(welroNiaSetting.GalsaRoConnectionString))
+                {
+                    return Envelope<SyncResponseWelroNia>.Result.Error("ERP-IT Config not set up. Please contact the administrator.");
                 }
 
                 // Response initialization
-                var syncResult = new SyncResponseWelroNia();
-                int totalNew = 0, totalUpdate = 0, totalPending = 0, totalError = 0;
+                var syncResult = new SyncResponseWelroNia('S');
 
                 // Taken before processing, so the summary total always equals the number of
                 // documents received, including failed ones.
@@ -123,7 +128,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
 
                 // Validation Items 
-                using (var validateConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+                using (var validateConnection = new SqlConnection(welroNiaSetting.ConnectionString))
                 {
                     await validateConnection.OpenAsync(cancellationToken);
                     
@@ -243,7 +248,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                         // transaction; that is why the inserts pass a null SqlTransaction.
                         // TransactionScopeAsyncFlowOption.Enabled keeps the scope across the
                         // awaits.
-                        using (var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+                        using (var connection = new SqlConnection(welroNiaSetting.ConnectionString))
                         {
                             await connection.OpenAsync(cancellationToken);
 
@@ -415,7 +420,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                         DocumentDate = purchase.DocumentDate,
                                         DeliveryDate = purchase.DeliveryDate,
                                         Status = purchase.Status,
-                                        AcDYMCompanyID = welroNiaSetting.CurrentConnection.AcDYMCompanyID,
+                                        AcDYMCompanyID = welroNiaSetting.CurrentConnection.AcGalsaroConfigurationID,
                                         AcWelroNiaConnectionID = request.ConnectionID,
                                         AcWelroNiaTerminalID = request.TerminalID,
                                         AcDYMLocationID = purchase.LocationID,
@@ -460,7 +465,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                 }
 
                                 // SP SYNC (Within Transaction Scope)
-                                var spResponse = await SyncSupPurchaseReqToGalsaRo(connection, request.ConnectionID);
+                                var spResponse = await SyncSupPurchaseReqToGalsaRo(connection, welroNiaSetting.CurrentConnection.AcGalsaroConfigurationID);
 
                                 // Only the first row returned by the procedure decides success.
                                 // The procedure runs on this connection inside the scope, and a
@@ -524,37 +529,37 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                     // documents, also counts as an error.
                     if (result.ValidationFailed)
                     {
-                        totalError++;
+                        syncResult.TotalError++;
                         continue;
                     }
 
                     if (result.IsNew)
                     {
-                        totalNew++;
+                        syncResult.TotalNew++;
                     }
                     else if (result.IsUpdate)
                     {
-                        totalUpdate++;
+                        syncResult.TotalUpdate++;
                     }
                     else
                     {
                         // Errors and Skips count as errors but don't stop processing
-                        totalError++;
+                        syncResult.TotalError++;
                     }
                 }
 
-                int totalSync = totalNew + totalUpdate;
+                int totalSync = syncResult.TotalNew + syncResult.TotalUpdate;
 
                 // For 4 documents with 2 new, 1 updated and 1 skipped, this shows Total 4, New 2,
                 // Update 1, Error 1.
                 string totalResponse = $" (Total: {totalDocuments}, " +
-                        $"New: {totalNew}, " +
-                        $"Update: {totalUpdate}, " +
-                        $"Pending: {totalPending}, " +
-                        $"Error: {totalError})";
+                        $"New: {syncResult.TotalNew}, " +
+                        $"Update: {syncResult.TotalUpdate}, " +
+                        $"Pending: {syncResult.TotalPending}, " +
+                        $"Error: {syncResult.TotalError})";
                                           
                 // Final response
-                if (totalNew == 0 && totalUpdate == 0)
+                if (syncResult.TotalNew == 0 && syncResult.TotalUpdate == 0)
                 {
                     // If nothing was stored and posted, the whole call is an error, even when
                     // every document was only skipped as already present.
@@ -569,9 +574,11 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 // Only exceptions outside the per-document catch end here, such as config or
                 // validation lookups. The caller gets a generic message, and the details go to the
                 // exception log.
-                await _exceptionLogService.LogExceptionError(
+                var tS80 = await _exceptionLogService.InsertLogAsync(
                     deviceName,
                     functionAction,
+                    ex.Message,
+                    ex.StackTrace,
                     ex.ToString());
 
                 return Envelope<SyncResponseWelroNia>.Result.Error("Internal Error. Please refer to Exception Log.");

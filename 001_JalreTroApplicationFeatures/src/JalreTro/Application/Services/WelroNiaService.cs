@@ -49,6 +49,7 @@ namespace JalreTro.Application.Services
                 bool isConnectionIDExist = !string.IsNullOrEmpty(request.ConnectionID) ? true : false;
                 CheckWelroNiaSetupResponse response = new CheckWelroNiaSetupResponse();
                 response.TerminalID = request.TerminalID;
+                response.ConnectionID = request.ConnectionID;
                 response.IsWelroNiaDBConnectionExist = isConnectionIDExist ? await bzn.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaConnections.AnyAsync();
                 response.IsWelroNiaDBConnectionActivate = isConnectionIDExist ? await bzn.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID && p.Enabled == true).AnyAsync() : await bzn.AcWelroNiaConnections.Where(p => p.Enabled == true).AnyAsync();
                 response.IsWelroNiaSysDocNoExist = isConnectionIDExist ? await bzn.AcWelroNiaSysDocNo.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaSysDocNo.AnyAsync();
@@ -64,6 +65,7 @@ namespace JalreTro.Application.Services
 
                 if (response.CurrentConnection != null)
                 {
+                    response.LastSyncOn = await bzn.AcWelroNiaSupGoodsReturnNoteM.Where(p => p.AcWelroNiaConnectionID == request.ConnectionID && p.PostDate != null).MaxAsync(p => p.PostDate) ?? DateTime.MinValue;
                     var sysSettings = await bzn.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
                     if (sysSettings != null)
                     {

@@ -37,6 +37,10 @@ public class Envelope<T>
 
     public Envelope(T payload) => Payload = payload;
 
+    public Envelope(T payload, bool IsShowContactSupport) : this(payload) => this.IsShowContactSupport = IsShowContactSupport;
+
+    public static implicit operator Envelope<T>(T payload) => new(payload);
+
     /// <summary>
     /// What produced the payload: the procedure, the connection and the terminal.
     /// </summary>

@@ -24,4 +24,9 @@ public class ExecResponseWelroNia
     public decimal ExistingTotalItems { get; set; }
 
     public decimal ExistingTotalQuantity { get; set; }
+
+    /// <summary>
+    /// The document is stored already but differs from what was sent.
+    /// </summary>
+    public bool HaveInconsistentResult { get; set; }
 }

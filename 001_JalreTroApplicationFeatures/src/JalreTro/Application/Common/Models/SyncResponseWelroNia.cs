@@ -83,6 +83,17 @@ public class SyncResponseWelroNia
 
     public int RetryCount { get; set; }
 
+    public DataSyncRecord? DataSyncRecord { get; set; }
+
+    /// <summary>
+    /// The documents a sync handled, those that succeeded and those that failed.
+    /// </summary>
+    public List<string> TotalDocSynced { get; set; } = new();
+
+    public List<string> TotalSuccessDocSynced { get; set; } = new();
+
+    public List<string> TotalFailedDocSynced { get; set; } = new();
+
     /// <summary>
     /// One entry per document the upload handled, with its outcome.
     /// </summary>

@@ -1,6 +1,7 @@
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Domain.Entities;
 using Microsoft.AspNetCore.Http;
+using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 
 namespace JalreTro.Application.Common.Services
 {
@@ -79,6 +80,13 @@ namespace JalreTro.Application.Common.Services
             await _dbcontext.SaveChangesAsync();
             return row.ID;
         }
+
+        /// <summary>
+        /// Logs an exception with the connection, company and terminal of the setup it ran under.
+        /// </summary>
+        public Task CreateExceptionLog(Exception exception, CheckWelroNiaSetupResponse? setup)
+            => LogExceptionError(exception.TargetSite?.DeclaringType?.Name ?? string.Empty, exception.GetType().Name, exception.ToString(),
+                System.Text.Json.JsonSerializer.Serialize(new { setup?.ConnectionID, setup?.CompanyID, setup?.TerminalID }));
 
         /// <summary>
         /// Keeps a request as received: its source as the function, the payload as the body.

@@ -104,7 +104,7 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                             newMItem.Status = item.Status;
                             newMItem.IsPendingApproval = item.IsPendingApproval;
                             newMItem.Remark = item.Remark;
-                            newMItem.AcDYMCompanyID = setupDetailResponse.CurrentConnection.AcDYMCompanyID;
+                            newMItem.AcDYMCompanyID = setupDetailResponse.CompanyID;
                             newMItem.IsConsignmentINStockOnly = item.IsConsignmentINStockOnly ? "Y" : "N";
                             newMItem.AcDYMCustomerID = item.CustomerID;
                             newMItem.AcDYMSalesmanID = item.SalesmanID;

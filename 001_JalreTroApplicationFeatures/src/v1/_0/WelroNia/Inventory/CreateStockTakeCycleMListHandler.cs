@@ -9,10 +9,11 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.WelroNia;
+using JalreTro.Domain.Enums;
+using SmartSEPRestClient.Model.Jsons;
 using System.Data;
 using System.Transactions;
 using Dapper;
-using SmartSEPRestClient.Model.Jsons;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 {

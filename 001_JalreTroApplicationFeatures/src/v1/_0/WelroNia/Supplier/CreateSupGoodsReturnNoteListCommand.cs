@@ -12,9 +12,11 @@ using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Domain.Entities.WelroNia;
+using JalreTro.Domain.Enums;
 using Dapper;
 using System.Data;
 using System.Transactions;
+using JalreTro.Application.Common.Utilities;
 using System.ComponentModel.DataAnnotations;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using System.Text.Json;
@@ -128,25 +130,31 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
         List<string> executedDocuments = new List<string>();
 
         // Get CheckWelroNiaSetup Configuration Table
-        CheckWelroNiaSetupResponse? checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+        CheckWelroNiaSetupResponse? checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID, TerminalID = request.TerminalID });
 
         try
         {
             // Get CheckPath
-            if (!checkWelroNiaSetupRes.IsWelroNiaSetup)
+            if (!checkWelroNiaSetupRes.CheckPath())
             {
                 // Reload after create folder
-                checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+                checkWelroNiaSetupRes = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID, TerminalID = request.TerminalID });
             }
 
-            // The setup is reloaded once after a failed check. A second failure ends the
+            // The setup is reloaded once after a failed path check. A second failure ends the
             // request before any database work is done.
-            if (!checkWelroNiaSetupRes.IsWelroNiaSetup) return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia() { CheckWelroNiaSetup = checkWelroNiaSetupRes });
-            // The connection must exist before any connection is opened.
-            if (checkWelroNiaSetupRes.CurrentConnection == null) return Envelope<SyncResponseWelroNia>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection));
+            if (!checkWelroNiaSetupRes.CheckPath()) return new SyncResponseWelroNia() { ErrorMessage = string.Format(Resource.WelroNia_FolderNotAvailable, string.Format(Resource.WelroNia_ConfigurationPath, checkWelroNiaSetupRes.CompanyConfigurationPath)) };
+            // The connection file must exist before any connection is opened.
+            if (string.IsNullOrEmpty(checkWelroNiaSetupRes.GalsaRoConnectionString)) return new SyncResponseWelroNia() { ErrorMessage = string.Format(Resource.WelroNia_FolderNotAvailable, "GalsaRo Connection File") };
+
+            // A successful run always reports an empty array here.
+            DataSyncRecord dataSyncRecord = new DataSyncRecord
+            {
+                WelroNiaToGalsaRo = "[]",
+            };
 
             // Process return notes with TransactionScope
-            using (SqlConnection galsaRoConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+            using (SqlConnection galsaRoConnection = new SqlConnection(checkWelroNiaSetupRes.ConnectionString))
             {
                 await galsaRoConnection.OpenAsync(cancellationToken);
                 
@@ -177,6 +185,15 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         // Add to processed MIDs
                         processedMIDs.Add(mItem.DocumentMID);
 
+                        // Check if DocumentDate is earlier than LastSyncOn
+                        if (mItem.DocumentDate < checkWelroNiaSetupRes.LastSyncOn)
+                        {
+                            // A note dated before the last sync is moved to one second after it.
+                            // For example, LastSyncOn 10:00:00 and DocumentDate 09:30:00 give
+                            // 10:00:01, so every stored note is dated after the last sync point.
+                            mItem.DocumentDate = checkWelroNiaSetupRes.LastSyncOn.AddSeconds(1);
+                        }
+
                         // Check if DocumentMID exists with totals checking
                         var existingCheck = await CheckExistingDocumentWithTotals(
                             galsaRoConnection,
@@ -190,7 +207,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         // and is flagged as inconsistent.
                         if (existingCheck.Exists)
                         {
-                            if (!string.IsNullOrEmpty(existingCheck.PostMID))
+                            if (existingCheck.PostMID != null)
                             {
                                 syncResponses.Add(new ExecResponseWelroNia()
                                 {
@@ -220,6 +237,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                             syncResponses.Add(new ExecResponseWelroNia()
                             {
                                 IsSuccess = false,
+                                HaveInconsistentResult = true,
                                 DocumentMID = mItem.DocumentMID,
                                 Message = $"Return Note {mItem.DocumentMID} exists but totals don't match. Expected: {mItem.TotalItem} items with {mItem.SupGoodsReturnNoteDList.Sum(d => d.Quantity)} total qty. Existing: {existingCheck.ExistingTotalItems} items with {existingCheck.ExistingTotalQuantity} total qty"
                             });
@@ -234,14 +252,16 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         {
                             // Each note gets its own connection and transaction, so a failure
                             // rolls back only that note's rows.
-                            connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
+                            connection = new SqlConnection(checkWelroNiaSetupRes.ConnectionString);
                             await connection.OpenAsync(cancellationToken);
                             transaction = connection.BeginTransaction();
 
                             // Default Values
                             decimal CurrencyRate = mItem.CurrencyRate == 0 ? 1 : mItem.CurrencyRate;
 
-                            // PostMID stays empty until the sync procedure posts the note.
+                            // PostMID joins company, connection and MID with underscores. The
+                            // terminal is appended only when it differs from CONST_NA. For
+                            // example, C1, K9, R100 and T2 give "C1_K9_R100_T2".
                             // IsConsignmentINStockOnly is always stored as true and
                             // IsPendingApproval as false, whatever the caller sent.
                             AcWelroNiaSupGoodsReturnNoteM newMItem = new AcWelroNiaSupGoodsReturnNoteM()
@@ -249,7 +269,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                                 AcWelroNiaSupGoodsReturnNoteMID = mItem.DocumentMID,
                                 DocumentDate = mItem.DocumentDate,
                                 Status = mItem.Status,
-                                AcDYMCompanyID = checkWelroNiaSetupRes.CurrentConnection.AcDYMCompanyID,
+                                AcDYMCompanyID = checkWelroNiaSetupRes.CompanyID,
                                 AcWelroNiaConnectionID = request.ConnectionID,
                                 AcWelroNiaTerminalID = request.TerminalID ?? JsonSerializer.Serialize(new { Remarks = Resource.WelroNia_NoneTerminalSent }),
                                 IsConsignmentINStockOnly = "Y",
@@ -262,7 +282,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                                 TotalItem = mItem.TotalItem,
                                 IsPendingApproval = false,
                                 AcDYMStockDepartmentID = mItem.StockDepartmentID,
-                                PostMID = "",
+                                PostMID = checkWelroNiaSetupRes.CompanyID + "_" + request.ConnectionID + "_" + mItem.DocumentMID + (Constants.CONST_NA != request.TerminalID ? "_" + request.TerminalID : ""),
                                 CreatedOn = mItem.CreatedOn,
                                 CreatedBy = "WelroNia"
                             };
@@ -341,6 +361,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                             syncResponses.Add(new ExecResponseWelroNia()
                             {
                                 IsSuccess = false,
+                                HaveInconsistentResult = true,
                                 DocumentMID = mItem.DocumentMID,
                                 Message = $"Return Note {mItem.DocumentMID} sync failed: {ex.Message}"
                             });
@@ -381,14 +402,14 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         SyncResponseWelroNia syncResponse = new SyncResponseWelroNia
                         {
                             SyncGalsaRoResponseList = syncResponses.OrderByDescending(x => x.IsSuccess).ThenBy(x => x.DocumentMID).ToList(),
-                            IsSuccess = syncResponses.All(x => x.IsSuccess)
+                            DataSyncRecord = dataSyncRecord
                         };
 
                         // Take the scope complete
                         scope.Complete();
 
                         // Return response with summary information
-                        Envelope<SyncResponseWelroNia> returnResult = Envelope<SyncResponseWelroNia>.Result.Ok(syncResponse);
+                        Envelope<SyncResponseWelroNia> returnResult = new Envelope<SyncResponseWelroNia>(syncResponse, syncResponses.All(x => x.IsSuccess));
                         return returnResult;
                     }
                     catch (Exception exception)
@@ -402,16 +423,19 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
         }
         catch (Exception exception)
         {
-            // Because the setup was loaded before the try, a failure in that first load is not
-            // caught here.
-            await _exceptionLogService.LogExceptionError("Create Goods Return Note", "Handle", exception.ToString(), JsonSerializer.Serialize(request));
+            // Logging runs with the setup response. Because the setup was loaded before the try, a
+            // failure in that first load is not caught here.
+            await _exceptionLogService.CreateExceptionLog(exception, checkWelroNiaSetupRes);
 
-            return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia()
+            return new SyncResponseWelroNia()
             {
-                CheckWelroNiaSetup = checkWelroNiaSetupRes,
+                TotalDocSynced = [],
+                TotalSuccessDocSynced = [],
+                TotalFailedDocSynced = [],
+                DataSyncRecord = new DataSyncRecord() { WelroNiaToGalsaRo = Constants.CONST_SYMBOL_ARRAY },
                 SyncGalsaRoResponseList = [],
                 ErrorMessage = $"Error during sync: {exception.Message}"
-            });
+            };
         }
     }
 

@@ -420,7 +420,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                         DocumentDate = purchase.DocumentDate,
                                         DeliveryDate = purchase.DeliveryDate,
                                         Status = purchase.Status,
-                                        AcDYMCompanyID = welroNiaSetting.CurrentConnection.AcGalsaroConfigurationID,
+                                        AcDYMCompanyID = welroNiaSetting.GalsaroConfigurationID,
                                         AcWelroNiaConnectionID = request.ConnectionID,
                                         AcWelroNiaTerminalID = request.TerminalID,
                                         AcDYMLocationID = purchase.LocationID,
@@ -465,7 +465,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                 }
 
                                 // SP SYNC (Within Transaction Scope)
-                                var spResponse = await SyncSupPurchaseReqToGalsaRo(connection, welroNiaSetting.CurrentConnection.AcGalsaroConfigurationID);
+                                var spResponse = await SyncSupPurchaseReqToGalsaRo(connection, welroNiaSetting.GalsaroConfigurationID);
 
                                 // Only the first row returned by the procedure decides success.
                                 // The procedure runs on this connection inside the scope, and a

@@ -39,6 +39,34 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
         public string? TerminalID { get; set; }
 
         /// <summary>
+        /// The GalsaRo configuration the connection belongs to.
+        /// </summary>
+        /// <summary>
+        /// The connection the check was asked for.
+        /// </summary>
+        public string? ConnectionID { get; set; }
+
+        public string? CompanyID => CurrentConnection?.AcDYMCompanyID;
+
+        /// <summary>
+        /// Where the company's configuration is kept: the connection asked for.
+        /// </summary>
+        public string? CompanyConfigurationPath => ConnectionID;
+
+        /// <summary>
+        /// True when the company's configuration is in place, that is when the setup is complete.
+        /// </summary>
+        public bool CheckPath() => IsWelroNiaSetup;
+
+        /// <summary>
+        /// When the connection last posted a goods return note to the ERP; DateTime.MinValue before
+        /// the first.
+        /// </summary>
+        public DateTime LastSyncOn { get; set; } = DateTime.MinValue;
+
+        public string? GalsaroConfigurationID => CurrentConnection?.AcGalsaroConfigurationID;
+
+        /// <summary>
         /// The connection's stock-adjustment settings; empty when it has no settings row.
         /// </summary>
         public GalsaroStockAdjustmentConfig GalsaroStockAdjustmentConfig { get; set; } = new();

@@ -13,6 +13,11 @@ public class AcWelroNiaConnections : IAuditable, IConcurrencyStamp
     public string GalsaroName { get; set; }
     public string AcGalsaroConfigurationID { get; set; }
     public bool Enabled { get; set; } = false;
+    /// <summary>
+    /// Stock takes and cycles dated within this range are posted; a null end leaves that side open.
+    /// </summary>
+    public DateTime? StockTakePostDateFrom { get; set; }
+    public DateTime? StockTakePostDateTo { get; set; }
     public string? CreatedBy { get; set; }
     public DateTime CreatedOn { get; set; }
     public string? ModifiedBy { get; set; }

@@ -91,6 +91,35 @@ namespace JalreTro.Application.Services
         }
 
         /// <summary>
+        /// Syncs the connection's settings from its ERP (DYM_SyncSysSettings). Without
+        /// IsForceStructureSync, a connection whose settings were synced before (ModifiedOn set) is
+        /// left as it is. A database error comes back as a failed response.
+        /// </summary>
+        public async Task<SyncResponseWelroNia> SyncUpload(SyncUploadCommand request)
+        {
+            var sysSettings = await bzn.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
+            if (sysSettings == null)
+                return new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = Resource.WelroNia_SetupInvalid_or_SetupNotFound_Message };
+            if (!request.IsForceStructureSync && sysSettings.ModifiedOn != null)
+                return new SyncResponseWelroNia { IsSuccess = true, SkipCount = 1 };
+
+            try
+            {
+                using var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
+                await connection.OpenAsync();
+                using var command = new SqlCommand("DYM_SyncSysSettings", connection) { CommandType = CommandType.StoredProcedure, CommandTimeout = 600 };
+                command.Parameters.AddWithValue("@ConnectionID", request.ConnectionID);
+                command.Parameters.AddWithValue("@WelroNiaSysSettingID", sysSettings.AcWelroNiaSysSettingID);
+                await command.ExecuteNonQueryAsync();
+                return new SyncResponseWelroNia { IsSuccess = true, SuccessCount = 1, Method = "DYM_SyncSysSettings", SyncDateTime = DateTime.Now };
+            }
+            catch (SqlException ex)
+            {
+                return new SyncResponseWelroNia { IsSuccess = false, FailedCount = 1, ErrorMessage = ex.Message, Method = "DYM_SyncSysSettings" };
+            }
+        }
+
+        /// <summary>
         /// The same check for the given connection, whatever the command names.
         /// </summary>
         public Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request, string connectionID)

@@ -29,4 +29,11 @@ public class ExecResponseWelroNia
     /// The document is stored already but differs from what was sent.
     /// </summary>
     public bool HaveInconsistentResult { get; set; }
+
+    /// <summary>
+    /// The structure sync run before the posting, and the posting's date-range outcome.
+    /// </summary>
+    public SyncResponseWelroNia? SyncResponse { get; set; }
+
+    public SyncDateRangeWelroNia? DateRangeResult { get; set; }
 }

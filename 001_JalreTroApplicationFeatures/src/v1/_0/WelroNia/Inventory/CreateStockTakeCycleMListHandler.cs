@@ -9,7 +9,6 @@ using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.WelroNia;
-using JalreTro.Domain.Enums;
 using SmartSEPRestClient.Model.Jsons;
 using System.Data;
 using System.Transactions;

@@ -23,8 +23,8 @@ using Microsoft.EntityFrameworkCore;
 namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
 {
     /// <summary>
-    /// Generates a new post document number for one stock-take document. DocumentType picks the
-    /// number series.
+    /// Syncs the current connection, then runs the date-range posting for one stock-take document.
+    /// DocumentType picks the tables that are posted.
     /// </summary>
     public class GenerateNewPostIDCommand : IRequest<Envelope<CommonResponseWelroNia>>
     {
@@ -57,7 +57,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
         }
 
         /// <summary>
-        /// Order matters: setup check, then number generation inside a transaction scope.
+        /// Order matters: setup check, then upload sync, then posting inside a transaction scope.
         /// An unset service returns Ok carrying only the setup state, so the caller can show it
         /// instead of an error.
         /// </summary>
@@ -87,6 +87,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
                 // Raw SQL work uses the shared multi-tenant connection string, separate from
                 // _dbContext.
                 var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
+                SyncResponseWelroNia syncResponse = new SyncResponseWelroNia();
                 ExecResponseWelroNia execResponse = new ExecResponseWelroNia();
 
                 JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup.CheckWelroNiaSetupResponse setupStockTakeReq = await _welroNiaService.CheckWelroNiaSetup(
@@ -94,6 +95,11 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
                         {
                             ConnectionID = checkWelroNiaSetupResponse.CurrentConnection.AcWelroNiaConnectionID
                         });
+                // The upload forces a structure sync and runs before the transaction scope opens,
+                // so it is outside that scope.
+                syncResponse = await _welroNiaService.SyncUpload(new SyncUploadCommand() { ConnectionID = checkWelroNiaSetupResponse.CurrentConnection.AcWelroNiaConnectionID, IsForceStructureSync = true});
+
+                execResponse.SyncResponse = syncResponse;
 
                 var postDocumentNo = "";
                 // ReadCommitted with a two-minute timeout. AsyncFlowOption.Enabled lets the
@@ -114,17 +120,50 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
 
                         try
                         {
-                            // A DocumentType other than STK or STKCYC goes to default. No number is
-                            // generated, and the completed message is still returned.
+                            // A DocumentType other than STK or STKCYC goes to default. Nothing is
+                            // posted, and the completed message is still returned.
                             switch (request.DocumentType)
                             {
                                 case DocumentType.STK:
                                     {
-                                        postDocumentNo = await _welroNiaService.GenerateNewPostDocumentNo(sqlConnection, request.ConnectionID, request.LocationID, DocumentType.STK);
+                                        // Table and key column names are passed as text and must
+                                        // match the database. The post date range comes from the
+                                        // current connection's settings.
+                                        SyncDateRangeWelroNia result = await SyncDBHelper.SyncDBDateRange(
+                                            DocumentType.STK, _dbContext,
+                                            "mc.StockTake",
+                                            "mc.StockTakeID",
+                                            "mc.StockTakeMID",
+                                            checkWelroNiaSetupResponse.CurrentConnection.StockTakePostDateFrom.ToDateForDB(),
+                                            checkWelroNiaSetupResponse.CurrentConnection.StockTakePostDateTo.ToDateForDB(),
+                                            request.ConnectionID,
+                                            request.LocationID,
+                                            request.DocumentMID
+                                            );
+
+                                        // StockTakePostNo can hold several numbers separated by
+                                        // semicolons, and only the first is kept. For example,
+                                        // "P001;P002" gives "P001", and null or empty gives "".
+                                        postDocumentNo = (string.IsNullOrEmpty(result.StockTakePostNo) ? "" : result.StockTakePostNo.Split(";")[0]);
+                                        // Only the STK branch records the date-range result on the
+                                        // response.
+                                        execResponse.DateRangeResult = result;
                                         break;
                                     }
                                 case DocumentType.STKCYC: {
-                                        postDocumentNo = await _welroNiaService.GenerateNewPostDocumentNo(sqlConnection, request.ConnectionID, request.LocationID, DocumentType.STKCYC);
+                                        SyncDateRangeWelroNia result = await SyncDBHelper.SyncDBDateRange(
+                                            DocumentType.STKCYC, _dbContext,
+                                            "mc.StockTakeCycle",
+                                            "mc.StockTakeCycleID",
+                                            "mc.StockTakeCycleMID",
+                                            checkWelroNiaSetupResponse.CurrentConnection.StockTakePostDateFrom.ToDateForDB(),
+                                            checkWelroNiaSetupResponse.CurrentConnection.StockTakePostDateTo.ToDateForDB(),
+                                            request.ConnectionID,
+                                            request.LocationID,
+                                            request.DocumentMID
+                                            );
+
+                                        postDocumentNo = (string.IsNullOrEmpty(result.StockTakePostNo) ? "" : result.StockTakePostNo.Split(";")[0]);
                                         break;
                                     }
 

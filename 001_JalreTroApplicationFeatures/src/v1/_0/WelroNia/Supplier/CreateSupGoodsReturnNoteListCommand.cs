@@ -12,7 +12,6 @@ using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Application.Common.Services;
 using JalreTro.Domain.Entities.WelroNia;
-using JalreTro.Domain.Enums;
 using Dapper;
 using System.Data;
 using System.Transactions;

@@ -9,6 +9,7 @@ public interface IWelroNiaService
     Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request);
     Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request, string connectionID);
     Task<IDisposable> AcquireLockAsync(string key);
+    Task<SyncResponseWelroNia> SyncUpload(SyncUploadCommand request);
     Task<string?> GetLatestAccessToken();
     Task<bool> CheckIDExistsAsync(SqlConnection connection, string tableName, string id);
     Task<string> GenerateNewPostDocumentNo(SqlConnection connection, string connectionID, string locationID, string type, SqlTransaction? transaction = null);

@@ -24,7 +24,7 @@ namespace JalreTro.Application.Services
     /// Back-office operations for the WelroNia link: setup checks, database-generated post document
     /// numbers, number existence checks and remark building.
     /// </summary>
-    public class WelroNiaService : IWelroNiaService
+    public class WelroNiaService : IWelroNiaService, IDisposable
     {
         private readonly IApplicationDbContext bzn;
         private readonly IHttpContextAccessor _httpContextAccessor;
@@ -494,6 +494,30 @@ namespace JalreTro.Application.Services
             return Task.FromResult(authorization != null && authorization.StartsWith("Bearer ") ? authorization["Bearer ".Length..] : null);
         }
 
+        private SqlConnection? _connection;
+
+        /// <summary>
+        /// An open connection to the database that keeps the WelroNia documents, shared by the calls
+        /// of one request.
+        /// </summary>
+        public System.Data.Common.DbConnection Connection
+        {
+            get
+            {
+                _connection ??= new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
+                if (_connection.State != ConnectionState.Open)
+                    _connection.Open();
+                return _connection;
+            }
+        }
+
+        /// <summary>
+        /// The post number an edit keeps on the stock take it edits; empty when none.
+        /// </summary>
+        public string LicenseNo { get; set; } = string.Empty;
+
+        public void Dispose() => _connection?.Dispose();
+
         private static readonly ConcurrentDictionary<string, SemaphoreSlim> locks = new();
 
         public async Task<IDisposable> AcquireLockAsync(string key)
@@ -532,6 +556,11 @@ namespace JalreTro.Application.Services
         /// Updates a stored stock take's header totals, remark and status. Returns null when done, or
         /// the failure response when no header has that ID.
         /// </summary>
+        /// <param name="totalQuantity">The header keeps no quantity total: the edited quantity is the
+        /// lines' own.</param>
+        public Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, decimal totalQuantity, string? remark, int status)
+            => EditExistingStockTakeWithTotals(documentMID, totalItem, remark, status);
+
         public async Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, string? remark, int status)
         {
             var stockTakeM = await bzn.AcWelroNiaStockTakeM.FirstOrDefaultAsync(p => p.AcWelroNiaStockTakeMID == documentMID);
@@ -539,6 +568,8 @@ namespace JalreTro.Application.Services
                 return new ExecResponseWelroNia { DocumentMID = documentMID, Status = "4", IsSuccess = false, StatusDescription = "NOT FOUND" };
 
             stockTakeM.TotalItem = totalItem;
+            if (!string.IsNullOrEmpty(LicenseNo))
+                stockTakeM.PostMID = LicenseNo;
             stockTakeM.Remark = remark;
             stockTakeM.Status = status;
             stockTakeM.ModifiedOn = DateTime.Now;

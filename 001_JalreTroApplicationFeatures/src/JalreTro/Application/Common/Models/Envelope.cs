@@ -42,6 +42,21 @@ public class Envelope<T>
     public static implicit operator Envelope<T>(T payload) => new(payload);
 
     /// <summary>
+    /// A failed status makes the envelope a bad request carrying the sync response's error text.
+    /// </summary>
+    public Envelope(T payload, SharedResponseStatus status) : this(payload)
+    {
+        if (status == SharedResponseStatus.Failed)
+        {
+            HttpStatusCode = HttpStatusCode.BadRequest;
+            IsError = true;
+            ErrorMessage = (payload as SyncResponseWelroNia)?.ErrorMessage ?? (payload as SyncResponseWelroNia)?.Message;
+        }
+    }
+
+    public static Envelope<T> Create(T data, SharedResponseStatus status) => new(data, status);
+
+    /// <summary>
     /// What produced the payload: the procedure, the connection and the terminal.
     /// </summary>
     public EnvelopeConstructorInfo ConstructorInfo { get; set; } = new();

@@ -7,6 +7,12 @@ public class ExecResponseWelroNia
 {
     public string DocumentMID { get; set; }
 
+    /// <summary>
+    /// The stock take the row is about: DocumentMID under the stock take's own name.
+    /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public string AcWelroNiaStockTakeMID { get => DocumentMID; set => DocumentMID = value; }
+
     public bool IsSuccess { get; set; }
 
     public string Message { get; set; }

@@ -57,6 +57,18 @@ public class SyncResponseWelroNia
     public int SyncStatus { get; set; }
 
     /// <summary>
+    /// One document's outcome as a response: its row in SyncGalsaRoResponseList, successful unless
+    /// its status is 4 (error) or it says so itself, with its status text as the message.
+    /// </summary>
+    public static implicit operator SyncResponseWelroNia(ExecResponseWelroNia response) => new()
+    {
+        IsSuccess = response.IsSuccess || response.Status != "4",
+        Message = response.StatusDescription,
+        ErrorMessage = response.Status == "4" ? response.StatusDescription : null,
+        SyncGalsaRoResponseList = { response }
+    };
+
+    /// <summary>
     /// The procedure the sync ran.
     /// </summary>
     public string? Method { get; set; }

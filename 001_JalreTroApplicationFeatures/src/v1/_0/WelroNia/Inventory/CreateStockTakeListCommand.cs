@@ -33,6 +33,13 @@ public class CreateStockTakeListCommand : IRequest<Envelope<SyncResponseWelroNia
     /// null! only silences nullability; if the request omits the list, it stays null.
     /// </summary>
     public List<CreateStockTake> StockTakeList { get; set; } = null!;
+
+    /// <summary>
+    /// The upload as the handler reads it: its connection, terminal and stock take.
+    /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    [Newtonsoft.Json.JsonIgnore]
+    public CreateStockTakeListCommand Data => this;
 }
 public class CreateStockTake
 {
@@ -46,6 +53,13 @@ public class CreateStockTake
     /// StockTakeDList.
     /// </summary>
     public int TotalItem { get; set; } = 0;
+    public decimal TotalQuantity { get; set; } = 0;
+    public string? AcDYMCompanyID { get; set; }
+    /// <summary>
+    /// The post number the terminal already holds for this stock take; empty when none.
+    /// </summary>
+    public string PostMID { get; set; } = string.Empty;
+    public string? CreatedBy { get; set; }
     public DateTime CreatedOn { get; set; }
 
     /// <summary>
@@ -64,6 +78,7 @@ public class CreateStockTakeD
     public decimal Quantity { get; set; } = 0;
     public string? Remark { get; set; }
     public int ItemNo { get; set; } = 0;
+    public string? CreatedBy { get; set; }
     public DateTime CreatedOn { get; set; }
     public DateTime ActualCreatedOn { get; set; }
 }

@@ -16,12 +16,11 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using System.Security.Claims;
 using System.Transactions;
 using System.Text.Json;
-using JalreTro.Application.Common.Extensions;
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory;
 
 /// <summary>
-/// Handles a terminal's stock-take counts. Each count gets status 0 when created, 1 when skipped
+/// Handles one stock-take count from a terminal. It returns status 0 when created, 1 when skipped
 /// because the totals match, 2 when edited, and 4 on error.
 /// </summary>
 public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCommand, Envelope<SyncResponseWelroNia>>
@@ -43,30 +42,27 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
     public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateStockTakeListCommand request, CancellationToken cancellationToken)
     {
-        // Validate all required IDs match
-        var terminalResponse = await _welroniaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
-        if (!terminalResponse.IsWelroNiaSetup)
-        {
-            return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia { IsSuccess = false, CheckWelroNiaSetup = terminalResponse });
-        }
-        var responses = new List<ExecResponseWelroNia>();
-        foreach (var resultRequest in request.StockTakeList)
-        {
-            responses.Add(await CreateStockTakeDocument(request, resultRequest, terminalResponse.CurrentConnection.AcDYMCompanyID));
-        }
-        return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia { IsSuccess = responses.All(x => x.IsSuccess), SyncGalsaRoResponseList = responses });
-    }
+        var resultRequest = StockDocumentExtensions.MapToResultStockTakeRequest(request.Data);
 
-    private async Task<ExecResponseWelroNia> CreateStockTakeDocument(CreateStockTakeListCommand request, CreateStockTake resultRequest, string companyID)
-    {
+        var AcCompanyID = resultRequest.AcDYMCompanyID;
+        var AcT2GCompanyID = resultRequest.AcWelroNiaConnectionID;
+        // Validate all required IDs match
+        var terminalResponse = await StockDocumentExtensions.ValidateWelroNiaSetup(AcCompanyID, AcT2GCompanyID, _welroniaService, cancellationToken);
+        if (terminalResponse != null)
+        {
+            return Envelope<SyncResponseWelroNia>.Create(data: terminalResponse, status: SharedResponseStatus.Failed);
+        }
+        var resultRequest1 = StockDocumentExtensions.ValidateList(request.Data);
+        if (resultRequest1 != null)
+        {
+            return Envelope<SyncResponseWelroNia>.Create(data: resultRequest1, status: SharedResponseStatus.Failed);
+        }
         try
         {
             // ✅ Check if document exists
-            await using var checkConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
-            await checkConnection.OpenAsync();
             var (documentExists, matchingData, existingTotalItems, existingTotalQuantity, existingPostMID) = await CheckExistingDocumentWithTotals(
-               checkConnection, resultRequest.DocumentMID,
-               resultRequest.TotalItem, resultRequest.StockTakeDList.Sum(d => d.Quantity));
+               (SqlConnection)_welroniaService.Connection, resultRequest.AcWelroNiaStockTakeMID,
+               resultRequest.TotalItem, resultRequest.TotalQuantity);
 
             if (documentExists)
             {                
@@ -74,37 +70,42 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                 {
                     var skipResponse = new ExecResponseWelroNia
                     {
-                        DocumentMID = resultRequest.DocumentMID,
+                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "1", // 1 = Skipped
-                        IsSuccess = true,
                         StatusDescription = $"DATA MATCHING"
 
                     };
-                    return skipResponse;
+                    return new Envelope<SyncResponseWelroNia>(skipResponse, SharedResponseStatus.Success);
                 }
                 else
                 { 
 
-                    var EditResult = await _welroniaService.EditExistingStockTakeWithTotals(resultRequest.DocumentMID, resultRequest.TotalItem, resultRequest.Remark, resultRequest.Status);
+                    // The edit reads the stored PostMID through LicenseNo, so it must be set
+                    // before the call. The create path below resets it to empty.
+                    _welroniaService.LicenseNo = existingPostMID;
+                    var EditResult = await _welroniaService.EditExistingStockTakeWithTotals(resultRequest.AcWelroNiaStockTakeMID, resultRequest.TotalItem, resultRequest.TotalQuantity, resultRequest.Remark, resultRequest.Status);
                     // A non-null result from the edit is its failure response and is returned as
                     // is. Null means the edit succeeded.
                     if (EditResult != null)
                     {
-                        return EditResult;
+                        return new Envelope<SyncResponseWelroNia>(EditResult, SharedResponseStatus.Failed);
                     }
 
-                    return new ExecResponseWelroNia
-                    {
-                        DocumentMID = resultRequest.DocumentMID,
-                        Status = "2", // 2 = Edited
-                        IsSuccess = true,
-                        StatusDescription = $"EDITED"
+                    return new Envelope<SyncResponseWelroNia>(
+                        new ExecResponseWelroNia
+                        {
+                            AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
+                            Status = "2", // 2 = Edited
+                            StatusDescription = $"EDITED"
 
-                    };
+                        },
+                        SharedResponseStatus.Success
+                    );
                 }                
             }            
 
             // Create new document
+            _welroniaService.LicenseNo = string.Empty;
             // Suppress keeps the new connection out of any ambient transaction, so the explicit
             // SqlTransaction below is the only unit of work. Async flow must be enabled because
             // the scope spans awaits; otherwise disposing it after a resumed await throws.
@@ -125,20 +126,20 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
             var newMItem = new AcWelroNiaStockTakeM
             {
-                AcWelroNiaStockTakeMID = resultRequest.DocumentMID,
-                AcDYMCompanyID = companyID,
-                AcWelroNiaConnectionID = request.ConnectionID,
+                AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
+                AcDYMCompanyID = resultRequest.AcDYMCompanyID,
+                AcWelroNiaConnectionID = resultRequest.AcWelroNiaConnectionID,
                 Remark = resultRequest.Remark,
                 Status = resultRequest.Status,
                 DocumentDate = resultRequest.DocumentDate,
 
-                AcDYMLocationID = resultRequest.LocationID,
-                AcWelroNiaTerminalID = request.TerminalID,
+                AcDYMLocationID = resultRequest.AcDYMLocationID,
+                AcWelroNiaTerminalID = resultRequest.AcWelroNiaTerminalID,
 
                 TotalItem = resultRequest.TotalItem,
-                PostMID = string.Empty,
+                PostMID = resultRequest.PostMID,
 
-                CreatedBy = _httpContextAccessor.GetUserId(),
+                CreatedBy = resultRequest.CreatedBy,
                 CreatedOn = resultRequest.CreatedOn,
 
             };
@@ -148,21 +149,21 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
             // Line IDs come from the terminal. A line ID that repeats within one request, or that
             // already exists, raises 2627 and rolls back the whole document.
-            foreach (var d in resultRequest.StockTakeDList)
+            foreach (var d in resultRequest.CreateStockTakeD)
             {
                 var newDItem = new AcWelroNiaStockTakeD
                 {
-                    AcWelroNiaStockTakeDID = d.DocumentDID,
-                    AcWelroNiaStockTakeMID = resultRequest.DocumentMID,
-                    AcDYMStockID = d.StockID,
-                    AcDYMUOMID = d.UnitID,
+                    AcWelroNiaStockTakeDID = d.AcWelroNiaStockTakeDID,
+                    AcWelroNiaStockTakeMID = d.AcWelroNiaStockTakeMID,
+                    AcDYMStockID = d.AcDYMStockID,
+                    AcDYMUOMID = d.AcDYMUOMID,
                     ItemNo = d.ItemNo,
                     StockBarcode = d.StockBarcode,
 
                     Quantity = d.Quantity,
                     Remark = d.Remark,
                     Description = d.Description,
-                    CreatedBy = newMItem.CreatedBy,
+                    CreatedBy = d.CreatedBy,
                     CreatedOn = d.CreatedOn,
                     ActualCreatedOn = d.ActualCreatedOn,                    
 
@@ -179,13 +180,12 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
             var successResponse = new ExecResponseWelroNia
             {
-                DocumentMID = resultRequest.DocumentMID,
+                AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                 Status = "0", // 0 = Created
-                IsSuccess = true,
                 StatusDescription = "SUCCESS"
 
             };
-            return successResponse;
+            return new Envelope<SyncResponseWelroNia>(successResponse, SharedResponseStatus.Success);
         }
         catch (SqlException sqlEx)
         {
@@ -199,83 +199,77 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
                     var responseObjec28 = new ExecResponseWelroNia
                     {
-                        DocumentMID = resultRequest.DocumentMID,
+                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 2627
-                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Unique Key Violation caused issue: {sqlEx.Message}"
 
 
                     };
 
-                    return responseObjec28;
+                    return new Envelope<SyncResponseWelroNia>(responseObjec28, SharedResponseStatus.Failed);
                 case 5011: // Trigger Error
 
                     var responseObjec2 = new ExecResponseWelroNia
                     {
-                        DocumentMID = resultRequest.DocumentMID,
+                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 5011
-                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Trigger Error {sqlEx.Message}"
 
 
                     };
 
-                    return responseObjec2;
+                    return new Envelope<SyncResponseWelroNia>(responseObjec2, SharedResponseStatus.Failed);
 
                 case 1205: // Deadlock
 
                     var responseObjec = new ExecResponseWelroNia
                     {
-                        DocumentMID = resultRequest.DocumentMID,
+                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 1205
-                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Deadlock detected in {100}: {sqlEx.Message}"
 
 
                     };
 
-                    return responseObjec;
+                    return new Envelope<SyncResponseWelroNia>(responseObjec, SharedResponseStatus.Failed);
 
                 case -2: // Timeout
 
                     var responseObject1 = new ExecResponseWelroNia
                     {
-                        DocumentMID = resultRequest.DocumentMID,
+                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // -2
-                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Timeout in {100}: {sqlEx.Message}"
 
 
                     };
 
-                    return responseObject1;
+                    return new Envelope<SyncResponseWelroNia>(responseObject1, SharedResponseStatus.Failed);
 
                 default: // Generic SQL Error
 
                     var responseObject0 = new ExecResponseWelroNia
                     {
-                        DocumentMID = resultRequest.DocumentMID,
+                        AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // sqlEx.Number
-                        IsSuccess = false,
                         StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, SQL error in {100} (Number {sqlEx.Number}): {sqlEx.Message}"
 
 
                     };
 
-                    return responseObject0;
+                    return new Envelope<SyncResponseWelroNia>(responseObject0, SharedResponseStatus.Failed);
             }
         }
         catch (Exception exc)
         {
             var responseObject = new ExecResponseWelroNia
             {
-                DocumentMID = resultRequest.DocumentMID,
+                AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                 Status = "4",
-                IsSuccess = false,
                 StatusDescription = $"ERROR : 9999, Exception Error: {exc.Message}"
 
             };
-            return responseObject;
+            return new Envelope<SyncResponseWelroNia>(responseObject, SharedResponseStatus.Failed);
         }
     }
 

@@ -14,4 +14,7 @@ public interface IWelroNiaService
     Task<bool> CheckIDExistsAsync(SqlConnection connection, string tableName, string id);
     Task<string> GenerateNewPostDocumentNo(SqlConnection connection, string connectionID, string locationID, string type, SqlTransaction? transaction = null);
     Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, string? remark, int status);
+    Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, decimal totalQuantity, string? remark, int status);
+    System.Data.Common.DbConnection Connection { get; }
+    string LicenseNo { get; set; }
 }

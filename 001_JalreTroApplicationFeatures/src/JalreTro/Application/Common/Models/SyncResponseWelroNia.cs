@@ -47,6 +47,39 @@ public class SyncResponseWelroNia
     public int KeyID { get; set; }
 
     /// <summary>
+    /// One document's outcome: its IDs, when it was accepted, what it was posted as, whether a
+    /// stored copy was found and matched, the stored and the sent totals, and its numbering.
+    /// </summary>
+    public string? DocumentMID { get; set; }
+
+    public string? DocumentNo { get; set; }
+
+    public DateTime? AcceptedAt { get; set; }
+
+    public string? PostDocumentMID { get; set; }
+
+    public string? PostDocumentNo { get; set; }
+
+    public bool MatchFound { get; set; }
+
+    public bool IsMatching { get; set; }
+
+    public decimal ExistingTotalItems { get; set; }
+
+    public decimal ExistingTotalQuantity { get; set; }
+
+    public decimal CurrentTotalItems { get; set; }
+
+    public decimal CurrentTotalQuantity { get; set; }
+
+    public GenSequenceResult GenSequenceResult { get; set; } = new();
+
+    /// <summary>
+    /// For a batch, one response per document.
+    /// </summary>
+    public List<SyncResponseWelroNia>? Items { get; set; }
+
+    /// <summary>
     /// Stock rows sent back with the sync; null when the sync returns none.
     /// </summary>
     public List<object>? StockList { get; set; }

@@ -89,6 +89,23 @@ namespace JalreTro.Application.Common.Services
                 System.Text.Json.JsonSerializer.Serialize(new { setup?.ConnectionID, setup?.CompanyID, setup?.TerminalID }));
 
         /// <summary>
+        /// Logs a data problem found in a sync, not an exception: the category as the function, the
+        /// message as the text, and the company, connection and payload as the body.
+        /// </summary>
+        public void QueueId1Info(string companyId, string category, string source, string message, string connectionId, object payload)
+        {
+            _dbcontext.SysExceptionErrorLogs.Add(new SysExceptionErrorLog
+            {
+                ID = Guid.NewGuid(),
+                FunctionName = category,
+                ActionType = source,
+                ErrorMessage = message,
+                RequestBody = System.Text.Json.JsonSerializer.Serialize(new { CompanyId = companyId, ConnectionId = connectionId, Payload = payload })
+            });
+            _dbcontext.SaveChangesAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
         /// Keeps a request as received: its source as the function, the payload as the body.
         /// </summary>
         public Task LogRequestAsync(string source, string payload)

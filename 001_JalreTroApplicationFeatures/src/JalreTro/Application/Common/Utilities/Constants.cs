@@ -11,4 +11,10 @@ public static class Constants
     /// An empty JSON array.
     /// </summary>
     public const string CONST_SYMBOL_ARRAY = "[]";
+
+    /// <summary>
+    /// The status a new master starts with: 0, a document the terminal completed that the sync has
+    /// not posted yet.
+    /// </summary>
+    public const int CONST_NEW = 0;
 }

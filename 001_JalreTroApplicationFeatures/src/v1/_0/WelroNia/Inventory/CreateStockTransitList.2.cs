@@ -5,6 +5,7 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.Http;
 using Dapper;
+using JalreTro.Application.Common.Utilities;
 using Microsoft.Data.SqlClient;
 using System.Data;
 using JalreTro.Application.Common.Models;
@@ -13,7 +14,6 @@ using JalreTro.Application.Common.Contracts.Application;
 using System.Text.Json;
 using JalreTro.Application.Common.Services;
 using JalreTro.Domain.Entities.WelroNia;
-using JalreTro.Application.Common.Extensions;
 
 
 namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
@@ -32,7 +32,11 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         public string StockID { get; set; }
 
+        public string StockCode { get; set; }
+
         public string UnitID { get; set; }
+
+        public string UOMCode { get; set; }
 
         public string StockBarcode { get; set; }
 
@@ -74,54 +78,63 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         /// <summary>
         /// Steps run in this order: setup check, one query for documents already synced, a
-        /// per-document insert loop, and then the result list. Each document gets
+        /// per-document insert loop, one delete call, and then the result list. Each document gets
         /// its own transaction, so a failure in one does not undo documents committed earlier in
         /// the batch.
         /// </summary>
         public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateStockTransitListCommand request, CancellationToken cancellationToken)
         {
-            CheckWelroNiaSetupResponse checkResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
-            using SqlConnection dynaConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
+            CheckWelroNiaSetupResponse checkResponse = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID, TerminalID = request.TerminalID });
 
-            // A failed setup returns before any document is read or written.
-            if (!checkResponse.IsWelroNiaSetup)
-                return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia { IsSuccess = false, CheckWelroNiaSetup = checkResponse });
+            // A failed setup returns before any document is read or written. The response carries
+            // "N/A" in place of a document ID.
+            if (checkResponse.hasError)
+            {
+                SyncResponseWelroNia errdoc = new SyncResponseWelroNia
+                {
+                    IsSuccess = false,
+                    DocumentMID = "N/A",
+                    Message = checkResponse.Message,
+
+                };
+                return Envelope.Instance(errdoc, "N/A");
+            }
 
             // This single response object is reused for every document in the batch. Each
             // iteration overwrites its fields, so after the loop it holds the outcome of the last
             // document processed.
-            ExecResponseWelroNia doc = new ExecResponseWelroNia();
+            SyncResponseWelroNia doc = new SyncResponseWelroNia();
             doc.IsSuccess = true;
             doc.DocumentMID = "N/A";
             List<CreateStockTransitD> TempDItemS = new();
 
-            string xCompanyID = checkResponse.CurrentConnection.AcDYMCompanyID;
-            string xConnectionID = checkResponse.CurrentConnection.AcWelroNiaConnectionID;
+            string xCompanyID = checkResponse.CompanyID!;
+            string xConnectionID = checkResponse.ConnectionID!;
 
             // Called once, before the loop. A request document whose DocumentMID appears in this
             // list is not inserted. Its message and existing totals come from the matching entry
             // instead.
-            List<ExecResponseWelroNia> spResponse = await SyncStockTransitToGalsaRo(dynaConnection!, xConnectionID);
+            List<ExecResponseWelroNia> spResponse = await SyncStockTransitToGalsaRo(checkResponse.dynaConnection!, xConnectionID);
 
-            foreach (CreateStockTransit d in request.StockTransitList!)
+            foreach (CreateStockTransit d in request.StockTransitList)
             {
                 ExecResponseWelroNia eSync = spResponse.FirstOrDefault(o => o.DocumentMID == d.DocumentMID)!;
 
                 if (eSync is null)
                 {
                     // TotalItem is copied from the client as sent, not from the count of lines
-                    // that pass validation.
+                    // that pass validation. New masters always start with Status "N".
                     var newMItem = new AcWelroNiaStockTransitM()
                     {
                         AcWelroNiaStockTransitMID = d.DocumentMID.Trim(),
                         DocumentDate = d.DocumentDate,
-                        Status = d.Status,
+                        Status = Constants.CONST_NEW,
                         AcWelroNiaConnectionID = xConnectionID,
                         Remark = d.Remark,
                         CreatedOn = d.CreatedOn,
-                        CreatedBy = _httpContextAccessor.GetUserId(),
-                        AcWelroNiaTerminalID = request.TerminalID!.Trim(),
-                        AcDYMLocationID = d.LocationFromID!.Trim(),
+                        CreatedBy = d.CreatedBy.Trim(),
+                        AcWelroNiaTerminalID = request.TerminalID.Trim(),
+                        AcDYMLocationID = d.LocationFromID.Trim(),
                         AcDYMLocationToID = d.LocationToID.Trim(),
                         AcDYMLocationTransitID = d.LocationTransitID.Trim(),
                         AcDYMCompanyID = xCompanyID.Trim(),
@@ -133,25 +146,33 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     {
                         // This is the only path that returns success = false. Unknown stock or
                         // unit codes never fail the document.
-                        if (dynaConnection == null)
+                        if (checkResponse.dynaConnection == null)
                             return (false, 0, 0, new List<CreateStockTransitD>());
 
-                        if (dynaConnection.State != ConnectionState.Open)
-                            await dynaConnection.OpenAsync();
+                        if (checkResponse.dynaConnection.State != ConnectionState.Open)
+                            await checkResponse.dynaConnection.OpenAsync();
 
                         // A line-count mismatch is only logged. The document still goes ahead with
                         // the lines actually sent.
-                        if (d.TotalItem != d.StockTransitDList!.Count)
+                        if (d.TotalItem != d.StockTransitDList.Count)
                         {
                             var logPayload = new
                             {
                                 DocumentMID = d.DocumentMID,
+                                DocumentNo = d.DocumentNo,
                                 Reason = "Total item line MisMatch",
                                 TotalItemLine = d.TotalItem,
-                                DetailListCount = d.StockTransitDList!.Count
+                                DetailListCount = d.StockTransitDList.Count
                             };
 
-                            await _exceptionLogService.LogExceptionError("WelroNia.Sync.Inventory", "Stock Transit , Data Validation -> Detail List Not Match", "", JsonSerializer.Serialize(logPayload));
+                            _exceptionLogService.QueueId1Info(
+                                xCompanyID,
+                                "WelroNia.Sync.Inventory",
+                                "",
+                                "Stock Transit , Data Validation -> Detail List Not Match",
+                                checkResponse.ConnectionID,
+                                logPayload
+                            );
                         }
 
                         var validItems = new List<CreateStockTransitD>();
@@ -159,42 +180,58 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         decimal calculatedTotalQuantity = 0;
                         int detailItemNo = 1;
 
-                        foreach (var dItem in d.StockTransitDList!)
+                        foreach (var dItem in d.StockTransitDList)
                         {
                             // The lookup runs on the open transaction with nolock. When no row
                             // matches, the result is null and the line is skipped.
-                            string stockID = await dynaConnection.QueryFirstOrDefaultAsync<string>(@"SELECT AcDYMStockID FROM AcDYMStock WITH (nolock) WHERE AcDYMStockID = @StockID", new { StockID = dItem.StockID }, transaction: transaction);
+                            string stockID = await checkResponse.dynaConnection.QueryFirstOrDefaultAsync<string>(@"SELECT AcDYMStockID FROM AcDYMStock WITH (nolock) WHERE AcDYMStockCode = @StockCode", new { StockCode = dItem.StockCode }, transaction: transaction);
 
                             if (stockID == null)
                             {
                                 var logPayload = new
                                 {
                                     DocumentMID = d.DocumentMID,
-                                    Reason = "StockID not found in database",
+                                    DocumentNo = d.DocumentNo,
+                                    Reason = "StockCode not found in database",
                                     DetailID = dItem.DocumentDID,
                                     ItemNo = dItem.ItemNo,
-                                    StockID = dItem.StockID
+                                    StockCode = dItem.StockCode
                                 };
 
-                                await _exceptionLogService.LogExceptionError("WelroNia.Sync.Inventory", "Stock Transit , Data Validation -> Stock Not Found", "", JsonSerializer.Serialize(logPayload));
+                                _exceptionLogService.QueueId1Info(
+                                    xCompanyID,
+                                    "WelroNia.Sync.Inventory",
+                                    "",
+                                    "Stock Transit , Data Validation -> Stock Not Found",
+                                    checkResponse.ConnectionID,
+                                    logPayload
+                                );
                                 // A skipped line is logged and left out of validItems, so it is
                                 // never inserted. The rest of the document is still committed.
                                 continue;
                             }
 
-                            string unitID = await dynaConnection.QueryFirstOrDefaultAsync<string>("SELECT AcDYMUOMID FROM AcDYMUOM WITH (nolock) WHERE AcDYMUOMID = @UnitID", new { UnitID = dItem.UnitID }, transaction: transaction);
+                            string unitID = await checkResponse.dynaConnection.QueryFirstOrDefaultAsync<string>("SELECT AcDYMUOMID FROM AcDYMUOM WITH (nolock) WHERE AcDYMUOMCode = @UOMCode", new { UOMCode = dItem.UOMCode }, transaction: transaction);
                             if (unitID == null)
                             {
                                 var logPayload = new
                                 {
                                     DocumentMID = d.DocumentMID,
-                                    Reason = "UnitID not found in database",
+                                    DocumentNo = d.DocumentNo,
+                                    Reason = "UOMCode not found in database",
                                     DetailID = dItem.DocumentDID,
                                     ItemNo = dItem.ItemNo,
-                                    UnitID = dItem.UnitID
+                                    UOMCode = dItem.UOMCode
                                 };
 
-                                await _exceptionLogService.LogExceptionError("WelroNia.Sync.Inventory", "Stock Transit , Data Validation -> UOM Not Found", "", JsonSerializer.Serialize(logPayload));
+                                _exceptionLogService.QueueId1Info(
+                                    xCompanyID,
+                                    "WelroNia.Sync.Inventory",
+                                    "",
+                                    "Stock Transit , Data Validation -> UOM Not Found",
+                                    checkResponse.ConnectionID,
+                                    logPayload
+                                );
                                 continue;
                             }
 
@@ -220,6 +257,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         return (true, calculatedTotalItem, calculatedTotalQuantity, validItems);
                     }
 
+                    string InvokePostSPStockAdj = "";
+                    int AvgGenType = 1;
                     SqlTransaction sqlTrans = null!;
 
                     (bool success, decimal totalItem, decimal totalQuantity, List<CreateStockTransitD> validItems) results;
@@ -230,8 +269,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         // The connection is opened unconditionally. The finally block closes it at
                         // the end of every iteration, so each document starts from a closed
                         // connection.
-                        await dynaConnection.OpenAsync();
-                        sqlTrans = (SqlTransaction)await dynaConnection.BeginTransactionAsync();
+                        await checkResponse.dynaConnection.OpenAsync();
+                        sqlTrans = (SqlTransaction)await checkResponse.dynaConnection.BeginTransactionAsync();
 
 
                         // The lookups share the insert transaction, so validation and writes use
@@ -254,7 +293,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         // The master is inserted before its details so the detail rows' MID refers
                         // to a row already written in the same transaction. An exception before
                         // the commit rolls back both master and details.
-                        await InsertStockTransitMaster(dynaConnection!, (SqlTransaction)sqlTrans, newMItem);
+                        await InsertStockTransitMaster(checkResponse.dynaConnection!, (SqlTransaction)sqlTrans, newMItem);
 
 
                         foreach (var dItem in results.validItems)
@@ -276,19 +315,35 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 CreatedOn = dItem.CreatedOn,
                                 CreatedBy = newMItem.CreatedBy.Trim()
                             };
-                            await InsertStockTransitDetail(dynaConnection!, (SqlTransaction)sqlTrans, newDItem);
+                            await InsertStockTransitDetail(checkResponse.dynaConnection!, (SqlTransaction)sqlTrans, newDItem);
 
                         }
 
+                        // Committed before numbering. The sequence step below runs with no
+                        // transaction passed in, so the stored document does not depend on it.
                         await sqlTrans!.CommitAsync();
+
+                        // Numbering applies only when the database name, lowercased and trimmed,
+                        // is in this list. List entries must therefore be lowercase to match.
+                        if(AppGlobal.DefaultApplyGenSequenceSettingIDs.Contains(checkResponse.dynaConnection.Database.ToLower().Trim().ToString()))
+                        {
+                            // The setting must exist. A missing key gives null, and ToUpper then
+                            // throws.
+                            var xSaveInTransaction = _configuration["WelroNia:StockTransit:SaveInTransaction"]!;
+                            var genSeqResult = await ApplyGenSequenceSetting(checkResponse.dynaConnection!, xSaveInTransaction.ToUpper(), xCompanyID, "SvcSyncStockTransits", newMItem.AcDYMLocationID, "AcWelroNiaStockTransitM", d.DocumentMID, InvokePostSPStockAdj, AvgGenType, _exceptionLogService);
+                        }
 
                         doc.IsSuccess = true;
                         doc.DocumentMID = d.DocumentMID;
                         doc.Message = "Success";
+                        doc.MatchFound = false;
+                        doc.CurrentTotalItems = results.totalItem;
+                        doc.CurrentTotalQuantity = results.totalQuantity;
                         // For a newly inserted document, the existing totals are reported equal to
                         // the totals just stored.
                         doc.ExistingTotalItems = results.totalItem;
                         doc.ExistingTotalQuantity = results.totalQuantity;
+                        doc.PostDocumentMID = InvokePostSPStockAdj;
 
                     }
                     catch (SqlException sqlEx)
@@ -308,9 +363,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     finally
                     {
                         // Runs after success, continue and errors alike, leaving the connection
-                        // closed for the next document.
-                        if (dynaConnection!.State != ConnectionState.Closed)
-                            await dynaConnection.CloseAsync();
+                        // closed for the next document and for the delete call.
+                        if (checkResponse.dynaConnection!.State != ConnectionState.Closed)
+                            await checkResponse.dynaConnection.CloseAsync();
                     }
 
                 }
@@ -318,7 +373,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 {
                     // For already-synced documents, their lines are queued so the second result
                     // block lists each line ID.
-                    TempDItemS.AddRange(d.StockTransitDList!);
+                    TempDItemS.AddRange(d.StockTransitDList);
                     doc.ExistingTotalItems = eSync.ExistingTotalItems;
                     doc.ExistingTotalQuantity = eSync.ExistingTotalQuantity;
                     doc.IsSuccess = false;
@@ -327,36 +382,74 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 }
             }
 
-            // One entry per request document. The status and totals are copied from the shared
-            // response object, so every entry carries the same values.
-            List<ExecResponseWelroNia> ItemResult = request.StockTransitList!
-                .Select(s => new ExecResponseWelroNia
+            // Runs once after every document has been handled, whatever the individual outcomes.
+            List<ExecResponseWelroNia> spResponseDeleteStockTransits = await DeleteStockTransitFromGalsaRo(checkResponse.dynaConnection!, xConnectionID);
+
+            // One entry per request document. The status, totals and sequence fields are copied
+            // from the shared response object, so every entry carries the same values.
+            List<SyncResponseWelroNia> ItemResult = request.StockTransitList
+                .Select(s => new SyncResponseWelroNia
                 {
                     DocumentMID = s.DocumentMID,
+                    DocumentNo = s.DocumentNo,
+                    AcceptedAt = null,
                     IsSuccess = doc.IsSuccess,
                     Message = doc.Message,
+                    PostDocumentMID = doc.PostDocumentMID,
+                    PostDocumentNo = doc.PostDocumentNo,
+                    MatchFound = doc.MatchFound,
+                    IsMatching = doc.IsMatching,
                     ExistingTotalItems = doc.ExistingTotalItems,
-                    ExistingTotalQuantity = doc.ExistingTotalQuantity
+                    ExistingTotalQuantity = doc.ExistingTotalQuantity,
+                    CurrentTotalItems = doc.CurrentTotalItems,
+                    CurrentTotalQuantity = doc.CurrentTotalQuantity,
+                    GenSequenceResult = new GenSequenceResult
+                    {
+                        IsSettingFound = doc.GenSequenceResult.IsSettingFound,
+                        DocNo = doc.GenSequenceResult.DocNo,
+                        DocSeriesNo = doc.GenSequenceResult.DocSeriesNo,
+                        LuhnCheckDigit = doc.GenSequenceResult.LuhnCheckDigit,
+                        Message = doc.GenSequenceResult.Message,
+                        ResultInt = doc.GenSequenceResult.ResultInt
+                    }
                 })
                 .ToList();
 
             // Queued lines are de-duplicated by DocumentDID, keeping the first. Each entry reports
-            // the line ID as DocumentMID, with IsSuccess false.
+            // the line ID as both DocumentMID and DocumentNo, with IsSuccess false and ResultInt
+            // -1.
             ItemResult.AddRange(
                 TempDItemS
                     .GroupBy(d => d.DocumentDID)
                     .Select(g => g.First())
-                    .Select(d => new ExecResponseWelroNia
+                    .Select(d => new SyncResponseWelroNia
                     {
                         DocumentMID = d.DocumentDID,
+                        DocumentNo = d.DocumentDID,
+                        AcceptedAt = null,
                         IsSuccess = false,
                         Message = "Success",
+                        PostDocumentMID = "",
+                        PostDocumentNo = "",
+                        MatchFound = false,
+                        IsMatching = false,
                         ExistingTotalItems = 0,
-                        ExistingTotalQuantity = 0
+                        ExistingTotalQuantity = 0,
+                        CurrentTotalItems = 0,   
+                        CurrentTotalQuantity = 0,
+                        GenSequenceResult = new GenSequenceResult
+                        {
+                            IsSettingFound = false,
+                            DocNo = "",
+                            DocSeriesNo = "",
+                            LuhnCheckDigit = "",
+                            Message = "",
+                            ResultInt = -1
+                        }
                     })
             );
 
-            return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia { IsSuccess = doc.IsSuccess, Message = doc.Message, SyncGalsaRoResponseList = ItemResult });
+            return Envelope.Instance(doc, ItemResult, "Success");
         }
 
 
@@ -503,7 +596,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 // as DBNull.
                 command.Parameters.AddWithValue("@Remark", newMItem.Remark ?? (object)DBNull.Value);
                 command.Parameters.AddWithValue("@TotalItem", newMItem.TotalItem);
-                command.Parameters.AddWithValue("@PostDocumentNo", newMItem.PostMID);
+                command.Parameters.AddWithValue("@PostDocumentNo", newMItem.PostMID ?? (object)DBNull.Value);
                 command.Parameters.AddWithValue("@CreatedOn", newMItem.CreatedOn);
                 command.Parameters.AddWithValue("@CreatedBy", newMItem.CreatedBy);
                 command.CommandTimeout = 500;

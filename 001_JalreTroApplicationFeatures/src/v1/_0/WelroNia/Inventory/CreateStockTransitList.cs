@@ -23,6 +23,7 @@ public class CreateStockTransitListCommand : IRequest<Envelope<SyncResponseWelro
 public class CreateStockTransit
 {
     public string? DocumentMID { get; set; }
+    public string? DocumentNo { get; set; }
     public DateTime DocumentDate { get; set; }
     public string? LocationFromID { get; set; }
     public string? LocationToID { get; set; }
@@ -34,6 +35,7 @@ public class CreateStockTransit
     /// </summary>
     public int TotalItem { get; set; } = 0;
     public DateTime CreatedOn { get; set; }
+    public string? CreatedBy { get; set; }
     public List<CreateStockTransitD>? StockTransitDList { get; set; } = [];
 }
 

@@ -1,5 +1,6 @@
 using JalreTro.Domain.Entities.WelroNia;
 using JalreTro.Domain.Entities;
+using Microsoft.Data.SqlClient;
 using System.Text.Json.Serialization;
 using JalreTro.Application.Common.Models.WelroNia;
 
@@ -84,5 +85,20 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
         /// </summary>
         [JsonIgnore]
         public string? GalsaRoConnectionString { get; set; }
+
+        /// <summary>
+        /// True when the setup is incomplete or its connection was not found.
+        /// </summary>
+        [JsonIgnore]
+        public bool hasError => !IsWelroNiaSetup || CurrentConnection == null;
+
+        private SqlConnection? _dynaConnection;
+
+        /// <summary>
+        /// A connection (not opened) to ConnectionString, the same one on every read; null when there
+        /// is no connection string.
+        /// </summary>
+        [JsonIgnore]
+        public SqlConnection? dynaConnection => ConnectionString == null ? null : _dynaConnection ??= new SqlConnection(ConnectionString);
     }
 }

@@ -11,7 +11,7 @@ public class SyncResponseWelroNia
     /// </summary>
     public SyncResponseWelroNia(char syncType) => SyncType = syncType;
 
-    public char SyncType { get; set; }
+    public char? SyncType { get; set; }
 
     /// <summary>
     /// Documents stored new, updated, left pending and failed in this sync.

@@ -1,6 +1,7 @@
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
 using JalreTro.Domain.Entities;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 
 namespace JalreTro.Application.Common.Services
@@ -11,9 +12,11 @@ namespace JalreTro.Application.Common.Services
     public class ExceptionLogService
     {
         private readonly IApplicationDbContext _dbcontext;
-        public ExceptionLogService(IApplicationDbContext dbcontext)
+        private readonly IHttpContextAccessor? _httpContextAccessor;
+        public ExceptionLogService(IApplicationDbContext dbcontext, IHttpContextAccessor? httpContextAccessor = null)
         {
             _dbcontext = dbcontext;
+            _httpContextAccessor = httpContextAccessor;
         }
 
         public async Task LogExceptionError(string functionName, string actionType, string errorMessage, string? requestBody = null)
@@ -114,8 +117,51 @@ namespace JalreTro.Application.Common.Services
         /// <summary>
         /// One row per step of a sync run: the step trail as the function, the step's message as the text.
         /// </summary>
-        public Task LogStep6Async(string executionSteps, string message)
-            => LogExceptionError(executionSteps, "Step", message);
+        public async Task LogStep6Async(string executionSteps, string message)
+        {
+            if (!AmbientTransactionCompleted())
+            {
+                await LogExceptionError(executionSteps, "Step", message);
+                return;
+            }
+
+            // A completed transaction scope takes no more work, and it commits only when the
+            // caller disposes it: the step is written on a connection of its own, outside the
+            // scope, without holding up the caller.
+            var connectionString = _dbcontext.Database.GetConnectionString();
+            var userId = _httpContextAccessor?.HttpContext?.User.FindFirst("UserId")?.Value ?? string.Empty;
+            using (ExecutionContext.SuppressFlow())
+            {
+                _ = Task.Run(async () =>
+                {
+                    await using var connection = new Microsoft.Data.SqlClient.SqlConnection(connectionString);
+                    await connection.OpenAsync();
+                    await using var command = new Microsoft.Data.SqlClient.SqlCommand(
+                        "INSERT INTO SysExceptionErrorLogs (ID, FunctionName, ActionType, RequestBody, ErrorMessage, CreatedBy, CreatedOn) VALUES (@ID, @FunctionName, 'Step', '', @ErrorMessage, @CreatedBy, GETDATE())", connection);
+                    command.Parameters.AddWithValue("@ID", Guid.NewGuid());
+                    command.Parameters.AddWithValue("@FunctionName", executionSteps);
+                    command.Parameters.AddWithValue("@ErrorMessage", message);
+                    command.Parameters.AddWithValue("@CreatedBy", userId);
+                    await command.ExecuteNonQueryAsync();
+                });
+            }
+        }
+
+        /// <summary>
+        /// True inside a transaction scope that was already marked complete.
+        /// </summary>
+        private static bool AmbientTransactionCompleted()
+        {
+            try
+            {
+                _ = System.Transactions.Transaction.Current;
+                return false;
+            }
+            catch (InvalidOperationException)
+            {
+                return true;
+            }
+        }
 
         /// <summary>
         /// The failure of a whole sync run, with the exception's full text as the body.

@@ -109,6 +109,22 @@ namespace JalreTro.Application.Common.Services
         }
 
         /// <summary>
+        /// Logs an exception under a reference, with extra detail as the body.
+        /// </summary>
+        public void StoreException(Exception exception, string reference, string extra)
+        {
+            _dbcontext.SysExceptionErrorLogs.Add(new SysExceptionErrorLog
+            {
+                ID = Guid.NewGuid(),
+                FunctionName = reference,
+                ActionType = exception.GetType().Name,
+                ErrorMessage = exception.ToString(),
+                RequestBody = extra
+            });
+            _dbcontext.SaveChangesAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
         /// Keeps a request as received: its source as the function, the payload as the body.
         /// </summary>
         public Task LogRequestAsync(string source, string payload)

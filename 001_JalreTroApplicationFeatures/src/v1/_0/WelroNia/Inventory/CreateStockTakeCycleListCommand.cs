@@ -177,7 +177,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 var extra = $"Request: {request} Response: {Response}";
                 // Logged under the sync batch reference, with the request and response text
                 // attached as extra detail.
-                await _exceptionLogService.LogExceptionError("WelroNiaSyncBatch", "Handle", ex.ToString(), extra);
+                _exceptionLogService.StoreException(exception: ex, reference: nameof(WelroNiaLogReference.WelroNiaSyncBatch), extra: extra);
             }
 
             return Response;

@@ -75,7 +75,7 @@ namespace JalreTro.Application.Services
                         response.GalsaroStockAdjustmentConfig.AcDYM_RetryCount = sysSettings.StockAdjustmentRetryCount ?? 0;
                     }
                     response.ConnectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
-                    var galsaroConfiguration = await bzn.AcGalsaroConfigurations.FirstOrDefaultAsync(p => p.ID.ToString() == response.CurrentConnection.AcGalsaroConfigurationID);
+                    var galsaroConfiguration = Guid.TryParse(response.CurrentConnection.AcGalsaroConfigurationID, out var galsaroConfigurationID) ? await bzn.AcGalsaroConfigurations.FirstOrDefaultAsync(p => p.ID == galsaroConfigurationID) : null;
                     if (!string.IsNullOrEmpty(galsaroConfiguration?.GalsaroConStr))
                         response.GalsaRoConnectionString = EncryptionService.DecodeFromBase64(galsaroConfiguration.GalsaroConStr);
                 }

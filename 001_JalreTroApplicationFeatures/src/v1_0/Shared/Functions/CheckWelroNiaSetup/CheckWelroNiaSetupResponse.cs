@@ -77,6 +77,7 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
         /// which reach the connection's ERP database themselves. Null when no connection was found.
         /// </summary>
         [JsonIgnore]
+        [Newtonsoft.Json.JsonIgnore]
         public string? ConnectionString { get; set; }
 
         /// <summary>
@@ -84,12 +85,14 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
         /// Null when the configuration or its connection string is missing.
         /// </summary>
         [JsonIgnore]
+        [Newtonsoft.Json.JsonIgnore]
         public string? GalsaRoConnectionString { get; set; }
 
         /// <summary>
         /// True when the setup is incomplete or its connection was not found.
         /// </summary>
         [JsonIgnore]
+        [Newtonsoft.Json.JsonIgnore]
         public bool hasError => !IsWelroNiaSetup || CurrentConnection == null;
 
         private SqlConnection? _dynaConnection;
@@ -99,6 +102,7 @@ namespace JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup
         /// is no connection string.
         /// </summary>
         [JsonIgnore]
+        [Newtonsoft.Json.JsonIgnore]
         public SqlConnection? dynaConnection => ConnectionString == null ? null : _dynaConnection ??= new SqlConnection(ConnectionString);
     }
 }

@@ -14,6 +14,9 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckWelroNiaSetup;
 using JalreTro.Domain.Entities.Identity;
 using System.Collections.Concurrent;
 using System.Data;
+using JalreTro.Application.Common.Helpers;
+using JalreTro.AppResources;
+using Microsoft.Extensions.Configuration;
 
 namespace JalreTro.Application.Services
 {
@@ -21,15 +24,17 @@ namespace JalreTro.Application.Services
     /// Back-office operations for the WelroNia link: setup checks, database-generated post document
     /// numbers, number existence checks and remark building.
     /// </summary>
-    public class WelroNiaService : IWelroNiaService
+    public class WelroNiaService : IWelroNiaService, IDisposable
     {
         private readonly IApplicationDbContext bzn;
         private readonly IHttpContextAccessor _httpContextAccessor;
+        private readonly IConfiguration _configuration;
 
-        public WelroNiaService(IApplicationDbContext dbContext, IHttpContextAccessor httpContextAccessor)
+        public WelroNiaService(IApplicationDbContext dbContext, IHttpContextAccessor httpContextAccessor, IConfiguration configuration)
         {
             bzn = dbContext;
             _httpContextAccessor = httpContextAccessor;
+            _configuration = configuration;
         }
 
         /// <summary>
@@ -43,6 +48,8 @@ namespace JalreTro.Application.Services
             {
                 bool isConnectionIDExist = !string.IsNullOrEmpty(request.ConnectionID) ? true : false;
                 CheckWelroNiaSetupResponse response = new CheckWelroNiaSetupResponse();
+                response.TerminalID = request.TerminalID;
+                response.ConnectionID = request.ConnectionID;
                 response.IsWelroNiaDBConnectionExist = isConnectionIDExist ? await bzn.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaConnections.AnyAsync();
                 response.IsWelroNiaDBConnectionActivate = isConnectionIDExist ? await bzn.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID && p.Enabled == true).AnyAsync() : await bzn.AcWelroNiaConnections.Where(p => p.Enabled == true).AnyAsync();
                 response.IsWelroNiaSysDocNoExist = isConnectionIDExist ? await bzn.AcWelroNiaSysDocNo.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaSysDocNo.AnyAsync();
@@ -55,6 +62,25 @@ namespace JalreTro.Application.Services
                     // row.
                     response.CurrentConnection = await bzn.AcWelroNiaConnections.Where(p => p.AcWelroNiaConnectionID == request.ConnectionID).FirstOrDefaultAsync();
                 }
+
+                if (response.CurrentConnection != null)
+                {
+                    response.LastSyncOn = await bzn.AcWelroNiaSupGoodsReturnNoteM.Where(p => p.AcWelroNiaConnectionID == request.ConnectionID && p.PostDate != null).MaxAsync(p => p.PostDate) ?? DateTime.MinValue;
+                    var sysSettings = await bzn.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
+                    if (sysSettings != null)
+                    {
+                        response.GalsaroStockAdjustmentConfig.AcDYMLocationID = sysSettings.StockAdjustmentLocationID;
+                        response.GalsaroStockAdjustmentConfig.AcDYM_RetryHours = sysSettings.StockAdjustmentRetryHours ?? 0;
+                        response.GalsaroStockAdjustmentConfig.AcDYM_RetryMinutes = sysSettings.StockAdjustmentRetryMinutes ?? 0;
+                        response.GalsaroStockAdjustmentConfig.AcDYM_RetryCount = sysSettings.StockAdjustmentRetryCount ?? 0;
+                    }
+                    response.ConnectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
+                    var galsaroConfiguration = Guid.TryParse(response.CurrentConnection.AcGalsaroConfigurationID, out var galsaroConfigurationID) ? await bzn.AcGalsaroConfigurations.FirstOrDefaultAsync(p => p.ID == galsaroConfigurationID) : null;
+                    if (!string.IsNullOrEmpty(galsaroConfiguration?.GalsaroConStr))
+                        response.GalsaRoConnectionString = EncryptionService.DecodeFromBase64(galsaroConfiguration.GalsaroConStr);
+                }
+                if (!response.IsWelroNiaSetup)
+                    response.Message = Resource.WelroNia_SetupInvalid_or_SetupNotFound_Message;
                 
                 return response;
             }
@@ -62,6 +88,44 @@ namespace JalreTro.Application.Services
             {
                 throw;
             }
+        }
+
+        /// <summary>
+        /// Syncs the connection's settings from its ERP (DYM_SyncSysSettings). Without
+        /// IsForceStructureSync, a connection whose settings were synced before (ModifiedOn set) is
+        /// left as it is. A database error comes back as a failed response.
+        /// </summary>
+        public async Task<SyncResponseWelroNia> SyncUpload(SyncUploadCommand request)
+        {
+            var sysSettings = await bzn.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
+            if (sysSettings == null)
+                return new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = Resource.WelroNia_SetupInvalid_or_SetupNotFound_Message };
+            if (!request.IsForceStructureSync && sysSettings.ModifiedOn != null)
+                return new SyncResponseWelroNia { IsSuccess = true, SkipCount = 1 };
+
+            try
+            {
+                using var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
+                await connection.OpenAsync();
+                using var command = new SqlCommand("DYM_SyncSysSettings", connection) { CommandType = CommandType.StoredProcedure, CommandTimeout = 600 };
+                command.Parameters.AddWithValue("@ConnectionID", request.ConnectionID);
+                command.Parameters.AddWithValue("@WelroNiaSysSettingID", sysSettings.AcWelroNiaSysSettingID);
+                await command.ExecuteNonQueryAsync();
+                return new SyncResponseWelroNia { IsSuccess = true, SuccessCount = 1, Method = "DYM_SyncSysSettings", SyncDateTime = DateTime.Now };
+            }
+            catch (SqlException ex)
+            {
+                return new SyncResponseWelroNia { IsSuccess = false, FailedCount = 1, ErrorMessage = ex.Message, Method = "DYM_SyncSysSettings" };
+            }
+        }
+
+        /// <summary>
+        /// The same check for the given connection, whatever the command names.
+        /// </summary>
+        public Task<CheckWelroNiaSetupResponse> CheckWelroNiaSetup(CheckWelroNiaSetupCommand request, string connectionID)
+        {
+            request.ConnectionID = connectionID;
+            return CheckWelroNiaSetup(request);
         }
 
         /// <summary>
@@ -430,6 +494,30 @@ namespace JalreTro.Application.Services
             return Task.FromResult(authorization != null && authorization.StartsWith("Bearer ") ? authorization["Bearer ".Length..] : null);
         }
 
+        private SqlConnection? _connection;
+
+        /// <summary>
+        /// An open connection to the database that keeps the WelroNia documents, shared by the calls
+        /// of one request.
+        /// </summary>
+        public System.Data.Common.DbConnection Connection
+        {
+            get
+            {
+                _connection ??= new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
+                if (_connection.State != ConnectionState.Open)
+                    _connection.Open();
+                return _connection;
+            }
+        }
+
+        /// <summary>
+        /// The post number an edit keeps on the stock take it edits; empty when none.
+        /// </summary>
+        public string LicenseNo { get; set; } = string.Empty;
+
+        public void Dispose() => _connection?.Dispose();
+
         private static readonly ConcurrentDictionary<string, SemaphoreSlim> locks = new();
 
         public async Task<IDisposable> AcquireLockAsync(string key)
@@ -468,6 +556,11 @@ namespace JalreTro.Application.Services
         /// Updates a stored stock take's header totals, remark and status. Returns null when done, or
         /// the failure response when no header has that ID.
         /// </summary>
+        /// <param name="totalQuantity">The header keeps no quantity total: the edited quantity is the
+        /// lines' own.</param>
+        public Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, decimal totalQuantity, string? remark, int status)
+            => EditExistingStockTakeWithTotals(documentMID, totalItem, remark, status);
+
         public async Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, string? remark, int status)
         {
             var stockTakeM = await bzn.AcWelroNiaStockTakeM.FirstOrDefaultAsync(p => p.AcWelroNiaStockTakeMID == documentMID);
@@ -475,6 +568,8 @@ namespace JalreTro.Application.Services
                 return new ExecResponseWelroNia { DocumentMID = documentMID, Status = "4", IsSuccess = false, StatusDescription = "NOT FOUND" };
 
             stockTakeM.TotalItem = totalItem;
+            if (!string.IsNullOrEmpty(LicenseNo))
+                stockTakeM.PostMID = LicenseNo;
             stockTakeM.Remark = remark;
             stockTakeM.Status = status;
             stockTakeM.ModifiedOn = DateTime.Now;

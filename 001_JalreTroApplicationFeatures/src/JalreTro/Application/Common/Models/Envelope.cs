@@ -23,6 +23,62 @@ public class Envelope<T>
 
     public bool IsShowContactSupport { get; set; }
 
+    /// <summary>
+    /// The API version the payload was made for, when the handler names one.
+    /// </summary>
+    public string? Version { get; set; }
+
+    /// <summary>
+    /// Whether the client should read the payload by the version it names.
+    /// </summary>
+    public bool EnableVersioning { get; set; }
+
+    public Envelope() { }
+
+    public Envelope(T payload) => Payload = payload;
+
+    public Envelope(T payload, bool IsShowContactSupport) : this(payload) => this.IsShowContactSupport = IsShowContactSupport;
+
+    public static implicit operator Envelope<T>(T payload) => new(payload);
+
+    /// <summary>
+    /// A failed status makes the envelope a bad request carrying the sync response's error text.
+    /// </summary>
+    public Envelope(T payload, SharedResponseStatus status) : this(payload)
+    {
+        if (status == SharedResponseStatus.Failed)
+        {
+            HttpStatusCode = HttpStatusCode.BadRequest;
+            IsError = true;
+            ErrorMessage = (payload as SyncResponseWelroNia)?.ErrorMessage ?? (payload as SyncResponseWelroNia)?.Message;
+        }
+    }
+
+    public static Envelope<T> Create(T data, SharedResponseStatus status) => new(data, status);
+
+    /// <summary>
+    /// What produced the payload: the procedure, the connection and the terminal.
+    /// </summary>
+    public EnvelopeConstructorInfo ConstructorInfo { get; set; } = new();
+
+    /// <summary>
+    /// Sets the status and message; a status of 400 or above marks the envelope as an error.
+    /// </summary>
+    public Envelope<T> ApiResponse(int statusCode, string message)
+    {
+        HttpStatusCode = (HttpStatusCode)statusCode;
+        Message = message;
+        IsError = statusCode >= 400;
+        ErrorMessage = IsError ? message : null;
+        return this;
+    }
+
+    public static Task<Envelope<T>> ResultAsync(T data, string version)
+        => Task.FromResult(new Envelope<T> { Payload = data, Version = version });
+
+    public Envelope<T> ExceptionResponse(Exception exception)
+        => ApiResponse((int)HttpStatusCode.InternalServerError, exception.Message);
+
     public static class Result
     {
         public static Envelope<T> Ok() => new() { HttpStatusCode = HttpStatusCode.OK };

@@ -17,4 +17,6 @@ smtp=$!
 trap 'kill $standin $smtp 2>/dev/null || true' EXIT
 for _ in $(seq 60); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 1; done
 for _ in $(seq 30); do (echo > /dev/tcp/127.0.0.1/2525) 2>/dev/null && break; sleep 1; done
+# the ERP stand-in database (GalsaRoDemo) from stubs/GalsaRo, afresh
+dotnet run --project stubs/GalsaRo -- 14330
 dotnet run --project 002_JalreTroWebAPI --urls http://127.0.0.1:5080

@@ -40,9 +40,11 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
     {
 
         private readonly SqlConnection Conn;
-        public EInvoiceMYSHelper(SqlConnection conn)
+        private readonly SqlTransaction? Tx;
+        public EInvoiceMYSHelper(SqlConnection conn, SqlTransaction? transaction = null)
         {
             Conn = conn;
+            Tx = transaction;
         }
 
 
@@ -101,7 +103,7 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
         {
            return await Conn.QueryFirstOrDefaultAsync<CompanySystemSetting>(
                     "SELECT *" +
-                    " FROM AcCompanySystemSetting WHERE AcCompanyID = @AcCompanyID", new { AcCompanyID = companyId });
+                    " FROM AcCompanySystemSetting WHERE AcCompanyID = @AcCompanyID", new { AcCompanyID = companyId }, transaction: Tx);
 
             
         }
@@ -110,14 +112,14 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
         {
             return await Conn.QueryFirstOrDefaultAsync<AcCompany>(
                  "SELECT * FROM AcCompany WHERE AcCompanyID = @AcCompanyID",
-                 new { AcCompanyID = companyId });
+                 new { AcCompanyID = companyId }, transaction: Tx);
         }
 
         public async Task<AcCustomer?> GetAcCustomer(string customerId)
         {
             return await Conn.QueryFirstOrDefaultAsync<AcCustomer>(
                  "SELECT * FROM AcCustomer WHERE AcCustomerID = @AcCustomerID",
-                 new { AcCustomerID = customerId });
+                 new { AcCustomerID = customerId }, transaction: Tx);
         }
 
 
@@ -125,7 +127,7 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
         {
             return await Conn.QueryFirstOrDefaultAsync<AcSupplier>(
                  "SELECT * FROM AcSupplier WHERE AcSupplierID = @AcSupplierID",
-                 new { AcSupplierID = customerId });
+                 new { AcSupplierID = customerId }, transaction: Tx);
         }
 
         /// <summary>
@@ -137,7 +139,7 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
             return await Conn.QueryFirstOrDefaultAsync<AcCustomer>(
                      "SELECT AcCustomerID, AcTermID, AcSalesmanID, AcCurrencyID FROM AcCustomer WHERE AcCustomerID = @AcCustomerID",
                 new { AcCustomerID = customerId }
-            );
+            , transaction: Tx);
 
         }
 
@@ -151,7 +153,7 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
                 JOIN AcEInvoiceStore s ON s.AcEInvoiceStoreID = a.AcEInvoiceStoreID
                 JOIN AcCompany c ON c.AcCompanyID = a.AcCompanyID
                 WHERE s.AcCompanyID = @AcCompanyID
-                ORDER BY a.AcEInvoiceProjectMID, s.AcEInvoiceStoreID", new { AcCompanyID = companyId });
+                ORDER BY a.AcEInvoiceProjectMID, s.AcEInvoiceStoreID", new { AcCompanyID = companyId }, transaction: Tx);
 
 
             
@@ -182,7 +184,7 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
             {
                 DocumentType = paramDocumentType,
                 DocumentNumber = paramDocumentNumber
-            });
+            }, transaction: Tx);
 
             if (!EInvoiceValidationUUID.IsNullOrEmpty())
             {
@@ -201,7 +203,7 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
             string strResult = "Not Applicable"; 
             string? EInvoiceDocumentTypeDesc = await Conn.QueryFirstOrDefaultAsync<string?>($@" SELECT AcEInvoiceDocumentTypeDesc 
             FROM AcEInvoiceDocumentType 
-            WHERE AcEInvoiceDocumentTypeID = @DocumentType", new { DocumentType = paramDocumentType });
+            WHERE AcEInvoiceDocumentTypeID = @DocumentType", new { DocumentType = paramDocumentType }, transaction: Tx);
 
             if (!EInvoiceDocumentTypeDesc.IsNullOrEmpty())
             {

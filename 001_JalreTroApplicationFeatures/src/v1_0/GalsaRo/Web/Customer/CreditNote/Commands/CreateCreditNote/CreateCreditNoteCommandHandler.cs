@@ -300,7 +300,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
 
                 // Prepare master record
                 step = "Prepare master record";
-                var masterRecord = await PrepareMasterRecord(request.CreditNoteHeader, request.CreditNoteDetails, companySettings, customerSettings, companyId, connection);
+                var masterRecord = await PrepareMasterRecord(request.CreditNoteHeader, request.CreditNoteDetails, companySettings, customerSettings, companyId, connection, transaction);
                 if (masterRecord is string prepareError)
                 {
                     return prepareError;
@@ -332,7 +332,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
             }
         }
 
-        private async Task<object> PrepareMasterRecord(CreditNoteHeader docHeader, List<CreditNoteDetail> docDetails, CompanySystemSetting companySettings, CustomerInfo customerSettings, string companyId, SqlConnection conn)
+        private async Task<object> PrepareMasterRecord(CreditNoteHeader docHeader, List<CreditNoteDetail> docDetails, CompanySystemSetting companySettings, CustomerInfo customerSettings, string companyId, SqlConnection conn, SqlTransaction transaction)
         {
             AcCusCreditNoteM recHeader = new AcCusCreditNoteM();
             var grossTotal = docDetails.Sum(x => x.ItemUnitPrice * x.ItemQuantity);
@@ -341,7 +341,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
             var cs = companySettings;
             var cust = customerSettings;
 
-            EInvoiceMYSHelper eInvoiceHelper = new EInvoiceMYSHelper(conn);
+            EInvoiceMYSHelper eInvoiceHelper = new EInvoiceMYSHelper(conn, transaction);
             bool isEnableEInvoiceMYS = await eInvoiceHelper.IsEnableEInvoiceMYS(docHeader.DocumentDate.Date, companySettings.AcCompanyID);
             CompanySystemSetting CompanySetting = await eInvoiceHelper.GetCompanySystemSetting(companySettings.AcCompanyID);
             AcCompany AcCompany = await eInvoiceHelper.GetAcCompany(companySettings.AcCompanyID);

@@ -271,7 +271,7 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
 
             // Prepare master record
             var masterRecord = await PrepareMasterRecord(request.CreditNoteHeader, request.CreditNoteDetails, 
-                companySettings, customerSettings, companyId, connection);
+                companySettings, customerSettings, companyId, connection, transaction);
 
             // Update master record
             await UpdateMasterRecord(connection, transaction, masterRecord);
@@ -315,14 +315,14 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
     /// record is returned as object so Dapper binds the parameters by property name.
     /// </summary>
     private async Task<object> PrepareMasterRecord(CreditNoteHeader docHeader, List<CreditNoteDetail> docDetails, 
-        CompanySystemSetting companySettings, Common.Helpers.CustomerInfo customerSettings, string companyId, SqlConnection conn)
+        CompanySystemSetting companySettings, Common.Helpers.CustomerInfo customerSettings, string companyId, SqlConnection conn, SqlTransaction transaction)
     {
         var cs = companySettings;
         var cust = customerSettings;
         
         // E-Invoice MYS handling
         var recHeader = new AcCusCreditNoteM();
-        var eCreditNoteHelper = new EInvoiceMYSHelper(conn);
+        var eCreditNoteHelper = new EInvoiceMYSHelper(conn, transaction);
         // Whether e-invoicing is enabled depends on both the company and the document date, taken
         // without its time part.
         bool isEnableEInvoiceMYS = await eCreditNoteHelper.IsEnableEInvoiceMYS(docHeader.DocumentDate.Date, companySettings.AcCompanyID);

@@ -375,7 +375,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
                 step = "Prepare master record";
                 object masterRecord = await PrepareMasterRecord(
                     request.InvoiceHeader, request.InvoiceDetails, companySettings,
-                    customerSettings, companyId, connection);
+                    customerSettings, companyId, connection, transaction);
 
 
                 // Insert master record
@@ -421,7 +421,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
         /// </summary>
         private async Task<object> PrepareMasterRecord(InvoiceHeader docHeader, List<InvoiceDetail> docDetails,
                                        CompanySystemSetting companySettings, CustomerInfo customerSettings,
-                                       string companyId, Microsoft.Data.SqlClient.SqlConnection conn)
+                                       string companyId, Microsoft.Data.SqlClient.SqlConnection conn, Microsoft.Data.SqlClient.SqlTransaction transaction)
         {
             decimal grossTotal = docDetails.Sum(x => x.ItemUnitPrice * x.ItemQuantity);
             decimal discountTotal = docDetails.Sum(x => x.ItemDiscountAmount);
@@ -431,7 +431,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
             CompanySystemSetting cs = companySettings;
             CustomerInfo cust = customerSettings;
 
-            var eInvoiceHelper = new EInvoiceMYSHelper(conn);
+            var eInvoiceHelper = new EInvoiceMYSHelper(conn, transaction);
             // Whether e-invoicing is enabled depends on the document date as well as the company.
             bool isEnableEInvoiceMYS = await eInvoiceHelper.IsEnableEInvoiceMYS(docHeader.DocumentDate.Date, companySettings.AcCompanyID);
             CompanySystemSetting CompanySetting = await eInvoiceHelper.GetCompanySystemSetting(companySettings.AcCompanyID);

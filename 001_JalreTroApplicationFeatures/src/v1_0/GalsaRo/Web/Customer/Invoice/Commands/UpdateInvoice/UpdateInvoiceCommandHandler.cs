@@ -265,7 +265,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
                     companySettingsQuery, new { AcCompanyID = companyId }, transaction);
 
                 // Prepare and update master record
-                var masterRecord = await PrepareMasterRecord(request.InvoiceHeader, request.InvoiceDetails, companySettings, customerSettings, companyId ,connection);
+                var masterRecord = await PrepareMasterRecord(request.InvoiceHeader, request.InvoiceDetails, companySettings, customerSettings, companyId ,connection, transaction);
                 // The header is written before the lines are prepared. If line preparation then
                 // fails, the header change stays pending in the transaction and is rolled back by
                 // the caller.
@@ -305,14 +305,14 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
         /// UpdateMasterRecord writes only the columns in its SET list.
         /// </summary>
         private async Task<object> PrepareMasterRecord(InvoiceHeader docHeader, List<InvoiceDetail> docDetails,
-            Common.Helpers.GalsaRo.Web.CompanySystemSetting companySettings, CustomerInfo customerSettings, string companyId , SqlConnection conn)
+            Common.Helpers.GalsaRo.Web.CompanySystemSetting companySettings, CustomerInfo customerSettings, string companyId , SqlConnection conn, SqlTransaction transaction)
         {
             var cs = companySettings;
             var cust = customerSettings;
 
             var recHeader = new AcCusInvoiceM();
 
-            var eInvoiceHelper = new EInvoiceMYSHelper(conn);
+            var eInvoiceHelper = new EInvoiceMYSHelper(conn, transaction);
             bool isEnableEInvoiceMYS = await eInvoiceHelper.IsEnableEInvoiceMYS(docHeader.DocumentDate.Date, companySettings.AcCompanyID);
             Common.Helpers.GalsaRo.Web.CompanySystemSetting CompanySetting = await eInvoiceHelper.GetCompanySystemSetting(companySettings.AcCompanyID);
             Common.Helpers.GalsaRo.Web.AcCompany AcCompany = await eInvoiceHelper.GetAcCompany(companySettings.AcCompanyID);

@@ -8,6 +8,10 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web.Customer.SalesOrder
         public string AcAccountDepartmentID { get; set; }
         public string AcAccountJobID { get; set; }
         public string AcCompanyID { get; set; }
+        public string? AcDocumentChannelID { get; set; }
+        public string? AcDocumentChannelStoreID { get; set; }
+        public string? AcDocumentChannelOrderID { get; set; }
+        public string? AcDocumentChannelOrderItemID { get; set; }
         public string AcCusSalesOrderDID { get; set; }
         public string AcCusSalesOrderMID { get; set; }
         public string AcStockID { get; set; }

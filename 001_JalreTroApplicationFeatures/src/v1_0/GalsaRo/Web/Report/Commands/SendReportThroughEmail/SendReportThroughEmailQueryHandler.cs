@@ -54,7 +54,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Report.Commands.SendRep
                 {
                     var stream = request.ReportInfoToSend.ReportStream;
 
-                    var byteStream = Encoding.UTF8.GetBytes(stream);
+                    var byteStream = Convert.FromBase64String(stream);
 
                     message.Subject = request.EmailInfo.Subject;
                     message.Body = request.EmailInfo.Body;

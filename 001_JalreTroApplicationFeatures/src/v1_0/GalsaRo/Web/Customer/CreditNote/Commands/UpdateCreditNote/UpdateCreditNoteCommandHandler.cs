@@ -94,7 +94,7 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
                         }
 
                         // Get updated order for response
-                        var createdOrder = await GetUpdatedOrder(conn, request.CreditNoteHeader.AcCusCreditNoteMID);
+                        var createdOrder = await GetUpdatedOrder(conn, transaction, request.CreditNoteHeader.AcCusCreditNoteMID);
 
                         response.ApiResult.Id = request.CreditNoteHeader.AcCusCreditNoteMID;
                         response.ApiResult.SuccessMessage = "CreditNote created successfully!";
@@ -794,13 +794,13 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
     /// matching property on CreditNoteHeader or CreditNoteDetail are ignored. The header is null
     /// when no row matches.
     /// </summary>
-    private async Task<UpdateCreditNote> GetUpdatedOrder(SqlConnection connection, string CreditNoteId)
+    private async Task<UpdateCreditNote> GetUpdatedOrder(SqlConnection connection, SqlTransaction transaction, string CreditNoteId)
     {
         var queryMaster = "SELECT * FROM AcCusCreditNoteM WHERE AcCusCreditNoteMID = @AcCusCreditNoteMID";
-        var masterRecord = await connection.QueryFirstOrDefaultAsync<CreditNoteHeader?>(queryMaster, new { AcCusCreditNoteMID = CreditNoteId });
+        var masterRecord = await connection.QueryFirstOrDefaultAsync<CreditNoteHeader?>(queryMaster, new { AcCusCreditNoteMID = CreditNoteId }, transaction);
 
         var queryDetail = "SELECT * FROM AcCusCreditNoteD WHERE AcCusCreditNoteMID = @AcCusCreditNoteMID ORDER BY ItemNo";
-        var detailRecords = await connection.QueryAsync<CreditNoteDetail>(queryDetail, new { AcCusCreditNoteMID = CreditNoteId });
+        var detailRecords = await connection.QueryAsync<CreditNoteDetail>(queryDetail, new { AcCusCreditNoteMID = CreditNoteId }, transaction);
 
         return new UpdateCreditNote
         {

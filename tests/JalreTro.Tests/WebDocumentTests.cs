@@ -12,13 +12,13 @@ namespace JalreTro.Tests;
 /// </summary>
 public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
 {
-    /// <summary>A document kind: its route, the JSON name of its header/lines, its ERP object, series, and how posting shows.</summary>
+    /// <summary>A document kind: its route, the JSON name of its header/lines, its ERP object, series, and how posting shows (outstanding, or statement and e-invoice flags).</summary>
     public record Kind(string Route, string Json, string Erp, string Series, string Prefix, string PostedSql, string Posted);
 
     static readonly Kind Quotation = new("Quotation", "quotation", "AcCusQuotation", "QT-HQ", "QT", "SELECT IsOutstanding FROM AcCusQuotationM WHERE AcCusQuotationMID = @No", "Y");
     static readonly Kind SalesOrder = new("SalesOrder", "salesOrder", "AcCusSalesOrder", "SO-HQ", "SO", "SELECT IsOutstanding FROM AcCusSalesOrderM WHERE AcCusSalesOrderMID = @No", "Y");
-    static readonly Kind Invoice = new("Invoice", "invoice", "AcCusInvoice", "IV-HQ", "IV", "SELECT CAST(LocalAmount AS nvarchar(30)) FROM AcCusStatementM WHERE DocumentNo = @No", "51.0000");
-    static readonly Kind CreditNote = new("CreditNote", "creditNote", "AcCusCreditNote", "CN-HQ", "CN" + DateTime.Today.ToString("yyMM"), "SELECT CAST(LocalAmount AS nvarchar(30)) FROM AcCusStatementM WHERE DocumentNo = @No", "-51.0000");
+    static readonly Kind Invoice = new("Invoice", "invoice", "AcCusInvoice", "IV-HQ", "IV", "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusInvoiceM m ON m.AcCusInvoiceMID = s.DocumentNo WHERE s.DocumentNo = @No", "51.0000 Ready to Submit 01");
+    static readonly Kind CreditNote = new("CreditNote", "creditNote", "AcCusCreditNote", "CN-HQ", "CN" + DateTime.Today.ToString("yyMM"), "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusCreditNoteM m ON m.AcCusCreditNoteMID = s.DocumentNo WHERE s.DocumentNo = @No", "-51.0000 Ready to Submit 02");
 
     [Fact]
     public Task J74_Quotations_with_an_unknown_customer_refused() => DocumentJob(Quotation, (b, _) => Header(b, Quotation)["acCustomerID"] = "C9999", "Customer not exists. Customer ID: C9999");

@@ -94,7 +94,7 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
                         }
 
                         // Get updated order for response
-                        var createdOrder = await GetUpdatedOrder(conn, request.CreditNoteHeader.AcCusCreditNoteMID);
+                        var createdOrder = await GetUpdatedOrder(conn, transaction, request.CreditNoteHeader.AcCusCreditNoteMID);
 
                         response.ApiResult.Id = request.CreditNoteHeader.AcCusCreditNoteMID;
                         response.ApiResult.SuccessMessage = "CreditNote created successfully!";
@@ -271,7 +271,7 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
 
             // Prepare master record
             var masterRecord = await PrepareMasterRecord(request.CreditNoteHeader, request.CreditNoteDetails, 
-                companySettings, customerSettings, companyId, connection);
+                companySettings, customerSettings, companyId, connection, transaction);
 
             // Update master record
             await UpdateMasterRecord(connection, transaction, masterRecord);
@@ -315,14 +315,14 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
     /// record is returned as object so Dapper binds the parameters by property name.
     /// </summary>
     private async Task<object> PrepareMasterRecord(CreditNoteHeader docHeader, List<CreditNoteDetail> docDetails, 
-        CompanySystemSetting companySettings, Common.Helpers.CustomerInfo customerSettings, string companyId, SqlConnection conn)
+        CompanySystemSetting companySettings, Common.Helpers.CustomerInfo customerSettings, string companyId, SqlConnection conn, SqlTransaction transaction)
     {
         var cs = companySettings;
         var cust = customerSettings;
         
         // E-Invoice MYS handling
         var recHeader = new AcCusCreditNoteM();
-        var eCreditNoteHelper = new EInvoiceMYSHelper(conn);
+        var eCreditNoteHelper = new EInvoiceMYSHelper(conn, transaction);
         // Whether e-invoicing is enabled depends on both the company and the document date, taken
         // without its time part.
         bool isEnableEInvoiceMYS = await eCreditNoteHelper.IsEnableEInvoiceMYS(docHeader.DocumentDate.Date, companySettings.AcCompanyID);
@@ -794,13 +794,13 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
     /// matching property on CreditNoteHeader or CreditNoteDetail are ignored. The header is null
     /// when no row matches.
     /// </summary>
-    private async Task<UpdateCreditNote> GetUpdatedOrder(SqlConnection connection, string CreditNoteId)
+    private async Task<UpdateCreditNote> GetUpdatedOrder(SqlConnection connection, SqlTransaction transaction, string CreditNoteId)
     {
         var queryMaster = "SELECT * FROM AcCusCreditNoteM WHERE AcCusCreditNoteMID = @AcCusCreditNoteMID";
-        var masterRecord = await connection.QueryFirstOrDefaultAsync<CreditNoteHeader?>(queryMaster, new { AcCusCreditNoteMID = CreditNoteId });
+        var masterRecord = await connection.QueryFirstOrDefaultAsync<CreditNoteHeader?>(queryMaster, new { AcCusCreditNoteMID = CreditNoteId }, transaction);
 
         var queryDetail = "SELECT * FROM AcCusCreditNoteD WHERE AcCusCreditNoteMID = @AcCusCreditNoteMID ORDER BY ItemNo";
-        var detailRecords = await connection.QueryAsync<CreditNoteDetail>(queryDetail, new { AcCusCreditNoteMID = CreditNoteId });
+        var detailRecords = await connection.QueryAsync<CreditNoteDetail>(queryDetail, new { AcCusCreditNoteMID = CreditNoteId }, transaction);
 
         return new UpdateCreditNote
         {

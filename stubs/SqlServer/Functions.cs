@@ -12,10 +12,21 @@ static class Functions
     static object N(object v) => v is DBNull ? null : v;
     static string Fmt(DateTime d, bool dateOnly) => d.ToString(dateOnly ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss.fffffff", Inv);
 
+    // COMPRESS / DECOMPRESS: GZIP, as SQL Server does
+    static byte[] Gzip(byte[] b, bool compress)
+    {
+        using var o = new MemoryStream();
+        if (compress) { using (var z = new System.IO.Compression.GZipStream(o, System.IO.Compression.CompressionLevel.Optimal)) z.Write(b); }
+        else { using var z = new System.IO.Compression.GZipStream(new MemoryStream(b), System.IO.Compression.CompressionMode.Decompress); z.CopyTo(o); }
+        return o.ToArray();
+    }
+
     public static void Register(SqliteConnection c)
     {
         c.CreateFunction("tsdiv", (object a, object b) => Div(N(a), N(b)), true);
         c.CreateFunction("tssplit", (object v, string sep) => N(v) is null ? "[]" : System.Text.Json.JsonSerializer.Serialize(Str(v).Split(sep)), true);
+        c.CreateFunction("tscompress", (object v, long unicode) => N(v) == null ? null : Gzip(v is byte[] b ? b : (unicode != 0 ? System.Text.Encoding.Unicode : System.Text.Encoding.Latin1).GetBytes(Str(v)), true), true);
+        c.CreateFunction("tsdecompress", (object v) => N(v) is byte[] b ? Gzip(b, false) : null, true);
         c.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant(), false);
         c.CreateFunction("tsconv", (object v, string type, object style, long tryIt, string src) => Convert(N(v), type, N(style), tryIt != 0, src), true);
         c.CreateFunction("dateadd", (string part, object n, object d) => DateAdd(part, N(n), N(d)), true);

@@ -114,6 +114,8 @@ sealed partial class Translator
             case "CONCAT_WS": return new("concat_ws(" + Args() + ")", SqlType.NVarMax);
             case "CHAR": case "NCHAR": return new("char(" + A(0).S + ")", new SqlType(name == "CHAR" ? K.Char : K.NChar, 1));
             case "ASCII": case "UNICODE": return new("unicode(" + A(0).S + ")", SqlType.Int);
+            case "COMPRESS": { var x = A(0); return new($"tscompress({x.S}, {(x.T?.IsUnicode == false ? 0 : 1)})", SqlType.VarBinMax); }
+            case "DECOMPRESS": return new($"tsdecompress({A(0).S})", SqlType.VarBinMax);
             case "JSON_VALUE": return new($"json_extract({A(0).S}, replace(replace({A(1).S}, 'lax ', ''), 'strict ', ''))", SqlType.NVar4000);
             case "ISJSON": return new($"json_valid({A(0).S})", SqlType.Int);
             // numbers

@@ -3,6 +3,7 @@ using JalreTro.Application.Features.v1_0.Shared.Functions.CheckUpdate;
 using JalreTro.Application.Features.v1_0.Shared.Functions.CheckVersion;
 using JalreTro.Application.Features.v1_0.Shared.Functions.GetAccessToken;
 using JalreTro.Application.Features.v1_0.Shared.Functions.GetAccessWebToken;
+using JalreTro.Application.Features.v1_0.Shared.Functions.GetCompanyProfile;
 using JalreTro.Application.Features.v1_0.Shared.Functions.GetInstanceName;
 using JalreTro.Application.Features.v1_0.Shared.Functions.GetDatabaseName;
 using JalreTro.Application.Features.v1_0.Shared.Functions.GetSystemVersion;
@@ -118,6 +119,16 @@ public class FunctionsController : ApiController
     public async Task<IActionResult> CheckVersion(CheckVersionCommand request)
     {
         Envelope<CheckVersionResponse> response = await Sender.Send(request);
+
+        return TryGetResult(response);
+    }
+
+    [ProducesResponseType(typeof(ApiSuccessResponse<GetCompanyProfileResponse>), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
+    [HttpPost(nameof(GetCompanyProfile))]
+    public async Task<IActionResult> GetCompanyProfile(GetCompanyProfileQuery request)
+    {
+        Envelope<GetCompanyProfileResponse> response = await Sender.Send(request);
 
         return TryGetResult(response);
     }

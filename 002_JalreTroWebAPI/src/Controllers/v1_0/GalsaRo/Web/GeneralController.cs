@@ -6,6 +6,7 @@ using JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetAreas;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetAuthorization;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetCurrencies;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetCustomers;
+using JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetGridColumns;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetDocumentRunningNumber;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetEInvoiceStatuses;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetEmailSettings;
@@ -242,6 +243,15 @@ public class GeneralController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetDocumentRunningNumberResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     public async Task<IActionResult> GetDocumentRunningNumber(GetDocumentRunningNumberQuery request)
+    {
+        var response = await Sender.Send(request);
+        return TryGetResult(response);
+    }
+
+    [HttpPost("GetGridColumns")]
+    [ProducesResponseType(typeof(ApiSuccessResponse<GetGridColumnsResponse>), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
+    public async Task<IActionResult> GetGridColumns(GetGridColumnsQuery request)
     {
         var response = await Sender.Send(request);
         return TryGetResult(response);

@@ -5,6 +5,7 @@ using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCustome
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCustomerGroups;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCustomerMatchingDocumentItems;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCustomers;
+using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCustomerStatements;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCustomerUDGroups;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCreditTermCount;
 using JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetEmailGroups;
@@ -197,6 +198,15 @@ namespace JalreTro.WebAPI.Controllers.v1_0.GalsaRo.Web.Customer
         }
 
         #endregion Matching_Details
+
+        [ProducesResponseType(typeof(ApiSuccessResponse<GetCustomerStatementsResponse>), 200)]
+        [ProducesResponseType(typeof(ApiErrorResponse), 500)]
+        [HttpPost("GetCustomerStatements")]
+        public async Task<IActionResult> GetCustomerStatements(GetCustomerStatementsQuery request)
+        {
+            var response = await Sender.Send(request);
+            return TryGetResult(response);
+        }
 
     }
 }

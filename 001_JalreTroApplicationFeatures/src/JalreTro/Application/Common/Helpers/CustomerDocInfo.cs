@@ -5,5 +5,10 @@ namespace JalreTro.Application.Common.Helpers
     /// </summary>
     public class CustomerDocInfo
     {
+        public DateTime DocumentDate { get; set; }
+        public string Location { get; set; }
+        public string InvoiceNo { get; set; }
+        public decimal Amount { get; set; }
+        public string DocType { get; set; }
     }
 }

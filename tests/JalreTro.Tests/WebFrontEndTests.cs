@@ -152,14 +152,17 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
             shippingAddresses = shipTo.Select((a, i) => new { itemDisplaySeq = i + 1, shipToAddress1 = a }),
         };
 
-        await Web("web/Customer/CreateCustomer", new { customerInfo = Customer("Kedai Baru", "Gudang") });
+        var created = await Web("web/Customer/CreateCustomer", new { customerInfo = Customer("Kedai Baru", "Gudang") });
         var again = await Send("web/Customer/CreateCustomer", new { customerInfo = Customer("Kedai Baru", "Gudang") });
         var listed = await Web("web/Customer/GetCustomers", new { customerFilter = new { pageSort = new { pageNo = 1, pageSize = 100 } } });
         await Web("web/Customer/UpdateCustomer", new { customerInfo = Customer("Kedai Baru Sdn Bhd", "Gudang 1", "Gudang 2") });
         var got = (await Web("web/Customer/GetCustomer", new { customerID = id })).GetProperty("customerInfo");
         var shipTo = await Web("web/Customer/GetShippingAddresses", new { customerID = id });
+        var unknown = await Send("web/Customer/GetCustomer", new { customerID = id + "X" });
 
+        Assert.Equal(id, created.GetProperty("apiResult").GetProperty("id").GetString());
         Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
         Assert.Contains(id, Ids(listed.GetProperty("customerList"), "acCustomerID"));
         Assert.Equal("Kedai Baru Sdn Bhd", got.GetProperty("customerName").GetString());
         Assert.Equal(new[] { "Gudang 1", "Gudang 2" }, Ids(shipTo.GetProperty("shippingAddresses"), "shipToAddress1"));

@@ -58,7 +58,7 @@ public class CreateCustomerCommandHandler : IRequestHandler<CreateCustomerComman
                 }
             }
 
-            response.apiResult.Id = request.NewCustomerInfo.TermInfoToSave.ID;
+            response.apiResult.Id = request.NewCustomerInfo.CustomerID;
             response.apiResult.SuccessMessage = Resource.API_SuccessfullyCreatedCustomer;
             return Envelope<CreateCustomerResponse>.Result.Ok(response);
         }

@@ -56,12 +56,18 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J64_the_tenants_ERP_databases_and_their_company_profile()
+    public async Task J64_a_tenants_ERP_databases_and_their_company_profile()
     {
-        var list = await ErpFixture.Payload(await _erp.Post("/api/v1.0/web/Database/GetGalsaRoDatabaseList", new { erpTenantID = Tenant }));
-        var profile = await ErpFixture.Payload(await _erp.Post("/api/v1.0/Functions/GetCompanyProfile", new { erpTenantID = Tenant }));
+        // a second tenant with two configurations on the ERP stand-in
+        var erp = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_erp.ErpConnectionString));
+        var configs = new[] { "Head office", "Branch" }.Select(d => new { id = Guid.NewGuid().ToString().ToUpperInvariant(), galsaroDesc = d, galsaroConStr = erp, databaseName = ErpFixture.ErpDatabase }).ToArray();
+        var tenant = (await ErpFixture.Payload(await _erp.Post("/api/v1.0/Tenants/CreateTenant",
+            new { subdomainName = "web" + Guid.NewGuid().ToString("N")[..8], enabled = true, galsaroConfigs = configs }))).GetProperty("id").GetString()!.ToUpperInvariant();
 
-        Assert.Equal(new[] { Config }, Ids(list.GetProperty("galsaRoeDatabaseList")));
+        var list = await ErpFixture.Payload(await _erp.Post("/api/v1.0/web/Database/GetGalsaRoDatabaseList", new { erpTenantID = tenant }));
+        var profile = await ErpFixture.Payload(await _erp.Post("/api/v1.0/Functions/GetCompanyProfile", new { erpTenantID = tenant }));
+
+        Assert.Equal(configs.Select(c => c.id).Order(), Ids(list.GetProperty("galsaRoeDatabaseList")).Order());
         Assert.False(string.IsNullOrEmpty(profile.GetProperty("companyData").GetString()));
     }
 

@@ -23,13 +23,13 @@ sealed class TdsReader(byte[] b, int pos = 0)
     public void SkipAllHeaders() { int len = I32(); Pos += len - 4; }
 
     int? fixedLen;   // set by TypeInfo for the fixed-length types, whose values carry no length
-    bool longLen;    // set by TypeInfo for text/ntext (SqlClient sends statements over 4000 characters so), whose values carry a 4-byte length
+    bool longLen;    // set by TypeInfo for text, ntext and image, whose values carry a 4-byte length
 
     /// <summary>TYPE_INFO of a parameter.</summary>
     public SqlType TypeInfo()
     {
         byte t = U8();
-        longLen = t is 0x63 or 0x23;
+        longLen = t is 0x23 or 0x63 or 0x22;
         fixedLen = t switch { 0x30 or 0x32 => 1, 0x34 => 2, 0x38 or 0x3B or 0x7A or 0x3A => 4, 0x7F or 0x3E or 0x3C or 0x3D => 8, 0x1F => 0, _ => null };
         switch (t)
         {
@@ -57,7 +57,8 @@ sealed class TdsReader(byte[] b, int pos = 0)
                 }
             case 0xA5: case 0xAD: { int len = U16(); return new(t == 0xA5 ? K.VarBinary : K.Binary, len == 0xFFFF ? -1 : len); }
             case 0xF1: U8(); return SqlType.NVarMax with { Prec = 1 }; // xml, sent without schema
-            case 0x63: case 0x23: I32(); Pos += 5; return new(t == 0x63 ? K.NVarChar : K.VarChar, -1); // ntext, text
+            case 0x23: case 0x63: I32(); Pos += 5; return new(t == 0x63 ? K.NVarChar : K.VarChar, -1); // text, ntext (SqlClient's type for a string over 4,000 characters)
+            case 0x22: I32(); return new(K.VarBinary, -1); // image
             default: throw new SqlError(8016, $"The SQL Server stand-in does not take parameters of TDS type 0x{t:X2}.", 16);
         }
     }
@@ -70,7 +71,7 @@ sealed class TdsReader(byte[] b, int pos = 0)
             int n = I32();
             if (n == -1) return null;
             var raw = Bytes(n);
-            return t.IsUnicode ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
+            return t.IsBinary ? raw : t.IsUnicode ? Encoding.Unicode.GetString(raw) : Encoding.Latin1.GetString(raw);
         }
         if (t.Len == -1 || t.Prec == 1 && t.Kind == K.NVarChar)
         {

@@ -3,10 +3,6 @@ using System.Text.Json;
 using Dapper;
 using Microsoft.Data.SqlClient;
 
-// Each fixture starts its own copy of the API, and the first start on a fresh server creates the project's database:
-// two starting at once both try to create it. Test classes therefore run one after the other.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace JalreTro.Tests;
 
 /// <summary>

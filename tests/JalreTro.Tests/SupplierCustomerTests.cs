@@ -134,6 +134,8 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
         if (_seriesFor != erp.ConnectionId)
         {
             await Series(DocTypes);
+            // The stock sync fills the stock and UOM masters the requisition upload checks its lines against.
+            await erp.Post(Route + "SyncStockList", new { connectionID = erp.ConnectionId });
             _seriesFor = erp.ConnectionId;
         }
         var prefix = kind.ErpTable[2..5].ToUpper() + Guid.NewGuid().ToString("N")[..6].ToUpper();

@@ -1,6 +1,7 @@
 -- Refreshes the stock cache (AcStocks) of one WelroNia connection from its ERP database: one row per stock, UOM and
 -- barcode of the connection's company (only the master barcodes when the settings combine multiple barcodes).
 -- New rows are inserted, changed rows updated, rows gone from the ERP deactivated; every row written gets SyncedOn.
+-- Also refreshes the connection's stock and UOM masters (AcDYMStock, AcDYMUOM).
 -- Returns one row per action and barcode kind with the count.
 CREATE OR ALTER PROCEDURE DYM_SyncStockList
     @ConnectionID nvarchar(50) = NULL
@@ -110,6 +111,16 @@ WHERE s.AcCompanyID = @CompanyID AND (@MasterOnly = 0 OR b.IsMasterBarcode = ''Y
         DECLARE @Gone int = @@ROWCOUNT;
         IF @Gone > 0
             INSERT INTO @Counts (ActionType, IsMasterBarcode, ItemCount) VALUES ('DEACTIVATE', 0, @Gone);
+
+        -- The stock and UOM masters the uploads check IDs against (AcDYMMasters.sql): the company's stocks, the ERP's UOMs.
+        DELETE FROM AcDYMStock WHERE AcWelroNiaConnectionID = @ConnectionID;
+        INSERT INTO AcDYMStock (AcWelroNiaConnectionID, AcDYMStockID, AcDYMStockCode)
+        SELECT DISTINCT @ConnectionID, e.AcDYMStockID, e.AcDYMStockID FROM #Erp e;
+        DELETE FROM AcDYMUOM WHERE AcWelroNiaConnectionID = @ConnectionID;
+        SET @Sql = N'
+INSERT INTO AcDYMUOM (AcWelroNiaConnectionID, AcDYMUOMID, AcDYMUOMCode)
+SELECT @ConnectionID, u.AcStockUOMID, u.AcStockUOMID FROM ' + @Db + N'AcStockUOM u;';
+        EXEC sp_executesql @Sql, N'@ConnectionID nvarchar(50)', @ConnectionID = @ConnectionID;
     END
 
     DROP TABLE #Erp;

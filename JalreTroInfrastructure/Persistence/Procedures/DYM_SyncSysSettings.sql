@@ -1,5 +1,7 @@
 -- Fills the approval, location-control and stock-department flags of one WelroNia settings row from the settings of
--- the connection's company in its ERP database (AcCompanySystemSetting; AcApprovalFlow rows active per document).
+-- the connection's company in its ERP database (AcCompanySystemSetting; AcApprovalFlow rows active per document), and
+-- refreshes the connection's location, stock department and PO requestor masters (AcDYMLocation, AcDYMStockDepartment,
+-- AcDYMSupPORequestor).
 -- Parameters in this order: one caller binds them by position, the other by name.
 CREATE OR ALTER PROCEDURE DYM_SyncSysSettings
     @WelroNiaSysSettingID nvarchar(50) = NULL,
@@ -31,6 +33,19 @@ FROM ' + @Db + N'AcApprovalFlow f WHERE f.AcCompanyID = @CompanyID AND f.IsActiv
         @CompanyID = @CompanyID, @Location = @Location OUTPUT, @StockDepartment = @StockDepartment OUTPUT, @DeliveryOrder = @DeliveryOrder OUTPUT,
         @GoodsReceiveNote = @GoodsReceiveNote OUTPUT, @GoodsReturnNote = @GoodsReturnNote OUTPUT, @PurchaseOrder = @PurchaseOrder OUTPUT,
         @StockAdjustment = @StockAdjustment OUTPUT;
+
+    -- The location, stock department and PO requestor masters the uploads check IDs against (AcDYMMasters.sql).
+    DELETE FROM AcDYMLocation WHERE AcWelroNiaConnectionID = @ConnectionID;
+    DELETE FROM AcDYMStockDepartment WHERE AcWelroNiaConnectionID = @ConnectionID;
+    DELETE FROM AcDYMSupPORequestor WHERE AcWelroNiaConnectionID = @ConnectionID;
+    SET @Sql = N'
+INSERT INTO AcDYMLocation (AcWelroNiaConnectionID, AcDYMLocationID)
+SELECT @ConnectionID, l.AcLocationID FROM ' + @Db + N'AcLocation l WHERE l.AcCompanyID = @CompanyID;
+INSERT INTO AcDYMStockDepartment (AcWelroNiaConnectionID, AcDYMStockDepartmentID)
+SELECT @ConnectionID, d.AcStockDepartmentID FROM ' + @Db + N'AcStockDepartment d;
+INSERT INTO AcDYMSupPORequestor (AcWelroNiaConnectionID, AcDYMSupPORequestorID)
+SELECT @ConnectionID, r.AcSupPORequestorID FROM ' + @Db + N'AcSupPORequestor r;';
+    EXEC sp_executesql @Sql, N'@ConnectionID nvarchar(50), @CompanyID nvarchar(50)', @ConnectionID = @ConnectionID, @CompanyID = @CompanyID;
 
     UPDATE AcWelroNiaSysSettings
     SET IsEnableLocationControl = ISNULL(@Location, 0),

@@ -249,12 +249,8 @@ VALUES (@M + '-1', @M, 'ITEM001', 'UNIT', '9550000000011', 1, 1, '', 0, '', '', 
     [Fact] public Task J56_goods_return_notes_compare() => Compare(GoodsReturnNote);
     [Fact] public Task J57_goods_receive_records_upload_list_get_delete() => Documents(GoodsReceiveRecord);
     [Fact] public Task J58_goods_receive_records_sync_and_resync() => SyncAndResync(GoodsReceiveRecord);
-    // The delivery order upload writes its step log through the project's DbContext while its scope holds the write
-    // lock, and once more after Complete: on the stand-in (SQLite: one writer) a write from outside the scope waits for
-    // that lock and times out, and inside the completed scope EF refuses. With the step log out of the way these pass.
-    private const string StepLog = "The delivery order upload's step log waits for the upload's own write lock on the stand-in";
 
-    [Fact(Skip = StepLog)]
+    [Fact]
     public async Task J59_delivery_orders_upload_list_get_delete()
     {
         // With nothing pending, the upload's own sync answers no row and the order is not kept.
@@ -264,8 +260,8 @@ VALUES (@M + '-1', @M, 'ITEM001', 'UNIT', '9550000000011', 1, 1, '', 0, '', '', 
         Assert.DoesNotContain(mid, await Listed(DeliveryOrder));
         await Documents(DeliveryOrder);
     }
-    [Fact(Skip = StepLog)] public Task J60_delivery_orders_sync_and_resync() => SyncAndResync(DeliveryOrder);
-    [Fact(Skip = StepLog)] public Task J61_delivery_orders_compare() => Compare(DeliveryOrder);
+    [Fact] public Task J60_delivery_orders_sync_and_resync() => SyncAndResync(DeliveryOrder);
+    [Fact] public Task J61_delivery_orders_compare() => Compare(DeliveryOrder);
 
     [Fact]
     public async Task J49_purchase_orders_sync_lower_the_requisition_balance_and_resync()

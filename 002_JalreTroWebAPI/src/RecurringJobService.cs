@@ -253,6 +253,14 @@ public class RecurringJobService : IRecurringJobService
                         options);
                     break;
 
+                case "processstocktakecyclelist":
+                    RecurringJob.AddOrUpdate<HangfireService>(
+                        "ProcessStockTakeCycleList",
+                        service => service.ProcessStockTakeCycleList(),
+                        jobConfig.CronExpression,
+                        options);
+                    break;
+
                 // Unknown ids are only logged, not thrown, so one unrecognised entry does not
                 // abort the reload.
                 default:

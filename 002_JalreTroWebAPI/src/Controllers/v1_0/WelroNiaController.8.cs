@@ -30,6 +30,15 @@ public partial class WelroNiaController : ApiController
         Envelope<GetWelroNiaDetailsLogListResponse> response = await Sender.Send(request);
         return TryGetResult(response);
     }
+    [BpAuthorize]
+    [ProducesResponseType(typeof(ApiSuccessResponse<CompareStockInquiryListResponse>), 200)]
+    [ProducesResponseType(typeof(ApiErrorResponse), 500)]
+    [HttpPost("CompareStockInquiryList")]
+    public async Task<IActionResult> CompareStockInquiryList(CompareStockInquiryListCommand request)
+    {
+        Envelope<CompareStockInquiryListResponse> response = await Sender.Send(request);
+        return TryGetResult(response);
+    }
     [BpAuthorize(Policy = Policies.CanViewStockTake)]
     [ProducesResponseType(typeof(ApiSuccessResponse<GetStockTakeDetailsListResponse>), 200)]
     [ProducesResponseType(typeof(ApiErrorResponse), 500)]

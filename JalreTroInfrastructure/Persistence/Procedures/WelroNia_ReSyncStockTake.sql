@@ -1,0 +1,131 @@
+-- Posts one completed stock take (status 5) into the ERP database of its connection, whatever its
+-- sync state: an earlier ERP copy under the same number is replaced. It is posted on hold when the
+-- connection's setting IsStockTakePostAsHold says so (WelroNia_ProcessStockTakeList applies it later);
+-- otherwise the location balances are set to the counted quantities at once. The ERP number is the
+-- document's PostMID, or the next number of its series. Returns one row (DocumentMID, IsSuccess,
+-- Message); WelroNia_SyncStockTakeList calls it with @NoResultRow = 1 and reads the OUTPUT parameters.
+CREATE OR ALTER PROCEDURE WelroNia_ReSyncStockTake
+    @ConnectionID nvarchar(50),
+    @SelectedDocumentMID nvarchar(50),
+    @NoResultRow bit = 0,
+    @IsSuccess bit = 0 OUTPUT,
+    @Message nvarchar(4000) = NULL OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @Db nvarchar(128), @CompanyID nvarchar(50), @LocationID nvarchar(50), @DocumentMID nvarchar(50),
+            @PostMID varchar(20), @DocType nvarchar(50), @Status int, @Erp nvarchar(200), @Sql nvarchar(max),
+            @Missing nvarchar(200), @UserID nvarchar(256), @OwnTran bit = 0, @IsHold nvarchar(1);
+    SET @IsSuccess = 0;
+    SET @Message = NULL;
+
+    SELECT @DocumentMID = M.AcWelroNiaStockTakeMID, @Db = C.GalsaroName, @CompanyID = C.AcDYMCompanyID,
+           @LocationID = M.AcDYMLocationID, @PostMID = M.PostMID, @Status = M.Status, @UserID = M.CreatedBy,
+           @DocType = N'STOCK TAKE',
+           @IsHold = CASE WHEN ISNULL((SELECT TOP 1 S.IsStockTakePostAsHold FROM AcWelroNiaSysSettings S WHERE S.AcWelroNiaConnectionID = M.AcWelroNiaConnectionID), 1) = 1 THEN N'Y' ELSE N'N' END
+    FROM AcWelroNiaStockTakeM M
+    INNER JOIN AcWelroNiaConnections C ON C.AcWelroNiaConnectionID = M.AcWelroNiaConnectionID AND C.Enabled = 1
+    WHERE M.AcWelroNiaConnectionID = @ConnectionID AND M.AcWelroNiaStockTakeMID = @SelectedDocumentMID;
+
+    IF @DocumentMID IS NULL
+        SET @Message = N'Stock take ' + ISNULL(@SelectedDocumentMID, N'') + N' is not found on this connection.';
+    ELSE IF @Status <> 5
+        SET @Message = N'Stock take ' + @DocumentMID + N' has status ' + CAST(@Status AS nvarchar(10)) + N'; only a completed stock take (status 5) is posted.';
+    ELSE IF NOT EXISTS (SELECT 1 FROM AcWelroNiaStockTakeD WHERE AcWelroNiaStockTakeMID = @DocumentMID)
+        SET @Message = N'Stock take ' + @DocumentMID + N' has no lines.';
+    ELSE
+    BEGIN
+        -- every line names a stock and UOM of the ERP company
+        SET @Erp = QUOTENAME(@Db) + N'.dbo.';
+        SET @Sql = N'SELECT TOP 1 @Missing = D.AcDYMStockID + N'' '' + D.AcDYMUOMID
+            FROM AcWelroNiaStockTakeD D
+            WHERE D.AcWelroNiaStockTakeMID = @DocumentMID
+              AND NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockCompany S WHERE S.AcCompanyID = @CompanyID AND S.AcStockID = D.AcDYMStockID AND S.AcStockUOMID = D.AcDYMUOMID)
+            ORDER BY D.ItemNo';
+        EXEC sp_executesql @Sql, N'@DocumentMID nvarchar(50), @CompanyID nvarchar(50), @Missing nvarchar(200) OUTPUT',
+             @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @Missing = @Missing OUTPUT;
+        IF @Missing IS NOT NULL
+            SET @Message = N'Stock take ' + @DocumentMID + N': the ERP has no stock or UOM for line ' + @Missing + N'.';
+    END
+
+    IF @Message IS NULL
+    BEGIN
+        IF OBJECT_ID(N'tempdb..#Move') IS NOT NULL DROP TABLE #Move;
+        CREATE TABLE #Move (AcStockID nvarchar(30), AcStockUOMID nvarchar(20), AcLocationID nvarchar(20), Quantity decimal(18, 4));
+        BEGIN TRY
+            IF @@TRANCOUNT = 0
+            BEGIN
+                BEGIN TRANSACTION;
+                SET @OwnTran = 1;
+            END
+            ELSE
+                SAVE TRANSACTION ReSyncStockTake;
+
+            IF ISNULL(@PostMID, '') = ''
+                EXEC WelroNia_GenerateSysDocNo @ConnectionID = @ConnectionID, @LocationID = @LocationID, @DocType = @DocType, @PostDocumentNo = @PostMID OUTPUT;
+            IF ISNULL(@PostMID, '') = ''
+                THROW 50001, N'No document number could be generated for this connection and location.', 1;
+
+            -- a stock take not on hold sets the location balance to the counted quantity
+            DECLARE @MoveSql nvarchar(max) = N'INSERT INTO #Move (AcStockID, AcStockUOMID, AcLocationID, Quantity)
+                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID, SUM(D.ItemQuantity) - ISNULL(MAX(B.BalanceQuantity), 0)
+                FROM ' + @Erp + N'AcStockTakeM M
+                INNER JOIN ' + @Erp + N'AcStockTakeD D ON D.AcStockTakeMID = M.AcStockTakeMID
+                LEFT JOIN ' + @Erp + N'AcStockBalanceLocation B ON B.AcStockID = D.AcStockID AND B.AcStockUOMID = D.AcStockUOMID AND B.AcLocationID = M.AcLocationID
+                WHERE M.AcStockTakeMID = @PostMID AND M.IsHold = N''N'' AND @Sign = 1
+                GROUP BY D.AcStockID, D.AcStockUOMID, M.AcLocationID';
+
+            SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockTakeD WHERE AcStockTakeMID = @PostMID;
+                DELETE FROM ' + @Erp + N'AcStockTakeM WHERE AcStockTakeMID = @PostMID;
+                INSERT INTO ' + @Erp + N'AcStockTakeM (AcStockTakeMID, AcCompanyID, DocumentDate, AcLocationID, RefDocumentNo, DocumentRemark, IsHold, CreateBy, CreateDate)
+                SELECT @PostMID, @CompanyID, M.DocumentDate, M.AcDYMLocationID, M.AcWelroNiaStockTakeMID, M.Remark, @IsHold, @UserID, GETDATE()
+                FROM AcWelroNiaStockTakeM M WHERE M.AcWelroNiaStockTakeMID = @DocumentMID;
+                INSERT INTO ' + @Erp + N'AcStockTakeD (AcStockTakeDID, AcStockTakeMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, ItemRemark1)
+                SELECT D.AcWelroNiaStockTakeDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity, D.Remark
+                FROM AcWelroNiaStockTakeD D WHERE D.AcWelroNiaStockTakeMID = @DocumentMID;';
+            EXEC sp_executesql @Sql, N'@PostMID varchar(20), @DocumentMID nvarchar(50), @CompanyID nvarchar(50), @UserID nvarchar(256), @IsHold nvarchar(1)',
+                 @PostMID = @PostMID, @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @UserID = @UserID, @IsHold = @IsHold;
+
+            EXEC sp_executesql @MoveSql, N'@PostMID varchar(20), @Sign int', @PostMID = @PostMID, @Sign = 1;
+
+            -- the ERP keeps the balance per location and per company
+            SET @Sql = N'UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                FROM ' + @Erp + N'AcStockBalanceLocation B
+                INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
+                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
+                INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
+                SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM #Move X
+                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
+                GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID;
+                UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                FROM ' + @Erp + N'AcStockBalanceCompany B
+                INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID) X
+                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND B.AcCompanyID = @CompanyID;
+                INSERT INTO ' + @Erp + N'AcStockBalanceCompany (AcStockID, AcStockUOMID, AcCompanyID, BalanceQuantity)
+                SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM #Move X
+                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceCompany B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcCompanyID = @CompanyID)
+                GROUP BY X.AcStockID, X.AcStockUOMID;';
+            EXEC sp_executesql @Sql, N'@CompanyID nvarchar(50)', @CompanyID = @CompanyID;
+
+            UPDATE AcWelroNiaStockTakeM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaStockTakeMID = @DocumentMID;
+            UPDATE AcWelroNiaStockTakeD SET PostDate = GETDATE() WHERE AcWelroNiaStockTakeMID = @DocumentMID;
+
+            IF @OwnTran = 1
+                COMMIT TRANSACTION;
+            SET @IsSuccess = 1;
+            SET @Message = @PostMID;
+        END TRY
+        BEGIN CATCH
+            IF @OwnTran = 1 AND @@TRANCOUNT > 0
+                ROLLBACK TRANSACTION;
+            ELSE IF @OwnTran = 0 AND XACT_STATE() = 1
+                ROLLBACK TRANSACTION ReSyncStockTake;
+            SET @IsSuccess = 0;
+            SET @Message = N'Stock take ' + @DocumentMID + N': ' + ERROR_MESSAGE();
+        END CATCH
+        DROP TABLE #Move;
+    END
+
+    IF @NoResultRow = 0
+        SELECT @SelectedDocumentMID AS DocumentMID, @IsSuccess AS IsSuccess, @Message AS Message;
+END

@@ -12,4 +12,6 @@ dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServerStandIn.dll 14330 ./sqldata > 
 standin=$!
 trap 'kill $standin 2>/dev/null || true' EXIT
 for _ in $(seq 60); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 1; done
+# the ERP stand-in database (GalsaRoDemo) from stubs/GalsaRo, afresh
+dotnet run --project stubs/GalsaRo -- 14330
 dotnet run --project 002_JalreTroWebAPI --urls http://127.0.0.1:5080

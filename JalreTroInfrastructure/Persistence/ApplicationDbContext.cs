@@ -116,6 +116,11 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
         foreach (var property in builder.Model.GetEntityTypes().SelectMany(t => t.GetProperties())
                      .Where(p => p.ClrType == typeof(decimal) || p.ClrType == typeof(decimal?)))
             property.SetColumnType("decimal(18,6)");
+
+        // IConcurrencyStamp declares the stamp nullable; rows written by inline SQL leave it out.
+        foreach (var property in builder.Model.GetEntityTypes().Where(t => typeof(IConcurrencyStamp).IsAssignableFrom(t.ClrType))
+                     .Select(t => t.FindProperty(nameof(IConcurrencyStamp.ConcurrencyStamp))).Where(p => p != null))
+            property!.IsNullable = true;
     }
 
     /// <summary>

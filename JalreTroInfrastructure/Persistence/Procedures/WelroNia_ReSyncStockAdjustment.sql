@@ -65,24 +65,27 @@ BEGIN
             IF ISNULL(@PostMID, '') = ''
                 THROW 50001, N'No document number could be generated for this connection and location.', 1;
 
-            -- the stock movement of the ERP copy (approved documents only), once taken back, once made
+            -- the stock movement of the ERP copy (approved documents only; each line signed by its
+            -- adjustment type), once taken back, once made
             DECLARE @MoveSql nvarchar(max) = N'INSERT INTO #Move (AcStockID, AcStockUOMID, AcLocationID, Quantity)
-                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID, @Sign * D.ItemQuantity * CASE WHEN T.PlusMinus = N''-'' THEN -1 ELSE 1 END
+                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID, @Sign * D.ItemQuantity * CASE WHEN D.AdjustmentFactor < 0 THEN -1 ELSE 1 END
                 FROM ' + @Erp + N'AcStockAdjustmentM M
                 INNER JOIN ' + @Erp + N'AcStockAdjustmentD D ON D.AcStockAdjustmentMID = M.AcStockAdjustmentMID
-                LEFT JOIN ' + @Erp + N'AcStockAdjustmentType T ON T.AcStockAdjustmentTypeID = D.AcStockAdjustmentTypeID
                 WHERE M.AcStockAdjustmentMID = @PostMID AND M.IsPendingApproval = N''N''';
             EXEC sp_executesql @MoveSql, N'@PostMID varchar(20), @Sign int', @PostMID = @PostMID, @Sign = -1;
 
             SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockAdjustmentD WHERE AcStockAdjustmentMID = @PostMID;
                 DELETE FROM ' + @Erp + N'AcStockAdjustmentM WHERE AcStockAdjustmentMID = @PostMID;
-                INSERT INTO ' + @Erp + N'AcStockAdjustmentM (AcStockAdjustmentMID, AcCompanyID, DocumentDate, AcLocationID, AcStockDepartmentID, RefDocumentNo, DocumentRemark, IsPendingApproval, CreateBy, CreateDate)
+                INSERT INTO ' + @Erp + N'AcStockAdjustmentM (AcStockAdjustmentMID, AcCompanyID, DocumentDate, AcLocationID, AcStockDepartmentID, RefDocumentNo, Remark, IsPendingApproval, CreateBy, CreateDate)
                 SELECT @PostMID, @CompanyID, M.DocumentDate, M.AcDYMLocationID, M.AcDYMStockDepartmentID, M.AcWelroNiaStockAdjustmentMID, M.Remark,
                        CASE WHEN M.IsPendingApproval = 1 THEN N''Y'' ELSE N''N'' END, @UserID, GETDATE()
                 FROM AcWelroNiaStockAdjustmentM M WHERE M.AcWelroNiaStockAdjustmentMID = @DocumentMID;
-                INSERT INTO ' + @Erp + N'AcStockAdjustmentD (AcStockAdjustmentDID, AcStockAdjustmentMID, ItemNo, AcStockID, AcStockUOMID, AcStockAdjustmentTypeID, ItemQuantity, ItemRemark1)
-                SELECT D.AcWelroNiaStockAdjustmentDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.AcDYMAdjustmentTypeID, D.Quantity, D.Remark
-                FROM AcWelroNiaStockAdjustmentD D WHERE D.AcWelroNiaStockAdjustmentMID = @DocumentMID;';
+                INSERT INTO ' + @Erp + N'AcStockAdjustmentD (AcStockAdjustmentDID, AcStockAdjustmentMID, ItemNo, AcStockID, AcStockUOMID, AcStockAdjustmentTypeID, AdjustmentFactor, ItemQuantity, CreateBy, CreateDate)
+                SELECT D.AcWelroNiaStockAdjustmentDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.AcDYMAdjustmentTypeID,
+                       CASE WHEN T.PlusMinus = N''-'' OR T.AdjustmentFactor < 0 THEN -1 ELSE 1 END, D.Quantity, @UserID, GETDATE()
+                FROM AcWelroNiaStockAdjustmentD D
+                INNER JOIN ' + @Erp + N'AcStockAdjustmentType T ON T.AcStockAdjustmentTypeID = D.AcDYMAdjustmentTypeID
+                WHERE D.AcWelroNiaStockAdjustmentMID = @DocumentMID;';
             EXEC sp_executesql @Sql, N'@PostMID varchar(20), @DocumentMID nvarchar(50), @CompanyID nvarchar(50), @UserID nvarchar(256)',
                  @PostMID = @PostMID, @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @UserID = @UserID;
 

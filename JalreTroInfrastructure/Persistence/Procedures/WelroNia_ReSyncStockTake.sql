@@ -77,11 +77,11 @@ BEGIN
 
             SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockTakeD WHERE AcStockTakeMID = @PostMID;
                 DELETE FROM ' + @Erp + N'AcStockTakeM WHERE AcStockTakeMID = @PostMID;
-                INSERT INTO ' + @Erp + N'AcStockTakeM (AcStockTakeMID, AcCompanyID, DocumentDate, AcLocationID, RefDocumentNo, DocumentRemark, IsHold, CreateBy, CreateDate)
+                INSERT INTO ' + @Erp + N'AcStockTakeM (AcStockTakeMID, AcCompanyID, DocumentDate, AcLocationID, RefDocumentNo, Remark, IsHold, CreateBy, CreateDate)
                 SELECT @PostMID, @CompanyID, M.DocumentDate, M.AcDYMLocationID, M.AcWelroNiaStockTakeMID, M.Remark, @IsHold, @UserID, GETDATE()
                 FROM AcWelroNiaStockTakeM M WHERE M.AcWelroNiaStockTakeMID = @DocumentMID;
-                INSERT INTO ' + @Erp + N'AcStockTakeD (AcStockTakeDID, AcStockTakeMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, ItemRemark1)
-                SELECT D.AcWelroNiaStockTakeDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity, D.Remark
+                INSERT INTO ' + @Erp + N'AcStockTakeD (AcStockTakeDID, AcStockTakeMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, OldQuantity, CreateBy, CreateDate)
+                SELECT D.AcWelroNiaStockTakeDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity, D.OldQuantity, @UserID, GETDATE()
                 FROM AcWelroNiaStockTakeD D WHERE D.AcWelroNiaStockTakeMID = @DocumentMID;';
             EXEC sp_executesql @Sql, N'@PostMID varchar(20), @DocumentMID nvarchar(50), @CompanyID nvarchar(50), @UserID nvarchar(256), @IsHold nvarchar(1)',
                  @PostMID = @PostMID, @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @UserID = @UserID, @IsHold = @IsHold;

@@ -79,13 +79,13 @@ BEGIN
 
             SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockTakeD WHERE AcStockTakeMID = @PostMID;
                 DELETE FROM ' + @Erp + N'AcStockTakeM WHERE AcStockTakeMID = @PostMID;
-                INSERT INTO ' + @Erp + N'AcStockTakeM (AcStockTakeMID, AcCompanyID, DocumentDate, AcLocationID, RefDocumentNo, DocumentRemark, IsHold, CreateBy, CreateDate)
+                INSERT INTO ' + @Erp + N'AcStockTakeM (AcStockTakeMID, AcCompanyID, DocumentDate, AcLocationID, RefDocumentNo, Remark, IsHold, CreateBy, CreateDate)
                 SELECT @PostMID, @CompanyID, ISNULL((SELECT MAX(CM.DocumentDate) FROM AcWelroNiaStockTakeCycleM CM WHERE CM.AcWelroNiaStockTakeCycleID = M.AcWelroNiaStockTakeCycleID), M.CreatedOn),
                        M.AcDYMLocationID, M.AcWelroNiaStockTakeCycleID, M.Remark, @IsHold, @UserID, GETDATE()
                 FROM AcWelroNiaStockTakeCycle M WHERE M.AcWelroNiaStockTakeCycleID = @DocumentMID;
-                INSERT INTO ' + @Erp + N'AcStockTakeD (AcStockTakeDID, AcStockTakeMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, ItemRemark1)
+                INSERT INTO ' + @Erp + N'AcStockTakeD (AcStockTakeDID, AcStockTakeMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, OldQuantity, CreateBy, CreateDate)
                 SELECT D.AcWelroNiaStockTakeCycleDID, @PostMID, ROW_NUMBER() OVER (ORDER BY CM.DocumentDate, CM.AcWelroNiaStockTakeCycleMID, D.ItemNo),
-                       D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity, D.Remark
+                       D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity, D.OldQuantity, @UserID, GETDATE()
                 FROM AcWelroNiaStockTakeCycleM CM
                 INNER JOIN AcWelroNiaStockTakeCycleD D ON D.AcWelroNiaStockTakeCycleMID = CM.AcWelroNiaStockTakeCycleMID
                 WHERE CM.AcWelroNiaStockTakeCycleID = @DocumentMID;';

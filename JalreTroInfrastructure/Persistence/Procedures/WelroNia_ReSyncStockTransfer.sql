@@ -78,12 +78,12 @@ BEGIN
 
             SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockTransferD WHERE AcStockTransferMID = @PostMID;
                 DELETE FROM ' + @Erp + N'AcStockTransferM WHERE AcStockTransferMID = @PostMID;
-                INSERT INTO ' + @Erp + N'AcStockTransferM (AcStockTransferMID, AcCompanyID, DocumentDate, AcLocationFromID, AcLocationToID, RefDocumentNo, DocumentRemark, CreateBy, CreateDate)
+                INSERT INTO ' + @Erp + N'AcStockTransferM (AcStockTransferMID, AcCompanyID, DocumentDate, AcLocationFromID, AcLocationToID, RefDocumentNo, Remark, CreateBy, CreateDate)
                 SELECT @PostMID, @CompanyID, M.DocumentDate, M.AcDYMLocationID, M.AcDYMLocationToID, M.AcWelroNiaStockTransferMID, M.Remark, @UserID, GETDATE()
                 FROM AcWelroNiaStockTransferM M WHERE M.AcWelroNiaStockTransferMID = @DocumentMID;
-                INSERT INTO ' + @Erp + N'AcStockTransferD (AcStockTransferDID, AcStockTransferMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, ItemRemark1, MatchType, MatchDocumentNo, MatchItemNo)
-                SELECT D.AcWelroNiaStockTransferDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity, D.Remark,
-                       CASE WHEN D.IsMatch = 1 THEN D.MatchType END, CASE WHEN D.IsMatch = 1 THEN D.MatchDocumentNo END, CASE WHEN D.IsMatch = 1 THEN D.MatchItemNo ELSE 0 END
+                INSERT INTO ' + @Erp + N'AcStockTransferD (AcStockTransferDID, AcStockTransferMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, MatchType, MatchDocumentNo, MatchItemNo, CreateBy, CreateDate)
+                SELECT D.AcWelroNiaStockTransferDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity,
+                       CASE WHEN D.IsMatch = 1 THEN D.MatchType END, CASE WHEN D.IsMatch = 1 THEN D.MatchDocumentNo END, CASE WHEN D.IsMatch = 1 THEN D.MatchItemNo ELSE 0 END, @UserID, GETDATE()
                 FROM AcWelroNiaStockTransferD D WHERE D.AcWelroNiaStockTransferMID = @DocumentMID;';
             EXEC sp_executesql @Sql, N'@PostMID varchar(20), @DocumentMID nvarchar(50), @CompanyID nvarchar(50), @UserID nvarchar(256)',
                  @PostMID = @PostMID, @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @UserID = @UserID;

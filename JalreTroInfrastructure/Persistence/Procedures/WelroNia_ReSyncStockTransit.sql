@@ -70,7 +70,7 @@ BEGIN
                 FROM ' + @Erp + N'AcStockTransitM M INNER JOIN ' + @Erp + N'AcStockTransitD D ON D.AcStockTransitMID = M.AcStockTransitMID
                 WHERE M.AcStockTransitMID = @PostMID
                 UNION ALL
-                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationTransitID, @Sign * D.ItemQuantity
+                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationIDTransit, @Sign * D.ItemQuantity
                 FROM ' + @Erp + N'AcStockTransitM M INNER JOIN ' + @Erp + N'AcStockTransitD D ON D.AcStockTransitMID = M.AcStockTransitMID
                 WHERE M.AcStockTransitMID = @PostMID';
 
@@ -78,12 +78,12 @@ BEGIN
 
             SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockTransitD WHERE AcStockTransitMID = @PostMID;
                 DELETE FROM ' + @Erp + N'AcStockTransitM WHERE AcStockTransitMID = @PostMID;
-                INSERT INTO ' + @Erp + N'AcStockTransitM (AcStockTransitMID, AcCompanyID, DocumentDate, AcLocationFromID, AcLocationToID, AcLocationTransitID, RefDocumentNo, DocumentRemark, CreateBy, CreateDate)
+                INSERT INTO ' + @Erp + N'AcStockTransitM (AcStockTransitMID, AcCompanyID, DocumentDate, AcLocationFromID, AcLocationToID, AcLocationIDTransit, RefDocumentNo, Remark, CreateBy, CreateDate)
                 SELECT @PostMID, @CompanyID, M.DocumentDate, M.AcDYMLocationID, M.AcDYMLocationToID, M.AcDYMLocationTransitID, M.AcWelroNiaStockTransitMID, M.Remark, @UserID, GETDATE()
                 FROM AcWelroNiaStockTransitM M WHERE M.AcWelroNiaStockTransitMID = @DocumentMID;
-                INSERT INTO ' + @Erp + N'AcStockTransitD (AcStockTransitDID, AcStockTransitMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, ItemRemark1, MatchType, MatchDocumentNo, MatchItemNo)
-                SELECT D.AcWelroNiaStockTransitDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity, D.Remark,
-                       CASE WHEN D.IsMatch = 1 THEN D.MatchType END, CASE WHEN D.IsMatch = 1 THEN D.MatchDocumentNo END, CASE WHEN D.IsMatch = 1 THEN D.MatchItemNo ELSE 0 END
+                INSERT INTO ' + @Erp + N'AcStockTransitD (AcStockTransitDID, AcStockTransitMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, MatchType, MatchDocumentNo, MatchItemNo, CreateBy, CreateDate)
+                SELECT D.AcWelroNiaStockTransitDID, @PostMID, D.ItemNo, D.AcDYMStockID, D.AcDYMUOMID, D.StockBarcode, D.Quantity,
+                       CASE WHEN D.IsMatch = 1 THEN D.MatchType END, CASE WHEN D.IsMatch = 1 THEN D.MatchDocumentNo END, CASE WHEN D.IsMatch = 1 THEN D.MatchItemNo ELSE 0 END, @UserID, GETDATE()
                 FROM AcWelroNiaStockTransitD D WHERE D.AcWelroNiaStockTransitMID = @DocumentMID;';
             EXEC sp_executesql @Sql, N'@PostMID varchar(20), @DocumentMID nvarchar(50), @CompanyID nvarchar(50), @UserID nvarchar(256)',
                  @PostMID = @PostMID, @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @UserID = @UserID;

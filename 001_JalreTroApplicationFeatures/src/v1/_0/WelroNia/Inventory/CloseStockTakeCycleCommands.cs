@@ -38,12 +38,14 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         private readonly IApplicationDbContext dbContext;
         private readonly IWelroNiaService welroNiaService;
         private readonly IAuditService auditService;
+        private readonly IConfiguration configuration;
         public CloseStockTakeCycleHandler(IHttpContextAccessor httpContextAccessor, IApplicationDbContext dbContext, IWelroNiaService welroNiaService, IAuditService auditService, IConfiguration configuration)
         {
             this.httpContextAccessor = httpContextAccessor;
             this.dbContext = dbContext;
             this.welroNiaService = welroNiaService;
             this.auditService = auditService;
+            this.configuration = configuration;
         }
 
         /// <summary>
@@ -112,6 +114,22 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     // rolls the update back. The audit entry after this block is written only once
                     // the close has committed.
                     transaction.Complete();
+                }
+
+                // The closed cycle's counted lines become one stock take, numbered from the "STOCK TAKE" series.
+                using (var connection = new SqlConnection(configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+                {
+                    await connection.OpenAsync(cancellationToken);
+                    using var sqlTransaction = connection.BeginTransaction();
+                    string postDocumentNo = await GenerateNewPostDocumentNo(connection, sqlTransaction, request.ConnectionID, existStockTakeC.AcDYMLocationID);
+                    if (!await CheckPostDocumenNoExists(connection, sqlTransaction, postDocumentNo))
+                    {
+                        var cycleLines = await dbContext.AcWelroNiaStockTakeCycleM.Where(m => m.AcWelroNiaStockTakeCycleID == existStockTakeC.AcWelroNiaStockTakeCycleID).Join(dbContext.AcWelroNiaStockTakeCycleD, m => m.AcWelroNiaStockTakeCycleMID, d => d.AcWelroNiaStockTakeCycleMID, (m, d) => d).ToListAsync(cancellationToken);
+                        await InsertStockTakeMaster(connection, sqlTransaction, new AcWelroNiaStockTakeM { AcWelroNiaStockTakeMID = existStockTakeC.AcWelroNiaStockTakeCycleID, DocumentDate = DateTime.UtcNow, Status = 0, AcDYMCompanyID = existStockTakeC.AcDYMCompanyID, AcWelroNiaConnectionID = existStockTakeC.AcWelroNiaConnectionID, AcDYMLocationID = existStockTakeC.AcDYMLocationID, AcWelroNiaTerminalID = existStockTakeC.AcWelroNiaTerminalID, Remark = existStockTakeC.Remark, TotalItem = cycleLines.Count, PostMID = postDocumentNo, CreatedOn = DateTime.UtcNow, CreatedBy = userId });
+                        for (int i = 0; i < cycleLines.Count; i++)
+                            await InsertStockTakeDetail(connection, sqlTransaction, new AcWelroNiaStockTakeD { AcWelroNiaStockTakeDID = cycleLines[i].AcWelroNiaStockTakeCycleDID, AcWelroNiaStockTakeMID = existStockTakeC.AcWelroNiaStockTakeCycleID, AcDYMStockID = cycleLines[i].AcDYMStockID, AcDYMUOMID = cycleLines[i].AcDYMUOMID, Quantity = cycleLines[i].Quantity, ItemNo = i + 1, CreatedOn = DateTime.UtcNow, CreatedBy = userId });
+                        await sqlTransaction.CommitAsync(cancellationToken);
+                    }
                 }
 
                 // Audit log if needed

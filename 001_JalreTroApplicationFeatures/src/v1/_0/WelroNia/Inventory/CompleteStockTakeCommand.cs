@@ -42,6 +42,7 @@ public class CompleteStockTakeHandler : IRequestHandler<CompleteStockTakeCommand
     IApplicationDbContext _dbContext;
     IWelroNiaService _welroNiaService;
     IAuditService _auditService;
+    IConfiguration _configuration;
     public CompleteStockTakeHandler(IHttpContextAccessor httpContextAccessor,
                 IApplicationDbContext dbContext,
                 IWelroNiaService welroNiaService,
@@ -52,6 +53,7 @@ public class CompleteStockTakeHandler : IRequestHandler<CompleteStockTakeCommand
         _dbContext = dbContext;
         _welroNiaService = welroNiaService;
         _auditService = auditService;
+        _configuration = configuration;
     }
 
     public async Task<Envelope<CommonResponseWelroNia>> Handle(CompleteStockTakeCommand request, CancellationToken cancellationToken)
@@ -116,6 +118,20 @@ public class CompleteStockTakeHandler : IRequestHandler<CompleteStockTakeCommand
 
             //update stock take status to `Completed`
             existStockTake.Status = 5;
+
+            // A completed stock take not numbered yet takes its number from the "STOCK TAKE" series.
+            if (string.IsNullOrEmpty(existStockTake.PostMID))
+            {
+                using var connection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection"));
+                await connection.OpenAsync(cancellationToken);
+                using var transaction = connection.BeginTransaction();
+                string postDocumentNo = await GenerateNewPostDocumentNo(connection, transaction, request.ConnectionID, existStockTake.AcDYMLocationID);
+                if (!await CheckPostDocumenNoExists(connection, transaction, postDocumentNo))
+                {
+                    existStockTake.PostMID = postDocumentNo;
+                    await transaction.CommitAsync(cancellationToken);
+                }
+            }
 
             // Async flow must be enabled so the ambient transaction follows the awaited
             // SaveChangesAsync; without it the scope does not flow across the await.

@@ -1,0 +1,258 @@
+using System.Net;
+using System.Text.Json;
+using Microsoft.Data.SqlClient;
+
+namespace JalreTro.Tests;
+
+/// <summary>
+/// The terminal's inventory documents through the API on a WelroNia connection to the ERP stand-in:
+/// upload, list, get, sync into the ERP, resync, compare, delete, stock-take counting and the
+/// recurring stock-take processing (J30–J44, J62, J89).
+/// </summary>
+public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
+{
+    private static readonly DateTime Today = DateTime.Today;
+
+    private static string NewId() => "T" + Guid.NewGuid().ToString("N")[..11].ToUpperInvariant();
+
+    private static string Camel(string name) => char.ToLowerInvariant(name[0]) + name[1..];
+
+    private async Task<JsonElement> Call(string route, Dictionary<string, object?> body)
+    {
+        body["ConnectionID"] = erp.ConnectionId;
+        return await ErpFixture.Payload(await erp.Post("/api/v1.0/WelroNia/" + route, body));
+    }
+
+    private static Dictionary<string, object?> Document(string mid, string linesKey, int status, (string, object?)[] header, int lines = 2)
+    {
+        var document = new Dictionary<string, object?>
+        {
+            ["DocumentMID"] = mid, ["DocumentDate"] = Today, ["Status"] = status, ["Remark"] = "test", ["TotalItem"] = lines, ["CreatedOn"] = Today,
+            [linesKey] = Enumerable.Range(1, lines).Select(i => new
+            {
+                DocumentDID = $"{mid}-{i}", StockID = i == 1 ? "ITEM001" : "ITEM002", UnitID = "UNIT", StockBarcode = i == 1 ? "9550000000011" : "9550000000035",
+                Quantity = i + 1m, ItemNo = i, Remark = "", CreatedOn = Today, ActualCreatedOn = Today,
+                AcAdjustmentTypeID = "FOUND", AcDYMAdjustmentTypeDesc = "Found in store", AcDYMAdjustmentType = "+", AcDYMAdjustmentTypeFactor = 1
+            }).ToArray()
+        };
+        foreach (var (key, value) in header)
+            document[key] = value;
+        return document;
+    }
+
+    /// <summary>Uploads two documents of two lines of a kind (adjustment, take, transfer, transit) and returns their IDs.</summary>
+    private async Task<string[]> Upload(string kind, int status = 0)
+    {
+        var mids = new[] { NewId(), NewId() };
+        (string, object?)[] header = kind switch
+        {
+            "StockTransfer" => [("LocationFromID", "HQ-01"), ("LocationToID", "HQ-02")],
+            "StockTransit" => [("LocationFromID", "HQ-01"), ("LocationToID", "HQ-02"), ("LocationTransitID", "HQ-02")],
+            _ => [("LocationID", "HQ-01")]
+        };
+        await Call($"Create{kind}List", new() { ["TerminalID"] = "T1", [kind + "List"] = mids.Select(m => Document(m, kind + "DList", status, header)).ToArray() });
+        return mids;
+    }
+
+    /// <summary>Opens a cycle, uploads two count documents of two lines into it and closes it; returns the cycle ID.</summary>
+    private async Task<string> ClosedCycle()
+    {
+        var cycle = NewId();
+        await Call("CreateStockTakeCycleList", new() { ["TerminalID"] = "T1", ["StockTakeCycleList"] = new[] { Document(cycle, "None", 0, [("LocationID", "HQ-01")], 0) } });
+        await Call("CreateStockTakeCycleMList", new()
+        {
+            ["TerminalID"] = "T1",
+            ["StockTakeCycleList"] = new[] { NewId(), NewId() }.Select((m, i) => Document(m, "StockTakeCycleDList", 0, [("StockTakeCycleID", cycle), ("LocationID", "HQ-01"), ("Bay", "B" + i), ("Shelf", "S1")])).ToArray()
+        });
+        await Call("CloseStockTakeCycle", new() { ["TerminalID"] = "T1", ["StockTakeCycleID"] = cycle, ["Remark"] = "closed" });
+        return cycle;
+    }
+
+    private async Task<JsonElement[]> List(string kind, string search, int synced = 0)
+    {
+        var page = await Call($"Get{kind}List", new() { ["PageNumber"] = 1, ["RowsPerPage"] = 50, ["SearchText"] = search, ["IsSyncedToGalsaRo"] = synced, ["StartDate"] = Today.AddDays(-1), ["EndDate"] = Today.AddDays(1) });
+        return page.GetProperty(Camel(kind) + "List").GetProperty("items").EnumerateArray().ToArray();
+    }
+
+    private async Task<int> ErpCount(string table, params string[] references)
+    {
+        await using var connection = new SqlConnection(erp.ErpConnectionString);
+        await connection.OpenAsync();
+        await using var command = new SqlCommand($"SELECT COUNT(*) FROM {table} WHERE RefDocumentNo IN (@a, @b)", connection);
+        command.Parameters.AddWithValue("@a", references[0]);
+        command.Parameters.AddWithValue("@b", references.Length > 1 ? references[1] : references[0]);
+        return (int)(await command.ExecuteScalarAsync())!;
+    }
+
+    /// <summary>Syncs all pending documents of the kind and returns the result rows of the given documents.</summary>
+    private async Task<JsonElement[]> Sync(string kind, params string[] mids)
+    {
+        var result = await Call($"Sync{kind}List", new());
+        return result.GetProperty("syncGalsaRoResponseList").EnumerateArray().Where(r => mids.Contains(r.GetProperty("documentMID").GetString())).ToArray();
+    }
+
+    private async Task ListGetDelete(string kind, string key, string[] mids)
+    {
+        Assert.Single(await List(kind, mids[0]));
+        var document = await Call($"Get{kind}", new() { ["DocumentMID"] = mids[1] });
+        Assert.Contains(mids[1], document.GetRawText());
+        await Call($"Delete{kind}", new() { [key] = mids[0] });
+        Assert.Empty(await List(kind, mids[0]));
+    }
+
+    private async Task SyncResync(string kind, string key, string erpTable, string[] mids)
+    {
+        // the recurring job may have synced one of them first; then the route leaves it out
+        Assert.All(await Sync(kind, mids), r => Assert.True(r.GetProperty("isSuccess").GetBoolean()));
+        Assert.Equal(2, await ErpCount(erpTable, mids));
+        Assert.Single(await List(kind, mids[0], synced: 1));
+        var resync = await Call($"Resync{kind}", new() { [key] = mids[0] });
+        Assert.True(resync.GetProperty("response").GetProperty("isSuccess").GetBoolean());
+        Assert.Equal(2, await ErpCount(erpTable, mids));
+    }
+
+    private async Task CompareAllMatch(string kind, string[] mids)
+    {
+        var compare = await Call($"Compare{kind}List", new() { ["StartDate"] = Today.AddDays(-1), ["EndDate"] = Today.AddDays(1) });
+        var documents = compare.GetProperty("compareList").EnumerateArray().Where(d => mids.Contains(d.GetProperty("documentMID").GetString())).ToArray();
+        Assert.Equal(mids.Length, documents.Length);
+        Assert.All(documents, d => Assert.True(d.GetProperty("isAllMatch").GetBoolean()));
+    }
+
+    private async Task<string[]> CompletedStockTakes()
+    {
+        var mids = await Upload("StockTake");
+        foreach (var mid in mids)
+            await Call("CompleteStockTake", new() { ["StockTakeMID"] = mid });
+        return mids;
+    }
+
+    [Fact]
+    public async Task J30_StockAdjustments_ListGetDelete() => await ListGetDelete("StockAdjustment", "StockAdjustmentMID", await Upload("StockAdjustment"));
+
+    [Fact]
+    public async Task J31_StockAdjustments_SyncIntoTheErpAndResync() => await SyncResync("StockAdjustment", "StockAdjustmentMID", "AcStockAdjustmentM", await Upload("StockAdjustment"));
+
+    [Fact]
+    public async Task J32_StockAdjustments_CompareWithTheErp()
+    {
+        var mids = await Upload("StockAdjustment");
+        await Sync("StockAdjustment", mids);
+        await CompareAllMatch("StockAdjustment", mids);
+    }
+
+    [Fact]
+    public async Task J33_StockTakes_ListGetDelete() => await ListGetDelete("StockTake", "StockTakeMID", await Upload("StockTake"));
+
+    [Fact]
+    public async Task J34_StockTakes_CompletedOnesSyncIntoTheErpAndResync() => await SyncResync("StockTake", "StockTakeMID", "AcStockTakeM", await CompletedStockTakes());
+
+    [Fact]
+    public async Task J35_StockTakes_CompareWithTheErp()
+    {
+        var mids = await CompletedStockTakes();
+        await Sync("StockTake", mids);
+        await CompareAllMatch("StockTake", mids);
+    }
+
+    [Fact]
+    public async Task J36_StockTakeCycles_OpenCountCloseAndDelete()
+    {
+        var cycle = await ClosedCycle();
+        var cycles = await List("StockTakeCycle", cycle);
+        Assert.Equal(2, Assert.Single(cycles).GetProperty("totalDocuments").GetInt32());
+        var document = await Call("GetStockTakeCycle", new() { ["DocumentMID"] = cycle });
+        var countDocument = document.GetProperty("stockTakeCycle").GetProperty("stockTakeCycleMList")[0].GetProperty("documentMID").GetString();
+        await Call("DeleteStockTakeCycleM", new() { ["StockTakeCycleMID"] = countDocument });
+        await Call("DeleteStockTakeCycle", new() { ["StockTakeCycleID"] = cycle });
+        Assert.Empty(await List("StockTakeCycle", cycle));
+    }
+
+    [Fact]
+    public async Task J37_StockTakeCycles_ClosedOnesSyncIntoTheErpAndResync()
+    {
+        var cycle = await ClosedCycle();
+        Assert.All(await Sync("StockTakeCycle", cycle), r => Assert.True(r.GetProperty("isSuccess").GetBoolean()));
+        Assert.Equal(1, await ErpCount("AcStockTakeM", cycle));
+        var resync = await Call("ResyncStockTakeCycle", new() { ["StockTakeCycleID"] = cycle });
+        Assert.True(resync.GetProperty("response").GetProperty("isSuccess").GetBoolean());
+    }
+
+    [Fact]
+    public async Task J38_StockTakeCycles_CompareWithTheErp()
+    {
+        var cycle = await ClosedCycle();
+        await Sync("StockTakeCycle", cycle);
+        await CompareAllMatch("StockTakeCycle", [cycle]);
+    }
+
+    [Fact]
+    public async Task J39_StockTransits_ListGetDelete() => await ListGetDelete("StockTransit", "StockTransitMID", await Upload("StockTransit"));
+
+    [Fact]
+    public async Task J40_StockTransits_SyncIntoTheErpAndResync() => await SyncResync("StockTransit", "StockTransitMID", "AcStockTransitM", await Upload("StockTransit"));
+
+    [Fact]
+    public async Task J41_StockTransits_CompareWithTheErp()
+    {
+        var mids = await Upload("StockTransit");
+        await Sync("StockTransit", mids);
+        await CompareAllMatch("StockTransit", mids);
+    }
+
+    [Fact]
+    public async Task J42_StockTransfers_ListGetDelete() => await ListGetDelete("StockTransfer", "StockTransferMID", await Upload("StockTransfer"));
+
+    [Fact]
+    public async Task J43_StockTransfers_SyncIntoTheErpAndResync() => await SyncResync("StockTransfer", "StockTransferMID", "AcStockTransferM", await Upload("StockTransfer"));
+
+    [Fact]
+    public async Task J44_StockTransfers_CompareWithTheErp()
+    {
+        var mids = await Upload("StockTransfer");
+        await Sync("StockTransfer", mids);
+        await CompareAllMatch("StockTransfer", mids);
+    }
+
+    [Fact]
+    public async Task J62_StockTakeCounting_AssignEditRecountDeleteComplete()
+    {
+        var mid = (await Upload("StockTake"))[0];
+        await Call("AssignStockTakeList", new() { ["DocumentMIDList"] = new[] { mid }, ["IsAssignOthers"] = false });
+        Assert.Equal(2, (await Call("GetStockTakeDetailsList", new() { ["DocumentMID"] = mid, ["PageNumber"] = 1, ["RowsPerPage"] = 10 })).GetProperty("detailsList").GetArrayLength());
+        await Call("ModifyStockTakeDetailsList", new() { ["DocumentMID"] = mid, ["StockTakeDList"] = new[] { new { DocumentDID = mid + "-1", Quantity = 7m } } });
+        await Call("ModifyStockTakeDetailsListStatus", new() { ["DocumentMID"] = mid, ["DocumentDIDList"] = new[] { mid + "-2" }, ["isPendingRestock"] = true });
+        var refused = await erp.Post("/api/v1.0/WelroNia/CompleteStockTake", new { ConnectionID = erp.ConnectionId, StockTakeMID = mid });
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        await Call("DeleteStockTakeDetailsList", new() { ["DocumentMID"] = mid, ["DocumentDIDList"] = new[] { mid + "-2" } });
+        Assert.True((await Call("CompleteStockTake", new() { ["StockTakeMID"] = mid })).GetProperty("response").GetProperty("isSuccess").GetBoolean());
+    }
+
+    [Fact]
+    public async Task J89_ProcessStockTakeList_AppliesHeldStockTakesFromTheRecurringJob()
+    {
+        var setting = await Call("GetSysSettingsByConnection", new());
+        await Call("UpdateSysSettings", new()
+        {
+            ["SysSettingID"] = setting.GetProperty("sysSettingID").GetString(), ["ConcurrencyStamp"] = setting.GetProperty("concurrencyStamp").GetString(),
+            ["StockTakeUDGroup"] = "UDG1", ["SupPOReqUDGroup"] = "UDG1", ["StockTakeUDGClosingTime"] = "23:59", ["SupPOReqUDGClosingTime"] = "23:59",
+            ["IsStockTakePostAsHold"] = true, ["IsEnableStockTakeProcess"] = true
+        });
+        var mids = await CompletedStockTakes();
+        await Sync("StockTake", mids);
+        var trigger = await erp.Client.PostAsync("/hangfire/recurring/trigger", new FormUrlEncodedContent([new("jobs[]", "ProcessStockTakeList")]));
+        Assert.True(trigger.IsSuccessStatusCode);
+        await using var connection = new SqlConnection(erp.ErpConnectionString);
+        await connection.OpenAsync();
+        var held = 2;
+        for (var i = 0; i < 60 && held > 0; i++)
+        {
+            await Task.Delay(500);
+            await using var command = new SqlCommand("SELECT COUNT(*) FROM AcStockTakeM WHERE RefDocumentNo IN (@a, @b) AND IsHold = 'Y'", connection);
+            command.Parameters.AddWithValue("@a", mids[0]);
+            command.Parameters.AddWithValue("@b", mids[1]);
+            held = (int)(await command.ExecuteScalarAsync())!;
+        }
+        Assert.Equal(0, held);
+    }
+}

@@ -10,7 +10,7 @@ BEGIN
     SET NOCOUNT ON;
     DECLARE @Docs TABLE (RowNo int IDENTITY(1, 1) PRIMARY KEY, DocumentID nvarchar(50), PostMID nvarchar(20), Db nvarchar(128), CompanyID nvarchar(50), AsHold bit);
     DECLARE @Row int = 1, @Count int, @DocumentID nvarchar(50), @PostMID nvarchar(20), @Db nvarchar(128), @CompanyID nvarchar(50),
-            @AsHold bit, @Erp nvarchar(200), @Sql nvarchar(max);
+            @AsHold bit, @Erp nvarchar(200), @Sql nvarchar(max), @MoveSelect nvarchar(max);
 
     INSERT INTO @Docs (DocumentID, PostMID, Db, CompanyID, AsHold)
     SELECT M.AcWelroNiaStockTakeCycleID, M.PostMID, C.GalsaroName, C.AcDYMCompanyID, S.IsStockTakeCycleProcessAsHold
@@ -26,38 +26,35 @@ BEGIN
     BEGIN
         SELECT @DocumentID = DocumentID, @PostMID = PostMID, @Db = Db, @CompanyID = CompanyID, @AsHold = AsHold FROM @Docs WHERE RowNo = @Row;
         SET @Erp = QUOTENAME(@Db) + N'.dbo.';
-        IF OBJECT_ID(N'tempdb..#Move') IS NOT NULL DROP TABLE #Move;
-        CREATE TABLE #Move (AcStockID nvarchar(30), AcStockUOMID nvarchar(20), AcLocationID nvarchar(20), Quantity decimal(18, 4));
         BEGIN TRY
             -- the counted quantities become the location balances
-            SET @Sql = N'INSERT INTO #Move (AcStockID, AcStockUOMID, AcLocationID, Quantity)
-                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID, SUM(D.ItemQuantity) - ISNULL(MAX(B.BalanceQuantity), 0)
+            SET @MoveSelect = N'SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID AS AcLocationID, SUM(D.ItemQuantity) - ISNULL(MAX(B.BalanceQuantity), 0) AS Quantity
                 FROM ' + @Erp + N'AcStockTakeM M
                 INNER JOIN ' + @Erp + N'AcStockTakeD D ON D.AcStockTakeMID = M.AcStockTakeMID
                 LEFT JOIN ' + @Erp + N'AcStockBalanceLocation B ON B.AcStockID = D.AcStockID AND B.AcStockUOMID = D.AcStockUOMID AND B.AcLocationID = M.AcLocationID
                 WHERE M.AcStockTakeMID = @PostMID
                 GROUP BY D.AcStockID, D.AcStockUOMID, M.AcLocationID';
-            EXEC sp_executesql @Sql, N'@PostMID nvarchar(20)', @PostMID = @PostMID;
 
             BEGIN TRANSACTION;
-                -- the ERP keeps the balance per location and per company
+                -- the ERP keeps the balance per company and per location (the company's first: a stock take's
+                -- movement is reckoned from the location balance before it changes)
                 SET @Sql = N'UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
-                    FROM ' + @Erp + N'AcStockBalanceLocation B
-                    INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
-                        ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
-                    INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
-                    SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM #Move X
-                    WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
-                    GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID;
-                    UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
                     FROM ' + @Erp + N'AcStockBalanceCompany B
-                    INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID) X
+                    INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM (' + @MoveSelect + N') Mv GROUP BY AcStockID, AcStockUOMID) X
                         ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND B.AcCompanyID = @CompanyID;
                     INSERT INTO ' + @Erp + N'AcStockBalanceCompany (AcStockID, AcStockUOMID, AcCompanyID, BalanceQuantity)
-                    SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM #Move X
+                    SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM (' + @MoveSelect + N') X
                     WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceCompany B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcCompanyID = @CompanyID)
-                    GROUP BY X.AcStockID, X.AcStockUOMID;';
-                EXEC sp_executesql @Sql, N'@CompanyID nvarchar(50)', @CompanyID = @CompanyID;
+                    GROUP BY X.AcStockID, X.AcStockUOMID;
+                    UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                    FROM ' + @Erp + N'AcStockBalanceLocation B
+                    INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM (' + @MoveSelect + N') Mv GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
+                        ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
+                    INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
+                    SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM (' + @MoveSelect + N') X
+                    WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
+                    GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID';
+                EXEC sp_executesql @Sql, N'@PostMID nvarchar(20), @CompanyID nvarchar(50)', @PostMID = @PostMID, @CompanyID = @CompanyID;
 
                 SET @Sql = N'UPDATE ' + @Erp + N'AcStockTakeM SET IsHold = CASE WHEN @AsHold = 1 THEN N''Y'' ELSE N''N'' END WHERE AcStockTakeMID = @PostMID';
                 EXEC sp_executesql @Sql, N'@PostMID nvarchar(20), @AsHold bit', @PostMID = @PostMID, @AsHold = @AsHold;
@@ -70,7 +67,6 @@ BEGIN
                 ROLLBACK TRANSACTION;
             PRINT N'WelroNia_ProcessStockTakeCycleList: ' + @DocumentID + N': ' + ERROR_MESSAGE();
         END CATCH
-        DROP TABLE #Move;
         SET @Row = @Row + 1;
     END
 END

@@ -49,8 +49,6 @@ BEGIN
 
     IF @Message IS NULL
     BEGIN
-        IF OBJECT_ID(N'tempdb..#Move') IS NOT NULL DROP TABLE #Move;
-        CREATE TABLE #Move (AcStockID nvarchar(30), AcStockUOMID nvarchar(20), AcLocationID nvarchar(20), Quantity decimal(18, 4));
         BEGIN TRY
             IF @@TRANCOUNT = 0
             BEGIN
@@ -67,12 +65,29 @@ BEGIN
 
             -- the stock movement of the ERP copy (approved documents only; each line signed by its
             -- adjustment type), once taken back, once made
-            DECLARE @MoveSql nvarchar(max) = N'INSERT INTO #Move (AcStockID, AcStockUOMID, AcLocationID, Quantity)
-                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID, @Sign * D.ItemQuantity * CASE WHEN D.AdjustmentFactor < 0 THEN -1 ELSE 1 END
+            DECLARE @MoveSelect nvarchar(max) = N'SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID AS AcLocationID, @Sign * D.ItemQuantity * CASE WHEN D.AdjustmentFactor < 0 THEN -1 ELSE 1 END AS Quantity
                 FROM ' + @Erp + N'AcStockAdjustmentM M
                 INNER JOIN ' + @Erp + N'AcStockAdjustmentD D ON D.AcStockAdjustmentMID = M.AcStockAdjustmentMID
                 WHERE M.AcStockAdjustmentMID = @PostMID AND M.IsPendingApproval = N''N''';
-            EXEC sp_executesql @MoveSql, N'@PostMID varchar(20), @Sign int', @PostMID = @PostMID, @Sign = -1;
+            -- the ERP keeps the balance per company and per location (the company's first: a stock take's
+            -- movement is reckoned from the location balance before it changes)
+            DECLARE @ApplySql nvarchar(max) = N'UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                FROM ' + @Erp + N'AcStockBalanceCompany B
+                INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM (' + @MoveSelect + N') Mv GROUP BY AcStockID, AcStockUOMID) X
+                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND B.AcCompanyID = @CompanyID;
+                INSERT INTO ' + @Erp + N'AcStockBalanceCompany (AcStockID, AcStockUOMID, AcCompanyID, BalanceQuantity)
+                SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM (' + @MoveSelect + N') X
+                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceCompany B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcCompanyID = @CompanyID)
+                GROUP BY X.AcStockID, X.AcStockUOMID;
+                UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                FROM ' + @Erp + N'AcStockBalanceLocation B
+                INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM (' + @MoveSelect + N') Mv GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
+                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
+                INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
+                SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM (' + @MoveSelect + N') X
+                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
+                GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID';
+            EXEC sp_executesql @ApplySql, N'@PostMID varchar(20), @Sign int, @CompanyID nvarchar(50)', @PostMID = @PostMID, @Sign = -1, @CompanyID = @CompanyID;
 
             SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockAdjustmentD WHERE AcStockAdjustmentMID = @PostMID;
                 DELETE FROM ' + @Erp + N'AcStockAdjustmentM WHERE AcStockAdjustmentMID = @PostMID;
@@ -89,26 +104,8 @@ BEGIN
             EXEC sp_executesql @Sql, N'@PostMID varchar(20), @DocumentMID nvarchar(50), @CompanyID nvarchar(50), @UserID nvarchar(256)',
                  @PostMID = @PostMID, @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @UserID = @UserID;
 
-            EXEC sp_executesql @MoveSql, N'@PostMID varchar(20), @Sign int', @PostMID = @PostMID, @Sign = 1;
+            EXEC sp_executesql @ApplySql, N'@PostMID varchar(20), @Sign int, @CompanyID nvarchar(50)', @PostMID = @PostMID, @Sign = 1, @CompanyID = @CompanyID;
 
-            -- the ERP keeps the balance per location and per company
-            SET @Sql = N'UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
-                FROM ' + @Erp + N'AcStockBalanceLocation B
-                INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
-                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
-                INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
-                SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM #Move X
-                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
-                GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID;
-                UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
-                FROM ' + @Erp + N'AcStockBalanceCompany B
-                INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID) X
-                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND B.AcCompanyID = @CompanyID;
-                INSERT INTO ' + @Erp + N'AcStockBalanceCompany (AcStockID, AcStockUOMID, AcCompanyID, BalanceQuantity)
-                SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM #Move X
-                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceCompany B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcCompanyID = @CompanyID)
-                GROUP BY X.AcStockID, X.AcStockUOMID;';
-            EXEC sp_executesql @Sql, N'@CompanyID nvarchar(50)', @CompanyID = @CompanyID;
 
             UPDATE AcWelroNiaStockAdjustmentM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaStockAdjustmentMID = @DocumentMID;
             UPDATE AcWelroNiaStockAdjustmentD SET PostDate = GETDATE() WHERE AcWelroNiaStockAdjustmentMID = @DocumentMID;
@@ -126,7 +123,6 @@ BEGIN
             SET @IsSuccess = 0;
             SET @Message = N'Stock adjustment ' + @DocumentMID + N': ' + ERROR_MESSAGE();
         END CATCH
-        DROP TABLE #Move;
     END
 
     IF @NoResultRow = 0

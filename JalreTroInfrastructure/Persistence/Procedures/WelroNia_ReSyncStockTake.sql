@@ -50,8 +50,6 @@ BEGIN
 
     IF @Message IS NULL
     BEGIN
-        IF OBJECT_ID(N'tempdb..#Move') IS NOT NULL DROP TABLE #Move;
-        CREATE TABLE #Move (AcStockID nvarchar(30), AcStockUOMID nvarchar(20), AcLocationID nvarchar(20), Quantity decimal(18, 4));
         BEGIN TRY
             IF @@TRANCOUNT = 0
             BEGIN
@@ -67,13 +65,30 @@ BEGIN
                 THROW 50001, N'No document number could be generated for this connection and location.', 1;
 
             -- a stock take not on hold sets the location balance to the counted quantity
-            DECLARE @MoveSql nvarchar(max) = N'INSERT INTO #Move (AcStockID, AcStockUOMID, AcLocationID, Quantity)
-                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID, SUM(D.ItemQuantity) - ISNULL(MAX(B.BalanceQuantity), 0)
+            DECLARE @MoveSelect nvarchar(max) = N'SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationID AS AcLocationID, SUM(D.ItemQuantity) - ISNULL(MAX(B.BalanceQuantity), 0) AS Quantity
                 FROM ' + @Erp + N'AcStockTakeM M
                 INNER JOIN ' + @Erp + N'AcStockTakeD D ON D.AcStockTakeMID = M.AcStockTakeMID
                 LEFT JOIN ' + @Erp + N'AcStockBalanceLocation B ON B.AcStockID = D.AcStockID AND B.AcStockUOMID = D.AcStockUOMID AND B.AcLocationID = M.AcLocationID
                 WHERE M.AcStockTakeMID = @PostMID AND M.IsHold = N''N'' AND @Sign = 1
                 GROUP BY D.AcStockID, D.AcStockUOMID, M.AcLocationID';
+            -- the ERP keeps the balance per company and per location (the company's first: a stock take's
+            -- movement is reckoned from the location balance before it changes)
+            DECLARE @ApplySql nvarchar(max) = N'UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                FROM ' + @Erp + N'AcStockBalanceCompany B
+                INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM (' + @MoveSelect + N') Mv GROUP BY AcStockID, AcStockUOMID) X
+                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND B.AcCompanyID = @CompanyID;
+                INSERT INTO ' + @Erp + N'AcStockBalanceCompany (AcStockID, AcStockUOMID, AcCompanyID, BalanceQuantity)
+                SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM (' + @MoveSelect + N') X
+                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceCompany B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcCompanyID = @CompanyID)
+                GROUP BY X.AcStockID, X.AcStockUOMID;
+                UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                FROM ' + @Erp + N'AcStockBalanceLocation B
+                INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM (' + @MoveSelect + N') Mv GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
+                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
+                INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
+                SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM (' + @MoveSelect + N') X
+                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
+                GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID';
 
             SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockTakeD WHERE AcStockTakeMID = @PostMID;
                 DELETE FROM ' + @Erp + N'AcStockTakeM WHERE AcStockTakeMID = @PostMID;
@@ -86,26 +101,8 @@ BEGIN
             EXEC sp_executesql @Sql, N'@PostMID varchar(20), @DocumentMID nvarchar(50), @CompanyID nvarchar(50), @UserID nvarchar(256), @IsHold nvarchar(1)',
                  @PostMID = @PostMID, @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @UserID = @UserID, @IsHold = @IsHold;
 
-            EXEC sp_executesql @MoveSql, N'@PostMID varchar(20), @Sign int', @PostMID = @PostMID, @Sign = 1;
+            EXEC sp_executesql @ApplySql, N'@PostMID varchar(20), @Sign int, @CompanyID nvarchar(50)', @PostMID = @PostMID, @Sign = 1, @CompanyID = @CompanyID;
 
-            -- the ERP keeps the balance per location and per company
-            SET @Sql = N'UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
-                FROM ' + @Erp + N'AcStockBalanceLocation B
-                INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
-                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
-                INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
-                SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM #Move X
-                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
-                GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID;
-                UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
-                FROM ' + @Erp + N'AcStockBalanceCompany B
-                INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID) X
-                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND B.AcCompanyID = @CompanyID;
-                INSERT INTO ' + @Erp + N'AcStockBalanceCompany (AcStockID, AcStockUOMID, AcCompanyID, BalanceQuantity)
-                SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM #Move X
-                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceCompany B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcCompanyID = @CompanyID)
-                GROUP BY X.AcStockID, X.AcStockUOMID;';
-            EXEC sp_executesql @Sql, N'@CompanyID nvarchar(50)', @CompanyID = @CompanyID;
 
             UPDATE AcWelroNiaStockTakeM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaStockTakeMID = @DocumentMID;
             UPDATE AcWelroNiaStockTakeD SET PostDate = GETDATE() WHERE AcWelroNiaStockTakeMID = @DocumentMID;
@@ -123,7 +120,6 @@ BEGIN
             SET @IsSuccess = 0;
             SET @Message = N'Stock take ' + @DocumentMID + N': ' + ERROR_MESSAGE();
         END CATCH
-        DROP TABLE #Move;
     END
 
     IF @NoResultRow = 0

@@ -48,8 +48,6 @@ BEGIN
 
     IF @Message IS NULL
     BEGIN
-        IF OBJECT_ID(N'tempdb..#Move') IS NOT NULL DROP TABLE #Move;
-        CREATE TABLE #Move (AcStockID nvarchar(30), AcStockUOMID nvarchar(20), AcLocationID nvarchar(20), Quantity decimal(18, 4));
         BEGIN TRY
             IF @@TRANCOUNT = 0
             BEGIN
@@ -65,16 +63,33 @@ BEGIN
                 THROW 50001, N'No document number could be generated for this connection and location.', 1;
 
             -- the stock movement of the ERP copy, once taken back, once made: out of the from-location, into the to-location
-            DECLARE @MoveSql nvarchar(max) = N'INSERT INTO #Move (AcStockID, AcStockUOMID, AcLocationID, Quantity)
-                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationFromID, -@Sign * D.ItemQuantity
+            DECLARE @MoveSelect nvarchar(max) = N'SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationFromID AS AcLocationID, -@Sign * D.ItemQuantity AS Quantity
                 FROM ' + @Erp + N'AcStockTransferM M INNER JOIN ' + @Erp + N'AcStockTransferD D ON D.AcStockTransferMID = M.AcStockTransferMID
                 WHERE M.AcStockTransferMID = @PostMID
                 UNION ALL
-                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationToID, @Sign * D.ItemQuantity
+                SELECT D.AcStockID, D.AcStockUOMID, M.AcLocationToID AS AcLocationID, @Sign * D.ItemQuantity AS Quantity
                 FROM ' + @Erp + N'AcStockTransferM M INNER JOIN ' + @Erp + N'AcStockTransferD D ON D.AcStockTransferMID = M.AcStockTransferMID
                 WHERE M.AcStockTransferMID = @PostMID';
+            -- the ERP keeps the balance per company and per location (the company's first: a stock take's
+            -- movement is reckoned from the location balance before it changes)
+            DECLARE @ApplySql nvarchar(max) = N'UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                FROM ' + @Erp + N'AcStockBalanceCompany B
+                INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM (' + @MoveSelect + N') Mv GROUP BY AcStockID, AcStockUOMID) X
+                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND B.AcCompanyID = @CompanyID;
+                INSERT INTO ' + @Erp + N'AcStockBalanceCompany (AcStockID, AcStockUOMID, AcCompanyID, BalanceQuantity)
+                SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM (' + @MoveSelect + N') X
+                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceCompany B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcCompanyID = @CompanyID)
+                GROUP BY X.AcStockID, X.AcStockUOMID;
+                UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
+                FROM ' + @Erp + N'AcStockBalanceLocation B
+                INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM (' + @MoveSelect + N') Mv GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
+                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
+                INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
+                SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM (' + @MoveSelect + N') X
+                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
+                GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID';
 
-            EXEC sp_executesql @MoveSql, N'@PostMID varchar(20), @Sign int', @PostMID = @PostMID, @Sign = -1;
+            EXEC sp_executesql @ApplySql, N'@PostMID varchar(20), @Sign int, @CompanyID nvarchar(50)', @PostMID = @PostMID, @Sign = -1, @CompanyID = @CompanyID;
 
             SET @Sql = N'DELETE FROM ' + @Erp + N'AcStockTransferD WHERE AcStockTransferMID = @PostMID;
                 DELETE FROM ' + @Erp + N'AcStockTransferM WHERE AcStockTransferMID = @PostMID;
@@ -88,26 +103,8 @@ BEGIN
             EXEC sp_executesql @Sql, N'@PostMID varchar(20), @DocumentMID nvarchar(50), @CompanyID nvarchar(50), @UserID nvarchar(256)',
                  @PostMID = @PostMID, @DocumentMID = @DocumentMID, @CompanyID = @CompanyID, @UserID = @UserID;
 
-            EXEC sp_executesql @MoveSql, N'@PostMID varchar(20), @Sign int', @PostMID = @PostMID, @Sign = 1;
+            EXEC sp_executesql @ApplySql, N'@PostMID varchar(20), @Sign int, @CompanyID nvarchar(50)', @PostMID = @PostMID, @Sign = 1, @CompanyID = @CompanyID;
 
-            -- the ERP keeps the balance per location and per company
-            SET @Sql = N'UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
-                FROM ' + @Erp + N'AcStockBalanceLocation B
-                INNER JOIN (SELECT AcStockID, AcStockUOMID, AcLocationID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID, AcLocationID) X
-                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND X.AcLocationID = B.AcLocationID;
-                INSERT INTO ' + @Erp + N'AcStockBalanceLocation (AcStockID, AcStockUOMID, AcLocationID, BalanceQuantity)
-                SELECT X.AcStockID, X.AcStockUOMID, X.AcLocationID, SUM(X.Quantity) FROM #Move X
-                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceLocation B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcLocationID = X.AcLocationID)
-                GROUP BY X.AcStockID, X.AcStockUOMID, X.AcLocationID;
-                UPDATE B SET BalanceQuantity = B.BalanceQuantity + X.Quantity
-                FROM ' + @Erp + N'AcStockBalanceCompany B
-                INNER JOIN (SELECT AcStockID, AcStockUOMID, SUM(Quantity) AS Quantity FROM #Move GROUP BY AcStockID, AcStockUOMID) X
-                    ON X.AcStockID = B.AcStockID AND X.AcStockUOMID = B.AcStockUOMID AND B.AcCompanyID = @CompanyID;
-                INSERT INTO ' + @Erp + N'AcStockBalanceCompany (AcStockID, AcStockUOMID, AcCompanyID, BalanceQuantity)
-                SELECT X.AcStockID, X.AcStockUOMID, @CompanyID, SUM(X.Quantity) FROM #Move X
-                WHERE NOT EXISTS (SELECT 1 FROM ' + @Erp + N'AcStockBalanceCompany B WHERE B.AcStockID = X.AcStockID AND B.AcStockUOMID = X.AcStockUOMID AND B.AcCompanyID = @CompanyID)
-                GROUP BY X.AcStockID, X.AcStockUOMID;';
-            EXEC sp_executesql @Sql, N'@CompanyID nvarchar(50)', @CompanyID = @CompanyID;
 
             UPDATE AcWelroNiaStockTransferM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaStockTransferMID = @DocumentMID;
             UPDATE AcWelroNiaStockTransferD SET PostDate = GETDATE() WHERE AcWelroNiaStockTransferMID = @DocumentMID;
@@ -125,7 +122,6 @@ BEGIN
             SET @IsSuccess = 0;
             SET @Message = N'Stock transfer ' + @DocumentMID + N': ' + ERROR_MESSAGE();
         END CATCH
-        DROP TABLE #Move;
     END
 
     IF @NoResultRow = 0

@@ -108,7 +108,7 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
         builder.Entity<ApplicationPermission>().HasOne(p => p.Parent).WithMany(p => p.Permissions).HasForeignKey(p => p.ParentId);
 
         builder.Entity<AcGalsaroUsers>().HasKey(e => e.AcGalsaroUserLinkID);
-        builder.Entity<AcStock>().HasKey(e => new { e.AcWelroNiaConnectionID, e.AcDYMStockID, e.AcDYMUOMID });
+        builder.Entity<AcStock>().HasKey(e => new { e.AcWelroNiaConnectionID, e.AcDYMStockID, e.AcDYMUOMID, e.StockBarcode });
         builder.Entity<AcWelroNiaConnections>().HasKey(e => e.AcWelroNiaConnectionID);
         builder.Entity<AcWelroNiaSysSettings>().HasKey(e => e.AcWelroNiaSysSettingID);
         builder.Entity<AcWelroNiaSysBarcodeScanRule>().HasKey(e => e.AcWelroNiaBarcodeScanRuleID);

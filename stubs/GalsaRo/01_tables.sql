@@ -1186,7 +1186,11 @@ CREATE TABLE AcCusShipToAddress (
     ShipToContact2 nvarchar(200) NULL,
     ShipToAttention nvarchar(200) NULL,
     ItemDisplaySeq int NULL,
-    Stamp int NOT NULL DEFAULT 0
+    Stamp int NOT NULL DEFAULT 0,
+    CreateBy nvarchar(200) NULL,
+    CreateDate datetime NULL,
+    EditBy nvarchar(200) NULL,
+    EditDate datetime NULL
 );
 CREATE TABLE AcCusStatementD (
     DocumentNo nvarchar(50) NULL,
@@ -1286,7 +1290,8 @@ CREATE TABLE AcDocumentAs (
 );
 CREATE TABLE AcDocumentD (
     AcDocumentDID nvarchar(50) NULL,
-    AcDocumentDDesc nvarchar(200) NULL
+    AcDocumentDDesc nvarchar(200) NULL,
+    IsLocationControl nvarchar(1) NULL
 );
 CREATE TABLE AcDocumentLockAs (
     AcDocumentLockAsID nvarchar(50) NULL,
@@ -1308,7 +1313,30 @@ CREATE TABLE AcEInvoiceAddressState (
     AcEInvoiceAddressStateDesc nvarchar(200) NULL
 );
 CREATE TABLE AcEInvoiceClientSecretGroup (
-    AcEInvoiceStoreID nvarchar(50) NULL
+    AcEInvoiceStoreID nvarchar(50) NULL,
+    ClientID nvarchar(50) NULL,
+    ClientSecret nvarchar(max) NULL,
+    ClientName nvarchar(200) NULL,
+    ClientSecretExpiryDate datetime NULL,
+    IsActive nvarchar(1) NULL,
+    CreateBy nvarchar(200) NULL,
+    CreateDate datetime NULL,
+    EditBy nvarchar(200) NULL,
+    EditDate datetime NULL
+);
+CREATE TABLE AcEInvoiceClientSecretToken (
+    AcEInvoiceStoreID nvarchar(50) NULL,
+    ClientID nvarchar(50) NULL,
+    ClientSecret nvarchar(max) NULL,
+    AccessToken nvarchar(max) NULL,
+    AccessTokenExpiresIn int NULL,
+    AccessTokenExpiresDateTime datetime NULL,
+    AccessTokenLoginDateTime datetime NULL,
+    AccessTokenOnBehalfOf nvarchar(max) NULL,
+    CreateBy nvarchar(200) NULL,
+    CreateDate datetime NULL,
+    EditBy nvarchar(200) NULL,
+    EditDate datetime NULL
 );
 CREATE TABLE AcEInvoiceDocumentFlow (
     AcEInvoiceDocumentFlowID nvarchar(50) NULL,
@@ -1322,12 +1350,56 @@ CREATE TABLE AcEInvoiceDocumentType (
 CREATE TABLE AcEInvoiceProjectM (
     AcEInvoiceProjectMID nvarchar(50) NULL,
     AcEInvoiceStoreID nvarchar(50) NULL,
-    AcCompanyID nvarchar(50) NULL
+    AcCompanyID nvarchar(50) NULL,
+    EffectiveDate datetime NULL
 );
 CREATE TABLE AcEInvoiceStore (
     AcEInvoiceStoreID nvarchar(50) NULL,
     AcCompanyID nvarchar(50) NULL,
-    EInvoiceVersion nvarchar(200) NULL
+    EInvoiceVersion nvarchar(200) NULL,
+    ClientID nvarchar(50) NULL,
+    ClientSecret nvarchar(max) NULL,
+    ClientLoginOption nvarchar(200) NULL,
+    APIBaseUrl nvarchar(max) NULL,
+    LoginAsTaxPayerSystemEndpoint nvarchar(max) NULL,
+    LoginAsIntermediarySystemEndpoint nvarchar(max) NULL,
+    GetAllDocumentTypesEndpoint nvarchar(max) NULL,
+    GetDocumentTypeEndpoint nvarchar(max) NULL,
+    GetDocumentTypeVersionEndpoint nvarchar(max) NULL,
+    GetNotificationsEndpoint nvarchar(max) NULL,
+    ValidateTaxpayerTINEndpoint nvarchar(max) NULL,
+    SubmitDocumentsEndpoint nvarchar(max) NULL,
+    CancelDocumentEndpoint nvarchar(max) NULL,
+    RejectDocumentEndpoint nvarchar(max) NULL,
+    GetRecentDocumentsEndpoint nvarchar(max) NULL,
+    GetSubmissionEndpoint nvarchar(max) NULL,
+    GetDocumentEndpoint nvarchar(max) NULL,
+    GetDocumentDetailsEndpoint nvarchar(max) NULL,
+    SearchDocumentsEndpoint nvarchar(max) NULL,
+    InvoicingPortalUrl nvarchar(max) NULL,
+    EInvoiceRegTIN nvarchar(200) NULL,
+    EInvoiceRegType nvarchar(200) NULL,
+    EInvoiceRegNumber nvarchar(50) NULL,
+    EInvoiceRegTIN_IsSoleProprietor nvarchar(200) NULL,
+    TaxpayerSoftCertFileAttachment varbinary(max) NULL,
+    TaxpayerSoftCertFileName nvarchar(200) NULL,
+    TaxpayerSoftCertFilePassword nvarchar(200) NULL,
+    IntermediaryClientID nvarchar(50) NULL,
+    IntermediaryClientSecret nvarchar(max) NULL,
+    IntermediarySoftCertFileAttachment varbinary(max) NULL,
+    IntermediarySoftCertFileName nvarchar(200) NULL,
+    IntermediarySoftCertFilePassword nvarchar(200) NULL,
+    ClientLoginMethod nvarchar(200) NULL,
+    AccessTokenLoginDateTime datetime NULL,
+    AccessTokenOnBehalfOf nvarchar(max) NULL,
+    AccessToken nvarchar(max) NULL,
+    AccessTokenExpiresIn int NULL,
+    AccessTokenExpiresDateTime datetime NULL,
+    ClientSecretExpiryDate datetime NULL,
+    IntermediarySoftCertEffectiveDate datetime NULL,
+    IntermediarySoftCertExpirationDate datetime NULL,
+    EditBy nvarchar(200) NULL,
+    EditDate datetime NULL
 );
 CREATE TABLE AcEInvoiceTransactionD (
     AcEInvoiceTransactionDID nvarchar(50) NULL,
@@ -1811,6 +1883,15 @@ CREATE TABLE AcStockGroup (
     AcStockGroupID nvarchar(50) NULL,
     AcStockGroupDesc nvarchar(200) NULL
 );
+CREATE TABLE AcStockPosting (
+    DocumentType nvarchar(200) NULL,
+    DocumentNo nvarchar(50) NULL,
+    AcStockID nvarchar(50) NULL,
+    AcStockUOMID nvarchar(50) NULL,
+    AcLocationID nvarchar(50) NULL,
+    AcCompanyID nvarchar(50) NULL,
+    Quantity decimal(19,4) NULL
+);
 CREATE TABLE AcStockPromotion (
     AcStockID nvarchar(50) NULL,
     AcStockUOMID nvarchar(50) NULL,
@@ -2207,7 +2288,8 @@ CREATE TABLE AcTellaNexGalsaRoConfig (
 );
 CREATE TABLE AcTerm (
     AcTermID nvarchar(50) NULL,
-    AcTermDesc nvarchar(200) NULL
+    AcTermDesc nvarchar(200) NULL,
+    TermDays int NULL
 );
 CREATE TABLE AcUser (
     AcUserID nvarchar(50) NULL,

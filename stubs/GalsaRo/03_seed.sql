@@ -51,7 +51,7 @@ INSERT INTO AcModuleD (AcModuleDID, AcModuleHID, AcModuleDDesc, ParentID, AcObje
     ('SALES-QT', 'SALES', 'Quotation', 'SALES-H', 'AcCusQuotation', '/customer/quotation', 'description', 2),
     ('SALES-SO', 'SALES', 'Sales Order', 'SALES-H', 'AcCusSalesOrder', '/customer/sales-order', 'shopping_cart', 3);
 
-INSERT INTO AcTerm (AcTermID, AcTermDesc) VALUES ('C.O.D.', 'Cash on delivery'), ('30 DAYS', '30 days');
+INSERT INTO AcTerm (AcTermID, AcTermDesc, TermDays) VALUES ('C.O.D.', 'Cash on delivery', 0), ('30 DAYS', '30 days', 30);
 INSERT INTO AcArea (AcAreaID, AcAreaDesc) VALUES ('NA', 'Not applicable'), ('KL', 'Kuala Lumpur');
 INSERT INTO AcSalesmanGroup (AcSalesmanGroupID, AcSalesmanGroupDesc) VALUES ('SG1', 'Retail team');
 INSERT INTO AcSalesman (AcSalesmanID, AcSalesmanName, AcSalesmanGroupID) VALUES ('S001', 'Lim Wei', 'SG1'), ('S002', 'Siti Noor', 'SG1');
@@ -90,8 +90,18 @@ INSERT INTO AcEInvoiceDocumentFlow (AcEInvoiceDocumentFlowID, AcEInvoiceDocument
     ('Open', 'Open', 1), ('Ready to Submit', 'Ready to Submit', 2), ('Submitted', 'Submitted', 3), ('Accepted', 'Accepted', 4), ('Rejected', 'Rejected', 5),
     ('Validated - Success', 'Validated - Success', 6), ('Validated - Failed', 'Validated - Failed', 7), ('Cancellation - Success', 'Cancellation - Success', 8),
     ('Open from Cancelled', 'Open from Cancelled', 9), ('Not Applicable', 'Not Applicable', 10);
-INSERT INTO AcEInvoiceStore (AcEInvoiceStoreID, AcCompanyID, EInvoiceVersion) VALUES ('ST01', 'HQ', '1.0');
-INSERT INTO AcEInvoiceProjectM (AcEInvoiceProjectMID, AcEInvoiceStoreID, AcCompanyID) VALUES ('P001', 'ST01', 'HQ');
+-- E-invoice store: the company logs in as a taxpayer system ('TPS') with a static client; ClientSecret is encrypted like PwdLogin.
+INSERT INTO AcEInvoiceStore (AcEInvoiceStoreID, AcCompanyID, EInvoiceVersion, ClientID, ClientSecret, ClientLoginOption, ClientLoginMethod, APIBaseUrl,
+    LoginAsTaxPayerSystemEndpoint, LoginAsIntermediarySystemEndpoint, GetAllDocumentTypesEndpoint, GetDocumentTypeEndpoint, GetDocumentTypeVersionEndpoint,
+    GetNotificationsEndpoint, ValidateTaxpayerTINEndpoint, SubmitDocumentsEndpoint, CancelDocumentEndpoint, RejectDocumentEndpoint, GetRecentDocumentsEndpoint,
+    GetSubmissionEndpoint, GetDocumentEndpoint, GetDocumentDetailsEndpoint, SearchDocumentsEndpoint, InvoicingPortalUrl, EInvoiceRegTIN, EInvoiceRegType,
+    EInvoiceRegNumber, EInvoiceRegTIN_IsSoleProprietor, AccessToken, AccessTokenExpiresIn)
+VALUES ('ST01', 'HQ', '1.0', 'demo-client', 'YPpi3LzWSDNjvmy71Xe8miKqjHypd8t8', 'TPS', 'Static', 'https://einvoice.example',
+    '/connect/token', '/connect/token', '/api/v1.0/documenttypes', '/api/v1.0/documenttypes/{id}', '/api/v1.0/documenttypes/{id}/versions/{vid}',
+    '/api/v1.0/notifications/taxpayer', '/api/v1.0/taxpayer/validate/{tin}', '/api/v1.0/documentsubmissions', '/api/v1.0/documents/state/{uuid}/state',
+    '/api/v1.0/documents/state/{uuid}/state', '/api/v1.0/documents/recent', '/api/v1.0/documentsubmissions/{submissionUid}', '/api/v1.0/documents/{uuid}/raw',
+    '/api/v1.0/documents/{uuid}/details', '/api/v1.0/documents/search', 'https://portal.einvoice.example', 'C20000000001', 'BRN', '201901000001', 'N', '', 0);
+INSERT INTO AcEInvoiceProjectM (AcEInvoiceProjectMID, AcEInvoiceStoreID, AcCompanyID, EffectiveDate) VALUES ('P001', 'ST01', 'HQ', '2025-01-01');
 
 -- Stock
 INSERT INTO AcStockDepartment (AcStockDepartmentID, AcStockDepartmentDesc, AcStockDepartmentIDParentID, NodeOrderNo, NodeLevel, IsActive) VALUES
@@ -143,8 +153,9 @@ INSERT INTO AcStockSupplierAs (AcStockID, AcStockUOMID, AcSupplierID, SupplierPr
     ('ITEM001', 'UNIT', 'V001', 0.80), ('ITEM001', 'CTN', 'V001', 9.60), ('ITEM002', 'UNIT', 'V001', 3.20), ('ITEM003', 'UNIT', 'V002', 2.10), ('ITEM003', 'PACK', 'V002', 12.60);
 
 -- Running numbers (web front end): one series per document and company
-INSERT INTO AcDocumentD (AcDocumentDID, AcDocumentDDesc) VALUES ('AcCusQuotation', 'Customer Quotation'), ('AcCusSalesOrder', 'Customer Sales Order'),
-    ('AcCusInvoice', 'Customer Invoice'), ('AcCusCreditNote', 'Customer Credit Note');
+-- IsLocationControl: the document is kept to the user's locations when the company enables location control
+INSERT INTO AcDocumentD (AcDocumentDID, AcDocumentDDesc, IsLocationControl) VALUES ('AcCusQuotation', 'Customer Quotation', 'Y'), ('AcCusSalesOrder', 'Customer Sales Order', 'Y'),
+    ('AcCusInvoice', 'Customer Invoice', 'Y'), ('AcCusCreditNote', 'Customer Credit Note', 'Y');
 INSERT INTO AcDocumentAs (AcDocumentAsID, AcDocumentDID, AcCompanyID, AcDocumentAsDesc, Prefix, LastNumber, Digit, YearMonthFormat, EnableRunningNumberByYearMonth, IsDefault) VALUES
     ('QT-HQ', 'AcCusQuotation', 'HQ', 'Quotation HQ', 'QT', 2, 6, '', 'N', 'Y'), ('SO-HQ', 'AcCusSalesOrder', 'HQ', 'Sales order HQ', 'SO', 2, 6, '', 'N', 'Y'),
     ('IV-HQ', 'AcCusInvoice', 'HQ', 'Invoice HQ', 'IV', 1, 6, '', 'N', 'Y'), ('CN-HQ', 'AcCusCreditNote', 'HQ', 'Credit note HQ', 'CN', 0, 6, 'yyMM', 'Y', 'Y');

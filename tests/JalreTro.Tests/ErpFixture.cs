@@ -29,6 +29,8 @@ public sealed class ErpFixture : IAsyncLifetime
     public string ConnectionId { get; private set; } = "";
     /// <summary>The plain ERP connection string (its Base64 form is what the configuration stores).</summary>
     public string ErpConnectionString { get; private set; } = "";
+    /// <summary>The project's database, as the API is configured.</summary>
+    public string SharedConnectionString { get; private set; } = "";
 
     public ErpFixture() => Client = _factory.CreateClient();
 
@@ -38,7 +40,8 @@ public sealed class ErpFixture : IAsyncLifetime
             new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "1.0 Build 1" });
         Token = (await signIn.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("accessToken").GetString()!;
 
-        var shared = new SqlConnectionStringBuilder(_factory.Services.GetRequiredService<IConfiguration>().GetConnectionString("MultiTenantSharedDbConnection"));
+        SharedConnectionString = _factory.Services.GetRequiredService<IConfiguration>().GetConnectionString("MultiTenantSharedDbConnection")!;
+        var shared = new SqlConnectionStringBuilder(SharedConnectionString);
         ErpConnectionString = $"Server={shared.DataSource};Database={ErpDatabase};User Id={shared.UserID};Password={shared.Password};Encrypt=False;TrustServerCertificate=True;";
 
         var tenant = await Payload(await Post("/api/v1.0/Tenants/CreateTenant", new

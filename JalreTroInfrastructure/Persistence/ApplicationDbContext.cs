@@ -121,6 +121,22 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
         foreach (var property in builder.Model.GetEntityTypes().Where(t => typeof(IConcurrencyStamp).IsAssignableFrom(t.ClrType))
                      .Select(t => t.FindProperty(nameof(IConcurrencyStamp.ConcurrencyStamp))).Where(p => p != null))
             property!.IsNullable = true;
+
+        // Inline inserts of WelroNia documents leave out the columns the entities initialise ("NA", true,
+        // 0...): the database gives those columns the entity's initial value as their default.
+        foreach (var entityType in builder.Model.GetEntityTypes().Where(t => t.ClrType.Namespace == typeof(AcWelroNiaConnections).Namespace && t.ClrType.GetConstructor(Type.EmptyTypes) != null))
+        {
+            var initial = Activator.CreateInstance(entityType.ClrType);
+            foreach (var property in entityType.GetProperties().Where(p => !p.IsKey() && !p.IsNullable && p.PropertyInfo != null
+                         && (p.ClrType == typeof(string) || p.ClrType == typeof(bool) || p.ClrType == typeof(int) || p.ClrType == typeof(decimal))))
+            {
+                var value = property.PropertyInfo!.GetValue(initial);
+                if (value == null)
+                    continue;
+                property.SetDefaultValue(value);
+                property.Sentinel = value;
+            }
+        }
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
         return document;
     }
 
-    /// <summary>Uploads two documents of two lines of a kind (adjustment, take, transfer, transit) and returns their IDs.</summary>
+    /// <summary>Uploads two documents of two lines of a kind (adjustment, take, transfer, transit), one an upload, and returns their IDs.</summary>
     private async Task<string[]> Upload(string kind, int status = 0)
     {
         var mids = new[] { NewId(), NewId() };
@@ -50,7 +50,8 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
             "StockTransit" => [("LocationFromID", "HQ-01"), ("LocationToID", "HQ-02"), ("LocationTransitID", "HQ-02")],
             _ => [("LocationID", "HQ-01")]
         };
-        await Call($"Create{kind}List", new() { ["TerminalID"] = "T1", [kind + "List"] = mids.Select(m => Document(m, kind + "DList", status, header)).ToArray() });
+        foreach (var mid in mids)
+            await Call($"Create{kind}List", new() { ["TerminalID"] = "T1", [kind + "List"] = new[] { Document(mid, kind + "DList", status, header) } });
         return mids;
     }
 
@@ -142,7 +143,15 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J33_StockTakes_ListGetDelete() => await ListGetDelete("StockTake", "StockTakeMID", await Upload("StockTake"));
+    public async Task J33_StockTakes_ListGetDeleteAndAMiscountedUpload()
+    {
+        await ListGetDelete("StockTake", "StockTakeMID", await Upload("StockTake"));
+        var miscounted = Document(NewId(), "StockTakeDList", 0, [("LocationID", "HQ-01")]);
+        miscounted["TotalItem"] = 3;
+        var refused = await erp.Post("/api/v1.0/WelroNia/CreateStockTakeList", new Dictionary<string, object?> { ["ConnectionID"] = erp.ConnectionId, ["TerminalID"] = "T1", ["StockTakeList"] = new[] { miscounted } });
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Contains("Details List Count(2)", await refused.Content.ReadAsStringAsync());
+    }
 
     [Fact]
     public async Task J34_StockTakes_CompletedOnesSyncIntoTheErpAndResync() => await SyncResync("StockTake", "StockTakeMID", "AcStockTakeM", await CompletedStockTakes());

@@ -27,11 +27,11 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     {
         var document = new Dictionary<string, object?>
         {
-            ["DocumentMID"] = mid, ["DocumentDate"] = Today, ["Status"] = status, ["Remark"] = "test", ["TotalItem"] = lines, ["CreatedOn"] = Today,
+            ["DocumentMID"] = mid, ["RefId"] = "1", ["DocumentDate"] = Today, ["Status"] = status, ["Remark"] = "test", ["TotalItem"] = lines, ["CreatedOn"] = Today, ["CreatedBy"] = "terminal",
             [linesKey] = Enumerable.Range(1, lines).Select(i => new
             {
                 DocumentDID = $"{mid}-{i}", StockID = i == 1 ? "ITEM001" : "ITEM002", UnitID = "UNIT", StockBarcode = i == 1 ? "9550000000011" : "9550000000035",
-                Quantity = i + 1m, ItemNo = i, Remark = "", CreatedOn = Today, ActualCreatedOn = Today,
+                Quantity = i + 1m, ItemNo = i, Remark = "", CreatedOn = Today, CreatedBy = "terminal", ActualCreatedOn = Today,
                 AcAdjustmentTypeID = "FOUND", AcDYMAdjustmentTypeDesc = "Found in store", AcDYMAdjustmentType = "+", AcDYMAdjustmentTypeFactor = 1
             }).ToArray()
         };
@@ -55,7 +55,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
         return mids;
     }
 
-    /// <summary>Opens a cycle, uploads two count documents of two lines into it and closes it; returns the cycle ID.</summary>
+    /// <summary>Uploads a cycle (the upload stores it closed) and two count documents of two lines into it; returns the cycle ID.</summary>
     private async Task<string> ClosedCycle()
     {
         var cycle = NewId();
@@ -65,7 +65,6 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
             ["TerminalID"] = "T1",
             ["StockTakeCycleList"] = new[] { NewId(), NewId() }.Select((m, i) => Document(m, "StockTakeCycleDList", 0, [("StockTakeCycleID", cycle), ("LocationID", "HQ-01"), ("Bay", "B" + i), ("Shelf", "S1")])).ToArray()
         });
-        await Call("CloseStockTakeCycle", new() { ["TerminalID"] = "T1", ["StockTakeCycleID"] = cycle, ["Remark"] = "closed" });
         return cycle;
     }
 
@@ -149,7 +148,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
         var miscounted = Document(NewId(), "StockTakeDList", 0, [("LocationID", "HQ-01")]);
         miscounted["TotalItem"] = 3;
         var refused = await erp.Post("/api/v1.0/WelroNia/CreateStockTakeList", new Dictionary<string, object?> { ["ConnectionID"] = erp.ConnectionId, ["TerminalID"] = "T1", ["StockTakeList"] = new[] { miscounted } });
-        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, refused.StatusCode);
         Assert.Contains("Details List Count(2)", await refused.Content.ReadAsStringAsync());
     }
 
@@ -168,6 +167,9 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     public async Task J36_StockTakeCycles_OpenCountCloseAndDelete()
     {
         var cycle = await ClosedCycle();
+        // the upload stores the cycle closed, so both closing routes answer that it is closed
+        foreach (var route in new[] { "BeforeCloseStockTakeCycle", "CloseStockTakeCycle" })
+            Assert.Equal(HttpStatusCode.BadRequest, (await erp.Post("/api/v1.0/WelroNia/" + route, new { ConnectionID = erp.ConnectionId, TerminalID = "T1", StockTakeCycleID = cycle })).StatusCode);
         var cycles = await List("StockTakeCycle", cycle);
         Assert.Equal(2, Assert.Single(cycles).GetProperty("totalDocuments").GetInt32());
         var document = await Call("GetStockTakeCycle", new() { ["DocumentMID"] = cycle });

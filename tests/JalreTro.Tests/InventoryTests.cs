@@ -226,6 +226,15 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
+    public async Task StockInquiry_TheRefreshedStockListComparesWithTheErpBalances()
+    {
+        await Call("SyncStockList", new());
+        var compare = await Call("CompareStockInquiryList", new() { ["StartDate"] = Today.AddDays(-1), ["EndDate"] = Today.AddDays(1) });
+        var item = compare.GetProperty("compareList").EnumerateArray().Single(s => s.GetProperty("documentMID").GetString() == "ITEM001");
+        Assert.Equal(item.GetProperty("totalItemERP").GetInt32(), item.GetProperty("totalItemGalsaRo").GetInt32());
+    }
+
+    [Fact]
     public async Task J62_StockTakeCounting_AssignEditRecountDeleteComplete()
     {
         var mid = (await Upload("StockTake"))[0];

@@ -260,13 +260,14 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
         });
         var mids = await CompletedStockTakes();
         await Sync("StockTake", mids);
-        var trigger = await erp.Client.PostAsync("/hangfire/recurring/trigger", new FormUrlEncodedContent([new("jobs[]", "ProcessStockTakeList")]));
-        Assert.True(trigger.IsSuccessStatusCode);
         await using var connection = new SqlConnection(erp.ErpConnectionString);
         await connection.OpenAsync();
         var held = 2;
-        for (var i = 0; i < 60 && held > 0; i++)
+        for (var i = 0; i < 90 && held > 0; i++)
         {
+            // triggered again now and then: another test host's server may have taken the run while stopping
+            if (i % 20 == 0)
+                Assert.True((await erp.Client.PostAsync("/hangfire/recurring/trigger", new FormUrlEncodedContent([new("jobs[]", "ProcessStockTakeList")]))).IsSuccessStatusCode);
             await Task.Delay(500);
             await using var command = new SqlCommand("SELECT COUNT(*) FROM AcStockTakeM WHERE RefDocumentNo IN (@a, @b) AND IsHold = 'Y'", connection);
             command.Parameters.AddWithValue("@a", mids[0]);

@@ -1,0 +1,12 @@
+-- Stands in for the tenant's ERP database (GalsaRo): the two columns the project's WelroNia_* stock
+-- procedures write beyond 01_tables.sql: whether a stock adjustment awaits approval (its stock does not
+-- move until then) and whether a stock take is on hold (its counts are not applied until processed).
+-- Loaded by stubs/GalsaRo (GalsaRoLoader) after the other scripts.
+USE GalsaRoDemo;
+GO
+IF COL_LENGTH(N'dbo.AcStockAdjustmentM', N'IsPendingApproval') IS NULL
+    ALTER TABLE AcStockAdjustmentM ADD IsPendingApproval nvarchar(1) NULL;
+GO
+IF COL_LENGTH(N'dbo.AcStockTakeM', N'IsHold') IS NULL
+    ALTER TABLE AcStockTakeM ADD IsHold nvarchar(1) NULL;
+GO

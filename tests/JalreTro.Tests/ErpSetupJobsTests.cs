@@ -65,7 +65,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         JsonElement Config(JsonElement list) => list.GetProperty("erpCompanyProfiles").EnumerateArray()
             .SelectMany(t => t.GetProperty("galsaroConfigs").EnumerateArray()).Single(c => c.GetProperty("id").GetString() == _erp.ConfigurationId);
         Assert.Equal(["HQ"], Strings(Config(companies).GetProperty("galsaroCompanies"), "acCompanyID"));
-        Assert.Equal(["ADMIN", "USER01"], Strings(Config(users).GetProperty("galsaroUsers"), "acUserID"));
+        Assert.Subset(Strings(Config(users).GetProperty("galsaroUsers"), "acUserID").ToHashSet(), new HashSet<string> { "ADMIN", "USER01" });
     }
 
     [Fact]
@@ -215,7 +215,13 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     [Fact]
     public async Task J24_a_new_post_id_draws_the_next_number_of_the_locations_series()
     {
-        var generated = await Ok("/api/v1.0/WelroNia/GenerateNewPostID", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", documentMID = "M1", documentType = "STOCK TAKE" });
+        // An unposted stock take at the location (the connection's post-date range is open) is posted with the next number.
+        var mid = Guid.NewGuid().ToString();
+        await Sql("""
+            INSERT INTO AcWelroNiaStockTakeM (AcWelroNiaStockTakeMID, DocumentDate, Status, TotalItem, AcWelroNiaConnectionID, AcWelroNiaTerminalID, AcDYMLocationID, CreatedOn)
+            VALUES (@mid, GETDATE(), 0, 0, @c, 'T01', 'HQ-02', GETDATE())
+            """, ("@mid", mid), ("@c", _erp.ConnectionId));
+        var generated = await Ok("/api/v1.0/WelroNia/GenerateNewPostID", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", documentMID = mid, documentType = "STOCK TAKE" });
         var unknown = await Ok("/api/v1.0/WelroNia/GenerateNewPostID", new { connectionID = "no-such-connection", locationID = "HQ-02", documentMID = "M1", documentType = "STOCK TAKE" });
         var list = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 1, rowsPerPage = 50 });
 

@@ -48,6 +48,7 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
         {
             documentMID = mid, documentDate = Now, supplierID = "V001", termID = "30 DAYS", currencyID = "MYR", currencyRate = 1, locationID = "HQ-01",
             stockDepartmentID = "D1-01", status = 0, remark = "", totalPrice = 9.6, createdOn = Now, totalItem = 2,
+            deliveryDate = Now, postMID = "", acDYMCompanyID = ErpFixture.ErpCompany, // as the terminal sends them
             supPurchaseOrderDList = new[]
             {
                 Line(mid, 1, "ITEM001", "UNIT", 4, Match("AcSupPurchaseOrderReq", "PR-0001", 1), new { unitPrice = 0.8 }),

@@ -20,4 +20,7 @@ builder.WebHost.ConfigureKestrel(kestrel =>
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
 app.MapLicenceServer();
+app.MapSepApi();
+app.MapCertPortal();
+app.MapEInvoicePlatform();
 app.Run();

@@ -1,5 +1,6 @@
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Microsoft.Data.SqlClient;
 
 namespace JalreTro.Tests;
@@ -60,5 +61,70 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
         var unknown = await erp.Post("/api/v1.0/SEPSetup/SEPRecovery", new { tin = "C00000000000", sepApiVersion = "v1", step = 1 });
         Assert.False(unknown.IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public async Task J16_configures_the_tenants_locations_for_the_SEP_portal()
+    {
+        var (_, registered) = await Register();
+        var all = await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/GetAllLocation", new { tenantID = erp.TenantId }));
+        var list = JsonNode.Parse(all.GetProperty("companiesLocationList").GetRawText())!.AsArray();
+        var locations = list.SelectMany(g => g!["companyLocation"]!.AsArray()).SelectMany(c => c!["locations"]!.AsArray()).ToList();
+        Assert.Contains(locations, l => (string?)l!["acLocationID"] == "HQ-01");
+        foreach (var l in locations) l!["isChecked"] = (string?)l["acLocationID"] == "HQ-01";
+
+        await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/UpdateLocationConfiguration", new
+        {
+            tenantID = erp.TenantId, sepTenantID = registered.GetProperty("id").GetString(),
+            sepqrPrivateKey = registered.GetProperty("sepqrPrivateKey").GetString(), companiesLocationList = list
+        }));
+        Assert.Equal("Y", await ErpScalar<string>("SELECT EInvoiceIsEnableSelfServicePortal FROM AcLocation WHERE AcLocationID = 'HQ-01'"));
+        Assert.Equal("N", await ErpScalar<string>("SELECT EInvoiceIsEnableSelfServicePortal FROM AcLocation WHERE AcLocationID = 'HQ-02'"));
+        Assert.StartsWith("https://", await ErpScalar<string>("SELECT EInvoiceSelfServicePortalUrl FROM AcLocation WHERE AcLocationID = 'HQ-01'"));
+    }
+
+    private object Erp(object? client = null) =>
+        new { erpTenantID = erp.TenantId, galsaroConfigurationsID = erp.ConfigurationId, companyID = ErpFixture.ErpCompany, userID = "ADMIN", client };
+
+    // J83's two calls: the client info (downloading a new intermediary soft certificate when the stored one has
+    // expired), then the login on behalf of the company's TIN; gives the logged-in client manager.
+    private async Task<JsonNode> LoggedInClient()
+    {
+        var info = await ErpFixture.Payload(await erp.Post("/api/v1.0/web/EInvoice/GetSmartEInvoiceRestApiClientInfo", Erp()));
+        var login = await ErpFixture.Payload(await erp.Post("/api/v1.0/web/EInvoice/GetLoginInfo",
+            Erp(JsonNode.Parse(info.GetProperty("clientManager").GetRawText()))));
+        return JsonNode.Parse(login.GetProperty("clientManager").GetRawText())!;
+    }
+
+    [Fact]
+    public async Task J83_gets_the_client_info_with_a_new_soft_certificate_and_stores_the_login_token()
+    {
+        var client = await LoggedInClient();
+        Assert.True((bool)client["isLoginSuccess"]!);
+        Assert.Equal("int-client-01", await ErpScalar<string>("SELECT ClientID FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+        Assert.True(await ErpScalar<DateTime>("SELECT IntermediarySoftCertExpirationDate FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'") > DateTime.Now);
+        Assert.Equal(2, await ErpScalar<int>("SELECT COUNT(*) FROM AcEInvoiceClientSecretGroup WHERE AcEInvoiceStoreID = 'ST01' AND IsActive = 'Y'"));
+        Assert.Equal((string?)client["accessToken"], await ErpScalar<string>("SELECT AccessToken FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+        Assert.Equal("C20000000001", await ErpScalar<string>("SELECT AccessTokenOnBehalfOf FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+    }
+
+    [Fact]
+    public async Task J84_validates_and_searches_taxpayers_and_reads_a_state()
+    {
+        var client = await LoggedInClient();
+        async Task<JsonElement> Ask(string action, object body) => await ErpFixture.Payload(await erp.Post("/api/v1.0/web/EInvoice/" + action, body));
+
+        Assert.Equal(200, (await Ask("ValidateTaxpayerTin", new { client, tin = "C10000000002", regType = "BRN", regNo = "201801000002" })).GetProperty("statusCode").GetInt32());
+        Assert.Equal(200, (await Ask("ValidateTaxpayerTin", new { client, tin = "IG20000000003", regType = "NRIC", regNo = "800101105555" })).GetProperty("statusCode").GetInt32());
+        var unknown = await Ask("ValidateTaxpayerTin", new { client, tin = "C99999999999", regType = "BRN", regNo = "201801000002" });
+        Assert.Equal(404, unknown.GetProperty("statusCode").GetInt32());
+        Assert.Contains("not a registered taxpayer", unknown.GetProperty("body").GetString());
+
+        Assert.Equal("C10000000002", (await Ask("SearchTaxpayerTIN", new { client, regType = "BRN", regNo = "201801000002" })).GetProperty("tin").GetString());
+        var qr = await Ask("SearchTaxpayerQR", new { client, qrResult = Convert.ToBase64String(Encoding.UTF8.GetBytes("4f1c2a9e-0003-4c6b-9a51-demo00000003")) });
+        Assert.Equal("IG20000000003", qr.GetProperty("info").GetProperty("tin").GetString());
+
+        var state = await Ask("GetStateDescription", new { erpTenantID = erp.TenantId, galsaroConfigurationsID = erp.ConfigurationId, stateID = "10" });
+        Assert.Equal("Selangor", state.GetProperty("stateDesc").GetString());
     }
 }

@@ -9,7 +9,7 @@
 //   GET  /api/v1.0/taxpayers/qrcodeinfo/{qr text}               -> the taxpayer's fields, else 404
 //   POST /api/v1.0/documentsubmissions {"documents":[{format, document (Base64), documentHash (SHA-256 hex), codeNumber}]}
 //        -> 202 {submissionUid, acceptedDocuments:[{uuid, invoiceCodeNumber}], rejectedDocuments:[{invoiceCodeNumber, error}]}
-//        (a document whose hash does not match, or a code number sent twice by the same taxpayer, is rejected)
+//        (a document whose hash does not match, or a code number sent twice in one submission, is rejected)
 //   GET  /api/v1.0/documentsubmissions/{submissionUid}          -> {submissionUid, documentCount, dateTimeReceived,
 //        overallStatus, documentSummary:[{uuid, submissionUid, longId, internalId, typeName, status, ...}]}
 //   GET  /api/v1.0/documents/{uuid}/details                     -> the document's summary with its status
@@ -155,8 +155,8 @@ public static class EInvoicePlatform
                     problem = "The document hash does not match the document.";
                 if (problem == null && code.Length == 0)
                     problem = "The code number is missing.";
-                if (problem == null && Documents.Values.Any(d => d.IssuerTin == issuer.Tin && d.InternalId == code && d.Status == "Valid"))
-                    problem = $"Document {code} was already submitted.";
+                if (problem == null && uuids.Any(u => Documents[u].InternalId == code))
+                    problem = $"Document {code} is sent twice in this submission.";
                 if (problem != null)
                 {
                     rejected.Add(new { invoiceCodeNumber = code, error = new { code = "BadArgument", message = problem, target = code } });

@@ -176,6 +176,7 @@ sealed record SqlType(K Kind, int Len = 0, byte Prec = 0, byte Scale = 0)
 
     public static System.DateTime ParseDate(object v) => v switch
     {
+        string e when e.Trim().Length == 0 => new System.DateTime(1900, 1, 1), // SQL Server reads '' as 1900-01-01
         string s => System.DateTime.Parse(s, Inv, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
         double d => new System.DateTime(1900, 1, 1).AddDays(d),
         long l => new System.DateTime(1900, 1, 1).AddDays(l),

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -126,5 +129,82 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
         var state = await Ask("GetStateDescription", new { erpTenantID = erp.TenantId, galsaroConfigurationsID = erp.ConfigurationId, stateID = "10" });
         Assert.Equal("Selangor", state.GetProperty("stateDesc").GetString());
+    }
+
+    [Fact]
+    public async Task Einvoice_data_is_read_validated_submitted_and_its_status_brought_back()
+    {
+        var id = erp.ConfigurationId;
+        async Task<JsonElement> Ask(string action, object body) => await ErpFixture.Payload(await erp.Post("/api/v1.0/Einvoice/" + action, body));
+        string Json(JsonElement data) => data.GetProperty("transactionJsonString").GetString()!;
+
+        var invoice = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "IV-0001" }));
+        var creditNote = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "CN-0001" }));
+        Assert.Contains("C10000000002", invoice);
+        var batch = await Ask("GetBatchEinvoiceData", new { acGalsaroConfigurationID = id, documentNumbers = new[] { "IV-0001", "CN-0001", "IV-9999" } });
+        Assert.Equal(["IV-9999"], batch.GetProperty("notFoundDocuments").EnumerateArray().Select(x => x.GetString()));
+        var validation = await Ask("GetEinvoiceValidation", new { acGalsaroConfigurationID = id, documentNumber = "IV-0001" });
+        Assert.Equal("IV-0001", validation.GetProperty("documentNumber").GetString());
+
+        // The submitting side sends both documents to the platform with the token J83 stored, then hands each reply back.
+        var client = await LoggedInClient();
+        using var platform = new HttpClient { BaseAddress = new Uri((string)client["apiBaseUrl"]!) };
+        platform.DefaultRequestHeaders.Authorization = new("Bearer", (string)client["accessToken"]!);
+        var submit = new
+        {
+            documents = new[] { ("IV-0001", invoice), ("CN-0001", creditNote) }.Select(d => new
+            {
+                format = "JSON", document = Convert.ToBase64String(Encoding.UTF8.GetBytes(d.Item2)),
+                documentHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(d.Item2))), codeNumber = d.Item1
+            })
+        };
+        var submitted = await platform.PostAsJsonAsync("/api/v1.0/documentsubmissions", submit);
+        Assert.Equal(HttpStatusCode.Accepted, submitted.StatusCode);
+        var reply = JsonNode.Parse(await submitted.Content.ReadAsStringAsync())!;
+        string submissionUid = (string)reply["submissionUid"]!;
+        var accepted = reply["acceptedDocuments"]!.AsArray().ToDictionary(a => (string)a!["invoiceCodeNumber"]!, a => a!);
+        var request = new { requestDate = DateTime.Now, requestBy = "ADMIN", requestBody = JsonSerializer.Serialize(submit) };
+
+        await Ask("UpdateEinvoiceSubmissionData", new
+        {
+            acGalsaroConfigurationID = id, documentNumber = "IV-0001", documentType = "Customer Invoice", eInvoiceVersion = "1.0", requestObj = request,
+            responseObj = new { responseDate = DateTime.Now, responseBy = "platform", responseBody = new { submissionUID = submissionUid, acceptedDocuments = new[] { accepted["IV-0001"] } } },
+            submitDateTime = DateTime.Now
+        });
+        Assert.Equal(((string)accepted["IV-0001"]["uuid"]!, "Accepted"), (await ErpScalar<string>(
+            "SELECT EInvoiceSubmissionDocumentUUID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'"), await ErpScalar<string>(
+            "SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'")));
+
+        var status = JsonNode.Parse(await platform.GetStringAsync("/api/v1.0/documentsubmissions/" + submissionUid))!;
+        var summaries = status["documentSummary"]!.AsArray().ToDictionary(d => (string)d!["internalId"]!, d => d!.DeepClone());
+        status["documentSummary"] = new JsonArray(summaries["IV-0001"]);
+        await Ask("UpdateEinvoiceGetSubmissionData", new
+        {
+            acGalsaroConfigurationID = id, documentNumber = "IV-0001", documentType = "Customer Invoice", requestObj = request,
+            buyerDetails = JalreTro.Application.Common.Helpers.EncryptionService.EncryptData(invoice, JalreTro.Application.Common.Helpers.DataSecurityMethod.TripleDES_EldeNix),
+            responseObj = new { responseDate = DateTime.Now, responseBy = "platform", responseBody = status }
+        });
+        Assert.Equal("Validated - Success", await ErpScalar<string>("SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'"));
+
+        // The credit note's submission and status come back through the batch update.
+        string cnUuid = (string)accepted["CN-0001"]["uuid"]!;
+        await Ask("UpdateBatchEinvoiceSubmissionData", new
+        {
+            acGalsaroConfigurationID = id,
+            eInvoiceTransactions = new[]
+            {
+                new
+                {
+                    acEInvoiceTransactionMID = "CN-0001", documentNumber = "CN-0001", documentType = "Customer Credit Note", eInvoiceVersion = "1.0",
+                    acEInvoiceDocumentFlowID = "Validated - Success", acEInvoiceDocumentStatusID = (string?)summaries["CN-0001"]["status"],
+                    acEInvoiceDocumentOverallStatusID = (string?)status["overallStatus"], eInvoiceSubmissionUUID = submissionUid,
+                    eInvoiceSubmissionDocumentUUID = cnUuid, eInvoiceValidationUUID = cnUuid, eInvoiceSubmissionRequestDate = DateTime.Now,
+                    eInvoiceGetSubmissionOutputDocumentUUID = cnUuid, eInvoiceGetSubmissionOutputDocumentStatus = (string?)summaries["CN-0001"]["status"]
+                }
+            }
+        });
+        Assert.Equal(("Validated - Success", cnUuid), (await ErpScalar<string>(
+            "SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'CN-0001'"), await ErpScalar<string>(
+            "SELECT EInvoiceValidationUUID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'CN-0001'")));
     }
 }

@@ -7,6 +7,7 @@ using JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRecovery;
 using JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRegistration;
 using JalreTro.Application.Features.v1_0.SEPSetup.Commands.UpdateLocationConfiguration;
 using JalreTro.Application.Features.v1_0.SEPSetup.Queries.GetAllLocation;
+using JalreTro.Application.Features.v1._0.SEPSetup.Commands.SyncSEPDeleteTenant;
 using JalreTro.WebAPI.Filters;
 using JalreTro.WebAPI.Models;
 
@@ -57,6 +58,14 @@ namespace JalreTro.WebAPI.Controllers.v1_0
         [ProducesResponseType(typeof(ApiErrorResponse), 500)]
         [HttpPost("SEPRecovery")]
         public async Task<IActionResult> SEPRecovery(SEPRecoveryCommand request)
+        {
+            var response = await Sender.Send(request);
+            return TryGetResult(response);
+        }
+        [ProducesResponseType(typeof(ApiSuccessResponse<SyncSEPDeleteTenantResponse>), 200)]
+        [ProducesResponseType(typeof(ApiErrorResponse), 500)]
+        [HttpPost("SyncSEPDeleteTenant")]
+        public async Task<IActionResult> SyncSEPDeleteTenant(SyncSEPDeleteTenantCommand request)
         {
             var response = await Sender.Send(request);
             return TryGetResult(response);

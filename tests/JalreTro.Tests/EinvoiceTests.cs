@@ -64,6 +64,9 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
         var unknown = await erp.Post("/api/v1.0/SEPSetup/SEPRecovery", new { tin = "C00000000000", sepApiVersion = "v1", step = 1 });
         Assert.False(unknown.IsSuccessStatusCode);
+
+        // Deleting the tenant on the SEP side frees it to register again.
+        await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/SyncSEPDeleteTenant", new { erpTenantID = erp.TenantId.ToUpper() }));
     }
 
     [Fact]
@@ -136,6 +139,13 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
     {
         var id = erp.ConfigurationId;
         async Task<JsonElement> Ask(string action, object body) => await ErpFixture.Payload(await erp.Post("/api/v1.0/Einvoice/" + action, body));
+        // Both documents start posted and not yet submitted (the batch update skips a document already in the flow it is sent).
+        await ErpScalar<int>("UPDATE AcEInvoiceTransactionM SET AcEInvoiceDocumentFlowID = 'Ready to Submit' WHERE DocumentNumber IN ('IV-0001', 'CN-0001')");
+        var configs = await ErpFixture.Payload(await erp.Post("/api/v1.0/Einvoice/GetGalsaroConfigs", new { tenantID = erp.TenantId }));
+        Assert.Contains(configs.GetProperty("galsaroConfigsList").EnumerateArray(), c => c.GetProperty("configID").GetString()!.Equals(id, StringComparison.OrdinalIgnoreCase));
+        var location = await Ask("GetLocationInfo", new { acGalsaroConfigurationID = id, locationID = "HQ-01" });
+        Assert.Contains("HQ-01", JalreTro.Application.Common.Helpers.EncryptionService.DecryptData(location.GetProperty("locationData").GetString()!,
+            JalreTro.Application.Common.Helpers.DataSecurityMethod.TripleDES_EldeNix));
         string Json(JsonElement data) => data.GetProperty("transactionJsonString").GetString()!;
 
         var invoice = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "IV-0001" }));

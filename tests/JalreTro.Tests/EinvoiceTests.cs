@@ -115,6 +115,24 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
+    public async Task J83_a_taxpayer_system_logs_in_with_its_own_client()
+    {
+        const string store = "UPDATE AcEInvoiceStore SET ClientLoginOption = @Option, ClientID = @Client, ClientSecret = @Secret, AccessToken = '' WHERE AcEInvoiceStoreID = 'ST01'";
+        var intermediary = (await ErpScalar<string>("SELECT ClientID FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"), await ErpScalar<string>("SELECT ClientSecret FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+        await ErpScalar<int>(store, new { Option = "TPS", Client = "demo-client", Secret = "YPpi3LzWSDNjvmy71Xe8miKqjHypd8t8" });
+        try
+        {
+            var client = await LoggedInClient();
+            Assert.True((bool)client["isLoginSuccess"]!);
+            Assert.Equal((string?)client["accessToken"], await ErpScalar<string>("SELECT AccessToken FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+        }
+        finally
+        {
+            await ErpScalar<int>(store, new { Option = "IS", Client = intermediary.Item1, Secret = intermediary.Item2 });
+        }
+    }
+
+    [Fact]
     public async Task J84_validates_and_searches_taxpayers_and_reads_a_state()
     {
         var client = await LoggedInClient();

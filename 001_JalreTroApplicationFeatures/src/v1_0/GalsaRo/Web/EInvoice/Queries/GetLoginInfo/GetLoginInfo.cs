@@ -154,7 +154,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.EInvoice.Queries.GetLog
                             string strOnBehalfOfTIN = $"{request.Client.EInvoiceRegTIN}:{request.Client.EInvoiceRegNumber}";
 
                             request.Client.AccessTokenOnBehalfOf = strOnBehalfOfTIN;
-                            request.Client.myLoginResponse = await request.Client.myAPIClient.LoginAsIntermediarySystem(request.Client.myLoginRequest, strOnBehalfOfTIN);
+                            request.Client.myLoginResponse = await client.LoginAsIntermediarySystem(request.Client.myLoginRequest, strOnBehalfOfTIN);
                         }
                         else
                         {
@@ -166,7 +166,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.EInvoice.Queries.GetLog
                     else if (request.Client.ClientLoginOptionEnum == EInvoiceRestApiClientManager.ClientLoginOptions.TPS)
                     {
                         // Taxpayer
-                        request.Client.myLoginResponse = await request.Client.myAPIClient.LoginAsTaxpayerSystem(request.Client.myLoginRequest);
+                        request.Client.myLoginResponse = await client.LoginAsTaxpayerSystem(request.Client.myLoginRequest);
                     }
 
                     if (request.Client.myLoginResponse.IsSuccessStatusCode)

@@ -62,6 +62,16 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
         Assert.Equal(erp.TenantId, recovered.GetProperty("erpTenantID").GetString());
         Assert.Equal(sepTenantId, recovered.GetProperty("sepTenantID").GetString());
 
+        // Step 2 finds the registration in the ERP database, and refuses to recreate a configuration this program still has.
+        var again = await erp.Post("/api/v1.0/SEPSetup/SEPRecovery", new
+        {
+            tin, sepApiVersion = "v1", step = 2,
+            galsaroConfigs = new[] { new { id = erp.ConfigurationId, galsaroConStr = Convert.ToBase64String(Encoding.UTF8.GetBytes(erp.ErpConnectionString)), databaseName = ErpFixture.ErpDatabase, isEncoded = true } },
+            sepRecoveryData = new { erpTenantID = erp.TenantId, sepTenantID = sepTenantId.ToUpper(), enabled = true }
+        });
+        Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+        Assert.Contains(erp.ConfigurationId, await again.Content.ReadAsStringAsync(), StringComparison.OrdinalIgnoreCase);
+
         var unknown = await erp.Post("/api/v1.0/SEPSetup/SEPRecovery", new { tin = "C00000000000", sepApiVersion = "v1", step = 1 });
         Assert.False(unknown.IsSuccessStatusCode);
 

@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 # Triple DES key and IV for the stored ERP passwords (this machine's own; set them to the ERP's where one is shared)
 export JALRETRO_TRIPLEDES_KEY="${JALRETRO_TRIPLEDES_KEY:-E7LJkTYvI7mztnSf7dU5JIjWQEu7xYZx}" JALRETRO_TRIPLEDES_IV="${JALRETRO_TRIPLEDES_IV:-zTz+denCwR0=}"
 hosts="api.license.example license-portal.example ftp.updates.example api.certportal.example api.sep.example sandbox-api.sep.example submit.sep.example sandbox-submit.sep.example api.einvoice.example"
-for h in $hosts; do grep -qw "$h" /etc/hosts 2>/dev/null || echo "127.0.0.1 $h" >> /etc/hosts || true; done
+for h in $hosts; do grep -qE "[[:space:]]${h//./\\.}([[:space:]]|$)" /etc/hosts 2>/dev/null || echo "127.0.0.1 $h" >> /etc/hosts || true; done
 bash stubs/Https/make-cert.sh $hosts
 dotnet build stubs/SqlServer/SqlServerStandIn.csproj -v q -nologo
 dotnet build stubs/Smtp/SmtpStandIn.csproj -v q -nologo

@@ -1,0 +1,248 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Microsoft.Data.SqlClient;
+
+namespace JalreTro.Tests;
+
+// E-invoice and SEP jobs (J15, J16, J83, J84, e-invoice data and submission) through the API, against the HTTPS
+// stand-in (stubs/Https: SepApi, CertPortal, EInvoicePlatform) running on 443 and the ERP stand-in.
+public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
+{
+    private async Task<T?> ErpScalar<T>(string sql, object? args = null)
+    {
+        await using var con = new SqlConnection(erp.ErpConnectionString);
+        await con.OpenAsync();
+        await using var cmd = new SqlCommand(sql, con);
+        foreach (var p in (args ?? new { }).GetType().GetProperties()) cmd.Parameters.AddWithValue("@" + p.Name, p.GetValue(args) ?? DBNull.Value);
+        var value = await cmd.ExecuteScalarAsync();
+        return value is null or DBNull ? default : (T)value;
+    }
+
+    // The deployment's SEP endpoint rows (AcApiEndpoint) for the paths the SEP stand-in serves.
+    private async Task AddSepEndpoints()
+    {
+        await using var con = new SqlConnection(erp.SharedConnectionString);
+        await con.OpenAsync();
+        await using var cmd = new SqlCommand(@"
+            IF NOT EXISTS (SELECT 1 FROM AcApiEndpoint WHERE [Type] = 'SEP' AND [Desc] = 'SEPRegistration' AND [Version] = 'v1')
+                INSERT INTO AcApiEndpoint ([Desc], [Type], [Version], EndpointUrl, Active, CreatedOn) VALUES ('SEPRegistration', 'SEP', 'v1', '/api/v1.0/tenants/register', 1, GETDATE());
+            IF NOT EXISTS (SELECT 1 FROM AcApiEndpoint WHERE [Type] = 'SEP' AND [Desc] = 'SEPRecovery' AND [Version] = 'v1')
+                INSERT INTO AcApiEndpoint ([Desc], [Type], [Version], EndpointUrl, Active, CreatedOn) VALUES ('SEPRecovery', 'SEP', 'v1', '/api/v1.0/tenants/recover', 1, GETDATE());", con);
+        await cmd.ExecuteNonQueryAsync();
+    }
+
+    private async Task<(string Tin, JsonElement Registered)> Register()
+    {
+        await AddSepEndpoints();
+        string tin = "C" + Random.Shared.NextInt64(10_000_000_000, 99_999_999_999);
+        var registered = await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/SEPRegistration", new
+        {
+            subdomainName = "sep" + Guid.NewGuid().ToString("N")[..8], tin, brn = "201901000001", address = "1 Jalan Demo",
+            email = "office@demo.example", contact = "60312345678", eInvoiceCutOffDay = 7, sepApiVersion = "v1",
+            userInfo = new { username = "admin", userEmail = "admin@jalretro.local" },
+            erpInfo = new { erpTenantID = erp.TenantId },
+            sepUser = new { username = "sepadmin", password = "Sep@12345" }
+        }));
+        return (tin, registered);
+    }
+
+    [Fact]
+    public async Task J15_registers_the_tenant_with_SEP_and_recovers_it_by_TIN()
+    {
+        var (tin, registered) = await Register();
+        string sepTenantId = registered.GetProperty("id").GetString()!;
+        Assert.Equal(sepTenantId.ToUpper(), await ErpScalar<string>(
+            "SELECT AcSmartSEPTenantID FROM AcTellaNexGalsaRoConfig WHERE AcTellaNexGalsaRoConfigID = @Id", new { Id = erp.ConfigurationId.ToUpper() }));
+
+        var recovered = await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/SEPRecovery", new { tin, sepApiVersion = "v1", step = 1 }));
+        Assert.Equal(erp.TenantId, recovered.GetProperty("erpTenantID").GetString());
+        Assert.Equal(sepTenantId, recovered.GetProperty("sepTenantID").GetString());
+
+        // Step 2 finds the registration in the ERP database, and refuses to recreate a configuration this program still has.
+        var again = await erp.Post("/api/v1.0/SEPSetup/SEPRecovery", new
+        {
+            tin, sepApiVersion = "v1", step = 2,
+            galsaroConfigs = new[] { new { id = erp.ConfigurationId, galsaroConStr = Convert.ToBase64String(Encoding.UTF8.GetBytes(erp.ErpConnectionString)), databaseName = ErpFixture.ErpDatabase, isEncoded = true } },
+            sepRecoveryData = new { erpTenantID = erp.TenantId, sepTenantID = sepTenantId.ToUpper(), enabled = true }
+        });
+        Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+        Assert.Contains(erp.ConfigurationId, await again.Content.ReadAsStringAsync(), StringComparison.OrdinalIgnoreCase);
+
+        var unknown = await erp.Post("/api/v1.0/SEPSetup/SEPRecovery", new { tin = "C00000000000", sepApiVersion = "v1", step = 1 });
+        Assert.False(unknown.IsSuccessStatusCode);
+
+        // Deleting the tenant on the SEP side frees it to register again.
+        await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/SyncSEPDeleteTenant", new { erpTenantID = erp.TenantId.ToUpper() }));
+    }
+
+    [Fact]
+    public async Task J16_configures_the_tenants_locations_for_the_SEP_portal()
+    {
+        var (_, registered) = await Register();
+        var all = await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/GetAllLocation", new { tenantID = erp.TenantId }));
+        var list = JsonNode.Parse(all.GetProperty("companiesLocationList").GetRawText())!.AsArray();
+        var locations = list.SelectMany(g => g!["companyLocation"]!.AsArray()).SelectMany(c => c!["locations"]!.AsArray()).ToList();
+        Assert.Contains(locations, l => (string?)l!["acLocationID"] == "HQ-01");
+        foreach (var l in locations) l!["isChecked"] = (string?)l["acLocationID"] == "HQ-01";
+
+        await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/UpdateLocationConfiguration", new
+        {
+            tenantID = erp.TenantId, sepTenantID = registered.GetProperty("id").GetString(),
+            sepqrPrivateKey = registered.GetProperty("sepqrPrivateKey").GetString(), companiesLocationList = list
+        }));
+        Assert.Equal("Y", await ErpScalar<string>("SELECT EInvoiceIsEnableSelfServicePortal FROM AcLocation WHERE AcLocationID = 'HQ-01'"));
+        Assert.Equal("N", await ErpScalar<string>("SELECT EInvoiceIsEnableSelfServicePortal FROM AcLocation WHERE AcLocationID = 'HQ-02'"));
+        Assert.StartsWith("https://", await ErpScalar<string>("SELECT EInvoiceSelfServicePortalUrl FROM AcLocation WHERE AcLocationID = 'HQ-01'"));
+    }
+
+    private object Erp(object? client = null) =>
+        new { erpTenantID = erp.TenantId, galsaroConfigurationsID = erp.ConfigurationId, companyID = ErpFixture.ErpCompany, userID = "ADMIN", client };
+
+    // J83's two calls: the client info (downloading a new intermediary soft certificate when the stored one has
+    // expired), then the login on behalf of the company's TIN; gives the logged-in client manager.
+    private async Task<JsonNode> LoggedInClient()
+    {
+        var info = await ErpFixture.Payload(await erp.Post("/api/v1.0/web/EInvoice/GetSmartEInvoiceRestApiClientInfo", Erp()));
+        var login = await ErpFixture.Payload(await erp.Post("/api/v1.0/web/EInvoice/GetLoginInfo",
+            Erp(JsonNode.Parse(info.GetProperty("clientManager").GetRawText()))));
+        return JsonNode.Parse(login.GetProperty("clientManager").GetRawText())!;
+    }
+
+    [Fact]
+    public async Task J83_gets_the_client_info_with_a_new_soft_certificate_and_stores_the_login_token()
+    {
+        var client = await LoggedInClient();
+        Assert.True((bool)client["isLoginSuccess"]!);
+        Assert.Equal("int-client-01", await ErpScalar<string>("SELECT ClientID FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+        Assert.True(await ErpScalar<DateTime>("SELECT IntermediarySoftCertExpirationDate FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'") > DateTime.Now);
+        Assert.Equal(2, await ErpScalar<int>("SELECT COUNT(*) FROM AcEInvoiceClientSecretGroup WHERE AcEInvoiceStoreID = 'ST01' AND IsActive = 'Y'"));
+        Assert.Equal((string?)client["accessToken"], await ErpScalar<string>("SELECT AccessToken FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+        Assert.Equal("C20000000001", await ErpScalar<string>("SELECT AccessTokenOnBehalfOf FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+    }
+
+    [Fact]
+    public async Task J83_a_taxpayer_system_logs_in_with_its_own_client()
+    {
+        const string store = "UPDATE AcEInvoiceStore SET ClientLoginOption = @Option, ClientID = @Client, ClientSecret = @Secret, AccessToken = '' WHERE AcEInvoiceStoreID = 'ST01'";
+        var intermediary = (await ErpScalar<string>("SELECT ClientID FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"), await ErpScalar<string>("SELECT ClientSecret FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+        await ErpScalar<int>(store, new { Option = "TPS", Client = "demo-client", Secret = "YPpi3LzWSDNjvmy71Xe8miKqjHypd8t8" });
+        try
+        {
+            var client = await LoggedInClient();
+            Assert.True((bool)client["isLoginSuccess"]!);
+            Assert.Equal((string?)client["accessToken"], await ErpScalar<string>("SELECT AccessToken FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
+        }
+        finally
+        {
+            await ErpScalar<int>(store, new { Option = "IS", Client = intermediary.Item1, Secret = intermediary.Item2 });
+        }
+    }
+
+    [Fact]
+    public async Task J84_validates_and_searches_taxpayers_and_reads_a_state()
+    {
+        var client = await LoggedInClient();
+        async Task<JsonElement> Ask(string action, object body) => await ErpFixture.Payload(await erp.Post("/api/v1.0/web/EInvoice/" + action, body));
+
+        Assert.Equal(200, (await Ask("ValidateTaxpayerTin", new { client, tin = "C10000000002", regType = "BRN", regNo = "201801000002" })).GetProperty("statusCode").GetInt32());
+        Assert.Equal(200, (await Ask("ValidateTaxpayerTin", new { client, tin = "IG20000000003", regType = "NRIC", regNo = "800101105555" })).GetProperty("statusCode").GetInt32());
+        var unknown = await Ask("ValidateTaxpayerTin", new { client, tin = "C99999999999", regType = "BRN", regNo = "201801000002" });
+        Assert.Equal(404, unknown.GetProperty("statusCode").GetInt32());
+        Assert.Contains("not a registered taxpayer", unknown.GetProperty("body").GetString());
+
+        Assert.Equal("C10000000002", (await Ask("SearchTaxpayerTIN", new { client, regType = "BRN", regNo = "201801000002" })).GetProperty("tin").GetString());
+        var qr = await Ask("SearchTaxpayerQR", new { client, qrResult = Convert.ToBase64String(Encoding.UTF8.GetBytes("4f1c2a9e-0003-4c6b-9a51-demo00000003")) });
+        Assert.Equal("IG20000000003", qr.GetProperty("info").GetProperty("tin").GetString());
+
+        var state = await Ask("GetStateDescription", new { erpTenantID = erp.TenantId, galsaroConfigurationsID = erp.ConfigurationId, stateID = "10" });
+        Assert.Equal("Selangor", state.GetProperty("stateDesc").GetString());
+    }
+
+    [Fact]
+    public async Task Einvoice_data_is_read_validated_submitted_and_its_status_brought_back()
+    {
+        var id = erp.ConfigurationId;
+        async Task<JsonElement> Ask(string action, object body) => await ErpFixture.Payload(await erp.Post("/api/v1.0/Einvoice/" + action, body));
+        // Both documents start posted and not yet submitted (the batch update skips a document already in the flow it is sent).
+        await ErpScalar<int>("UPDATE AcEInvoiceTransactionM SET AcEInvoiceDocumentFlowID = 'Ready to Submit' WHERE DocumentNumber IN ('IV-0001', 'CN-0001')");
+        var configs = await ErpFixture.Payload(await erp.Post("/api/v1.0/Einvoice/GetGalsaroConfigs", new { tenantID = erp.TenantId }));
+        Assert.Contains(configs.GetProperty("galsaroConfigsList").EnumerateArray(), c => c.GetProperty("configID").GetString()!.Equals(id, StringComparison.OrdinalIgnoreCase));
+        var location = await Ask("GetLocationInfo", new { acGalsaroConfigurationID = id, locationID = "HQ-01" });
+        Assert.Contains("HQ-01", JalreTro.Application.Common.Helpers.EncryptionService.DecryptData(location.GetProperty("locationData").GetString()!,
+            JalreTro.Application.Common.Helpers.DataSecurityMethod.TripleDES_EldeNix));
+        string Json(JsonElement data) => data.GetProperty("transactionJsonString").GetString()!;
+
+        var invoice = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "IV-0001" }));
+        var creditNote = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "CN-0001" }));
+        Assert.Contains("C10000000002", invoice);
+        var batch = await Ask("GetBatchEinvoiceData", new { acGalsaroConfigurationID = id, documentNumbers = new[] { "IV-0001", "CN-0001", "IV-9999" } });
+        Assert.Equal(["IV-9999"], batch.GetProperty("notFoundDocuments").EnumerateArray().Select(x => x.GetString()));
+        var validation = await Ask("GetEinvoiceValidation", new { acGalsaroConfigurationID = id, documentNumber = "IV-0001" });
+        Assert.Equal("IV-0001", validation.GetProperty("documentNumber").GetString());
+
+        // The submitting side sends both documents to the platform with the token J83 stored, then hands each reply back.
+        var client = await LoggedInClient();
+        using var platform = new HttpClient { BaseAddress = new Uri((string)client["apiBaseUrl"]!) };
+        platform.DefaultRequestHeaders.Authorization = new("Bearer", (string)client["accessToken"]!);
+        var submit = new
+        {
+            documents = new[] { ("IV-0001", invoice), ("CN-0001", creditNote) }.Select(d => new
+            {
+                format = "JSON", document = Convert.ToBase64String(Encoding.UTF8.GetBytes(d.Item2)),
+                documentHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(d.Item2))), codeNumber = d.Item1
+            })
+        };
+        var submitted = await platform.PostAsJsonAsync("/api/v1.0/documentsubmissions", submit);
+        Assert.Equal(HttpStatusCode.Accepted, submitted.StatusCode);
+        var reply = JsonNode.Parse(await submitted.Content.ReadAsStringAsync())!;
+        string submissionUid = (string)reply["submissionUid"]!;
+        var accepted = reply["acceptedDocuments"]!.AsArray().ToDictionary(a => (string)a!["invoiceCodeNumber"]!, a => a!);
+        var request = new { requestDate = DateTime.Now, requestBy = "ADMIN", requestBody = JsonSerializer.Serialize(submit) };
+
+        await Ask("UpdateEinvoiceSubmissionData", new
+        {
+            acGalsaroConfigurationID = id, documentNumber = "IV-0001", documentType = "Customer Invoice", eInvoiceVersion = "1.0", requestObj = request,
+            responseObj = new { responseDate = DateTime.Now, responseBy = "platform", responseBody = new { submissionUID = submissionUid, acceptedDocuments = new[] { accepted["IV-0001"] } } },
+            submitDateTime = DateTime.Now
+        });
+        Assert.Equal(((string)accepted["IV-0001"]["uuid"]!, "Accepted"), (await ErpScalar<string>(
+            "SELECT EInvoiceSubmissionDocumentUUID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'"), await ErpScalar<string>(
+            "SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'")));
+
+        var status = JsonNode.Parse(await platform.GetStringAsync("/api/v1.0/documentsubmissions/" + submissionUid))!;
+        var summaries = status["documentSummary"]!.AsArray().ToDictionary(d => (string)d!["internalId"]!, d => d!.DeepClone());
+        status["documentSummary"] = new JsonArray(summaries["IV-0001"]);
+        await Ask("UpdateEinvoiceGetSubmissionData", new
+        {
+            acGalsaroConfigurationID = id, documentNumber = "IV-0001", documentType = "Customer Invoice", requestObj = request,
+            buyerDetails = JalreTro.Application.Common.Helpers.EncryptionService.EncryptData(invoice, JalreTro.Application.Common.Helpers.DataSecurityMethod.TripleDES_EldeNix),
+            responseObj = new { responseDate = DateTime.Now, responseBy = "platform", responseBody = status }
+        });
+        Assert.Equal("Validated - Success", await ErpScalar<string>("SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'"));
+
+        // The credit note's submission and status come back through the batch update.
+        string cnUuid = (string)accepted["CN-0001"]["uuid"]!;
+        await Ask("UpdateBatchEinvoiceSubmissionData", new
+        {
+            acGalsaroConfigurationID = id,
+            eInvoiceTransactions = new[]
+            {
+                new
+                {
+                    acEInvoiceTransactionMID = "CN-0001", documentNumber = "CN-0001", documentType = "Customer Credit Note", eInvoiceVersion = "1.0",
+                    acEInvoiceDocumentFlowID = "Validated - Success", acEInvoiceDocumentStatusID = (string?)summaries["CN-0001"]["status"],
+                    acEInvoiceDocumentOverallStatusID = (string?)status["overallStatus"], eInvoiceSubmissionUUID = submissionUid,
+                    eInvoiceSubmissionDocumentUUID = cnUuid, eInvoiceValidationUUID = cnUuid, eInvoiceSubmissionRequestDate = DateTime.Now,
+                    eInvoiceGetSubmissionOutputDocumentUUID = cnUuid, eInvoiceGetSubmissionOutputDocumentStatus = (string?)summaries["CN-0001"]["status"]
+                }
+            }
+        });
+        Assert.Equal(("Validated - Success", cnUuid), (await ErpScalar<string>(
+            "SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'CN-0001'"), await ErpScalar<string>(
+            "SELECT EInvoiceValidationUUID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'CN-0001'")));
+    }
+}

@@ -30,7 +30,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
             ["DocumentMID"] = mid, ["RefId"] = "1", ["DocumentDate"] = Today, ["Status"] = status, ["Remark"] = "test", ["TotalItem"] = lines, ["CreatedOn"] = Today, ["CreatedBy"] = "terminal",
             [linesKey] = Enumerable.Range(1, lines).Select(i => new
             {
-                DocumentDID = $"{mid}-{i}", StockID = i == 1 ? "ITEM001" : "ITEM002", UnitID = "UNIT", StockBarcode = i == 1 ? "9550000000011" : "9550000000035",
+                DocumentDID = $"{mid}-{i}", StockID = i == 1 ? "ITEM001" : "ITEM002", UnitID = "UNIT", StockCode = i == 1 ? "ITEM001" : "ITEM002", UOMCode = "UNIT", StockBarcode = i == 1 ? "9550000000011" : "9550000000035",
                 Quantity = i + 1m, ItemNo = i, Remark = "", CreatedOn = Today, CreatedBy = "terminal", ActualCreatedOn = Today,
                 AcAdjustmentTypeID = "FOUND", AcDYMAdjustmentTypeDesc = "Found in store", AcDYMAdjustmentType = "+", AcDYMAdjustmentTypeFactor = 1
             }).ToArray()
@@ -50,6 +50,9 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
             "StockTransit" => [("LocationFromID", "HQ-01"), ("LocationToID", "HQ-02"), ("LocationTransitID", "HQ-02")],
             _ => [("LocationID", "HQ-01")]
         };
+        // the stock transit upload resolves its lines' stock and UOM codes from the connection's stock masters
+        if (kind == "StockTransit")
+            await Call("SyncStockList", new());
         foreach (var mid in mids)
             await Call($"Create{kind}List", new() { ["TerminalID"] = "T1", [kind + "List"] = new[] { Document(mid, kind + "DList", status, header) } });
         return mids;

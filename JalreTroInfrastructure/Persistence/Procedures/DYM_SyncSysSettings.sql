@@ -1,5 +1,6 @@
 -- Fills the approval, location-control and stock-department flags of one WelroNia settings row from the settings of
--- the connection's company in its ERP database (AcCompanySystemSetting; AcApprovalFlow rows active per document), and
+-- the connection's company in its ERP database (AcCompanySystemSetting; AcApprovalFlow rows active per document), the
+-- location its stock adjustments are booked to (the company's default location, AcCompanySystemSetting.AcLocationID), and
 -- refreshes the connection's location, stock department and PO requestor masters (AcDYMLocation, AcDYMStockDepartment,
 -- AcDYMSupPORequestor).
 -- Parameters in this order: one caller binds them by position, the other by name.
@@ -16,11 +17,13 @@ BEGIN
     IF @Erp IS NULL OR DB_ID(@Erp) IS NULL
         RETURN;
 
+    DECLARE @StockAdjustmentLocationID nvarchar(50);
     DECLARE @Location bit, @StockDepartment bit, @DeliveryOrder bit, @GoodsReceiveNote bit, @GoodsReturnNote bit, @PurchaseOrder bit, @StockAdjustment bit;
     DECLARE @Db nvarchar(300) = QUOTENAME(@Erp) + N'.dbo.';
     DECLARE @Sql nvarchar(max) = N'
 SELECT @Location = CASE WHEN s.EnableLocationControl = ''Y'' THEN 1 ELSE 0 END,
-       @StockDepartment = CASE WHEN s.EnableStockControlByStockDepartment = ''Y'' THEN 1 ELSE 0 END
+       @StockDepartment = CASE WHEN s.EnableStockControlByStockDepartment = ''Y'' THEN 1 ELSE 0 END,
+       @StockAdjustmentLocationID = s.AcLocationID
 FROM ' + @Db + N'AcCompanySystemSetting s WHERE s.AcCompanyID = @CompanyID;
 SELECT @DeliveryOrder = COUNT(CASE WHEN f.AcObjectID = ''AcCusDeliveryOrder'' THEN 1 END),
        @GoodsReceiveNote = COUNT(CASE WHEN f.AcObjectID = ''AcSupGoodsReceiveNote'' THEN 1 END),
@@ -29,8 +32,8 @@ SELECT @DeliveryOrder = COUNT(CASE WHEN f.AcObjectID = ''AcCusDeliveryOrder'' TH
        @StockAdjustment = COUNT(CASE WHEN f.AcObjectID = ''AcStockAdjustment'' THEN 1 END)
 FROM ' + @Db + N'AcApprovalFlow f WHERE f.AcCompanyID = @CompanyID AND f.IsActive = ''Y'';';
     EXEC sp_executesql @Sql,
-        N'@CompanyID nvarchar(50), @Location bit OUTPUT, @StockDepartment bit OUTPUT, @DeliveryOrder bit OUTPUT, @GoodsReceiveNote bit OUTPUT, @GoodsReturnNote bit OUTPUT, @PurchaseOrder bit OUTPUT, @StockAdjustment bit OUTPUT',
-        @CompanyID = @CompanyID, @Location = @Location OUTPUT, @StockDepartment = @StockDepartment OUTPUT, @DeliveryOrder = @DeliveryOrder OUTPUT,
+        N'@CompanyID nvarchar(50), @StockAdjustmentLocationID nvarchar(50) OUTPUT, @Location bit OUTPUT, @StockDepartment bit OUTPUT, @DeliveryOrder bit OUTPUT, @GoodsReceiveNote bit OUTPUT, @GoodsReturnNote bit OUTPUT, @PurchaseOrder bit OUTPUT, @StockAdjustment bit OUTPUT',
+        @CompanyID = @CompanyID, @StockAdjustmentLocationID = @StockAdjustmentLocationID OUTPUT, @Location = @Location OUTPUT, @StockDepartment = @StockDepartment OUTPUT, @DeliveryOrder = @DeliveryOrder OUTPUT,
         @GoodsReceiveNote = @GoodsReceiveNote OUTPUT, @GoodsReturnNote = @GoodsReturnNote OUTPUT, @PurchaseOrder = @PurchaseOrder OUTPUT,
         @StockAdjustment = @StockAdjustment OUTPUT;
 
@@ -55,6 +58,7 @@ SELECT @ConnectionID, r.AcSupPORequestorID FROM ' + @Db + N'AcSupPORequestor r;'
         IsGoodsReturnNoteApproval = ISNULL(@GoodsReturnNote, 0),
         IsPurchaseOrderApproval = ISNULL(@PurchaseOrder, 0),
         IsStockAdjustmentApproval = ISNULL(@StockAdjustment, 0),
+        StockAdjustmentLocationID = @StockAdjustmentLocationID,
         ModifiedOn = GETUTCDATE()
     WHERE AcWelroNiaSysSettingID = @WelroNiaSysSettingID AND AcWelroNiaConnectionID = @ConnectionID;
 END

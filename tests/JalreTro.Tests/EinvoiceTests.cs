@@ -168,7 +168,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
         var id = erp.ConfigurationId;
         async Task<JsonElement> Ask(string action, object body) => await ErpFixture.Payload(await erp.Post("/api/v1.0/Einvoice/" + action, body));
         // Both documents start posted and not yet submitted (the batch update skips a document already in the flow it is sent).
-        await ErpScalar<int>("UPDATE AcEInvoiceTransactionM SET AcEInvoiceDocumentFlowID = 'Ready to Submit' WHERE DocumentNumber IN ('IV-0001', 'CN-0001')");
+        await ErpScalar<int>("UPDATE AcEInvoiceTransactionM SET AcEInvoiceDocumentFlowID = 'Ready to Submit' WHERE DocumentNumber IN ('IV-0101', 'CN-0101')");
         var configs = await ErpFixture.Payload(await erp.Post("/api/v1.0/Einvoice/GetGalsaroConfigs", new { tenantID = erp.TenantId }));
         Assert.Contains(configs.GetProperty("galsaroConfigsList").EnumerateArray(), c => c.GetProperty("configID").GetString()!.Equals(id, StringComparison.OrdinalIgnoreCase));
         var location = await Ask("GetLocationInfo", new { acGalsaroConfigurationID = id, locationID = "HQ-01" });
@@ -176,13 +176,13 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
             JalreTro.Application.Common.Helpers.DataSecurityMethod.TripleDES_EldeNix));
         string Json(JsonElement data) => data.GetProperty("transactionJsonString").GetString()!;
 
-        var invoice = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "IV-0001" }));
-        var creditNote = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "CN-0001" }));
+        var invoice = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "IV-0101" }));
+        var creditNote = Json(await Ask("GetEinvoiceData", new { acGalsaroConfigurationID = id, documentNumber = "CN-0101" }));
         Assert.Contains("C10000000002", invoice);
-        var batch = await Ask("GetBatchEinvoiceData", new { acGalsaroConfigurationID = id, documentNumbers = new[] { "IV-0001", "CN-0001", "IV-9999" } });
+        var batch = await Ask("GetBatchEinvoiceData", new { acGalsaroConfigurationID = id, documentNumbers = new[] { "IV-0101", "CN-0101", "IV-9999" } });
         Assert.Equal(["IV-9999"], batch.GetProperty("notFoundDocuments").EnumerateArray().Select(x => x.GetString()));
-        var validation = await Ask("GetEinvoiceValidation", new { acGalsaroConfigurationID = id, documentNumber = "IV-0001" });
-        Assert.Equal("IV-0001", validation.GetProperty("documentNumber").GetString());
+        var validation = await Ask("GetEinvoiceValidation", new { acGalsaroConfigurationID = id, documentNumber = "IV-0101" });
+        Assert.Equal("IV-0101", validation.GetProperty("documentNumber").GetString());
 
         // The submitting side sends both documents to the platform with the token J83 stored, then hands each reply back.
         var client = await LoggedInClient();
@@ -190,7 +190,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
         platform.DefaultRequestHeaders.Authorization = new("Bearer", (string)client["accessToken"]!);
         var submit = new
         {
-            documents = new[] { ("IV-0001", invoice), ("CN-0001", creditNote) }.Select(d => new
+            documents = new[] { ("IV-0101", invoice), ("CN-0101", creditNote) }.Select(d => new
             {
                 format = "JSON", document = Convert.ToBase64String(Encoding.UTF8.GetBytes(d.Item2)),
                 documentHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(d.Item2))), codeNumber = d.Item1
@@ -205,27 +205,27 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
         await Ask("UpdateEinvoiceSubmissionData", new
         {
-            acGalsaroConfigurationID = id, documentNumber = "IV-0001", documentType = "Customer Invoice", eInvoiceVersion = "1.0", requestObj = request,
-            responseObj = new { responseDate = DateTime.Now, responseBy = "platform", responseBody = new { submissionUID = submissionUid, acceptedDocuments = new[] { accepted["IV-0001"] } } },
+            acGalsaroConfigurationID = id, documentNumber = "IV-0101", documentType = "Customer Invoice", eInvoiceVersion = "1.0", requestObj = request,
+            responseObj = new { responseDate = DateTime.Now, responseBy = "platform", responseBody = new { submissionUID = submissionUid, acceptedDocuments = new[] { accepted["IV-0101"] } } },
             submitDateTime = DateTime.Now
         });
-        Assert.Equal(((string)accepted["IV-0001"]["uuid"]!, "Accepted"), (await ErpScalar<string>(
-            "SELECT EInvoiceSubmissionDocumentUUID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'"), await ErpScalar<string>(
-            "SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'")));
+        Assert.Equal(((string)accepted["IV-0101"]["uuid"]!, "Accepted"), (await ErpScalar<string>(
+            "SELECT EInvoiceSubmissionDocumentUUID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0101'"), await ErpScalar<string>(
+            "SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0101'")));
 
         var status = JsonNode.Parse(await platform.GetStringAsync("/api/v1.0/documentsubmissions/" + submissionUid))!;
         var summaries = status["documentSummary"]!.AsArray().ToDictionary(d => (string)d!["internalId"]!, d => d!.DeepClone());
-        status["documentSummary"] = new JsonArray(summaries["IV-0001"]);
+        status["documentSummary"] = new JsonArray(summaries["IV-0101"]);
         await Ask("UpdateEinvoiceGetSubmissionData", new
         {
-            acGalsaroConfigurationID = id, documentNumber = "IV-0001", documentType = "Customer Invoice", requestObj = request,
+            acGalsaroConfigurationID = id, documentNumber = "IV-0101", documentType = "Customer Invoice", requestObj = request,
             buyerDetails = JalreTro.Application.Common.Helpers.EncryptionService.EncryptData(invoice, JalreTro.Application.Common.Helpers.DataSecurityMethod.TripleDES_EldeNix),
             responseObj = new { responseDate = DateTime.Now, responseBy = "platform", responseBody = status }
         });
-        Assert.Equal("Validated - Success", await ErpScalar<string>("SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0001'"));
+        Assert.Equal("Validated - Success", await ErpScalar<string>("SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'IV-0101'"));
 
         // The credit note's submission and status come back through the batch update.
-        string cnUuid = (string)accepted["CN-0001"]["uuid"]!;
+        string cnUuid = (string)accepted["CN-0101"]["uuid"]!;
         await Ask("UpdateBatchEinvoiceSubmissionData", new
         {
             acGalsaroConfigurationID = id,
@@ -233,16 +233,16 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
             {
                 new
                 {
-                    acEInvoiceTransactionMID = "CN-0001", documentNumber = "CN-0001", documentType = "Customer Credit Note", eInvoiceVersion = "1.0",
-                    acEInvoiceDocumentFlowID = "Validated - Success", acEInvoiceDocumentStatusID = (string?)summaries["CN-0001"]["status"],
+                    acEInvoiceTransactionMID = "CN-0101", documentNumber = "CN-0101", documentType = "Customer Credit Note", eInvoiceVersion = "1.0",
+                    acEInvoiceDocumentFlowID = "Validated - Success", acEInvoiceDocumentStatusID = (string?)summaries["CN-0101"]["status"],
                     acEInvoiceDocumentOverallStatusID = (string?)status["overallStatus"], eInvoiceSubmissionUUID = submissionUid,
                     eInvoiceSubmissionDocumentUUID = cnUuid, eInvoiceValidationUUID = cnUuid, eInvoiceSubmissionRequestDate = DateTime.Now,
-                    eInvoiceGetSubmissionOutputDocumentUUID = cnUuid, eInvoiceGetSubmissionOutputDocumentStatus = (string?)summaries["CN-0001"]["status"]
+                    eInvoiceGetSubmissionOutputDocumentUUID = cnUuid, eInvoiceGetSubmissionOutputDocumentStatus = (string?)summaries["CN-0101"]["status"]
                 }
             }
         });
         Assert.Equal(("Validated - Success", cnUuid), (await ErpScalar<string>(
-            "SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'CN-0001'"), await ErpScalar<string>(
-            "SELECT EInvoiceValidationUUID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'CN-0001'")));
+            "SELECT AcEInvoiceDocumentFlowID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'CN-0101'"), await ErpScalar<string>(
+            "SELECT EInvoiceValidationUUID FROM AcEInvoiceTransactionM WHERE DocumentNumber = 'CN-0101'")));
     }
 }

@@ -209,7 +209,11 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         Assert.False(unknown.GetProperty("checkWelroNiaSetup").GetProperty("isWelroNiaSetup").GetBoolean());
         Assert.Equal(6, stock.GetArrayLength());
         var extra = stock.EnumerateArray().Single(s => s.GetProperty("stockBarcode").GetString() == "9550000000042");
-        Assert.Equal(("ITEM002", false, 60m), (extra.GetProperty("acDYMStockID").GetString(), extra.GetProperty("isMasterBarcode").GetBoolean(), extra.GetProperty("balanceQuantity").GetDecimal()));
+        // the balance is the ERP's company balance of the stock, which other tests' syncs move
+        await using var erp = new SqlConnection(_erp.ErpConnectionString);
+        await erp.OpenAsync();
+        var balance = Convert.ToDecimal(await new SqlCommand("SELECT SUM(BalanceQuantity) FROM AcStockBalanceCompany WHERE AcStockID = 'ITEM002' AND AcStockUOMID = 'UNIT' AND AcCompanyID = 'HQ'", erp).ExecuteScalarAsync());
+        Assert.Equal(("ITEM002", false, balance), (extra.GetProperty("acDYMStockID").GetString(), extra.GetProperty("isMasterBarcode").GetBoolean(), extra.GetProperty("balanceQuantity").GetDecimal()));
     }
 
     [Fact]

@@ -55,7 +55,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
         public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupPurchaseOrderListCommand request, CancellationToken cancellationToken)
         {
             string cnString = "";
-            CheckWelroNiaSetupResponse cs = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID });
+            CheckWelroNiaSetupResponse cs = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand { ConnectionID = request.ConnectionID, TerminalID = request.TerminalID });
             
                var syncErrorResponse = new SyncResponseWelroNia { StockList = null , SyncStatus = 0, ErrorMessage = "" };
 

@@ -296,11 +296,12 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     public async Task The_dashboard_figures_are_the_sums_of_the_ERP_documents()
     {
         string from = new DateTime(DateTime.Now.Year, 1, 1).ToString("yyyy-MM-dd"), to = DateTime.Now.ToString("yyyy-MM-dd");
-        var range = new { from, to };
-        var sales = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusInvoiceM WHERE DocumentDate BETWEEN @from AND @to", range);
-        var returns = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusCreditNoteM WHERE DocumentDate BETWEEN @from AND @to", range);
-        var orders = await Erp<int>("SELECT COUNT(1) FROM AcCusSalesOrderM WHERE DocumentDate BETWEEN @from AND @to", range);
-        var quotations = await Erp<int>("SELECT COUNT(1) FROM AcCusQuotationM WHERE DocumentDate BETWEEN @from AND @to", range);
+        // the whole of today: documents other tests create are dated today
+        var range = new { from, until = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd") };
+        var sales = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusInvoiceM WHERE DocumentDate >= @from AND DocumentDate < @until", range);
+        var returns = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusCreditNoteM WHERE DocumentDate >= @from AND DocumentDate < @until", range);
+        var orders = await Erp<int>("SELECT COUNT(1) FROM AcCusSalesOrderM WHERE DocumentDate >= @from AND DocumentDate < @until", range);
+        var quotations = await Erp<int>("SELECT COUNT(1) FROM AcCusQuotationM WHERE DocumentDate >= @from AND DocumentDate < @until", range);
 
         var dashboard = (await Web("web/Dashboard/GetDashboard", new { overviewTypeId = "Yearly Sales", dateFrom = from, dateTo = to, dateFilter = "YTD" }))
             .GetProperty("dashboardList").EnumerateArray().ToList();

@@ -14,14 +14,11 @@ BEGIN
     SET NOCOUNT ON;
 
     DECLARE @Result TABLE (DocumentMID nvarchar(50), IsSuccess bit, Message nvarchar(max));
-    DECLARE @Pending TABLE (RowNo int IDENTITY(1, 1), DocumentMID nvarchar(50));
-    DECLARE @DocConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @DocType nvarchar(50),
-            @PostMID nvarchar(50), @PostDate datetime, @Status int, @Db nvarchar(128), @E nvarchar(300), @sql nvarchar(max),
-            @DocNoID nvarchar(50), @Found int, @Message nvarchar(max), @TranCount int;
-    DECLARE @RowNo int = 1, @RowCount int, @MID nvarchar(50);
+    DECLARE @Pending TABLE (RowNo int IDENTITY(1, 1), ConnectionID nvarchar(50), DocumentMID nvarchar(50));
+    DECLARE @RowNo int = 1, @RowCount int, @MID nvarchar(50), @DocConnectionID nvarchar(50), @IsSuccess bit, @Message nvarchar(4000);
 
-    INSERT INTO @Pending (DocumentMID)
-    SELECT M.AcWelroNiaSupGoodsReceiveRecordMID
+    INSERT INTO @Pending (ConnectionID, DocumentMID)
+    SELECT M.AcWelroNiaConnectionID, M.AcWelroNiaSupGoodsReceiveRecordMID
     FROM AcWelroNiaSupGoodsReceiveRecordM M
     JOIN AcWelroNiaConnections C ON C.AcWelroNiaConnectionID = M.AcWelroNiaConnectionID
     WHERE C.Enabled = 1 AND M.Status = 0 AND M.PostDate IS NULL AND M.DeletedOn IS NULL
@@ -32,153 +29,16 @@ BEGIN
 
     WHILE @RowNo <= @RowCount
     BEGIN
-        SELECT @MID = DocumentMID FROM @Pending WHERE RowNo = @RowNo;
+        SELECT @MID = DocumentMID, @DocConnectionID = ConnectionID FROM @Pending WHERE RowNo = @RowNo;
         SET @RowNo = @RowNo + 1;
 
-        SELECT @DocConnectionID = M.AcWelroNiaConnectionID, @CompanyID = C.AcDYMCompanyID, @LocationID = M.AcDYMLocationID,
-               @DocType = N'GOOD RECEIVE RECORD', @PostMID = NULLIF(M.PostMID, N''), @PostDate = M.PostDate, @Status = M.Status,
-               @Db = C.GalsaroName
-        FROM AcWelroNiaSupGoodsReceiveRecordM M
-        JOIN AcWelroNiaConnections C ON C.AcWelroNiaConnectionID = M.AcWelroNiaConnectionID
-        WHERE M.AcWelroNiaSupGoodsReceiveRecordMID = @MID;
-        SET @E = QUOTENAME(@Db) + N'.dbo.';
-
-        SET @TranCount = @@TRANCOUNT;
-        BEGIN TRY
-            IF @TranCount = 0
-                BEGIN TRANSACTION;
-            ELSE
-                SAVE TRANSACTION SyncDocument;
-
-            -- With IsEnforceGReceiveRToGReceiveN on, a record whose matched line carries a supplier DO number
-            -- of a goods receive note already in the ERP for the same supplier is not posted: the requester
-            -- deletes the record or voids the note.
-            IF EXISTS (SELECT 1 FROM AcWelroNiaSysSettings WHERE AcWelroNiaConnectionID = @DocConnectionID AND IsEnforceGReceiveRToGReceiveN = 1)
-            BEGIN
-                SET @Found = 0;
-                SET @sql = N'SELECT @Found = COUNT(*)
-            FROM AcWelroNiaSupGoodsReceiveRecordD D
-            JOIN AcWelroNiaSupGoodsReceiveRecordM M ON M.AcWelroNiaSupGoodsReceiveRecordMID = D.AcWelroNiaSupGoodsReceiveRecordMID
-            JOIN ' + @E + N'AcSupGoodsReceiveNoteM G ON G.SupplierDONumber = D.SupplierDONumber AND G.AcSupplierID = M.AcDYMSupplierID
-            WHERE M.AcWelroNiaSupGoodsReceiveRecordMID = @MID AND D.IsMatch = 1 AND ISNULL(D.SupplierDONumber, N) <> N';
-                EXEC sp_executesql @sql, N'@MID nvarchar(50), @Found int OUTPUT', @MID = @MID, @Found = @Found OUTPUT;
-                IF @Found > 0
-                    THROW 50004, N'The supplier DO number is on a goods receive note already posted to GalsaRo: delete this goods receive record or void the goods receive note.', 1;
-            END
-
-            -- The ERP document number: the one the document already carries, else the next of the
-            -- connection's series for the document type (the location's series, else the default one).
-            IF @PostMID IS NULL
-            BEGIN
-                SET @DocNoID = NULL;
-                SELECT TOP 1 @DocNoID = AcWelroNiaSysDocNoID
-                FROM AcWelroNiaSysDocNo
-                WHERE AcWelroNiaConnectionID = @DocConnectionID AND AcDYMCompanyID = @CompanyID AND DocType = @DocType
-                  AND (AcLocationID = @LocationID OR IsDefault = 1)
-                ORDER BY CASE WHEN AcLocationID = @LocationID THEN 0 ELSE 1 END;
-                IF @DocNoID IS NULL
-                BEGIN
-                    SET @Message = N'No document number series ' + @DocType + N' for the connection.';
-                    THROW 50001, @Message, 1;
-                END
-                WHILE @PostMID IS NULL
-                BEGIN
-                    UPDATE AcWelroNiaSysDocNo SET LastNumber = LastNumber + 1 WHERE AcWelroNiaSysDocNoID = @DocNoID;
-                    SELECT @PostMID = Prefix + RIGHT(REPLICATE(N'0', Digits) + CAST(LastNumber AS nvarchar(20)), Digits)
-                                      + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
-                    FROM AcWelroNiaSysDocNo
-                    WHERE AcWelroNiaSysDocNoID = @DocNoID;
-                    -- A number already used, by the connection or in the ERP, is skipped.
-                    IF EXISTS (SELECT 1 FROM AcWelroNiaSupGoodsReceiveRecordM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
-                        SET @PostMID = NULL;
-                    ELSE
-                    BEGIN
-                        SET @Found = 0;
-                        SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReceiveRecordM WHERE AcSupGoodsReceiveRecordMID = @PostMID';
-                        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
-                        IF @Found > 0
-                            SET @PostMID = NULL;
-                    END
-                END
-            END
-
-            SET @Found = 0;
-            SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReceiveRecordM WHERE AcSupGoodsReceiveRecordMID = @PostMID';
-            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
-            IF @Found > 0
-            BEGIN
-                SET @Message = N'Document number ' + @PostMID + N' already exists in GalsaRo.';
-                THROW 50003, @Message, 1;
-            END
-
-            SET @sql = N'INSERT INTO ' + @E + N'AcSupGoodsReceiveRecordM (AcSupGoodsReceiveRecordMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, VehicleNumber, DocumentFinalAmount, DocumentLocalFinalAmount, AcSupPurchaseOrderMID, SupplierDONumber, SupplierInvoiceNumber, SupplierInvoiceDate, RefDocumentNo, Remark, CreateBy, CreateDate)
-            SELECT @PostMID,
-                   @CompanyID,
-                   M.AcDYMSupplierID,
-                   M.AcDYMLocationID,
-                   M.DocumentDate,
-                   M.AcDYMTermID,
-                   M.AcDYMCurrencyID,
-                   M.AcDYMCurrencyRate,
-                   M.AcDYMStockDepartmentID,
-                   M.VehicleNumber,
-                   M.DocumentFinalAmount,
-                   M.DocumentLocalFinalAmount,
-                   F.AcDYMPurchaseOrderMID,
-                   F.SupplierDONumber,
-                   F.SupplierInvoiceNumber,
-                   F.SupplierInvoiceDate,
-                   M.AcWelroNiaSupGoodsReceiveRecordMID,
-                   M.Remark,
-                   M.AcWelroNiaTerminalID,
-                   GETDATE()
-            FROM AcWelroNiaSupGoodsReceiveRecordM M
-            OUTER APPLY (SELECT TOP 1 X.AcDYMPurchaseOrderMID, X.SupplierDONumber, X.SupplierInvoiceNumber, X.SupplierInvoiceDate
-                         FROM AcWelroNiaSupGoodsReceiveRecordD X
-                         WHERE X.AcWelroNiaSupGoodsReceiveRecordMID = M.AcWelroNiaSupGoodsReceiveRecordMID
-                         ORDER BY X.ItemNo) F
-            WHERE M.AcWelroNiaSupGoodsReceiveRecordMID = @MID;
-            INSERT INTO ' + @E + N'AcSupGoodsReceiveRecordD (AcSupGoodsReceiveRecordDID, AcSupGoodsReceiveRecordMID, ItemNo, AcCompanyID, AcLocationID, AcSupPurchaseOrderMID, SupplierDONumber, SupplierInvoiceNumber, SupplierInvoiceDate, ItemTotalPriceWithGST, ItemCurrencyRate, ItemLocalTotalPriceWithGST, MatchType, MatchDocumentNo, ItemRemark1, CreateBy, CreateDate)
-            SELECT D.AcWelroNiaSupGoodsReceiveRecordDID,
-                   @PostMID,
-                   D.ItemNo,
-                   @CompanyID,
-                   D.AcDYMLocationID,
-                   D.AcDYMPurchaseOrderMID,
-                   D.SupplierDONumber,
-                   D.SupplierInvoiceNumber,
-                   D.SupplierInvoiceDate,
-                   D.ItemTotalPriceWithGST,
-                   D.ItemCurrencyRate,
-                   D.ItemLocalTotalPriceWithGST,
-                   CASE WHEN D.IsMatch = 1 THEN D.MatchType END,
-                   CASE WHEN D.IsMatch = 1 THEN D.MatchDocumentNo END,
-                   D.Remark,
-                   M.AcWelroNiaTerminalID,
-                   GETDATE()
-            FROM AcWelroNiaSupGoodsReceiveRecordD D
-            JOIN AcWelroNiaSupGoodsReceiveRecordM M ON M.AcWelroNiaSupGoodsReceiveRecordMID = D.AcWelroNiaSupGoodsReceiveRecordMID
-            WHERE M.AcWelroNiaSupGoodsReceiveRecordMID = @MID
-            ORDER BY D.ItemNo;';
-            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
-                @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
-
-            UPDATE AcWelroNiaSupGoodsReceiveRecordM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReceiveRecordMID = @MID;
-            UPDATE AcWelroNiaSupGoodsReceiveRecordD SET PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReceiveRecordMID = @MID;
-
-            IF @TranCount = 0
-                COMMIT TRANSACTION;
-            INSERT INTO @Result (DocumentMID, IsSuccess, Message)
-            VALUES (@MID, 1, N'Goods receive record ' + @MID + N' synced to GalsaRo as ' + @PostMID + N'.');
-        END TRY
-        BEGIN CATCH
-            IF @TranCount = 0 AND @@TRANCOUNT > 0
-                ROLLBACK TRANSACTION;
-            ELSE IF @TranCount > 0 AND XACT_STATE() = 1
-                ROLLBACK TRANSACTION SyncDocument;
-            INSERT INTO @Result (DocumentMID, IsSuccess, Message)
-            VALUES (@MID, 0, ERROR_MESSAGE());
-        END CATCH
+        EXEC WelroNia_ReSyncSupGoodsReceiveRecord @ConnectionID = @DocConnectionID, @SelectedDocumentMID = @MID,
+             @NoResultRow = 1, @IsSuccess = @IsSuccess OUTPUT, @Message = @Message OUTPUT;
+        -- a pending document is synced for the first time, so its message says synced, not resynced
+        IF @IsSuccess = 1
+            SELECT @Message = N'Goods receive record ' + @MID + N' synced to GalsaRo as ' + PostMID + N'.'
+            FROM AcWelroNiaSupGoodsReceiveRecordM WHERE AcWelroNiaSupGoodsReceiveRecordMID = @MID;
+        INSERT INTO @Result (DocumentMID, IsSuccess, Message) VALUES (@MID, @IsSuccess, @Message);
     END
 
     SELECT DocumentMID, IsSuccess, Message FROM @Result;

@@ -1,17 +1,24 @@
 CREATE OR ALTER PROCEDURE WelroNia_ReSyncSupPurchaseOrder
     @ConnectionID nvarchar(50) = NULL,
-    @SelectedDocumentMID nvarchar(50) = N''
+    @SelectedDocumentMID nvarchar(50) = N'',
+    @NoResultRow bit = 0,
+    @IsSuccess bit = 0 OUTPUT,
+    @Message nvarchar(4000) = NULL OUTPUT
 AS
 BEGIN
     -- Posts one purchase order to the ERP again, synced or not: an ERP copy of it is replaced by what
     -- the terminal sent, under the same document number. Always one row: DocumentMID, IsSuccess,
-    -- Message. A failure leaves the document and its ERP copy as they were.
+    -- Message. A failure leaves the document and its ERP copy as they were. With @NoResultRow = 1
+    -- (as WelroNia_SyncSupPurchaseOrderList calls it, once per pending document) the row is not returned
+    -- and the outcome is read from the @IsSuccess and @Message OUTPUT parameters instead.
     SET NOCOUNT ON;
 
     DECLARE @DocConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @DocType nvarchar(50),
             @PostMID nvarchar(50), @PostDate datetime, @Status int, @Db nvarchar(128), @E nvarchar(300), @sql nvarchar(max),
-            @DocNoID nvarchar(50), @Found int, @Message nvarchar(max), @TranCount int;
+            @DocNoID nvarchar(50), @Found int, @TranCount int;
     DECLARE @MID nvarchar(50) = @SelectedDocumentMID;
+    SET @IsSuccess = 0;
+    SET @Message = NULL;
 
     SELECT @DocConnectionID = M.AcWelroNiaConnectionID, @CompanyID = C.AcDYMCompanyID, @LocationID = M.AcDYMLocationID,
            @DocType = CASE WHEN M.IsPendingApproval = 1 THEN N'PURCHASE ORDER APPROVAL' ELSE N'PURCHASE ORDER' END, @PostMID = NULLIF(M.PostMID, N''), @PostDate = M.PostDate, @Status = M.Status,
@@ -24,12 +31,16 @@ BEGIN
 
     IF @Status IS NULL
     BEGIN
-        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, N'Purchase order ' + ISNULL(@MID, N'') + N' not found.' AS Message;
+        SET @Message = N'Purchase order ' + ISNULL(@MID, N'') + N' not found.';
+        IF @NoResultRow = 0
+            SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, @Message AS Message;
         RETURN;
     END
     IF @Status <> 0
     BEGIN
-        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, N'Purchase order ' + @MID + N' is a draft or void and is not posted.' AS Message;
+        SET @Message = N'Purchase order ' + @MID + N' is a draft or void and is not posted.';
+        IF @NoResultRow = 0
+            SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, @Message AS Message;
         RETURN;
     END
 
@@ -159,13 +170,19 @@ BEGIN
 
         IF @TranCount = 0
             COMMIT TRANSACTION;
-        SELECT @MID AS DocumentMID, CAST(1 AS bit) AS IsSuccess, N'Purchase order ' + @MID + N' resynced to GalsaRo as ' + @PostMID + N'.' AS Message;
+        SET @IsSuccess = 1;
+        SET @Message = N'Purchase order ' + @MID + N' resynced to GalsaRo as ' + @PostMID + N'.';
+        IF @NoResultRow = 0
+            SELECT @MID AS DocumentMID, CAST(1 AS bit) AS IsSuccess, @Message AS Message;
     END TRY
     BEGIN CATCH
         IF @TranCount = 0 AND @@TRANCOUNT > 0
             ROLLBACK TRANSACTION;
         ELSE IF @TranCount > 0 AND XACT_STATE() = 1
             ROLLBACK TRANSACTION ReSyncDocument;
-        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, ERROR_MESSAGE() AS Message;
+        SET @IsSuccess = 0;
+        SET @Message = ERROR_MESSAGE();
+        IF @NoResultRow = 0
+            SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, @Message AS Message;
     END CATCH
 END

@@ -1,17 +1,23 @@
 CREATE OR ALTER PROCEDURE WelroNia_ReSyncSupGoodsReceiveNote
     @ConnectionID nvarchar(50) = NULL,
-    @SelectedDocumentMID nvarchar(50) = N''
+    @SelectedDocumentMID nvarchar(50) = N'',
+    @NoResultRow bit = 0,
+    @IsSuccess bit = 0 OUTPUT,
+    @Message nvarchar(4000) = NULL OUTPUT
 AS
 BEGIN
     -- Posts one goods receive note to the ERP again, synced or not: an ERP copy of it is replaced by what
     -- the terminal sent, under the same document number. Always one row: DocumentMID, IsSuccess,
-    -- Message. A failure leaves the document and its ERP copy as they were.
+    -- Message. A failure leaves the document and its ERP copy as they were. WelroNia_SyncSupGoodsReceiveNoteList
+    -- posts each pending document through here with @NoResultRow = 1 and reads the OUTPUT parameters instead.
     SET NOCOUNT ON;
 
     DECLARE @DocConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @DocType nvarchar(50),
             @PostMID nvarchar(50), @PostDate datetime, @Status int, @Db nvarchar(128), @E nvarchar(300), @sql nvarchar(max),
-            @DocNoID nvarchar(50), @Found int, @Message nvarchar(max), @TranCount int;
+            @DocNoID nvarchar(50), @Found int, @TranCount int;
     DECLARE @MID nvarchar(50) = @SelectedDocumentMID;
+    SET @IsSuccess = 0;
+    SET @Message = NULL;
 
     SELECT @DocConnectionID = M.AcWelroNiaConnectionID, @CompanyID = C.AcDYMCompanyID, @LocationID = M.AcDYMLocationID,
            @DocType = CASE WHEN M.IsPendingApproval = 1 THEN N'GOOD RECEIVE NOTE APPROVAL' ELSE N'GOOD RECEIVE NOTE' END, @PostMID = NULLIF(M.PostMID, N''), @PostDate = M.PostDate, @Status = M.Status,
@@ -24,12 +30,16 @@ BEGIN
 
     IF @Status IS NULL
     BEGIN
-        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, N'Goods receive note ' + ISNULL(@MID, N'') + N' not found.' AS Message;
+        SET @Message = N'Goods receive note ' + ISNULL(@MID, N'') + N' not found.';
+        IF @NoResultRow = 0
+            SELECT @MID AS DocumentMID, @IsSuccess AS IsSuccess, @Message AS Message;
         RETURN;
     END
     IF @Status <> 0
     BEGIN
-        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, N'Goods receive note ' + @MID + N' is a draft or void and is not posted.' AS Message;
+        SET @Message = N'Goods receive note ' + @MID + N' is a draft or void and is not posted.';
+        IF @NoResultRow = 0
+            SELECT @MID AS DocumentMID, @IsSuccess AS IsSuccess, @Message AS Message;
         RETURN;
     END
 
@@ -147,13 +157,18 @@ BEGIN
 
         IF @TranCount = 0
             COMMIT TRANSACTION;
-        SELECT @MID AS DocumentMID, CAST(1 AS bit) AS IsSuccess, N'Goods receive note ' + @MID + N' resynced to GalsaRo as ' + @PostMID + N'.' AS Message;
+        SET @IsSuccess = 1;
+        SET @Message = N'Goods receive note ' + @MID + N' resynced to GalsaRo as ' + @PostMID + N'.';
     END TRY
     BEGIN CATCH
         IF @TranCount = 0 AND @@TRANCOUNT > 0
             ROLLBACK TRANSACTION;
         ELSE IF @TranCount > 0 AND XACT_STATE() = 1
             ROLLBACK TRANSACTION ReSyncDocument;
-        SELECT @MID AS DocumentMID, CAST(0 AS bit) AS IsSuccess, ERROR_MESSAGE() AS Message;
+        SET @IsSuccess = 0;
+        SET @Message = ERROR_MESSAGE();
     END CATCH
+
+    IF @NoResultRow = 0
+        SELECT @MID AS DocumentMID, @IsSuccess AS IsSuccess, @Message AS Message;
 END

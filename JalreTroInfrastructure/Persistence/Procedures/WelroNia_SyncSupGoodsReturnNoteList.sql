@@ -10,18 +10,17 @@ BEGIN
     -- @ConnectionID is the connection, or the ERP configuration of its connections; none (as the
     -- recurring job calls it) takes every connection. @SelectedDocumentMID limits the run to one
     -- document. One row per document: DocumentMID, IsSuccess, Message. A document that fails leaves
-    -- nothing behind and does not stop the others.
+    -- nothing behind and does not stop the others. Each document is posted by
+    -- WelroNia_ReSyncSupGoodsReturnNote; its success is reported as synced, not resynced.
     SET NOCOUNT ON;
 
-    DECLARE @Result TABLE (DocumentMID nvarchar(50), IsSuccess bit, Message nvarchar(max));
-    DECLARE @Pending TABLE (RowNo int IDENTITY(1, 1), DocumentMID nvarchar(50));
-    DECLARE @DocConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @DocType nvarchar(50),
-            @PostMID nvarchar(50), @PostDate datetime, @Status int, @Db nvarchar(128), @E nvarchar(300), @sql nvarchar(max),
-            @DocNoID nvarchar(50), @Found int, @Message nvarchar(max), @TranCount int;
-    DECLARE @RowNo int = 1, @RowCount int, @MID nvarchar(50);
+    DECLARE @Result TABLE (RowNo int IDENTITY(1, 1), DocumentMID nvarchar(50), IsSuccess bit, Message nvarchar(max));
+    DECLARE @Pending TABLE (RowNo int IDENTITY(1, 1), ConnectionID nvarchar(50), DocumentMID nvarchar(50));
+    DECLARE @RowNo int = 1, @RowCount int, @MID nvarchar(50), @DocConnectionID nvarchar(50), @PostMID nvarchar(50),
+            @IsSuccess bit, @Message nvarchar(4000);
 
-    INSERT INTO @Pending (DocumentMID)
-    SELECT M.AcWelroNiaSupGoodsReturnNoteMID
+    INSERT INTO @Pending (ConnectionID, DocumentMID)
+    SELECT M.AcWelroNiaConnectionID, M.AcWelroNiaSupGoodsReturnNoteMID
     FROM AcWelroNiaSupGoodsReturnNoteM M
     JOIN AcWelroNiaConnections C ON C.AcWelroNiaConnectionID = M.AcWelroNiaConnectionID
     WHERE C.Enabled = 1 AND M.Status = 0 AND M.PostDate IS NULL AND M.DeletedOn IS NULL
@@ -32,126 +31,18 @@ BEGIN
 
     WHILE @RowNo <= @RowCount
     BEGIN
-        SELECT @MID = DocumentMID FROM @Pending WHERE RowNo = @RowNo;
+        SELECT @DocConnectionID = ConnectionID, @MID = DocumentMID FROM @Pending WHERE RowNo = @RowNo;
         SET @RowNo = @RowNo + 1;
 
-        SELECT @DocConnectionID = M.AcWelroNiaConnectionID, @CompanyID = C.AcDYMCompanyID, @LocationID = M.AcDYMLocationID,
-               @DocType = CASE WHEN M.IsPendingApproval = 1 THEN N'GOOD RETURN NOTE APPROVAL' ELSE N'GOOD RETURN NOTE' END, @PostMID = NULLIF(M.PostMID, N''), @PostDate = M.PostDate, @Status = M.Status,
-               @Db = C.GalsaroName
-        FROM AcWelroNiaSupGoodsReturnNoteM M
-        JOIN AcWelroNiaConnections C ON C.AcWelroNiaConnectionID = M.AcWelroNiaConnectionID
-        WHERE M.AcWelroNiaSupGoodsReturnNoteMID = @MID;
-        SET @E = QUOTENAME(@Db) + N'.dbo.';
-
-        SET @TranCount = @@TRANCOUNT;
-        BEGIN TRY
-            IF @TranCount = 0
-                BEGIN TRANSACTION;
-            ELSE
-                SAVE TRANSACTION SyncDocument;
-
-            -- The ERP document number: the one the document already carries, else the next of the
-            -- connection's series for the document type (the location's series, else the default one).
-            IF @PostMID IS NULL
-            BEGIN
-                SET @DocNoID = NULL;
-                SELECT TOP 1 @DocNoID = AcWelroNiaSysDocNoID
-                FROM AcWelroNiaSysDocNo
-                WHERE AcWelroNiaConnectionID = @DocConnectionID AND AcDYMCompanyID = @CompanyID AND DocType = @DocType
-                  AND (AcLocationID = @LocationID OR IsDefault = 1)
-                ORDER BY CASE WHEN AcLocationID = @LocationID THEN 0 ELSE 1 END;
-                IF @DocNoID IS NULL
-                BEGIN
-                    SET @Message = N'No document number series ' + @DocType + N' for the connection.';
-                    THROW 50001, @Message, 1;
-                END
-                WHILE @PostMID IS NULL
-                BEGIN
-                    UPDATE AcWelroNiaSysDocNo SET LastNumber = LastNumber + 1 WHERE AcWelroNiaSysDocNoID = @DocNoID;
-                    SELECT @PostMID = Prefix + RIGHT(REPLICATE(N'0', Digits) + CAST(LastNumber AS nvarchar(20)), Digits)
-                                      + CASE WHEN ISNULL(Suffix, N'') = N'' THEN N'' ELSE N'-' + Suffix END
-                    FROM AcWelroNiaSysDocNo
-                    WHERE AcWelroNiaSysDocNoID = @DocNoID;
-                    -- A number already used, by the connection or in the ERP, is skipped.
-                    IF EXISTS (SELECT 1 FROM AcWelroNiaSupGoodsReturnNoteM WHERE PostMID = @PostMID AND AcWelroNiaConnectionID = @DocConnectionID)
-                        SET @PostMID = NULL;
-                    ELSE
-                    BEGIN
-                        SET @Found = 0;
-                        SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReturnNoteM WHERE AcSupGoodsReturnNoteMID = @PostMID';
-                        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
-                        IF @Found > 0
-                            SET @PostMID = NULL;
-                    END
-                END
-            END
-
-            SET @Found = 0;
-            SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReturnNoteM WHERE AcSupGoodsReturnNoteMID = @PostMID';
-            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
-            IF @Found > 0
-            BEGIN
-                SET @Message = N'Document number ' + @PostMID + N' already exists in GalsaRo.';
-                THROW 50003, @Message, 1;
-            END
-
-            SET @sql = N'INSERT INTO ' + @E + N'AcSupGoodsReturnNoteM (AcSupGoodsReturnNoteMID, AcCompanyID, AcSupplierID, AcLocationID, DocumentDate, AcTermID, AcCurrencyID, CurrencyRate, AcStockDepartmentID, IsConsignmentINStockOnly, RefDocumentNo, Remark, CreateBy, CreateDate)
-            SELECT @PostMID,
-                   @CompanyID,
-                   M.AcDYMSupplierID,
-                   M.AcDYMLocationID,
-                   M.DocumentDate,
-                   M.AcDYMTermID,
-                   M.AcDYMCurrencyID,
-                   M.AcDYMCurrencyRate,
-                   M.AcDYMStockDepartmentID,
-                   ISNULL(M.IsConsignmentINStockOnly, N''N''),
-                   M.AcWelroNiaSupGoodsReturnNoteMID,
-                   M.Remark,
-                   M.AcWelroNiaTerminalID,
-                   GETDATE()
-            FROM AcWelroNiaSupGoodsReturnNoteM M
-            WHERE M.AcWelroNiaSupGoodsReturnNoteMID = @MID;
-            INSERT INTO ' + @E + N'AcSupGoodsReturnNoteD (AcSupGoodsReturnNoteDID, AcSupGoodsReturnNoteMID, ItemNo, AcCompanyID, AcLocationID, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, MatchType, MatchDocumentNo, MatchItemNo, ItemRemark1, CreateBy, CreateDate)
-            SELECT D.AcWelroNiaSupGoodsReturnNoteDID,
-                   @PostMID,
-                   D.ItemNo,
-                   @CompanyID,
-                   M.AcDYMLocationID,
-                   D.AcDYMStockID,
-                   D.AcDYMUOMID,
-                   D.StockBarcode,
-                   D.Quantity,
-                   CASE WHEN D.IsMatch = 1 THEN D.MatchType END,
-                   CASE WHEN D.IsMatch = 1 THEN D.MatchDocumentNo END,
-                   CASE WHEN D.IsMatch = 1 THEN D.MatchItemNo ELSE 0 END,
-                   D.Remark,
-                   M.AcWelroNiaTerminalID,
-                   GETDATE()
-            FROM AcWelroNiaSupGoodsReturnNoteD D
-            JOIN AcWelroNiaSupGoodsReturnNoteM M ON M.AcWelroNiaSupGoodsReturnNoteMID = D.AcWelroNiaSupGoodsReturnNoteMID
-            WHERE M.AcWelroNiaSupGoodsReturnNoteMID = @MID
-            ORDER BY D.ItemNo;';
-            EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
-                @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
-
-            UPDATE AcWelroNiaSupGoodsReturnNoteM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReturnNoteMID = @MID;
-            UPDATE AcWelroNiaSupGoodsReturnNoteD SET PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReturnNoteMID = @MID;
-
-            IF @TranCount = 0
-                COMMIT TRANSACTION;
-            INSERT INTO @Result (DocumentMID, IsSuccess, Message)
-            VALUES (@MID, 1, N'Goods return note ' + @MID + N' synced to GalsaRo as ' + @PostMID + N'.');
-        END TRY
-        BEGIN CATCH
-            IF @TranCount = 0 AND @@TRANCOUNT > 0
-                ROLLBACK TRANSACTION;
-            ELSE IF @TranCount > 0 AND XACT_STATE() = 1
-                ROLLBACK TRANSACTION SyncDocument;
-            INSERT INTO @Result (DocumentMID, IsSuccess, Message)
-            VALUES (@MID, 0, ERROR_MESSAGE());
-        END CATCH
+        EXEC WelroNia_ReSyncSupGoodsReturnNote @ConnectionID = @DocConnectionID, @SelectedDocumentMID = @MID,
+             @NoResultRow = 1, @IsSuccess = @IsSuccess OUTPUT, @Message = @Message OUTPUT;
+        IF @IsSuccess = 1
+        BEGIN
+            SELECT @PostMID = PostMID FROM AcWelroNiaSupGoodsReturnNoteM WHERE AcWelroNiaSupGoodsReturnNoteMID = @MID;
+            SET @Message = N'Goods return note ' + @MID + N' synced to GalsaRo as ' + @PostMID + N'.';
+        END
+        INSERT INTO @Result (DocumentMID, IsSuccess, Message) VALUES (@MID, @IsSuccess, @Message);
     END
 
-    SELECT DocumentMID, IsSuccess, Message FROM @Result;
+    SELECT DocumentMID, IsSuccess, Message FROM @Result ORDER BY RowNo;
 END

@@ -56,6 +56,8 @@ public class Envelope<T>
 
     public static Envelope<T> Create(T data, SharedResponseStatus status) => new(data, status);
 
+    public static Envelope<T> Error(string message) => Result.Error(message);
+
     /// <summary>
     /// What produced the payload: the procedure, the connection and the terminal.
     /// </summary>

@@ -104,19 +104,19 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 ///The Connection ID Not Exists in GalsaRo
                 if (welroNiaSetting == null || welroNiaSetting.CurrentConnection == null)
                 {
-                    return Envelope<SyncResponseWelroNia>.Result.Error("Connection not exists.");
+                    return Envelope<SyncResponseWelroNia>.Error("Connection not exists.");
                 }
 
                 ///The Connection ID Exists in GalsaRo, but Terminal ID Not Exists in GalsaRo
                 if (string.IsNullOrEmpty(welroNiaSetting.TerminalID))
                 {
-                    return Envelope<SyncResponseWelroNia>.Result.Error("Terminal not exists.");
+                    return Envelope<SyncResponseWelroNia>.Error("Terminal not exists.");
                 }
 
                 ///The Connection ID Exists in GalsaRo, but ERP-IT Config Not Set Up Yet
                 if (string.IsNullOrEmpty(welroNiaSetting.GalsaRoConnectionString))
                 {
-                    return Envelope<SyncResponseWelroNia>.Result.Error("ERP-IT Config not set up. Please contact the administrator.");
+                    return Envelope<SyncResponseWelroNia>.Error("ERP-IT Config not set up. Please contact the administrator.");
                 }
 
                 // Response initialization
@@ -142,13 +142,13 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
                             if (pDetail.UnitID == "")
                             {
-                                return Envelope<SyncResponseWelroNia>.Result.Error($"UnitID(UOM) cannot be empty. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}" );
+                                return Envelope<SyncResponseWelroNia>.Error($"UnitID(UOM) cannot be empty. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}" );
                             }
 
                             bool unitExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMUOM", pDetail.UnitID);
                             if (!unitExists)
                             {
-                                return Envelope<SyncResponseWelroNia>.Result.Error($"The UOM {pDetail.UnitID} does not exist in the GalsaRo. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
+                                return Envelope<SyncResponseWelroNia>.Error($"The UOM {pDetail.UnitID} does not exist in the GalsaRo. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
                             }
                         }
 
@@ -158,26 +158,26 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
                             if (pDetail.StockID == "")
                             {
-                                return Envelope<SyncResponseWelroNia>.Result.Error($"StockID cannot be empty. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
+                                return Envelope<SyncResponseWelroNia>.Error($"StockID cannot be empty. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
                             }
 
                             bool stockCodeExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMStock", pDetail.StockID);
                             if (!stockCodeExists)
                             {
-                                return Envelope<SyncResponseWelroNia>.Result.Error($"The Stock Code {pDetail.StockID} does not exist in the Appication. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
+                                return Envelope<SyncResponseWelroNia>.Error($"The Stock Code {pDetail.StockID} does not exist in the Appication. Current Document Line No is {pDetail.ItemNo} from doc no {purchase.DocumentMID}");
                             }
                         }
 
                         ///Validate Location Id
                         if (purchase.LocationID == "")
                         {
-                            return Envelope<SyncResponseWelroNia>.Result.Error($"LocationID cannot be empty from doc no {purchase.DocumentMID}");
+                            return Envelope<SyncResponseWelroNia>.Error($"LocationID cannot be empty from doc no {purchase.DocumentMID}");
                         }
 
                         bool locationExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMLocation", purchase.LocationID);
                         if (!locationExists)
                         {
-                            return Envelope<SyncResponseWelroNia>.Result.Error($"The Location {purchase.LocationID} from doc no {purchase.DocumentMID} does not exist in the Application");
+                            return Envelope<SyncResponseWelroNia>.Error($"The Location {purchase.LocationID} from doc no {purchase.DocumentMID} does not exist in the Application");
                         }
 
            
@@ -185,19 +185,19 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                         bool stockDepartmentIDExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMStockDepartment", purchase.StockDepartmentID); 
                         if (!stockDepartmentIDExists)
                         {
-                            return Envelope<SyncResponseWelroNia>.Result.Error($"The Stock Department ID {purchase.StockDepartmentID} from doc no{purchase.DocumentMID} does not exist in the Appication");
+                            return Envelope<SyncResponseWelroNia>.Error($"The Stock Department ID {purchase.StockDepartmentID} from doc no{purchase.DocumentMID} does not exist in the Appication");
                         }
 
                         ///Validate SupPOR ID
                         if (purchase.SupPORequestorID == "")
                         {
-                            return Envelope<SyncResponseWelroNia>.Result.Error($"SupPO Requestor ID cannot be empty from doc no {purchase.DocumentMID}");
+                            return Envelope<SyncResponseWelroNia>.Error($"SupPO Requestor ID cannot be empty from doc no {purchase.DocumentMID}");
                         }
 
                         bool supPORIDExists = await _welroNiaService.CheckIDExistsAsync(validateConnection, "AcDYMSupPORequestor", purchase.SupPORequestorID);
                         if (!supPORIDExists)
                         {
-                            return Envelope<SyncResponseWelroNia>.Result.Error($"The SupPO Requestor ID {purchase.SupPORequestorID} from doc no {purchase.DocumentMID} does not exist in the Application");
+                            return Envelope<SyncResponseWelroNia>.Error($"The SupPO Requestor ID {purchase.SupPORequestorID} from doc no {purchase.DocumentMID} does not exist in the Application");
                         }
 
                         /// Check for zero amount in SupPurchaseReqDList                        
@@ -206,7 +206,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                         // and pass. A document with no lines sums to 0 and is rejected.
                         if (totalQuantity <= 0)
                         {
-                            return Envelope<SyncResponseWelroNia>.Result.Error($"The quantity of items cannot be 0 from doc no {purchase.DocumentMID}");
+                            return Envelope<SyncResponseWelroNia>.Error($"The quantity of items cannot be 0 from doc no {purchase.DocumentMID}");
                         }
      
                     }
@@ -581,7 +581,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                     ex.StackTrace,
                     ex.ToString());
 
-                return Envelope<SyncResponseWelroNia>.Result.Error("Internal Error. Please refer to Exception Log.");
+                return Envelope<SyncResponseWelroNia>.Error("Internal Error. Please refer to Exception Log.");
             }
         }
 

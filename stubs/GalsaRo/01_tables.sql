@@ -2058,6 +2058,7 @@ CREATE TABLE AcSupGoodsReceiveRecordD (
     MatchItemNo int NULL,
     ItemUnitPrice decimal(19,4) NULL,
     AcSupPurchaseOrderMID nvarchar(50) NULL,
+    ItemTotalPriceWithGST decimal(19,4) NULL,
     CreateBy nvarchar(200) NULL,
     CreateDate datetime NULL
 );
@@ -2086,7 +2087,7 @@ CREATE TABLE AcSupGoodsReceiveRecordM (
 );
 CREATE TABLE AcSupGoodsReturnNoteD (
     AcSupGoodsReturnNoteDID nvarchar(50) NULL,
-    AcSupGoodsReturnNoteMID nvarchar(50) NULL,
+    AcSupGoodsReturnNoteMID nvarchar(450) NULL,
     ItemNo int NULL,
     AcStockID nvarchar(50) NULL,
     AcStockUOMID nvarchar(50) NULL,
@@ -2100,7 +2101,7 @@ CREATE TABLE AcSupGoodsReturnNoteD (
     CreateDate datetime NULL
 );
 CREATE TABLE AcSupGoodsReturnNoteM (
-    AcSupGoodsReturnNoteMID nvarchar(50) NULL,
+    AcSupGoodsReturnNoteMID nvarchar(450) NULL,
     AcCompanyID nvarchar(50) NULL,
     DocumentDate datetime NULL,
     RefDocumentNo nvarchar(50) NULL,

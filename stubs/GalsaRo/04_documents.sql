@@ -37,9 +37,9 @@ INSERT INTO AcSupGoodsReceiveNoteD (AcSupGoodsReceiveNoteDID, AcSupGoodsReceiveN
 INSERT INTO AcSupGoodsReceiveRecordM (AcSupGoodsReceiveRecordMID, AcCompanyID, DocumentDate, RefDocumentNo, AcLocationID, AcStockDepartmentID, AcSupplierID, AcTermID, AcCurrencyID, CurrencyRate, DocumentFinalAmount, SupplierDONumber, AcSupPurchaseOrderMID, SupplierInvoiceNumber, SupplierInvoiceDate, Remark, CreateBy, CreateDate, Stamp) VALUES
     ('GRR-0001', 'HQ', '2026-12-08', 'PO-0001', 'HQ-01', 'D1-01', 'V001', '30 DAYS', 'MYR', 1, 76.80, 'DO-V1-882', 'PO-0001', 'INV-V1-501', '2026-12-08', 'Invoice received', 'ADMIN', '2026-12-08', 0),
     ('GRR-0002', 'HQ', '2026-12-09', 'PO-0002', 'HQ-02', 'D1-02', 'V002', 'C.O.D.', 'MYR', 1, 63.00, 'DO-V2-113', 'PO-0002', 'INV-V2-77', '2026-12-09', 'Invoice received', 'ADMIN', '2026-12-09', 0);
-INSERT INTO AcSupGoodsReceiveRecordD (AcSupGoodsReceiveRecordDID, AcSupGoodsReceiveRecordMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, ItemUnitPrice, AcSupPurchaseOrderMID, MatchType, MatchDocumentNo, MatchItemNo, CreateBy, CreateDate) VALUES
-    ('GRR-0001-1', 'GRR-0001', 1, 'ITEM002', 'UNIT', '9550000000035', 24, 3.20, 'PO-0001', 'AcSupPurchaseOrder', 'PO-0001', 2, 'ADMIN', '2026-12-08'),
-    ('GRR-0002-1', 'GRR-0002', 1, 'ITEM003', 'PACK', '9550000000066', 5, 12.60, 'PO-0002', 'AcSupPurchaseOrder', 'PO-0002', 1, 'ADMIN', '2026-12-09');
+INSERT INTO AcSupGoodsReceiveRecordD (AcSupGoodsReceiveRecordDID, AcSupGoodsReceiveRecordMID, ItemNo, AcStockID, AcStockUOMID, StockBarcode, ItemQuantity, ItemUnitPrice, ItemTotalPriceWithGST, AcSupPurchaseOrderMID, MatchType, MatchDocumentNo, MatchItemNo, CreateBy, CreateDate) VALUES
+    ('GRR-0001-1', 'GRR-0001', 1, 'ITEM002', 'UNIT', '9550000000035', 24, 3.20, 76.80, 'PO-0001', 'AcSupPurchaseOrder', 'PO-0001', 2, 'ADMIN', '2026-12-08'),
+    ('GRR-0002-1', 'GRR-0002', 1, 'ITEM003', 'PACK', '9550000000066', 5, 12.60, 63.00, 'PO-0002', 'AcSupPurchaseOrder', 'PO-0002', 1, 'ADMIN', '2026-12-09');
 
 INSERT INTO AcCusQuotationM (AcCusQuotationMID, AcCompanyID, AcCustomerID, DocumentDate, DeliveryDate, RefDocumentNo, AcLocationID, AcSalesmanID, AcTermID, AcCurrencyID, CurrencyRate, DocumentFinalAmount, DocumentLocalFinalAmount, IsCancel, IsOutstanding, CreateBy, CreateDate, Stamp) VALUES
     ('QT-0001', 'HQ', 'C0001', '2026-12-01', '2026-12-10', 'ENQ-11', 'HQ-01', 'S001', '30 DAYS', 'MYR', 1, 95.00, 95.00, 'N', 'Y', 'ADMIN', '2026-12-01', 0),

@@ -143,7 +143,7 @@ IF COL_LENGTH(N'AcSupGoodsReceiveNoteD', N'CreateDate') IS NULL ALTER TABLE AcSu
 GO
 IF OBJECT_ID(N'AcSupGoodsReturnNoteM', N'U') IS NULL
     CREATE TABLE AcSupGoodsReturnNoteM (
-        AcSupGoodsReturnNoteMID nvarchar(50) NOT NULL PRIMARY KEY
+        AcSupGoodsReturnNoteMID nvarchar(450) NOT NULL PRIMARY KEY
     );
 IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'AcCompanyID') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD AcCompanyID nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupGoodsReturnNoteM', N'AcSupplierID') IS NULL ALTER TABLE AcSupGoodsReturnNoteM ADD AcSupplierID nvarchar(50) NULL;
@@ -162,9 +162,9 @@ GO
 IF OBJECT_ID(N'AcSupGoodsReturnNoteD', N'U') IS NULL
     CREATE TABLE AcSupGoodsReturnNoteD (
         AcSupGoodsReturnNoteDID nvarchar(50) NOT NULL PRIMARY KEY,
-        AcSupGoodsReturnNoteMID nvarchar(50) NOT NULL
+        AcSupGoodsReturnNoteMID nvarchar(450) NOT NULL
     );
-IF COL_LENGTH(N'AcSupGoodsReturnNoteD', N'AcSupGoodsReturnNoteMID') IS NULL ALTER TABLE AcSupGoodsReturnNoteD ADD AcSupGoodsReturnNoteMID nvarchar(50) NULL;
+IF COL_LENGTH(N'AcSupGoodsReturnNoteD', N'AcSupGoodsReturnNoteMID') IS NULL ALTER TABLE AcSupGoodsReturnNoteD ADD AcSupGoodsReturnNoteMID nvarchar(450) NULL;
 IF COL_LENGTH(N'AcSupGoodsReturnNoteD', N'ItemNo') IS NULL ALTER TABLE AcSupGoodsReturnNoteD ADD ItemNo int NULL;
 IF COL_LENGTH(N'AcSupGoodsReturnNoteD', N'AcCompanyID') IS NULL ALTER TABLE AcSupGoodsReturnNoteD ADD AcCompanyID nvarchar(50) NULL;
 IF COL_LENGTH(N'AcSupGoodsReturnNoteD', N'AcLocationID') IS NULL ALTER TABLE AcSupGoodsReturnNoteD ADD AcLocationID nvarchar(50) NULL;

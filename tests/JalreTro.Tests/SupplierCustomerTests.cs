@@ -130,7 +130,7 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
         [kind.ListName] = mids.Select(mid => header == null ? kind.Document(mid) : (object)Merge(kind.Document(mid), header)).ToArray()
     };
 
-    private async Task<string[]> Upload(Kind kind, object? header = null)
+    private async Task<string[]> Upload(Kind kind, object? header = null, string idPart = "")
     {
         if (_seriesFor != erp.ConnectionId)
         {
@@ -139,34 +139,10 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
             await erp.Post(Route + "SyncStockList", new { connectionID = erp.ConnectionId });
             _seriesFor = erp.ConnectionId;
         }
-        if (kind == DeliveryOrder)
-            await PendingDeliveryOrder();
         var prefix = kind.ErpTable[2..5].ToUpper() + Guid.NewGuid().ToString("N")[..6].ToUpper();
-        var mids = new[] { prefix + "1", prefix + "2" };
+        var mids = new[] { prefix + idPart + "1", prefix + idPart + "2" };
         Assert.Equal(HttpStatusCode.OK, (await erp.Post(Route + kind.Create, Body(kind, mids, header))).StatusCode);
         return mids;
-    }
-
-    /// <summary>
-    /// The delivery order upload first syncs what is pending and keeps the new orders only when that sync answered a
-    /// row; an order uploaded earlier (written here as the upload writes it) is that row.
-    /// </summary>
-    private async Task PendingDeliveryOrder()
-    {
-        await using var connection = new SqlConnection(erp.SharedConnectionString);
-        await connection.OpenAsync();
-        var command = new SqlCommand(@"
-INSERT INTO AcWelroNiaCusDeliveryOrderM (AcWelroNiaCusDeliveryOrderMID, DocumentDate, DeliveryDate, Status, AcDYMCompanyID, AcWelroNiaConnectionID,
-    AcWelroNiaTerminalID, IsConsignmentINStockOnly, AcDYMCustomerID, AcDYMSalesmanID, AcDYMTermID, AcDYMCurrencyID, AcDYMCurrencyRate, AcDYMLocationID,
-    Remark, TotalItem, IsPendingApproval, CreatedOn, CreatedBy)
-VALUES (@M, @Now, @Now, 0, 'HQ', @C, 'T01', 'N', 'C0001', 'S001', '30 DAYS', 'MYR', 1, 'HQ-01', '', 1, 0, @Now, 'StockGoAdmin');
-INSERT INTO AcWelroNiaCusDeliveryOrderD (AcWelroNiaCusDeliveryOrderDID, AcWelroNiaCusDeliveryOrderMID, AcDYMStockID, AcDYMUOMID, StockBarcode, Quantity,
-    ItemNo, Remark, IsMatch, MatchDocumentNo, MatchType, MatchItemNo, CreatedOn, CreatedBy)
-VALUES (@M + '-1', @M, 'ITEM001', 'UNIT', '9550000000011', 1, 1, '', 0, '', '', 0, @Now, 'StockGoAdmin');", connection);
-        command.Parameters.AddWithValue("@M", "DOP" + Guid.NewGuid().ToString("N")[..8].ToUpper());
-        command.Parameters.AddWithValue("@C", erp.ConnectionId);
-        command.Parameters.AddWithValue("@Now", DateTime.UtcNow);
-        await command.ExecuteNonQueryAsync();
     }
 
     private async Task<JsonElement> Call(string route, object body) => await ErpFixture.Payload(await erp.Post(Route + route, body));
@@ -204,9 +180,9 @@ VALUES (@M + '-1', @M, 'ITEM001', 'UNIT', '9550000000011', 1, 1, '', 0, '', '', 
     }
 
     /// <summary>Sync all (the ERP then holds both, under the numbers the project marks them synced with), then resync one.</summary>
-    private async Task SyncAndResync(Kind kind)
+    private async Task SyncAndResync(Kind kind, string idPart = "")
     {
-        var mids = await Upload(kind);
+        var mids = await Upload(kind, idPart: idPart);
         await Call(kind.Sync, new { connectionID = erp.ConnectionId });
         foreach (var mid in mids)
             Assert.Equal(1, await InErp($"SELECT COUNT(*) FROM {kind.ErpTable} WHERE RefDocumentNo = @V", mid));
@@ -246,19 +222,39 @@ VALUES (@M + '-1', @M, 'ITEM001', 'UNIT', '9550000000011', 1, 1, '', 0, '', '', 
     [Fact] public Task J52_goods_receive_notes_sync_and_resync() => SyncAndResync(GoodsReceiveNote);
     [Fact] public Task J53_goods_receive_notes_compare() => Compare(GoodsReceiveNote);
     [Fact] public Task J54_goods_return_notes_upload_list_get_delete() => Documents(GoodsReturnNote);
-    [Fact] public Task J55_goods_return_notes_sync_and_resync() => SyncAndResync(GoodsReturnNote);
+    // Long IDs that begin alike: their ERP numbers (company_connection_document_terminal) run past 50 characters.
+    [Fact] public Task J55_goods_return_notes_sync_and_resync() => SyncAndResync(GoodsReturnNote, "-RETURNED-AT-THE-BACK-DOOR-");
     [Fact] public Task J56_goods_return_notes_compare() => Compare(GoodsReturnNote);
     [Fact] public Task J57_goods_receive_records_upload_list_get_delete() => Documents(GoodsReceiveRecord);
-    [Fact] public Task J58_goods_receive_records_sync_and_resync() => SyncAndResync(GoodsReceiveRecord);
 
     [Fact]
-    public async Task J59_delivery_orders_upload_list_get_delete()
+    public async Task J58_goods_receive_records_sync_with_the_enforce_setting_on_and_off_and_lower_each_purchase_order()
     {
-        // With nothing pending, the upload's own sync answers no row and the order is not kept.
+        foreach (var enforce in new[] { true, false })
+        {
+            var settings = (await Call("GetSysSettingsByConnection", new { connectionID = erp.ConnectionId })).Deserialize<Dictionary<string, object>>()!;
+            settings["isEnforceGReceiveRToGReceiveN"] = enforce;
+            await Call("UpdateSysSettings", settings);
+            var before = new[] { await PurchaseOrderBalance("PO-0001"), await PurchaseOrderBalance("PO-0002") };
+            // each record has a line of 10 on each purchase order
+            await SyncAndResync(GoodsReceiveRecord);
+            Assert.Equal(before.Select(b => b - 20), [await PurchaseOrderBalance("PO-0001"), await PurchaseOrderBalance("PO-0002")]);
+        }
+    }
+
+    private async Task<decimal> PurchaseOrderBalance(string purchaseOrder) =>
+        (await Call("GetGalsaRoSupPurchaseOrderMForGRR", new { connectionID = erp.ConnectionId, purchaseOrderMID = purchaseOrder }))
+            .GetProperty("supPOMasterForGRR").GetProperty("balanceAmount").GetDecimal();
+
+    [Fact]
+    public async Task J59_delivery_orders_uploaded_with_nothing_pending_are_kept_synced_and_compared()
+    {
+        // With nothing pending, the upload's own sync still answers a row, and the orders are kept.
         await Call(DeliveryOrder.Sync, new { connectionID = erp.ConnectionId });
-        var mid = "DON" + Guid.NewGuid().ToString("N")[..8].ToUpper();
-        Assert.Contains("No any Delivery Order synced to GalsaRo", (await Call(DeliveryOrder.Create, Body(DeliveryOrder, [mid]))).ToString());
-        Assert.DoesNotContain(mid, await Listed(DeliveryOrder));
+        const string matched = "SELECT ISNULL(SUM(ItemQuantity), 0) FROM AcCusDeliveryOrderD WHERE MatchDocumentNo = @V AND MatchItemNo = 1";
+        var before = await InErp(matched, "SO-0001");
+        await Compare(DeliveryOrder);
+        Assert.Equal(before + 2, await InErp(matched, "SO-0001"));
         await Documents(DeliveryOrder);
     }
     [Fact] public Task J60_delivery_orders_sync_and_resync() => SyncAndResync(DeliveryOrder);

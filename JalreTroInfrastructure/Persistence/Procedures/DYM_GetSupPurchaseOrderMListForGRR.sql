@@ -20,7 +20,8 @@ BEGIN
     DECLARE @E nvarchar(300) = QUOTENAME(@Db) + N'.dbo.';
 
     -- Purchase orders of the location and supplier whose amount (with tax) is not yet fully
-    -- recorded by ERP goods receive records and unsynced terminal ones.
+    -- recorded by the lines of ERP goods receive records and unsynced terminal ones, each on
+    -- the purchase order of its line.
     DECLARE @sql nvarchar(max) = N'
 SELECT m.AcSupPurchaseOrderMID, m.DocumentDate, m.DeliveryDate, m.RefDocumentNo, m.AcSupplierID, s.AcSupplierName,
        m.AcLocationID, m.AcStockDepartmentID, m.AcSupPurchaseOrderMID AS DocumentMID,
@@ -30,7 +31,7 @@ SELECT m.AcSupPurchaseOrderMID, m.DocumentDate, m.DeliveryDate, m.RefDocumentNo,
 FROM ' + @E + N'AcSupPurchaseOrderM m
 LEFT JOIN ' + @E + N'AcSupplier s ON s.AcSupplierID = m.AcSupplierID
 LEFT JOIN (SELECT PurchaseOrderMID, SUM(Amount) AS Amount FROM (
-            SELECT AcSupPurchaseOrderMID AS PurchaseOrderMID, DocumentFinalAmount AS Amount FROM ' + @E + N'AcSupGoodsReceiveRecordM
+            SELECT AcSupPurchaseOrderMID AS PurchaseOrderMID, ItemTotalPriceWithGST AS Amount FROM ' + @E + N'AcSupGoodsReceiveRecordD
             UNION ALL SELECT od.AcDYMPurchaseOrderMID, od.ItemTotalPriceWithGST FROM AcWelroNiaSupGoodsReceiveRecordD od
                   JOIN AcWelroNiaSupGoodsReceiveRecordM om ON om.AcWelroNiaSupGoodsReceiveRecordMID = od.AcWelroNiaSupGoodsReceiveRecordMID
                   WHERE od.DeletedOn IS NULL AND om.DeletedOn IS NULL AND om.PostDate IS NULL

@@ -60,7 +60,7 @@ BEGIN
         FROM AcWelroNiaSupGoodsReceiveRecordD D
         JOIN AcWelroNiaSupGoodsReceiveRecordM M ON M.AcWelroNiaSupGoodsReceiveRecordMID = D.AcWelroNiaSupGoodsReceiveRecordMID
         JOIN ' + @E + N'AcSupGoodsReceiveNoteM G ON G.SupplierDONumber = D.SupplierDONumber AND G.AcSupplierID = M.AcDYMSupplierID
-        WHERE M.AcWelroNiaSupGoodsReceiveRecordMID = @MID AND D.IsMatch = 1 AND ISNULL(D.SupplierDONumber, N) <> N';
+        WHERE M.AcWelroNiaSupGoodsReceiveRecordMID = @MID AND D.IsMatch = 1 AND ISNULL(D.SupplierDONumber, N'''') <> N''''';
             EXEC sp_executesql @sql, N'@MID nvarchar(50), @Found int OUTPUT', @MID = @MID, @Found = @Found OUTPUT;
             IF @Found > 0
                 THROW 50004, N'The supplier DO number is on a goods receive note already posted to GalsaRo: delete this goods receive record or void the goods receive note.', 1;

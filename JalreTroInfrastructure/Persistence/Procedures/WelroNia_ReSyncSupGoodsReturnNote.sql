@@ -13,7 +13,7 @@ BEGIN
     SET NOCOUNT ON;
 
     DECLARE @DocConnectionID nvarchar(50), @CompanyID nvarchar(50), @LocationID nvarchar(50), @DocType nvarchar(50),
-            @PostMID nvarchar(50), @PostDate datetime, @Status int, @Db nvarchar(128), @E nvarchar(300), @sql nvarchar(max),
+            @PostMID nvarchar(450), @PostDate datetime, @Status int, @Db nvarchar(128), @E nvarchar(300), @sql nvarchar(max),
             @DocNoID nvarchar(50), @Found int, @TranCount int;
     DECLARE @MID nvarchar(50) = @SelectedDocumentMID;
     SET @IsSuccess = 0;
@@ -56,7 +56,7 @@ BEGIN
         BEGIN
             SET @sql = N'DELETE FROM ' + @E + N'AcSupGoodsReturnNoteD WHERE AcSupGoodsReturnNoteMID = @PostMID;
         DELETE FROM ' + @E + N'AcSupGoodsReturnNoteM WHERE AcSupGoodsReturnNoteMID = @PostMID;';
-            EXEC sp_executesql @sql, N'@PostMID nvarchar(50)', @PostMID = @PostMID;
+            EXEC sp_executesql @sql, N'@PostMID nvarchar(450)', @PostMID = @PostMID;
         END
 
         -- The ERP document number: the one the document already carries, else the next of the
@@ -88,7 +88,7 @@ BEGIN
                 BEGIN
                     SET @Found = 0;
                     SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReturnNoteM WHERE AcSupGoodsReturnNoteMID = @PostMID';
-                    EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+                    EXEC sp_executesql @sql, N'@PostMID nvarchar(450), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
                     IF @Found > 0
                         SET @PostMID = NULL;
                 END
@@ -97,7 +97,7 @@ BEGIN
 
         SET @Found = 0;
         SET @sql = N'SELECT @Found = COUNT(*) FROM ' + @E + N'AcSupGoodsReturnNoteM WHERE AcSupGoodsReturnNoteMID = @PostMID';
-        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
+        EXEC sp_executesql @sql, N'@PostMID nvarchar(450), @Found int OUTPUT', @PostMID = @PostMID, @Found = @Found OUTPUT;
         IF @Found > 0
         BEGIN
             SET @Message = N'Document number ' + @PostMID + N' already exists in GalsaRo.';
@@ -141,7 +141,7 @@ BEGIN
         JOIN AcWelroNiaSupGoodsReturnNoteM M ON M.AcWelroNiaSupGoodsReturnNoteMID = D.AcWelroNiaSupGoodsReturnNoteMID
         WHERE M.AcWelroNiaSupGoodsReturnNoteMID = @MID
         ORDER BY D.ItemNo;';
-        EXEC sp_executesql @sql, N'@PostMID nvarchar(50), @MID nvarchar(50), @CompanyID nvarchar(50)',
+        EXEC sp_executesql @sql, N'@PostMID nvarchar(450), @MID nvarchar(50), @CompanyID nvarchar(50)',
             @PostMID = @PostMID, @MID = @MID, @CompanyID = @CompanyID;
 
         UPDATE AcWelroNiaSupGoodsReturnNoteM SET PostMID = @PostMID, PostDate = GETDATE() WHERE AcWelroNiaSupGoodsReturnNoteMID = @MID;

@@ -13,7 +13,7 @@ BEGIN
     -- nothing behind and does not stop the others.
     SET NOCOUNT ON;
 
-    DECLARE @Result TABLE (DocumentMID nvarchar(50), IsSuccess bit, Message nvarchar(max));
+    DECLARE @Result TABLE (DocumentMID nvarchar(100), IsSuccess bit, Message nvarchar(max));
     DECLARE @Pending TABLE (RowNo int IDENTITY(1, 1), ConnectionID nvarchar(50), DocumentMID nvarchar(50));
     DECLARE @RowNo int = 1, @RowCount int, @MID nvarchar(50), @DocConnectionID nvarchar(50), @IsSuccess bit, @Message nvarchar(4000);
 
@@ -40,6 +40,11 @@ BEGIN
             FROM AcWelroNiaCusDeliveryOrderM WHERE AcWelroNiaCusDeliveryOrderMID = @MID;
         INSERT INTO @Result (DocumentMID, IsSuccess, Message) VALUES (@MID, @IsSuccess, @Message);
     END
+
+    -- With nothing pending, one row says so: the upload keeps its new orders only when this answers a row.
+    IF @RowCount = 0
+        INSERT INTO @Result (DocumentMID, IsSuccess, Message)
+        VALUES (N'Connection ID : ' + ISNULL(@ConnectionID, N''), 1, N'No pending Delivery Order to sync to GalsaRo.');
 
     SELECT DocumentMID, IsSuccess, Message FROM @Result;
 END

@@ -16,7 +16,7 @@ BEGIN
 
     DECLARE @Result TABLE (RowNo int IDENTITY(1, 1), DocumentMID nvarchar(50), IsSuccess bit, Message nvarchar(max));
     DECLARE @Pending TABLE (RowNo int IDENTITY(1, 1), ConnectionID nvarchar(50), DocumentMID nvarchar(50));
-    DECLARE @RowNo int = 1, @RowCount int, @MID nvarchar(50), @DocConnectionID nvarchar(50), @PostMID nvarchar(50),
+    DECLARE @RowNo int = 1, @RowCount int, @MID nvarchar(50), @DocConnectionID nvarchar(50), @PostMID nvarchar(450),
             @IsSuccess bit, @Message nvarchar(4000);
 
     INSERT INTO @Pending (ConnectionID, DocumentMID)

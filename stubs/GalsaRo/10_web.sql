@@ -270,7 +270,7 @@ GROUP BY C.AcCustomerName, S.AcCurrencyID, S.AcCompanyID
 HAVING @IsSuppressZero <> 'Y' OR SUM(S.AmountBalance) <> 0
 ORDER BY C.AcCustomerName;
 GO
--- Customer aging, one row per statement document up to the as-at date
+-- Customer aging, one row per statement document up to the as-at date but credit notes (the aging summary reads those itself)
 CREATE OR ALTER PROCEDURE pfims71780CusAgingListing @CustomerFilter nvarchar(max), @CustomerIsFiltered nvarchar(1), @SalesmanFilter nvarchar(max), @SalesmanIsFiltered nvarchar(1), @AreaFilter nvarchar(max), @AreaIsFiltered nvarchar(1), @AccountFilter nvarchar(max), @AccountIsFiltered nvarchar(1), @CurrencyFilter nvarchar(max), @CurrencyIsFiltered nvarchar(1), @AsAtDate datetime, @AcCompanyID nvarchar(50), @IsAgedWithTerm nvarchar(1), @WithPDC nvarchar(1), @WithPDCAmount nvarchar(1),
     @AgingOption int, @AgingType int, @AgeDay01 int, @AgeDay02 int, @AgeDay03 int, @AgeDay04 int, @AgeDay05 int, @AgeDay06 int, @AgeDay07 int, @AgeDay08 int, @AgeDay09 int, @AgeDay10 int, @AgeDay11 int, @GroupingOption int, @IsSuppressZero nvarchar(1), @IsShowDetail nvarchar(1)
 AS
@@ -278,6 +278,7 @@ SELECT C.AcCustomerName, S.AcCurrencyID, S.AcCompanyID, S.DocumentDate, S.Docume
 FROM AcCusStatementD S
 JOIN AcCustomer C ON C.AcCustomerID = S.AcCustomerID
 WHERE S.AcCompanyID = @AcCompanyID AND S.DocumentDate <= @AsAtDate AND (@IsSuppressZero <> 'Y' OR S.AmountBalance <> 0)
+    AND S.DocumentType <> 'Customer Credit Note'
 ORDER BY C.AcCustomerName, S.DocumentDate;
 GO
 -- Invoiced sales by month before tax, between the two dates

@@ -131,7 +131,10 @@ sealed record SqlType(K Kind, int Len = 0, byte Prec = 0, byte Scale = 0)
     };
 
     /// <summary>A SQLite value converted to this type's SQLite form (assignment, CAST).</summary>
-    public object Coerce(object v)
+    public object Coerce(object v) => Coerce(v, true);
+
+    // check: a decimal past its precision overflows (not for result columns, whose type the stand-in infers)
+    object Coerce(object v, bool check)
     {
         if (v == null || v is DBNull) return null;
         try
@@ -142,7 +145,14 @@ sealed record SqlType(K Kind, int Len = 0, byte Prec = 0, byte Scale = 0)
                 case K.Int: case K.BigInt: case K.SmallInt: case K.TinyInt:
                     return v is long ? v : v is double d ? (long)Math.Truncate(d) : v is string s && s.Contains('.') ? (long)double.Parse(s, Inv) : Convert.ToInt64(v, Inv);
                 case K.Float: case K.Real: return ToDouble(v);
-                case K.Decimal: return Math.Round(ToDouble(v), Scale, MidpointRounding.AwayFromZero);
+                case K.Decimal:
+                    {   // rounded to the scale in decimal arithmetic, half away from zero, as SQL Server converts
+                        double x = ToDouble(v);
+                        if (Math.Abs(x) < 1e28) x = (double)Math.Round((decimal)x, Math.Min((int)Scale, 28), MidpointRounding.AwayFromZero);
+                        if (check && Math.Abs(x) >= Math.Pow(10, Prec - Scale))
+                            throw new SqlError(8115, $"Arithmetic overflow error converting {(v is string ? "nvarchar" : "numeric")} to data type numeric.", 16);
+                        return x;
+                    }
                 case K.Money: case K.SmallMoney: return Math.Round(ToDouble(v), 4, MidpointRounding.AwayFromZero);
                 case K.VarChar: case K.NVarChar: case K.Char: case K.NChar:
                     string t = v switch { byte[] bb => Encoding(bb), double dd => dd.ToString("0.############", Inv), _ => Convert.ToString(v, Inv) };
@@ -186,13 +196,13 @@ sealed record SqlType(K Kind, int Len = 0, byte Prec = 0, byte Scale = 0)
     /// <summary>A SQLite value to the .NET value TDS sends for this type.</summary>
     public object ToClr(object v)
     {
-        v = Coerce(v);
+        v = Coerce(v, false);
         if (v == null) return null;
         return Kind switch
         {
             K.Int => (object)(int)(long)v, K.BigInt => v, K.SmallInt => (short)(long)v, K.TinyInt => (byte)(long)v,
             K.Bit => (long)v != 0,
-            K.Decimal or K.Money or K.SmallMoney => Math.Round((decimal)(double)v, Kind == K.Decimal ? Scale : 4),
+            K.Decimal or K.Money or K.SmallMoney => Math.Round((decimal)(double)v, Kind == K.Decimal ? Math.Min((int)Scale, 28) : 4),
             K.Float => v, K.Real => (float)(double)v,
             K.Guid => System.Guid.Parse((string)v),
             K.Date or K.DateTime or K.SmallDateTime or K.DateTime2 => System.DateTime.Parse((string)v, Inv),

@@ -261,8 +261,8 @@ sealed class TokenWriter
             case K.SmallMoney: U8(4); I32((int)Math.Round((decimal)v * 10000)); break;
             case K.Decimal:
                 {
-                    var d = decimal.Round((decimal)v, t.Scale);
-                    var mag = System.Numerics.BigInteger.Abs(new System.Numerics.BigInteger(d * (decimal)Math.Pow(10, t.Scale)));
+                    var d = decimal.Round((decimal)v, Math.Min((int)t.Scale, 28));
+                    var mag = System.Numerics.BigInteger.Abs(new System.Numerics.BigInteger(d * (decimal)Math.Pow(10, d.Scale))) * System.Numerics.BigInteger.Pow(10, t.Scale - d.Scale);
                     U8(17); U8(d < 0 ? 0 : 1);
                     var bytes = mag.ToByteArray(); var full = new byte[16]; Array.Copy(bytes, full, Math.Min(16, bytes.Length)); Raw(full);
                     break;

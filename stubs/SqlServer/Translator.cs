@@ -614,12 +614,14 @@ sealed partial class Translator(Session s, Frame f)
     static string Midnight(string sql, SqlType t, SqlType other) =>
         t?.Kind == K.Date && other?.Kind is K.DateTime or K.DateTime2 or K.SmallDateTime ? $"({sql} || ' 00:00:00.0000000')" : sql;
 
-    /// <summary>A string literal compared with a date, time or uniqueidentifier becomes that type's stored form.</summary>
+    /// <summary>A string compared with a date, time or uniqueidentifier becomes that type's stored form (a literal at once,
+    /// other strings as they are read), as SQL Server converts the string by data type precedence.</summary>
     string Lit(ScalarExpression e, SqlType other, E? done = null)
     {
         var x = done ?? Expr(e);
         if (e is StringLiteral sl && other != null && (other.IsDateLike || other.Kind is K.Time or K.Guid))
             return Catalog.Lit((string)other.Coerce(sl.Value));
+        if (x.T?.IsString == true && other != null && (other.IsDateLike || other.Kind == K.Time)) return Cast(x, other, null, false).S;
         return x.S;
     }
 }

@@ -271,9 +271,11 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
         var id = "POR-" + Guid.NewGuid().ToString("N")[..8];
         object Request(string mid) => new
         {
-            poRequestMaster = new { acApprovalSupPurchaseOrderMID = mid, acSupplierID = "V001", acCompanyID = "HQ", acLocationID = "HQ-01", acCurrencyID = "MYR", currencyRate = 1, createBy = "B2BUser" },
-            poRequestDetailList = new[] { new { acStockID = "ITEM001", acStockUOMID = "UNIT", requestItemQuantity = 10, requestItemUnitPrice = 0.8 },
-                                          new { acStockID = "ITEM002", acStockUOMID = "UNIT", requestItemQuantity = 5, requestItemUnitPrice = 3.2 } },
+            poRequestMaster = new { acApprovalSupPurchaseOrderMID = mid, acSupplierID = "V001", acCompanyID = "HQ", acLocationID = "HQ-01", acCurrencyID = "MYR", currencyRate = 1, createBy = "B2BUser", isEnableGST = "Y" },
+            poRequestDetailList = new object[] { new { acStockID = "ITEM001", acStockUOMID = "UNIT", requestItemQuantity = 10, requestItemUnitPrice = 0.8 },
+                                          new { acStockID = "ITEM002", acStockUOMID = "UNIT", requestItemQuantity = 5, requestItemUnitPrice = 3.2 },
+                                          // 9.60 with 10% GST in it: a net price of 8.7272... to the full digits of a decimal
+                                          new { acStockID = "ITEM001", acStockUOMID = "CTN", requestItemQuantity = 3, requestItemUnitPrice = 9.6, itemIsGSTInclusive = "Y", itemGSTPercent = 10 } },
         };
         var created = await Web("B2B/CreatePORequest", Request(id));
         var noId = await Send("B2B/CreatePORequest", Request(""));
@@ -286,9 +288,10 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
         Assert.Equal(new[] { "APG1" }, Ids(groups.GetProperty("userGroupList")));
         Assert.Equal(new[] { "D1" }, Ids(forRequest.GetProperty("departmentList"), "departmentId"));
         Assert.Equal(new[] { "ITEM001", "ITEM002" }, Ids(creation.GetProperty("poRequestDetailList"), "stockID"));
-        Assert.Equal(24m, created.GetProperty("documentFinalAmount").GetDecimal());
-        Assert.Equal(24m, await Erp<decimal>("SELECT DocumentFinalAmount FROM AcApprovalSupPurchaseOrderM WHERE AcApprovalSupPurchaseOrderMID = @id", new { id }));
-        Assert.Equal(2, await Erp<int>("SELECT COUNT(*) FROM AcApprovalSupPurchaseOrderD WHERE AcApprovalSupPurchaseOrderMID = @id", new { id }));
+        Assert.Equal(50.18m, created.GetProperty("documentFinalAmount").GetDecimal());
+        Assert.Equal(50.18m, await Erp<decimal>("SELECT DocumentFinalAmount FROM AcApprovalSupPurchaseOrderM WHERE AcApprovalSupPurchaseOrderMID = @id", new { id }));
+        Assert.Equal(3, await Erp<int>("SELECT COUNT(*) FROM AcApprovalSupPurchaseOrderD WHERE AcApprovalSupPurchaseOrderMID = @id", new { id }));
+        Assert.Equal(8.7273m, await Erp<decimal>("SELECT RequestItemUnitPrice FROM AcApprovalSupPurchaseOrderD WHERE AcApprovalSupPurchaseOrderMID = @id AND AcStockUOMID = 'CTN'", new { id }));
         Assert.Equal(HttpStatusCode.BadRequest, noId.StatusCode);
     }
 
@@ -296,12 +299,11 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     public async Task The_dashboard_figures_are_the_sums_of_the_ERP_documents()
     {
         string from = new DateTime(DateTime.Now.Year, 1, 1).ToString("yyyy-MM-dd"), to = DateTime.Now.ToString("yyyy-MM-dd");
-        // the whole of today: documents other tests create are dated today
-        var range = new { from, until = DateTime.Now.AddDays(1).ToString("yyyy-MM-dd") };
-        var sales = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusInvoiceM WHERE DocumentDate >= @from AND DocumentDate < @until", range);
-        var returns = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusCreditNoteM WHERE DocumentDate >= @from AND DocumentDate < @until", range);
-        var orders = await Erp<int>("SELECT COUNT(1) FROM AcCusSalesOrderM WHERE DocumentDate >= @from AND DocumentDate < @until", range);
-        var quotations = await Erp<int>("SELECT COUNT(1) FROM AcCusQuotationM WHERE DocumentDate >= @from AND DocumentDate < @until", range);
+        var range = new { from, to };
+        var sales = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusInvoiceM WHERE DocumentDate BETWEEN @from AND @to", range);
+        var returns = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusCreditNoteM WHERE DocumentDate BETWEEN @from AND @to", range);
+        var orders = await Erp<int>("SELECT COUNT(1) FROM AcCusSalesOrderM WHERE DocumentDate BETWEEN @from AND @to", range);
+        var quotations = await Erp<int>("SELECT COUNT(1) FROM AcCusQuotationM WHERE DocumentDate BETWEEN @from AND @to", range);
 
         var dashboard = (await Web("web/Dashboard/GetDashboard", new { overviewTypeId = "Yearly Sales", dateFrom = from, dateTo = to, dateFilter = "YTD" }))
             .GetProperty("dashboardList").EnumerateArray().ToList();
@@ -314,6 +316,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
         Assert.Equal(quotations, Sum("totalQuotation"));
         Assert.Equal(Sum("salesBeforeGST"), Sum("totalRevenue")); // the months add up to the period's revenue
         Assert.Contains(aging.EnumerateArray(), a => a.GetProperty("documentNumber").GetString() == "IV-0002" && a.GetProperty("balanceAmount").GetDecimal() == 330m);
+        Assert.Single(aging.EnumerateArray(), a => a.GetProperty("documentNumber").GetString() == "CN-0001");
     }
 
     [Fact]

@@ -81,6 +81,7 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
         await SeedMenu(hostTenant);
         await SeedAdministrator(hostTenant);
         await SeedSettings();
+        await SeedApiEndpoints();
     }
 
     private async Task RunProcedureScripts()
@@ -252,6 +253,18 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
                 CreatedOn = DateTime.UtcNow,
                 ConcurrencyStamp = Guid.NewGuid().ToString()
             });
+        await dbContext.SaveChangesAsync();
+    }
+
+    /// <summary>
+    /// The SEP API's endpoints (type "SEP", version "v1") that SEPRegistration and SEPRecovery look up
+    /// through ApiStore, as paths under the SEP base URL of sepsettings.json.
+    /// </summary>
+    private async Task SeedApiEndpoints()
+    {
+        foreach (var (desc, url) in new[] { ("SEPRegistration", "/api/v1.0/tenants/register"), ("SEPRecovery", "/api/v1.0/tenants/recover") })
+            if (!await dbContext.AcApiEndpoint.AnyAsync(e => e.Type == "SEP" && e.Desc == desc && e.Version == "v1"))
+                dbContext.AcApiEndpoint.Add(new AcApiEndpoint { Desc = desc, Type = "SEP", Version = "v1", EndpointUrl = url, Active = true, CreatedBy = "System", CreatedOn = DateTime.UtcNow, ConcurrencyStamp = Guid.NewGuid().ToString() });
         await dbContext.SaveChangesAsync();
     }
 

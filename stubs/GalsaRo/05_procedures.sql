@@ -534,19 +534,75 @@ BEGIN
     FROM AcCusInvoiceM WHERE AcCusInvoiceMID = @DocumentNumber AND ISNULL(IsCancel, 'N') <> 'Y';
 END
 GO
+CREATE PROCEDURE pfPostCusEInvoiceParties
+    @DocumentNumber nvarchar(50)
+AS
+BEGIN
+    -- The rest of a customer document's e-invoice transaction: the company as supplier, the customer's particulars where the
+    -- document has none for the buyer, the tax per tax type, and no fees, charges, prepayment or exemption.
+    SET NOCOUNT ON;
+    UPDATE t SET
+        EInvoiceRegName_Supplier = ISNULL(co.EInvoiceRegName, co.AcCompanyName), EInvoiceRegTIN_Supplier = co.EInvoiceRegTIN, EInvoiceRegNumber_Supplier = co.EInvoiceRegNumber,
+        EInvoiceSupplierIsMalaysian = co.EInvoiceIsMalaysian, EInvoiceSupplierRegType = co.EInvoiceRegType, EInvoiceSupplierRegNumber_NRIC = co.EInvoiceRegNumber_NRIC,
+        EInvoiceSupplierRegNumber_PASSPORT = co.EInvoiceRegNumber_PASSPORT, EInvoiceSupplierRegNumber_BRN = co.EInvoiceRegNumber_BRN, EInvoiceSupplierRegNumber_ARMY = co.EInvoiceRegNumber_ARMY,
+        EInvoiceRegSSTNumber_Supplier = co.EInvoiceRegSSTNumber, EInvoiceRegTourismTaxRegNumber_Supplier = co.EInvoiceRegTourismTaxRegNumber, EInvoiceRegEmail_Supplier = co.EInvoiceRegEmail,
+        AcEInvoiceSupplierMSICID_Supplier = co.AcEInvoiceSupplierMSICID, EInvoiceRegBusinessActivityDescription_Supplier = co.EInvoiceRegBusinessActivityDescription,
+        EInvoiceAddressLine0_Supplier = co.EInvoiceAddressLine0, EInvoiceAddressLine1_Supplier = co.EInvoiceAddressLine1, EInvoiceAddressLine2_Supplier = co.EInvoiceAddressLine2,
+        EInvoiceAddressPostalZone_Supplier = co.EInvoiceAddressPostalZone, EInvoiceAddressCityName_Supplier = co.EInvoiceAddressCityName, AcEInvoiceAddressStateID_Supplier = co.AcEInvoiceAddressStateID,
+        AcEInvoiceAddressCountryID_Supplier = co.AcEInvoiceAddressCountryID, EInvoiceRegContactNumber_Supplier = co.EInvoiceRegContactNumber,
+        EInvoiceRegName_Buyer = COALESCE(NULLIF(t.EInvoiceRegName_Buyer, ''), c.EInvoiceRegName, c.AcCustomerName), EInvoiceRegTIN_Buyer = COALESCE(NULLIF(t.EInvoiceRegTIN_Buyer, ''), c.EInvoiceRegTIN),
+        EInvoiceRegNumber_Buyer = COALESCE(NULLIF(t.EInvoiceRegNumber_Buyer, ''), c.EInvoiceRegNumber), EInvoiceBuyerRegType = COALESCE(NULLIF(t.EInvoiceBuyerRegType, ''), c.EInvoiceRegType),
+        EInvoiceBuyerIsMalaysian = COALESCE(NULLIF(t.EInvoiceBuyerIsMalaysian, ''), CASE WHEN c.AcEInvoiceAddressCountryID = 'MYS' THEN 'Y' ELSE 'N' END),
+        EInvoiceRegSSTNumber_Buyer = COALESCE(NULLIF(t.EInvoiceRegSSTNumber_Buyer, ''), c.EInvoiceRegSSTNumber), EInvoiceRegEmail_Buyer = COALESCE(NULLIF(t.EInvoiceRegEmail_Buyer, ''), c.EInvoiceRegEmail, c.BillingEmail),
+        EInvoiceAddressLine0_Buyer = COALESCE(NULLIF(t.EInvoiceAddressLine0_Buyer, ''), c.EInvoiceAddressLine0, c.BillingAddress1), EInvoiceAddressLine1_Buyer = COALESCE(NULLIF(t.EInvoiceAddressLine1_Buyer, ''), c.EInvoiceAddressLine1),
+        EInvoiceAddressLine2_Buyer = COALESCE(NULLIF(t.EInvoiceAddressLine2_Buyer, ''), c.EInvoiceAddressLine2), EInvoiceAddressPostalZone_Buyer = COALESCE(NULLIF(t.EInvoiceAddressPostalZone_Buyer, ''), c.EInvoiceAddressPostalZone),
+        EInvoiceAddressCityName_Buyer = COALESCE(NULLIF(t.EInvoiceAddressCityName_Buyer, ''), c.EInvoiceAddressCityName), AcEInvoiceAddressStateID_Buyer = COALESCE(NULLIF(t.AcEInvoiceAddressStateID_Buyer, ''), c.AcEInvoiceAddressStateID),
+        AcEInvoiceAddressCountryID_Buyer = COALESCE(NULLIF(t.AcEInvoiceAddressCountryID_Buyer, ''), c.AcEInvoiceAddressCountryID),
+        EInvoiceRegContactNumber_Buyer = COALESCE(NULLIF(t.EInvoiceRegContactNumber_Buyer, ''), c.EInvoiceRegContactNumber, c.BillingTel1),
+        EInvoiceDocumentTaxAmountPerTaxType = t.EInvoiceTotalTaxAmount, EInvoiceDocumentTotalTaxableAmountPerTaxType = t.EInvoiceTotalExcludingTax, EInvoiceDocumentAmountExemptedFromTax = 0,
+        EInvoiceTotalFeeChargeAmount = 0, EInvoicePrePaymentAmount = 0, EInvoiceAdditionalDiscountAmount = 0, EInvoiceAdditionalFeeAmount = 0, EInvoiceOtherChargesAmount = 0,
+        IsConsolidatedEInvoice = 'N', EInvoiceIsShippingRecipientApplicable = 'N', EInvoiceIsBillingSameAsShipping = 'Y', EInvoiceOtherChargesIsEnabled = 'N'
+    FROM AcEInvoiceTransactionM t JOIN AcCompany co ON co.AcCompanyID = t.AcCompanyID JOIN AcCustomer c ON c.AcCustomerID = t.DocumentCardID
+    WHERE t.DocumentNumber = @DocumentNumber;
+    UPDATE AcEInvoiceTransactionD SET EInvoiceItemAmountExemptedFromTax = 0, EInvoiceItemDiscountRate = 0, EInvoiceItemFeeChargeRate = 0, EInvoiceItemFeeChargeAmount = 0
+    WHERE DocumentNumber = @DocumentNumber;
+END
+GO
 CREATE PROCEDURE pfPostCusInvoiceEInvoice
     @DocumentNumber nvarchar(50)
 AS
 BEGIN
-    -- The e-invoice transaction of the document: one header per document number, refreshed on each posting.
+    -- The e-invoice transaction of the document: one header per document number, refreshed on each posting, with the
+    -- document's buyer, totals and taxes, and each line's quantity, price and amounts.
     SET NOCOUNT ON;
     DELETE FROM AcEInvoiceTransactionD WHERE DocumentNumber = @DocumentNumber;
     DELETE FROM AcEInvoiceTransactionM WHERE DocumentNumber = @DocumentNumber;
-    INSERT INTO AcEInvoiceTransactionM (AcEInvoiceTransactionMID, DocumentNumber, AcCompanyID, DocumentType, DocumentDate, YearMonthID, AcLocationID, AcEInvoiceDocumentTypeID, AcEInvoiceDocumentFlowID)
-    SELECT AcCusInvoiceMID, AcCusInvoiceMID, AcCompanyID, 'Customer Invoice', DocumentDate, YEAR(DocumentDate) * 100 + MONTH(DocumentDate), AcLocationID, '01', 'Ready to Submit'
+    INSERT INTO AcEInvoiceTransactionM (AcEInvoiceTransactionMID, DocumentNumber, AcCompanyID, DocumentType, DocumentDate, YearMonthID, AcLocationID, AcEInvoiceDocumentTypeID, AcEInvoiceDocumentFlowID,
+        DocumentSource, DocumentCardID, ReferenceNumber, EInvoiceVersion, EInvoiceDocumentNumber, EInvoiceDate, EInvoiceDateTime, AcEInvoiceCurrencyID, EInvoiceCurrencyRate,
+        EInvoiceTotalNetAmount, EInvoiceTotalExcludingTax, EInvoiceTotalIncludingTax, EInvoiceTotalTaxAmount, EInvoiceTotalDiscountValue, EInvoiceRoundingAmount, EInvoiceTotalPayableAmount,
+        EInvoiceRegName_Buyer, EInvoiceRegTIN_Buyer, EInvoiceRegNumber_Buyer, EInvoiceBuyerIsMalaysian, EInvoiceBuyerRegType,
+        EInvoiceBuyerRegNumber_NRIC, EInvoiceBuyerRegNumber_PASSPORT, EInvoiceBuyerRegNumber_BRN, EInvoiceBuyerRegNumber_ARMY, EInvoiceRegSSTNumber_Buyer, EInvoiceRegEmail_Buyer,
+        EInvoiceAddressLine0_Buyer, EInvoiceAddressLine1_Buyer, EInvoiceAddressLine2_Buyer, EInvoiceAddressPostalZone_Buyer, EInvoiceAddressCityName_Buyer, AcEInvoiceAddressStateID_Buyer,
+        AcEInvoiceAddressCountryID_Buyer, EInvoiceRegContactNumber_Buyer)
+    SELECT AcCusInvoiceMID, AcCusInvoiceMID, AcCompanyID, 'Customer Invoice', DocumentDate, YEAR(DocumentDate) * 100 + MONTH(DocumentDate), AcLocationID, '01', 'Ready to Submit',
+        'AR', AcCustomerID, AcCusInvoiceMID, EInvoiceVersion, AcCusInvoiceMID, DocumentDate, ISNULL(EInvoiceDateTime, DocumentDate), AcCurrencyID, ISNULL(CurrencyRate, 1),
+        ISNULL(DocumentNetAmount, 0) - ISNULL(DocumentItemGSTAmount, 0), ISNULL(DocumentNetAmount, 0) - ISNULL(DocumentItemGSTAmount, 0), ISNULL(DocumentNetAmount, 0),
+        ISNULL(DocumentItemGSTAmount, 0), ISNULL(DocumentDiscountAmount, 0), ISNULL(DocumentCentBalance, 0), ISNULL(DocumentFinalAmount, 0),
+        EInvoiceRegName_Buyer, EInvoiceRegTIN_Buyer, EInvoiceRegNumber_Buyer, EInvoiceBuyerIsMalaysian, EInvoiceBuyerRegType,
+        EInvoiceBuyerRegNumber_NRIC, EInvoiceBuyerRegNumber_PASSPORT, EInvoiceBuyerRegNumber_BRN, EInvoiceBuyerRegNumber_ARMY, EInvoiceRegSSTNumber_Buyer, EInvoiceRegEmail_Buyer,
+        EInvoiceAddressLine0_Buyer, EInvoiceAddressLine1_Buyer, EInvoiceAddressLine2_Buyer, EInvoiceAddressPostalZone_Buyer, EInvoiceAddressCityName_Buyer, AcEInvoiceAddressStateID_Buyer,
+        AcEInvoiceAddressCountryID_Buyer, EInvoiceRegContactNumber_Buyer
     FROM AcCusInvoiceM WHERE AcCusInvoiceMID = @DocumentNumber;
-    INSERT INTO AcEInvoiceTransactionD (AcEInvoiceTransactionDID, AcEInvoiceTransactionMID, DocumentNumber, DocumentItemNo)
-    SELECT AcCusInvoiceDID, AcCusInvoiceMID, AcCusInvoiceMID, ItemNo FROM AcCusInvoiceD WHERE AcCusInvoiceMID = @DocumentNumber;
+    INSERT INTO AcEInvoiceTransactionD (AcEInvoiceTransactionDID, AcEInvoiceTransactionMID, DocumentNumber, DocumentItemNo, YearMonthID, AcCompanyID, AcLocationID, DocumentSource, DocumentType,
+        DocumentDate, DocumentCardID, ReferenceNumber, AcEInvoiceItemClassificationID, EInvoiceItemDescription, EInvoiceItemUnitPrice, AcEInvoiceItemTaxTypeID, EInvoiceItemTaxRate,
+        EInvoiceItemTaxAmount, EInvoiceItemSubTotal, EInvoiceItemTotalExcludingTax, EInvoiceItemQuantity, EInvoiceItemMeasurement, EInvoiceItemDiscountAmount, EInvoiceItemProductTariffCode)
+    SELECT d.AcCusInvoiceDID, d.AcCusInvoiceMID, d.AcCusInvoiceMID, d.ItemNo, t.YearMonthID, t.AcCompanyID, t.AcLocationID, t.DocumentSource, t.DocumentType,
+        t.DocumentDate, t.DocumentCardID, t.ReferenceNumber, d.AcEInvoiceItemClassificationID, COALESCE(NULLIF(d.EInvoiceItemDescription, ''), d.StockDescription1, sc.StockDescription1, d.AcStockID), ISNULL(d.ItemUnitPrice, 0), d.AcEInvoiceItemTaxTypeID, ISNULL(d.ItemGSTPercent, 0),
+        ISNULL(d.ItemGSTAmount, 0), ISNULL(d.ItemUnitPrice * d.ItemQuantity, 0), COALESCE(d.ItemTotalPriceWithoutGST, d.ItemTotalPrice, 0), ISNULL(d.ItemQuantity, 0), ISNULL(d.EInvoiceItemMeasurement, d.AcStockUOMID), ISNULL(d.ItemDiscountAmount, 0), d.AcTariffID
+    FROM AcCusInvoiceD d JOIN AcEInvoiceTransactionM t ON t.AcEInvoiceTransactionMID = d.AcCusInvoiceMID
+    LEFT JOIN AcStockCompany sc ON sc.AcStockID = d.AcStockID AND sc.AcStockUOMID = d.AcStockUOMID AND sc.AcCompanyID = d.AcCompanyID
+    WHERE d.AcCusInvoiceMID = @DocumentNumber;
+    EXEC pfPostCusEInvoiceParties @DocumentNumber;
 END
 GO
 CREATE PROCEDURE pfPostCusInvoiceGST
@@ -657,15 +713,37 @@ CREATE PROCEDURE pfPostCusCreditNoteEInvoice
     @DocumentNumber nvarchar(50)
 AS
 BEGIN
-    -- The e-invoice transaction of the document: one header per document number, refreshed on each posting.
+    -- The e-invoice transaction of the document: one header per document number, refreshed on each posting, with the
+    -- document's buyer, totals and taxes, and each line's quantity, price and amounts.
     SET NOCOUNT ON;
     DELETE FROM AcEInvoiceTransactionD WHERE DocumentNumber = @DocumentNumber;
     DELETE FROM AcEInvoiceTransactionM WHERE DocumentNumber = @DocumentNumber;
-    INSERT INTO AcEInvoiceTransactionM (AcEInvoiceTransactionMID, DocumentNumber, AcCompanyID, DocumentType, DocumentDate, YearMonthID, AcLocationID, AcEInvoiceDocumentTypeID, AcEInvoiceDocumentFlowID)
-    SELECT AcCusCreditNoteMID, AcCusCreditNoteMID, AcCompanyID, 'Customer Credit Note', DocumentDate, YEAR(DocumentDate) * 100 + MONTH(DocumentDate), AcLocationID, '02', 'Ready to Submit'
+    INSERT INTO AcEInvoiceTransactionM (AcEInvoiceTransactionMID, DocumentNumber, AcCompanyID, DocumentType, DocumentDate, YearMonthID, AcLocationID, AcEInvoiceDocumentTypeID, AcEInvoiceDocumentFlowID,
+        DocumentSource, DocumentCardID, ReferenceNumber, EInvoiceVersion, EInvoiceDocumentNumber, EInvoiceDate, EInvoiceDateTime, AcEInvoiceCurrencyID, EInvoiceCurrencyRate,
+        EInvoiceTotalNetAmount, EInvoiceTotalExcludingTax, EInvoiceTotalIncludingTax, EInvoiceTotalTaxAmount, EInvoiceTotalDiscountValue, EInvoiceRoundingAmount, EInvoiceTotalPayableAmount,
+        EInvoiceRegName_Buyer, EInvoiceRegTIN_Buyer, EInvoiceRegNumber_Buyer, EInvoiceBuyerIsMalaysian, EInvoiceBuyerRegType,
+        EInvoiceBuyerRegNumber_NRIC, EInvoiceBuyerRegNumber_PASSPORT, EInvoiceBuyerRegNumber_BRN, EInvoiceBuyerRegNumber_ARMY, EInvoiceRegSSTNumber_Buyer, EInvoiceRegEmail_Buyer,
+        EInvoiceAddressLine0_Buyer, EInvoiceAddressLine1_Buyer, EInvoiceAddressLine2_Buyer, EInvoiceAddressPostalZone_Buyer, EInvoiceAddressCityName_Buyer, AcEInvoiceAddressStateID_Buyer,
+        AcEInvoiceAddressCountryID_Buyer, EInvoiceRegContactNumber_Buyer)
+    SELECT AcCusCreditNoteMID, AcCusCreditNoteMID, AcCompanyID, 'Customer Credit Note', DocumentDate, YEAR(DocumentDate) * 100 + MONTH(DocumentDate), AcLocationID, '02', 'Ready to Submit',
+        'AR', AcCustomerID, AcCusCreditNoteMID, EInvoiceVersion, AcCusCreditNoteMID, DocumentDate, ISNULL(EInvoiceDateTime, DocumentDate), AcCurrencyID, ISNULL(CurrencyRate, 1),
+        ISNULL(DocumentNetAmount, 0) - ISNULL(DocumentItemGSTAmount, 0), ISNULL(DocumentNetAmount, 0) - ISNULL(DocumentItemGSTAmount, 0), ISNULL(DocumentNetAmount, 0),
+        ISNULL(DocumentItemGSTAmount, 0), ISNULL(DocumentDiscountAmount, 0), ISNULL(DocumentCentBalance, 0), ISNULL(DocumentFinalAmount, 0),
+        EInvoiceRegName_Buyer, EInvoiceRegTIN_Buyer, EInvoiceRegNumber_Buyer, EInvoiceBuyerIsMalaysian, EInvoiceBuyerRegType,
+        EInvoiceBuyerRegNumber_NRIC, EInvoiceBuyerRegNumber_PASSPORT, EInvoiceBuyerRegNumber_BRN, EInvoiceBuyerRegNumber_ARMY, EInvoiceRegSSTNumber_Buyer, EInvoiceRegEmail_Buyer,
+        EInvoiceAddressLine0_Buyer, EInvoiceAddressLine1_Buyer, EInvoiceAddressLine2_Buyer, EInvoiceAddressPostalZone_Buyer, EInvoiceAddressCityName_Buyer, AcEInvoiceAddressStateID_Buyer,
+        AcEInvoiceAddressCountryID_Buyer, EInvoiceRegContactNumber_Buyer
     FROM AcCusCreditNoteM WHERE AcCusCreditNoteMID = @DocumentNumber;
-    INSERT INTO AcEInvoiceTransactionD (AcEInvoiceTransactionDID, AcEInvoiceTransactionMID, DocumentNumber, DocumentItemNo)
-    SELECT AcCusCreditNoteDID, AcCusCreditNoteMID, AcCusCreditNoteMID, ItemNo FROM AcCusCreditNoteD WHERE AcCusCreditNoteMID = @DocumentNumber;
+    INSERT INTO AcEInvoiceTransactionD (AcEInvoiceTransactionDID, AcEInvoiceTransactionMID, DocumentNumber, DocumentItemNo, YearMonthID, AcCompanyID, AcLocationID, DocumentSource, DocumentType,
+        DocumentDate, DocumentCardID, ReferenceNumber, AcEInvoiceItemClassificationID, EInvoiceItemDescription, EInvoiceItemUnitPrice, AcEInvoiceItemTaxTypeID, EInvoiceItemTaxRate,
+        EInvoiceItemTaxAmount, EInvoiceItemSubTotal, EInvoiceItemTotalExcludingTax, EInvoiceItemQuantity, EInvoiceItemMeasurement, EInvoiceItemDiscountAmount, EInvoiceItemProductTariffCode)
+    SELECT d.AcCusCreditNoteDID, d.AcCusCreditNoteMID, d.AcCusCreditNoteMID, d.ItemNo, t.YearMonthID, t.AcCompanyID, t.AcLocationID, t.DocumentSource, t.DocumentType,
+        t.DocumentDate, t.DocumentCardID, t.ReferenceNumber, d.AcEInvoiceItemClassificationID, COALESCE(NULLIF(d.EInvoiceItemDescription, ''), d.StockDescription1, sc.StockDescription1, d.AcStockID), ISNULL(d.ItemUnitPrice, 0), d.AcEInvoiceItemTaxTypeID, ISNULL(d.ItemGSTPercent, 0),
+        ISNULL(d.ItemGSTAmount, 0), ISNULL(d.ItemUnitPrice * d.ItemQuantity, 0), COALESCE(d.ItemTotalPriceWithoutGST, d.ItemTotalPrice, 0), ISNULL(d.ItemQuantity, 0), ISNULL(d.EInvoiceItemMeasurement, d.AcStockUOMID), ISNULL(d.ItemDiscountAmount, 0), d.AcTariffID
+    FROM AcCusCreditNoteD d JOIN AcEInvoiceTransactionM t ON t.AcEInvoiceTransactionMID = d.AcCusCreditNoteMID
+    LEFT JOIN AcStockCompany sc ON sc.AcStockID = d.AcStockID AND sc.AcStockUOMID = d.AcStockUOMID AND sc.AcCompanyID = d.AcCompanyID
+    WHERE d.AcCusCreditNoteMID = @DocumentNumber;
+    EXEC pfPostCusEInvoiceParties @DocumentNumber;
 END
 GO
 CREATE PROCEDURE pfPostCusCreditNoteGST

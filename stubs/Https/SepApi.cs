@@ -23,6 +23,9 @@ public static class SepApi
 
     private static readonly ConcurrentDictionary<string, Company> CompaniesByTin = new(StringComparer.OrdinalIgnoreCase);
 
+    // Refusals keep the member names as written (Status, ValidationErrors, Name, Reason), which the SEP handlers read.
+    private static readonly JsonSerializerOptions AsNamed = new();
+
     public static IEndpointRouteBuilder MapSepApi(this IEndpointRouteBuilder app)
     {
         app.MapPost("/api/v1.0/tenants/register", async (HttpContext context) =>
@@ -41,7 +44,7 @@ public static class SepApi
                                                 && !c.ErpTenantId.Equals(erpTenantId, StringComparison.OrdinalIgnoreCase)))
                 errors.Add(new { Name = "SepDomainName", Reason = $"Sub-domain {domain} is taken." });
             if (errors.Count > 0)
-                return Results.Json(new { Status = "422", ValidationErrors = errors }, statusCode: StatusCodes.Status422UnprocessableEntity);
+                return Results.Json(new { Status = "422", ValidationErrors = errors }, AsNamed, statusCode: StatusCodes.Status422UnprocessableEntity);
 
             // Registering the same tenant again keeps its SEP identifiers.
             var company = CompaniesByTin.AddOrUpdate(tin,
@@ -67,7 +70,7 @@ public static class SepApi
             string tin = Text(body, "TIN");
             if (!CompaniesByTin.TryGetValue(tin, out var company))
                 return Results.Json(new { Status = "422", ValidationErrors = new[] { new { Name = "TIN", Reason = $"No company with TIN {tin} is registered." } } },
-                                    statusCode: StatusCodes.Status422UnprocessableEntity);
+                                    AsNamed, statusCode: StatusCodes.Status422UnprocessableEntity);
             var r = company.Request;
             return Results.Json(new
             {

@@ -22,32 +22,19 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
         return value is null or DBNull ? default : (T)value;
     }
 
-    // The deployment's SEP endpoint rows (AcApiEndpoint) for the paths the SEP stand-in serves.
-    private async Task AddSepEndpoints()
+    private Task<HttpResponseMessage> PostRegistration(string tin, string erpTenantId) => erp.Post("/api/v1.0/SEPSetup/SEPRegistration", new
     {
-        await using var con = new SqlConnection(erp.SharedConnectionString);
-        await con.OpenAsync();
-        await using var cmd = new SqlCommand(@"
-            IF NOT EXISTS (SELECT 1 FROM AcApiEndpoint WHERE [Type] = 'SEP' AND [Desc] = 'SEPRegistration' AND [Version] = 'v1')
-                INSERT INTO AcApiEndpoint ([Desc], [Type], [Version], EndpointUrl, Active, CreatedOn) VALUES ('SEPRegistration', 'SEP', 'v1', '/api/v1.0/tenants/register', 1, GETDATE());
-            IF NOT EXISTS (SELECT 1 FROM AcApiEndpoint WHERE [Type] = 'SEP' AND [Desc] = 'SEPRecovery' AND [Version] = 'v1')
-                INSERT INTO AcApiEndpoint ([Desc], [Type], [Version], EndpointUrl, Active, CreatedOn) VALUES ('SEPRecovery', 'SEP', 'v1', '/api/v1.0/tenants/recover', 1, GETDATE());", con);
-        await cmd.ExecuteNonQueryAsync();
-    }
+        subdomainName = "sep" + Guid.NewGuid().ToString("N")[..8], tin, brn = "201901000001", address = "1 Jalan Demo",
+        email = "office@demo.example", contact = "60312345678", eInvoiceCutOffDay = 7, sepApiVersion = "v1",
+        userInfo = new { username = "admin", userEmail = "admin@jalretro.local" },
+        erpInfo = new { erpTenantID = erpTenantId },
+        sepUser = new { username = "sepadmin", password = "Sep@12345" }
+    });
 
     private async Task<(string Tin, JsonElement Registered)> Register()
     {
-        await AddSepEndpoints();
         string tin = "C" + Random.Shared.NextInt64(10_000_000_000, 99_999_999_999);
-        var registered = await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/SEPRegistration", new
-        {
-            subdomainName = "sep" + Guid.NewGuid().ToString("N")[..8], tin, brn = "201901000001", address = "1 Jalan Demo",
-            email = "office@demo.example", contact = "60312345678", eInvoiceCutOffDay = 7, sepApiVersion = "v1",
-            userInfo = new { username = "admin", userEmail = "admin@jalretro.local" },
-            erpInfo = new { erpTenantID = erp.TenantId },
-            sepUser = new { username = "sepadmin", password = "Sep@12345" }
-        }));
-        return (tin, registered);
+        return (tin, await ErpFixture.Payload(await PostRegistration(tin, erp.TenantId)));
     }
 
     [Fact]
@@ -74,6 +61,11 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
         var unknown = await erp.Post("/api/v1.0/SEPSetup/SEPRecovery", new { tin = "C00000000000", sepApiVersion = "v1", step = 1 });
         Assert.False(unknown.IsSuccessStatusCode);
+
+        // Another tenant's registration with that TIN gets the SEP API's reason.
+        var taken = await PostRegistration(tin, Guid.NewGuid().ToString());
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, taken.StatusCode);
+        Assert.Contains($"TIN {tin} is already registered to another tenant.", await taken.Content.ReadAsStringAsync());
 
         // Deleting the tenant on the SEP side frees it to register again.
         await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/SyncSEPDeleteTenant", new { erpTenantID = erp.TenantId.ToUpper() }));
@@ -160,6 +152,30 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
         var state = await Ask("GetStateDescription", new { erpTenantID = erp.TenantId, galsaroConfigurationsID = erp.ConfigurationId, stateID = "10" });
         Assert.Equal("Selangor", state.GetProperty("stateDesc").GetString());
+    }
+
+    [Fact]
+    public async Task Einvoice_batch_data_of_documents_made_through_the_web_routes_has_their_buyer_totals_and_lines()
+    {
+        var web = new WebDocumentTests(erp);
+        var numbers = new List<string>();
+        foreach (var (kind, customer) in new[] { (WebDocumentTests.Invoice, "C0001"), (WebDocumentTests.Invoice, "C0002"), (WebDocumentTests.CreditNote, "C0001") })
+        {
+            var next = await ErpFixture.Payload(await erp.Post("/api/v1.0/web/General/GetDocumentRunningNumber", new
+            {
+                erpTenantID = erp.TenantId, galsaroConfigurationsID = erp.ConfigurationId, userID = "ADMIN", companyID = ErpFixture.ErpCompany, documentType = kind.Erp, documentDate = DateTime.Today
+            }));
+            numbers.Add(next.GetProperty("documentNumber").GetString()!);
+            await ErpFixture.Payload(await erp.Post($"/api/v1.0/web/customer/{kind.Route}/Create{kind.Route}", web.Body(kind, numbers[^1], customer, 2)));
+        }
+
+        var batch = await ErpFixture.Payload(await erp.Post("/api/v1.0/Einvoice/GetBatchEinvoiceData", new { acGalsaroConfigurationID = erp.ConfigurationId, documentNumbers = numbers }));
+        var documents = JsonNode.Parse(JalreTro.Application.Common.Helpers.EncryptionService.DecryptData(batch.GetProperty("transactionData").GetString()!,
+            JalreTro.Application.Common.Helpers.DataSecurityMethod.TripleDES_EldeNix))!.AsArray();
+        Assert.Equal(numbers, documents.Select(d => (string)d!["DocumentNumber"]!));
+        Assert.Equal(["Kedai Runcit Maju", "Borong Sentosa Enterprise", "Kedai Runcit Maju"], documents.Select(d => (string)d!["EInvoiceRegName_Buyer"]!));
+        Assert.All(documents, d => Assert.Equal(("C20000000001", 51m), ((string)d!["EInvoiceRegTIN_Supplier"]!, (decimal)d["EInvoiceTotalPayableAmount"]!)));
+        Assert.All(documents, d => Assert.Equal([1m, 2m], d!["EInvoiceTransDList"]!.AsArray().Select(l => (decimal)l!["EInvoiceItemQuantity"]!).Order()));
     }
 
     [Fact]

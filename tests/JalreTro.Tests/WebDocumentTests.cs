@@ -17,8 +17,8 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
     static readonly Kind Quotation = new("Quotation", "quotation", "AcCusQuotation", "QT-HQ", "QT", "SELECT IsOutstanding FROM AcCusQuotationM WHERE AcCusQuotationMID = @No", "Y");
     static readonly Kind SalesOrder = new("SalesOrder", "salesOrder", "AcCusSalesOrder", "SO-HQ", "SO", "SELECT IsOutstanding FROM AcCusSalesOrderM WHERE AcCusSalesOrderMID = @No", "Y");
-    static readonly Kind Invoice = new("Invoice", "invoice", "AcCusInvoice", "IV-HQ", "IV", "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusInvoiceM m ON m.AcCusInvoiceMID = s.DocumentNo WHERE s.DocumentNo = @No", "51.0000 Ready to Submit 01");
-    static readonly Kind CreditNote = new("CreditNote", "creditNote", "AcCusCreditNote", "CN-HQ", "CN" + DateTime.Today.ToString("yyMM"), "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusCreditNoteM m ON m.AcCusCreditNoteMID = s.DocumentNo WHERE s.DocumentNo = @No", "-51.0000 Ready to Submit 02");
+    internal static readonly Kind Invoice = new("Invoice", "invoice", "AcCusInvoice", "IV-HQ", "IV", "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusInvoiceM m ON m.AcCusInvoiceMID = s.DocumentNo WHERE s.DocumentNo = @No", "51.0000 Ready to Submit 01");
+    internal static readonly Kind CreditNote = new("CreditNote", "creditNote", "AcCusCreditNote", "CN-HQ", "CN" + DateTime.Today.ToString("yyMM"), "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusCreditNoteM m ON m.AcCusCreditNoteMID = s.DocumentNo WHERE s.DocumentNo = @No", "-51.0000 Ready to Submit 02");
 
     [Fact]
     public Task J74_Quotations_with_an_unknown_customer_refused() => DocumentJob(Quotation, (b, _) => Header(b, Quotation)["acCustomerID"] = "C9999", "Customer not exists. Customer ID: C9999");
@@ -106,7 +106,7 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
         Assert.Null(await Scalar("SELECT AcDocumentAsID FROM AcDocumentLockAs WHERE AcDocumentAsID = @No", kind.Series));
     }
 
-    Dictionary<string, object?> Body(Kind kind, string number, string customer, int lines)
+    internal Dictionary<string, object?> Body(Kind kind, string number, string customer, int lines)
     {
         var header = new Dictionary<string, object?>
         {

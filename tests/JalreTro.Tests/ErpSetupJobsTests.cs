@@ -96,7 +96,8 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         var duplicate = await _erp.Post("/api/v1.0/WelroNia/CreateSysSetup", new { galsaRoConfigurationID = _erp.ConfigurationId, companyID = "hq" });
         var second = (await Ok("/api/v1.0/WelroNia/CreateSysSetup", new { galsaRoConfigurationID = _erp.ConfigurationId, companyID = "BRANCH" })).GetProperty("id").GetString();
         var updated = await _erp.Post("/api/v1.0/WelroNia/UpdateSysSetup", new { connectionID = second, galsaRoConfigurationID = _erp.ConfigurationId, companyID = "BRANCH", enabled = false });
-        var listed = await Ok("/api/v1.0/WelroNia/GetSysSetupList", new { pageNumber = 1, rowsPerPage = 500 });
+        var listed = await Ok("/api/v1.0/WelroNia/GetSysSetupList", new { });
+        var secondPage = await Ok("/api/v1.0/WelroNia/GetSysSetupList", new { pageNumber = 2, rowsPerPage = 1 });
         var deleted = await _erp.Post("/api/v1.0/WelroNia/DeleteSysSetup", new { connectionID = second });
         var gone = await _erp.Post("/api/v1.0/WelroNia/GetSysSetup", new { connectionID = second });
 
@@ -107,6 +108,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         Assert.Equal(HttpStatusCode.BadRequest, duplicate.StatusCode);
         Assert.Equal(HttpStatusCode.OK, updated.StatusCode);
         Assert.False(listed.GetProperty("dbConnectionList").GetProperty("items").EnumerateArray().Single(c => c.GetProperty("connectionID").GetString() == second).GetProperty("enabled").GetBoolean());
+        Assert.Equal(Strings(listed.GetProperty("dbConnectionList").GetProperty("items"), "connectionID")[1..2], Strings(secondPage.GetProperty("dbConnectionList").GetProperty("items"), "connectionID"));
         Assert.Equal(HttpStatusCode.OK, deleted.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, gone.StatusCode);
     }
@@ -115,6 +117,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     public async Task J18_a_document_number_series_is_listed_changed_and_deleted()
     {
         var list = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 1, rowsPerPage = 50 });
+        var secondPage = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 2, rowsPerPage = 10 });
         var row = list.GetProperty("sysDocNoList").GetProperty("items").EnumerateArray().Single(r => r.GetProperty("docType").GetString() == "DELIVERY ORDER");
         var id = row.GetProperty("sysDocNoID").GetString();
         var changed = await _erp.Post("/api/v1.0/WelroNia/ModifySysDocNo", new
@@ -131,6 +134,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         var left = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 1, rowsPerPage = 50 });
 
         Assert.Equal(16, list.GetProperty("totalSysDocNo").GetInt32());
+        Assert.Equal(Strings(list.GetProperty("sysDocNoList").GetProperty("items"), "sysDocNoID")[10..], Strings(secondPage.GetProperty("sysDocNoList").GetProperty("items"), "sysDocNoID"));
         Assert.Equal("DO-HQ-02-", row.GetProperty("prefix").GetString());
         Assert.Equal(HttpStatusCode.OK, changed.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);

@@ -49,11 +49,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                     ? dbList.SortBy(request.SortBy).ToList()
                     : dbList.OrderBy(u => u.AcDYMCompanyID).ThenBy(d => d.DocType).ToList();
 
-                // Page 3 with 20 rows skips 40 and takes 20. A negative skip from a page below 1
-                // is treated by Skip as zero.
                 List<GetSysDocNoResponse> mappedList = dbList
-                    .Skip((request.PageNumber - 1) * request.RowsPerPage)
-                    .Take(request.RowsPerPage)
                     .Select(GetSysDocNoResponse.MapFromEntity)
                     .ToList();
 

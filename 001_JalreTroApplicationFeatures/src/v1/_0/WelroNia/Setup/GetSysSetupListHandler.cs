@@ -37,11 +37,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 dbList = !string.IsNullOrWhiteSpace(request.SortBy) ?
                     dbList.SortBy(request.SortBy).ToList() : dbList.OrderBy(u => u.GalsaroName).ToList();
 
-                // For example, page 3 with 10 rows per page skips 20 rows and takes 10. A page
-                // number of 1 or less skips nothing.
                 var mappedList = dbList
-                    .Skip((request.PageNumber - 1) * request.RowsPerPage)
-                    .Take(request.RowsPerPage)
                     .Select(db => GetSysSetupResponse.MapFromEntity(db, 
                     new(), 
                     new(), 

@@ -1,3 +1,4 @@
+using System.Security.Claims;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
@@ -5,6 +6,7 @@ using Microsoft.Extensions.Configuration;
 using JalreTro.Application.Common.Contracts.Infrastructure;
 using JalreTro.Application.Common.Enums;
 using JalreTro.Application.Common.Managers;
+using JalreTro.Application.Common.Services;
 using JalreTro.Domain.Entities;
 using JalreTro.Domain.Entities.Identity;
 using JalreTro.Infrastructure.Contracts.Persistence;
@@ -225,6 +227,7 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
         };
         EnsureSucceeded(await userManager.CreateAsync(admin, configuration["AppOptions:AdminPassword"]!));
         EnsureSucceeded(await userManager.AddToRoleAsync(admin, AdminRoleName));
+        EnsureSucceeded(await userManager.AddClaimAsync(admin, new Claim("StaffNo", configuration["AppOptions:AdminStaffNo"]!)));
     }
 
     private async Task SeedSettings()
@@ -245,8 +248,8 @@ public class DatabaseInitializerService(ApplicationDbContext dbContext,
             dbContext.AcSystemTellaNex.Add(new AcSystemTellaNex
             {
                 SystemDesc = "TellaNex",
-                SystemVersion = configuration["AppOptions:SystemVersion"],
-                SystemBuildNumber = configuration["AppOptions:SystemBuildNumber"],
+                SystemVersion = TellaNexUpdateService.ProductVersion,
+                SystemBuildNumber = TellaNexUpdateService.ProductBuild,
                 IsUpdatedLatestVersion = true,
                 CreatedBy = "System",
                 CreatedOn = DateTime.UtcNow,

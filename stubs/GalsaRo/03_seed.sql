@@ -6,7 +6,7 @@
 USE GalsaRoDemo;
 GO
 INSERT INTO AcSystem (SystemVersion, SystemBuildNumber, SystemHotfixNumber) VALUES ('2025.4', '0001', '0000');
-INSERT INTO AcSystemTellaNex (AcSystemID, SystemVersion, SystemBuildNumber, EditDate) VALUES ('TellaNex', '2024.3', '0000', '2026-01-01');
+INSERT INTO AcSystemTellaNex (AcSystemID, SystemVersion, SystemBuildNumber, EditDate) VALUES ('TellaNex', '2025.4', '0001', '2026-01-01');
 INSERT INTO AcEInvoiceAddressCountry (AcEInvoiceAddressCountryID, AcEInvoiceAddressCountryDesc) VALUES ('MYS', 'Malaysia');
 INSERT INTO AcEInvoiceAddressState (AcEInvoiceAddressStateID, AcEInvoiceAddressStateDesc) VALUES ('10', 'Selangor'), ('14', 'Wilayah Persekutuan Kuala Lumpur');
 INSERT INTO AcCurrency (AcCurrencyID, AcCurrencyDesc, CurrencySymbol, CurrencyRate) VALUES ('MYR', 'Ringgit Malaysia', 'RM', 1), ('USD', 'US Dollar', '$', 4.7);

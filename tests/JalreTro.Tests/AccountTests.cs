@@ -25,7 +25,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
         var conStr = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"Server=127.0.0.1,1;Database={database};User Id=sa;Password=x;Encrypt=False;Connect Timeout=2"));
         await Send(HttpMethod.Post, "Tenants/CreateTenant", admin, new { subdomainName = "t" + Unique(), enabled = true, galsaroConfigs = new[] { new { galsaroDesc = "ERP", galsaroConStr = conStr, databaseName = database } } });
 
-        var token = await Send(HttpMethod.Post, "Functions/GetAccessToken", null, new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "1.0 Build 1" });
+        var token = await Send(HttpMethod.Post, "Functions/GetAccessToken", null, new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "2025.4 Build 0001" });
 
         Assert.False(string.IsNullOrEmpty(token.GetProperty("accessToken").GetString()));
         Assert.Contains(database, token.GetProperty("failedDatabases").EnumerateArray().Select(d => d.GetString()));
@@ -164,6 +164,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
         var request = new HttpRequestMessage(HttpMethod.Post, "/api/v1.0/FileUpload/UploadFile") { Content = form };
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
         var uri = (await Payload(await api.Client.SendAsync(request), HttpStatusCode.OK)).GetProperty("fileUri").GetString();
+        Assert.Equal([0x89, 0x50, 0x4E, 0x47], await api.Client.GetByteArrayAsync(uri));
 
         await Send(HttpMethod.Put, "account/Manage/UpdateUserAvatar", token, new { avatarUri = uri });
 
@@ -241,7 +242,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     private Task<string> AdminToken() => Token("admin@jalretro.local", "Admin@12345");
 
     private async Task<string> Token(string email, string password = Password) =>
-        (await Send(HttpMethod.Post, "Functions/GetAccessWebToken", null, new { email, password, compatibleVersion = "1.0 Build 1" })).GetProperty("accessToken").GetString()!;
+        (await Send(HttpMethod.Post, "Functions/GetAccessWebToken", null, new { email, password, compatibleVersion = "2025.4 Build 0001" })).GetProperty("accessToken").GetString()!;
 
     private async Task<JsonElement> Send(HttpMethod method, string route, string? token, object? body = null, HttpStatusCode expected = HttpStatusCode.OK)
     {

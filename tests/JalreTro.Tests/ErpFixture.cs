@@ -1,9 +1,7 @@
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Security.Claims;
 using System.Text;
 using System.Text.Json;
-using JalreTro.Application.Common.Managers;
 using JalreTro.WebAPI;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.SqlClient;
@@ -38,16 +36,8 @@ public sealed class ErpFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        // the stock transfer upload stamps its documents with the signed-in user's StaffNo claim (a user claim no route sets)
-        using (var scope = _factory.Services.CreateScope())
-        {
-            var users = scope.ServiceProvider.GetRequiredService<ApplicationUserManager>();
-            var admin = (await users.FindByNameAsync("admin@jalretro.local"))!;
-            if (!(await users.GetClaimsAsync(admin)).Any(c => c.Type == "StaffNo"))
-                await users.AddClaimAsync(admin, new Claim("StaffNo", "ADMIN"));
-        }
         var signIn = await Client.PostAsJsonAsync("/api/v1.0/Functions/GetAccessWebToken",
-            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "1.0 Build 1" });
+            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "2025.4 Build 0001" });
         Token = (await signIn.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("accessToken").GetString()!;
 
         SharedConnectionString = _factory.Services.GetRequiredService<IConfiguration>().GetConnectionString("MultiTenantSharedDbConnection")!;

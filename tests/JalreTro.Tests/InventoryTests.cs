@@ -54,7 +54,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
         if (kind == "StockTransit")
             await Call("SyncStockList", new());
         foreach (var mid in mids)
-            await Call($"Create{kind}List", new() { ["TerminalID"] = "T1", [kind + "List"] = new[] { Document(mid, kind + "DList", status, header) } });
+            Assert.False((await Call($"Create{kind}List", new() { ["TerminalID"] = "T1", [kind + "List"] = new[] { Document(mid, kind + "DList", status, header) } })).GetProperty("hasError").GetBoolean());
         return mids;
     }
 

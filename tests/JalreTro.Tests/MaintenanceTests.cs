@@ -143,14 +143,14 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
     private async Task<string> SignIn(HttpClient client)
     {
         var signIn = await client.PostAsJsonAsync(Functions + "GetAccessWebToken",
-            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "1.0 Build 1" });
+            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "2025.4 Build 0001" });
         return (await signIn.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("accessToken").GetString()!;
     }
 
     [Fact]
-    public async Task J10_CheckVersion_sets_up_the_version_tables_and_reports_the_database_behind_this_build()
+    public async Task J10_CheckVersion_finds_the_started_database_at_this_build_and_sign_in_and_the_update_go_on()
     {
-        // on a database of its own: a database behind this build turns sign-in away, which the other tests need
+        // on a database of its own: the sandbox flag it sets is read by the other tests
         var shared = _api.Services.GetRequiredService<IConfiguration>().GetConnectionString("MultiTenantSharedDbConnection")!;
         using var own = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b.ConfigureAppConfiguration((_, c) => c.AddInMemoryCollection(
             new Dictionary<string, string?> { ["ConnectionStrings:MultiTenantSharedDbConnection"] = shared.Replace("Database=JalreTro;", "Database=JalreTroVersion;") })));
@@ -158,15 +158,20 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
         var check = await client.PostAsJsonAsync(Functions + "CheckVersion", new { });
         var sandbox = await client.PostAsJsonAsync(Functions + "UpdateSystemSetting", new { isSandbox = true });
         var version = (await (await client.PostAsJsonAsync(Functions + "GetSystemVersion", new { })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");
+        var login = await client.PostAsJsonAsync("/api/v1.0/account/Account/Login", new { email = "admin@jalretro.local", password = "Admin@12345" });
+        var update = (await (await client.PostAsJsonAsync(Functions + "UpdateScript", new { })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");
 
         Assert.Equal(HttpStatusCode.OK, check.StatusCode);
         var payload = (await check.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");
-        Assert.Equal("DatabaseNotUpdate", payload.GetProperty("versionStatus").GetString());
-        Assert.Equal("1.0 Build 1", payload.GetProperty("currentDbVersion").GetString());
+        Assert.Equal("DatabaseAndApplicationMatch", payload.GetProperty("versionStatus").GetString());
+        Assert.Equal("2025.4 Build 0001", payload.GetProperty("currentDbVersion").GetString());
         Assert.Equal("2025.4 Build 0001", payload.GetProperty("currentAppVersion").GetString());
         Assert.Equal(HttpStatusCode.OK, sandbox.StatusCode);
         Assert.True(version.GetProperty("isSandbox").GetBoolean());
-        Assert.False(version.GetProperty("isUpdatedLatestVersion").GetBoolean());
+        Assert.True(version.GetProperty("isUpdatedLatestVersion").GetBoolean());
+        Assert.Equal(HttpStatusCode.OK, login.StatusCode);
+        Assert.True(update.GetProperty("isSuccess").GetBoolean());
+        Assert.Equal(0, update.GetProperty("failedResults").GetArrayLength());
     }
 
     [Fact]

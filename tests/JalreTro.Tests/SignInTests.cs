@@ -37,7 +37,7 @@ public class SignInTests : IClassFixture<ApiFixture>
     public async Task The_administrator_signs_in_and_the_token_opens_the_current_user()
     {
         var signIn = await _client.PostAsJsonAsync(SignInRoute,
-            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "1.0 Build 1" });
+            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "2025.4 Build 0001" });
         Assert.Equal(HttpStatusCode.OK, signIn.StatusCode);
         var token = (await signIn.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("accessToken").GetString();
 
@@ -54,7 +54,7 @@ public class SignInTests : IClassFixture<ApiFixture>
     public async Task A_role_created_by_the_administrator_is_listed_with_its_creator()
     {
         var signIn = await _client.PostAsJsonAsync(SignInRoute,
-            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "1.0 Build 1" });
+            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "2025.4 Build 0001" });
         var token = (await signIn.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload").GetProperty("accessToken").GetString();
         var name = "Clerk" + Guid.NewGuid().ToString("N")[..6];
 
@@ -83,7 +83,7 @@ public class SignInTests : IClassFixture<ApiFixture>
     public async Task A_wrong_password_gives_the_error_envelope_and_no_token()
     {
         var signIn = await _client.PostAsJsonAsync(SignInRoute,
-            new { email = "admin@jalretro.local", password = "Wrong@12345", compatibleVersion = "1.0 Build 1" });
+            new { email = "admin@jalretro.local", password = "Wrong@12345", compatibleVersion = "2025.4 Build 0001" });
 
         Assert.Equal(HttpStatusCode.InternalServerError, signIn.StatusCode);
         var body = await signIn.Content.ReadFromJsonAsync<JsonElement>();
@@ -95,7 +95,7 @@ public class SignInTests : IClassFixture<ApiFixture>
     public async Task A_client_newer_than_the_server_is_refused()
     {
         var signIn = await _client.PostAsJsonAsync(SignInRoute,
-            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "2.0 Build 1" });
+            new { email = "admin@jalretro.local", password = "Admin@12345", compatibleVersion = "2025.5 Build 0001" });
 
         Assert.Equal(HttpStatusCode.BadRequest, signIn.StatusCode);
     }

@@ -172,7 +172,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 List<ExecResponseWelroNia> ResponseList = new List<ExecResponseWelroNia>();
                 // Suppress keeps the connection out of any ambient transaction, so the
                 // SqlTransaction opened below is the only one around these writes.
-                using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Suppress))
+                using (TransactionScope transactionScope = new TransactionScope(TransactionScopeOption.Suppress, TransactionScopeAsyncFlowOption.Enabled))
                 {
                     using (var connection = new SqlConnection(ConnectionString))
                     {

@@ -704,15 +704,16 @@ namespace JalreTro.Application.Common.Services
                     SqlDataAdapter daQueryCheck = new SqlDataAdapter(cmdQueryCheck);
                     daQueryCheck.Fill(dtLastScript);
 
-                    // No pending rows: the newest successful row is logged in the main database as
-                    // updated before.
+                    // No pending rows: for a configuration, the newest successful row is logged in
+                    // the main database as updated before.
                     if (dtSmartUpdater.Rows.Count == 0)
                     {
                         // Rows[0] depends on the seeded 2024.3 Build 0000 row being marked as run
                         // without error.
                         DataRow dRow = dtLastScript.Rows[0];
                         connection.Close();
-                        LocalDatabaseLogGalsaroScriptUpdate(true, config, dRow, null, 1, $"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}: GalsaRo ERP Version Updated before;");
+                        if (config != null)
+                            LocalDatabaseLogGalsaroScriptUpdate(true, config, dRow, null, 1, $"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}: GalsaRo ERP Version Updated before;");
                         connection.Open();
                     }
 

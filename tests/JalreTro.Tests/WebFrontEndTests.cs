@@ -298,6 +298,10 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     [Fact]
     public async Task The_dashboard_figures_are_the_sums_of_the_ERP_documents()
     {
+        // an invoice of today, which a range ending today takes in
+        var number = (await Web("web/General/GetDocumentRunningNumber", new { userID = "ADMIN", companyID = ErpFixture.ErpCompany, documentType = WebDocumentTests.Invoice.Erp, documentDate = DateTime.Today }))
+            .GetProperty("documentNumber").GetString()!;
+        await ErpFixture.Payload(await _erp.Post("/api/v1.0/web/customer/Invoice/CreateInvoice", new WebDocumentTests(_erp).Body(WebDocumentTests.Invoice, number, "C0001", 1)));
         string from = new DateTime(DateTime.Now.Year, 1, 1).ToString("yyyy-MM-dd"), to = DateTime.Now.ToString("yyyy-MM-dd");
         var range = new { from, to };
         var sales = await Erp<decimal>("SELECT ISNULL(SUM(DocumentFinalAmount), 0) FROM AcCusInvoiceM WHERE DocumentDate BETWEEN @from AND @to", range);

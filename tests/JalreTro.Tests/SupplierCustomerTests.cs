@@ -1,6 +1,7 @@
 using System.Net;
 using System.Text.Json;
 using Microsoft.Data.SqlClient;
+using JalreTro.AppResources;
 
 namespace JalreTro.Tests;
 
@@ -256,6 +257,13 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
         await Compare(DeliveryOrder);
         Assert.Equal(before + 2, await InErp(matched, "SO-0001"));
         await Documents(DeliveryOrder);
+
+        // An order with an empty ID beside a good one: the whole upload is refused and nothing is kept.
+        var good = "DOK" + Guid.NewGuid().ToString("N")[..6].ToUpper();
+        var refused = await erp.Post(Route + DeliveryOrder.Create, Body(DeliveryOrder, ["", good]));
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, refused.StatusCode);
+        Assert.Contains(string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " MID")), await refused.Content.ReadAsStringAsync());
+        Assert.DoesNotContain(good, await Listed(DeliveryOrder));
     }
     [Fact] public Task J60_delivery_orders_sync_and_resync() => SyncAndResync(DeliveryOrder);
     [Fact] public Task J61_delivery_orders_compare() => Compare(DeliveryOrder);

@@ -291,6 +291,8 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
         Assert.Equal(50.18m, created.GetProperty("documentFinalAmount").GetDecimal());
         Assert.Equal(50.18m, await Erp<decimal>("SELECT DocumentFinalAmount FROM AcApprovalSupPurchaseOrderM WHERE AcApprovalSupPurchaseOrderMID = @id", new { id }));
         Assert.Equal(3, await Erp<int>("SELECT COUNT(*) FROM AcApprovalSupPurchaseOrderD WHERE AcApprovalSupPurchaseOrderMID = @id", new { id }));
+        // each line has its own ID
+        Assert.Equal(3, await Erp<int>("SELECT COUNT(DISTINCT AcApprovalSupPurchaseOrderDID) FROM AcApprovalSupPurchaseOrderD WHERE AcApprovalSupPurchaseOrderMID = @id AND AcApprovalSupPurchaseOrderDID <> ''", new { id }));
         Assert.Equal(8.7273m, await Erp<decimal>("SELECT RequestItemUnitPrice FROM AcApprovalSupPurchaseOrderD WHERE AcApprovalSupPurchaseOrderMID = @id AND AcStockUOMID = 'CTN'", new { id }));
         Assert.Equal(HttpStatusCode.BadRequest, noId.StatusCode);
     }

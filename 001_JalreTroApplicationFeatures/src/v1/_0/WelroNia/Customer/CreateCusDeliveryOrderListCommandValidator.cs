@@ -47,19 +47,19 @@ public class CreateCusDeliveryOrderListCommandValidator : AbstractValidator<Crea
         {
             CusDeliveryOrderM.RuleForEach(m => m.CusDeliveryOrderDList).ChildRules(CusDeliveryOrderD =>
             {
-                CusDeliveryOrderD.RuleForEach(m => m.DocumentDID)
+                CusDeliveryOrderD.RuleFor(m => m.DocumentDID)
                     .NotEmpty()
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " DID")));
 
-                CusDeliveryOrderD.RuleForEach(m => m.StockID)
+                CusDeliveryOrderD.RuleFor(m => m.StockID)
                     .NotEmpty()
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]{Resource.General_Stock} ID"));
 
-                CusDeliveryOrderD.RuleForEach(m => m.UnitID)
+                CusDeliveryOrderD.RuleFor(m => m.UnitID)
                     .NotEmpty()
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, "[" + m.DocumentDID + "]UOM ID"));
 
-                CusDeliveryOrderD.RuleForEach(m => m.StockBarcode)
+                CusDeliveryOrderD.RuleFor(m => m.StockBarcode)
                    .NotEmpty()
                    .WithMessage(m => string.Format(Resource.Item_IsRequired, "[" + m.DocumentDID + "]" + Resource.WelroNia_StockBarcode));
 
@@ -80,7 +80,7 @@ public class CreateCusDeliveryOrderListCommandValidator : AbstractValidator<Crea
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, "[" + m.DocumentDID + "]" + Resource.General_CreatedOn));
             });
 
-            CusDeliveryOrderM.RuleForEach(m => m.DocumentMID)
+            CusDeliveryOrderM.RuleFor(m => m.DocumentMID)
                 .NotEmpty()
                 .WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " MID")));
 

@@ -41,16 +41,16 @@ public class CreateStockTakeListCommandValidator : AbstractValidator<CreateStock
         {
             stockTakeM.RuleForEach(m => m.StockTakeDList).ChildRules(stockTakeD =>
             {
-                stockTakeD.RuleForEach(m => m.DocumentDID)
+                stockTakeD.RuleFor(m => m.DocumentDID)
                     .NotEmpty()
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " DID")));
-                stockTakeD.RuleForEach(m => m.StockID)
+                stockTakeD.RuleFor(m => m.StockID)
                     .NotEmpty()
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]{Resource.General_Stock} ID"));
-                stockTakeD.RuleForEach(m => m.UnitID)
+                stockTakeD.RuleFor(m => m.UnitID)
                     .NotEmpty()
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]UOM ID"));
-                stockTakeD.RuleForEach(m => m.StockBarcode)
+                stockTakeD.RuleFor(m => m.StockBarcode)
                     .NotEmpty()
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]{Resource.WelroNia_StockBarcode}"));
                 stockTakeD.RuleFor(m => m.CreatedOn)
@@ -58,7 +58,7 @@ public class CreateStockTakeListCommandValidator : AbstractValidator<CreateStock
                     .WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]{Resource.General_CreatedOn}"));
             });
 
-            stockTakeM.RuleForEach(m => m.DocumentMID)
+            stockTakeM.RuleFor(m => m.DocumentMID)
                 .NotEmpty()
                 .WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " MID")));
             stockTakeM.RuleFor(m => m.DocumentDate)

@@ -29,13 +29,13 @@ public class CreateSupGoodsReceiveNoteListCommandValidator : AbstractValidator<C
         {
             supGoodsReceiveNoteM.RuleForEach(m => m.SupGoodsReceiveNoteDList).ChildRules(supGoodsReceiveNoteD =>
             {
-                supGoodsReceiveNoteD.RuleForEach(m => m.DocumentDID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " DID")));
+                supGoodsReceiveNoteD.RuleFor(m => m.DocumentDID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " DID")));
 
-                supGoodsReceiveNoteD.RuleForEach(m => m.StockID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]{Resource.General_Stock} ID"));
+                supGoodsReceiveNoteD.RuleFor(m => m.StockID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]{Resource.General_Stock} ID"));
 
-                supGoodsReceiveNoteD.RuleForEach(m => m.UnitID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]UOM ID"));
+                supGoodsReceiveNoteD.RuleFor(m => m.UnitID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]UOM ID"));
 
-                supGoodsReceiveNoteD.RuleForEach(m => m.StockBarcode).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]{Resource.WelroNia_StockBarcode}"));
+                supGoodsReceiveNoteD.RuleFor(m => m.StockBarcode).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentDID}]{Resource.WelroNia_StockBarcode}"));
 
                 // Quantity is turned into text and parsed as a double. Anything that doesn't parse
                 // fails, as do 0 and negatives: 2.5 passes, 0 and -1 fail.
@@ -52,7 +52,7 @@ public class CreateSupGoodsReceiveNoteListCommandValidator : AbstractValidator<C
 
             });
 
-            supGoodsReceiveNoteM.RuleForEach(m => m.DocumentMID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " MID")));
+            supGoodsReceiveNoteM.RuleFor(m => m.DocumentMID).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " MID")));
 
             supGoodsReceiveNoteM.RuleFor(m => m.DocumentDate).NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, $"[{m.DocumentMID}]{Resource.General_DocumentDate}"));
 

@@ -41,6 +41,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.B2B.Commands.CreatePOReques
             foreach (var detail in request.PORequestDetailList ?? new List<AcApprovalSupPurchaseOrderD>())
             {
                 var line = await request.DoCalculation(detail);
+                line.AcApprovalSupPurchaseOrderDID = Guid.NewGuid().ToString();
                 line.AcApprovalSupPurchaseOrderMID = master.AcApprovalSupPurchaseOrderMID;
                 line.ItemNo = itemNo;
                 line.ItemDisplaySeq = itemNo++;

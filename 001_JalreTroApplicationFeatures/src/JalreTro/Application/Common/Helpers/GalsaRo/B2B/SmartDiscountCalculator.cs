@@ -94,7 +94,7 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.B2B
         /// </summary>
         public async Task<string> TryCalculate()
         {
-            FDiscountType = FDiscountType.Trim();
+            FDiscountType = (FDiscountType ?? string.Empty).Trim();
             try
             {
                 string[] sDiscount = FDiscountType.Split(new char[] { '+', '/' });

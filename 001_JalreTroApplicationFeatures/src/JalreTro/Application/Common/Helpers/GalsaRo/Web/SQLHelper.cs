@@ -70,7 +70,7 @@ namespace JalreTro.Application.Common.Helpers.GalsaRo.Web
                 }
             }).Where(clause => clause != null);
 
-            return $"WHERE {string.Join(" AND ", whereClauses)} ";
+            return whereClauses.Any() ? $"WHERE {string.Join(" AND ", whereClauses)} " : string.Empty;
         }
 
         /// <summary>

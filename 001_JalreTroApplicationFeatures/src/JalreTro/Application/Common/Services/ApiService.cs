@@ -38,6 +38,10 @@ namespace JalreTro.Application.Common.Services
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
             }
+            else
+            {
+                client.DefaultRequestHeaders.Authorization = null;
+            }
 
             HttpResponseMessage response;
             if (method == HttpMethod.Get)

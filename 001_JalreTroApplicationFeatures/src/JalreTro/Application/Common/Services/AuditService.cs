@@ -42,7 +42,7 @@ namespace JalreTro.Application.Common.Services
                 dbContext.Set<SysAuditLog>().Add(audit);
             }
 
-            dbContext.SaveChangesAsync(cancellationToken);
+            dbContext.SaveChangesAsync(cancellationToken).GetAwaiter().GetResult();
         }
 
         /// <summary>

@@ -486,7 +486,7 @@ namespace JalreTro.Application.Common.Services
                             // Build 0000 row, which is seeded as already run, provides it.
                             DataRow dRow = dtLastScript.Rows[0];
                             localUpdateScript += "\n\nUPDATE AcSmartUpdaterGalsaro SET IsScriptRun='Y',ScriptRunCount=1,IsScriptRunHasError='N', " +
-                                $"ScriptRunDate=ISNULL(ScriptRunDate, GETDATE()),ErrorLog='',Remarks=ISNULL(Remarks, '')+'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}: GalsaRo ERP Version Updated before;' " +
+                                $"ScriptRunDate=ISNULL(ScriptRunDate, GETDATE()),ErrorLog='',Remarks=RIGHT(ISNULL(Remarks, '')+'{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")}: GalsaRo ERP Version Updated before;', 1000) " +
                                 $"WHERE ProductName='{dRow["ProductName"]}' AND ProductVersion='{dRow["ProductVersion"]}' AND ProductBuild='{dRow["ProductBuild"]}' AND ScriptSeq='{dRow["ScriptSeq"]}' AND AcGalsaroConfigurationID='{config.ID.ToString().ToUpper()}'";
                         }
 
@@ -532,6 +532,7 @@ namespace JalreTro.Application.Common.Services
                             // batch, so the batches are sent again in full.
                             while (retryCount < 3)
                             {
+                                strErrorMessage = string.Empty;
                                 foreach (string matchQuery in queryLines)
                                 {
                                     if (!string.IsNullOrEmpty(matchQuery))
@@ -755,6 +756,7 @@ namespace JalreTro.Application.Common.Services
                         // batch.
                         while (retryCount < 3)
                         {
+                            strErrorMessage = string.Empty;
                             foreach (string matchQuery in queryLines)
                             {
                                 // Blank or whitespace-only pieces, such as text between two GO
@@ -1620,7 +1622,7 @@ namespace JalreTro.Application.Common.Services
                     // ISNULL keeps the first run date on later successes, and Remarks is appended
                     // to rather than replaced.
                     SqlCommand cmdUpdateSuccess = new SqlCommand(
-                        "UPDATE AcSmartUpdaterGalsaro SET IsScriptRun=@IsScriptRun,ScriptRunCount=@ScriptRunCount,IsScriptRunHasError=@IsScriptRunHasError,ScriptRunDate=ISNULL(ScriptRunDate, GETDATE()),ErrorLog='',Remarks=ISNULL(Remarks, '')+@Remarks " +
+                        "UPDATE AcSmartUpdaterGalsaro SET IsScriptRun=@IsScriptRun,ScriptRunCount=@ScriptRunCount,IsScriptRunHasError=@IsScriptRunHasError,ScriptRunDate=ISNULL(ScriptRunDate, GETDATE()),ErrorLog='',Remarks=RIGHT(ISNULL(Remarks, '')+@Remarks, 1000) " +
                         "WHERE ProductName=@ProductName AND ProductVersion = @ProductVersion AND ProductBuild=@ProductBuild AND ScriptSeq=@ScriptSeq AND AcGalsaroConfigurationID=@AcGalsaroConfigurationID", connection);
                     if (dataRow != null)
                     {
@@ -1721,7 +1723,10 @@ namespace JalreTro.Application.Common.Services
                        ("2025.1", "0002", "TellaNex_Galsaro_Upgrade_2025_1_Build0002.sql", "N", "0"),
                        ("2025.1", "0003", "TellaNex_Galsaro_Upgrade_2025_1_Build0003.sql", "N", "0"),
                        ("2025.2", "0000", "TellaNex_Galsaro_Upgrade_2025_2_Build0000.sql", "N", "0"),
-                       ("2025.2", "0000", "TellaNex_Galsaro_Upgrade_2025_2_Build0001.sql", "N", "0"),
+                       ("2025.2", ProductBuild, "TellaNex_Galsaro_Upgrade_2025_2_Build0001.sql", "N", "0"),
+                       ("2025.3", "0000", "TellaNex_Galsaro_Upgrade_2025_3_Build0000.sql", "N", "0"),
+                       ("2025.3", ProductBuild, "TellaNex_Galsaro_Upgrade_2025_3_Build0001.sql", "N", "0"),
+                       (ProductVersion, "0000", "TellaNex_Galsaro_Upgrade_2025_4_Build0000.sql", "N", "0"),
                        (ProductVersion, ProductBuild, "TellaNex_Galsaro_Upgrade_2025_4_Build0001.sql", "N", "0"),
                 };
 

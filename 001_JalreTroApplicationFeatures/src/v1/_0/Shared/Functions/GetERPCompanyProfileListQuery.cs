@@ -97,9 +97,9 @@ public class GetCompanyProfileListQueryHandler : IRequestHandler<GetERPCompanyPr
                             #region Get Company List
 
                             var processCompanyList = new List<GalsaroCompanyItem>();
-                            // Required joins the outer ambient transaction, so the connection
-                            // opened inside enlists in it.
-                            using (var tranScopeInner = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions { IsolationLevel = IsolationLevel.ReadCommitted, Timeout = TimeSpan.FromMinutes(2) }, TransactionScopeAsyncFlowOption.Enabled))
+                            // RequiresNew starts a separate transaction for each configuration,
+                            // so the connection opened inside enlists in that one only.
+                            using (var tranScopeInner = new TransactionScope(TransactionScopeOption.RequiresNew, new TransactionOptions { IsolationLevel = IsolationLevel.ReadCommitted, Timeout = TimeSpan.FromMinutes(2) }, TransactionScopeAsyncFlowOption.Enabled))
                             {
                           
                                 // Try to Get Item List

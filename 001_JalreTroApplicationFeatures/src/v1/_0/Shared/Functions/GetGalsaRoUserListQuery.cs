@@ -104,10 +104,10 @@ namespace JalreTro.Application.Features.v1._0.Shared.Functions
 
                                 #region Get User List
                                 var processGalsaroUserList = new List<GalsaroUserItem>();
-                                // Required joins the outer ambient transaction rather than
-                                // starting a new one. The connection opened inside therefore
-                                // enlists in it.
-                                using (var tranScopeInner = new TransactionScope(TransactionScopeOption.Required, new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadCommitted, Timeout = TimeSpan.FromMinutes(2) }, TransactionScopeAsyncFlowOption.Enabled))
+                                // RequiresNew starts a separate transaction rather than joining
+                                // the outer ambient one. The connection opened inside therefore
+                                // enlists only in its own transaction.
+                                using (var tranScopeInner = new TransactionScope(TransactionScopeOption.RequiresNew, new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadCommitted, Timeout = TimeSpan.FromMinutes(2) }, TransactionScopeAsyncFlowOption.Enabled))
                                 {
 
                                     // Try to Get Item List

@@ -69,7 +69,7 @@ public class GetWelroNiaAppLatestVersionQueryHandler : IRequestHandler<GetWelroN
             {
                 // The first comparison is the app against the latest release. The second is the
                 // local system against the release's minimum API version.
-                apiResponse.Payload.LatestVersion.VersionStatus = GetWelroNiaAppLatestVersionQueryHandler.GetVersionStatus(request.CurrentAppVersion, apiResponse.Payload.LatestVersion.SystemVersion, sysVersion, apiResponse.Payload.LatestVersion.MinAPIVersion); // App API Version, Backend API Version, Local System API Version
+                apiResponse.Payload.LatestVersion.VersionStatus = GetWelroNiaAppLatestVersionQueryHandler.GetVersionStatus(request.CurrentAppVersion, apiResponse.Payload.LatestVersion.SystemVersion, sysVersion, apiResponse.Payload.LatestVersion.MinAPIVersion ?? sysVersion); // App API Version, Backend API Version, Local System API Version
             }
 
             return Envelope<GetWelroNiaAppLatestVersionResponse>.Result.Ok(new GetWelroNiaAppLatestVersionResponse() { LatestVersion = apiResponse.Payload.LatestVersion });

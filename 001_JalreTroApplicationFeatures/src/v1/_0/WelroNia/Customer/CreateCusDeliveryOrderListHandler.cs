@@ -138,13 +138,15 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
 
                         // A failure in the header or any of its lines becomes a failed result row
                         // and the loop moves to the next document. Rows already written for this
-                        // document before the failure are not removed here, and they still commit
-                        // with the rest.
+                        // document before the failure are deleted again in the catch, so they do
+                        // not commit with the rest.
+                        bool isMasterInserted = false;
                         try
                         {
                             // No explicit transaction is passed. The command runs in the ambient
                             // TransactionScope through the enlisted connection.
                             await InsertCusDeliveryOrderMaster(connection, null, newMItem);
+                            isMasterInserted = true;
 
                             // Insert Transaction to AcWelroNiaCusDeliveryOrderD table
                             foreach (CreateCusDeliveryOrderD detailItem in item.CusDeliveryOrderDList)
@@ -178,6 +180,7 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                         }
                         catch (SqlException sqlEx)
                         {
+                            if (isMasterInserted) await DeleteCusDeliveryOrder(connection, item.DocumentMID);
                             await _exceptionLogService.LogStep6Async(
                                executionSteps,
                                $"CreateCusDeliveryOrderListHandler - Insert Delivery Order failed! to SQL DB - Document No.: {newMItem.PostMID} - Insert to SQL Table Failed"
@@ -195,6 +198,7 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
                         }
                         catch (Exception ex)
                         {
+                            if (isMasterInserted) await DeleteCusDeliveryOrder(connection, item.DocumentMID);
                             await _exceptionLogService.LogStep6Async(
                                executionSteps,
                                $"CreateCusDeliveryOrderListHandler - Insert Delivery Order failed! to SQL DB - Document No.: {newMItem.PostMID} due to unexpected error - Insert to SQL Table Failed"
@@ -246,6 +250,19 @@ public class CreateCusDeliveryOrderListHandler : IRequestHandler<CreateCusDelive
 
         return Envelope<SyncResponseWelroNia>.Result.Ok(SyncResponse);
 
+    }
+
+    /// <summary>
+    /// Deletes the lines and the header written for one document, inside the ambient transaction.
+    /// </summary>
+    private static async Task DeleteCusDeliveryOrder(SqlConnection connection, string documentMID)
+    {
+        using (var command = new SqlCommand(@"DELETE FROM AcWelroNiaCusDeliveryOrderD WHERE AcWelroNiaCusDeliveryOrderMID = @DocumentMID;
+        DELETE FROM AcWelroNiaCusDeliveryOrderM WHERE AcWelroNiaCusDeliveryOrderMID = @DocumentMID", connection))
+        {
+            command.Parameters.AddWithValue("@DocumentMID", documentMID);
+            await command.ExecuteNonQueryAsync();
+        }
     }
 
     /// <summary>

@@ -151,9 +151,10 @@ public class GetCusDeliveryOrderListHandler : IRequestHandler<GetCusDeliveryOrde
             }
             catch (Exception ex)
             {
-                // A failure here is logged and swallowed. The response is still Ok, with 0 totals
-                // and an empty Items list.
+                // A failure here is logged and returned as a server error, so it is not mistaken
+                // for an empty page.
                 await _exceptionLogService.LogExceptionError("GetCusDeliveryOrderList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetCusDeliveryOrderListResponse>.Result.ServerError(ex.Message);
             }
 
             // CurrentPage and TotalRowsPerPage echo the request and are not taken from the

@@ -161,7 +161,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Customer
                             // reaches the caller through Response and is not passed to the outer
                             // catch or the exception log.
                             execResponse = new ExecResponseWelroNia { DocumentMID = request.CusDeliveryOrderMID, Message = ex.Message };
-                            tranScope.Complete();
                         }
                     }
                     //Transaction End

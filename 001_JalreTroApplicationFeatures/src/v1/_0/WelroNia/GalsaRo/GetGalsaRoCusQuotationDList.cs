@@ -72,8 +72,7 @@ public class GetGalsaRoCusQuotationDListHandler : IRequestHandler<GetGalsaRoCusQ
             List<GalsaRoCusQD> processCQDList = new List<GalsaRoCusQD>();
 
             string connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection")!;
-            // Any failure in this block is logged and swallowed. The response is still Ok, with an
-            // empty line list.
+            // Any failure in this block is logged and returned to the caller as a server error.
             try
             {
                 TransactionScopeOption transactionScopeOption = TransactionScopeOption.Required;
@@ -120,6 +119,7 @@ public class GetGalsaRoCusQuotationDListHandler : IRequestHandler<GetGalsaRoCusQ
             {
                 // Log specific transaction errors.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoCusSODList", "Handle", JsonConvert.SerializeObject(innerEx), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoCusQuotationDListResponse>.Result.ServerError(innerEx.Message, false);
             }
 
             // The UTC timestamp marks when this read was answered.

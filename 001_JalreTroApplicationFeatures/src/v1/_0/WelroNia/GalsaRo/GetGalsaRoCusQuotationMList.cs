@@ -73,7 +73,7 @@ public class GetGalsaRoCusQuotationMListHandler : IRequestHandler<GetGalsaRoCusQ
 
             string connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection")!;
             // Exceptions from the query are logged here and not rethrown. The handler then returns
-            // Ok with an empty list.
+            // a server error with the exception message.
             try
             {
                 TransactionScopeOption transactionScopeOption = TransactionScopeOption.Required;
@@ -118,6 +118,7 @@ public class GetGalsaRoCusQuotationMListHandler : IRequestHandler<GetGalsaRoCusQ
             {
                 // Log specific transaction errors.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoCusSOMList", "Handle", JsonConvert.SerializeObject(innerEx), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoCusQuotationMListResponse>.Result.ServerError(innerEx.Message, false);
             }
 
             // SyncedDate is stamped in UTC only on this path.

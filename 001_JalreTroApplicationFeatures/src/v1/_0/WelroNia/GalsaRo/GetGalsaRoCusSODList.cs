@@ -35,8 +35,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 
         /// <summary>
         /// Checks the sync setup for the connection, then reads the lines of one sales order
-        /// through a stored procedure. A database failure does not fail the request: it is logged,
-        /// and an Ok response with an empty line list is returned.
+        /// through a stored procedure. A database failure is logged and returned as a server
+        /// error.
         /// </summary>
         public async Task<Envelope<GetGalsaRoCusSalesOrderDListResponse>> Handle(GetGalsaRoCusSalesOrderDListQuery request, CancellationToken cancellationToken)
         {
@@ -116,15 +116,15 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // Logs the exception and the request as JSON, then falls through, so
-                    // processSPODList stays empty.
+                    // Logs the exception and the request as JSON, then returns a server error.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoCusSODList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoCusSalesOrderDListResponse>.Result.ServerError(ex.Message);
                 }
 
                 var response = new GetGalsaRoCusSalesOrderDListResponse();
                 response.CheckWelroNiaSetup = checkWelroNiaSetupResponse;
                 response.CusSODList = processSPODList;
-                // Taken in UTC after the query, and set even when the query failed.
+                // Taken in UTC after the query.
                 response.SyncedDate = DateTime.UtcNow;
 
                 return Envelope<GetGalsaRoCusSalesOrderDListResponse>.Result.Ok(response);

@@ -35,8 +35,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 
         /// <summary>
         /// Checks the sync setup, then lists a customer's sales orders through a stored procedure.
-        /// As in the other lookups, a query failure is logged and answered with Ok and an empty
-        /// list.
+        /// A query failure is logged and answered with a server error.
         /// </summary>
         public async Task<Envelope<GetGalsaRoCusSalesOrderMListResponse>> Handle(GetGalsaRoCusSalesOrderMListQuery request, CancellationToken cancellationToken)
         {
@@ -110,23 +109,23 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // Swallowed after logging. processCSOMList keeps its empty initial value and
-                    // the handler still returns Ok.
+                    // Rethrown after logging so the outer handler answers with a server error.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoCusSOMList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    throw;
                 }
 
                 var response = new GetGalsaRoCusSalesOrderMListResponse();
                 response.CheckWelroNiaSetup = checkWelroNiaSetupResponse;
                 response.CusSOMList = processCSOMList;
-                // UTC time of this response, stamped even when the query failed.
+                // UTC time of this response.
                 response.SyncedDate = DateTime.UtcNow;
 
                 return Envelope<GetGalsaRoCusSalesOrderMListResponse>.Result.Ok(response);
             }
             catch (Exception ex)
             {
-                // Only errors outside the inner block reach here, for example from the setup
-                // check. Only the message text is returned.
+                // Errors from the setup check or the query reach here. Only the message text is
+                // returned.
                 return Envelope<GetGalsaRoCusSalesOrderMListResponse>.Result.ServerError(ex.Message);
             }
         }

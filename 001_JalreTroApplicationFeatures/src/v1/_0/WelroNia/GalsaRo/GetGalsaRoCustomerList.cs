@@ -35,8 +35,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 
         /// <summary>
         /// Checks the sync setup, then lists the customers for the connection's stored connection
-        /// record. A database failure is logged and gives Ok with an empty customer list, not an
-        /// error status.
+        /// record. A database failure is logged and gives a server error.
         /// </summary>
         public async Task<Envelope<GetGalsaRoCustomerListResponse>> Handle(GetGalsaRoCustomerListQuery request, CancellationToken cancellationToken)
         {
@@ -109,15 +108,15 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // Logs and continues, so processSList stays empty and the response is still
-                    // Ok.
+                    // Logs and returns a server error with the exception message.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoCustomerList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoCustomerListResponse>.Result.ServerError(ex.Message);
                 }
 
                 var response = new GetGalsaRoCustomerListResponse();
                 response.CheckWelroNiaSetup = checkWelroNiaSetupResponse;
                 response.CustomerList = processSList;
-                // UTC, taken after the query, and set even when it failed.
+                // UTC, taken after the query.
                 response.SyncedDate = DateTime.UtcNow;
 
                 return Envelope<GetGalsaRoCustomerListResponse>.Result.Ok(response);

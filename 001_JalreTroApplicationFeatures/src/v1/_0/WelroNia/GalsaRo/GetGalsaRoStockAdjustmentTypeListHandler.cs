@@ -107,6 +107,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 catch (Exception ex)
                 {
                     await _exceptionLogService.LogExceptionError("GetGalsaroStockAdjustmentTypeList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    throw;
                 }
 
                 // SyncedDate is recorded in UTC when the response is built.

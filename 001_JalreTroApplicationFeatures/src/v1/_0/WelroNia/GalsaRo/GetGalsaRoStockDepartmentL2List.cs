@@ -104,9 +104,9 @@ public class GetGalsaRoStockDepartmentL2ListHandler : IRequestHandler<GetGalsaRo
             }
             catch (Exception ex)
             {
-                // On failure the error is logged and an empty list is returned Ok, the same as a
-                // connection with no departments.
+                // On failure the error is logged and a server error is returned to the caller.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoStockDepartmentL2List", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoStockDepartmentL2ListResponse>.Result.ServerError(ex.Message, false);
             }
 
             GetGalsaRoStockDepartmentL2ListResponse response = new GetGalsaRoStockDepartmentL2ListResponse

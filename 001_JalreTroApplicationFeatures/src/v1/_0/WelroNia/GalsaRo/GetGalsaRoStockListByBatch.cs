@@ -69,8 +69,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 bool hasNextPage = false;
                 var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-                // Database failures are caught here and logged. The request still returns Ok, with
-                // stockList left as the empty list set above.
+                // Database failures are caught here and logged, and the request returns a server
+                // error.
                 try
                 {
                     // ReadCommitted avoids dirty reads. The scope is aborted if it is still open
@@ -123,6 +123,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                     // Both the exception and the request are stored as JSON, so the failing page
                     // and filters can be reproduced.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoStockListByBatch", nameof(Handle), JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoStockListByBatchResponse>.Result.ServerError(ex.Message, false);
                 }
 
 

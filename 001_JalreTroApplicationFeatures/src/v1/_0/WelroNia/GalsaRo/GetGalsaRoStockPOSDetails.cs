@@ -131,9 +131,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // A failed query is logged and not rethrown, so the caller still gets Ok with
-                    // IsStockFound false.
+                    // A failed query is logged and answered with a server error, so it is not
+                    // mistaken for a missing barcode.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoStockPOSDetails", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoStockPOSDetailsResponse>.Result.ServerError(ex.Message, false);
                 }
 
                 GetGalsaRoStockPOSDetailsResponse response = new GetGalsaRoStockPOSDetailsResponse()

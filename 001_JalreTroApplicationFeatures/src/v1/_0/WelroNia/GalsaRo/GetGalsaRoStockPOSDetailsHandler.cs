@@ -64,8 +64,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 
                 //Start - get stock 
                 var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
-                // Database errors are logged and swallowed here. The caller then gets Ok with the
-                // default StockDetails and IsStockFound false.
+                // Database errors are logged here. The caller then gets a ServerError carrying
+                // only the message.
                 try
                 {
                     // Async flow must stay enabled because the scope is disposed after an await.
@@ -108,6 +108,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 {
                     // The exception and the request are both serialized to JSON for the log entry.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoStockDetailsByBarcode", "Handle", Newtonsoft.Json.JsonConvert.SerializeObject(exSql), Newtonsoft.Json.JsonConvert.SerializeObject(request)); 
+                    return Envelope<GetGalsaRoStockPOSDetailsResponse>.Result.ServerError(exSql.Message, false);
                 } 
 
          

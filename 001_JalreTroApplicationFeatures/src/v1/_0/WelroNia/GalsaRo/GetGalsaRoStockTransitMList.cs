@@ -24,8 +24,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 {
     /// <summary>
     /// Lists goods in transit to one location for a connection. Setup is checked before any query.
-    /// Only a database failure inside the query block is swallowed, so callers then get Ok with an
-    /// empty list, which looks the same as "no rows".
+    /// A database failure inside the query block is logged and returned as a ServerError, so it is
+    /// not confused with "no rows".
     /// </summary>
     public class GetGalsaRoStockTransitMListHandler : IRequestHandler<GetGalsaRoStockTransitMListQuery, Envelope<GetGalsaRoStockTransitMListResponse>>
     {
@@ -98,9 +98,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // This logs and falls through, so the response below is still Ok, carrying the
-                    // empty list created before the try.
+                    // This logs the failure and returns a ServerError rather than an empty Ok.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoStockTransitMList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoStockTransitMListResponse>.Result.ServerError(ex.Message, false);
                 }
                 #endregion
 

@@ -24,8 +24,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 {
     /// <summary>
     /// Lists units of measure for a connection. The flow matches the other lookups: setup check,
-    /// then procedure call. A database failure is logged and still answered with Ok and an empty
-    /// list.
+    /// then procedure call. A database failure is logged and answered with ServerError.
     /// </summary>
     public class GetGalsaRoStockUOMListHandler : IRequestHandler<GetGalsaRoStockUOMListQuery, Envelope<GetGalsaRoStockUOMListResponse>>
     {
@@ -96,9 +95,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // After logging, execution continues and returns Ok with the empty list from
-                    // above.
+                    // After logging, the failure is returned as ServerError.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoStockUOMList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoStockUOMListResponse>.Result.ServerError(ex.Message, false);
                 }
                 #endregion
 

@@ -48,8 +48,8 @@ public class GetGalsaRoSupGoodReceiveNoteDListHandler
 
     /// <summary>
     /// Every outcome returns Ok except two: a missing connection record gives BadRequest, and an
-    /// exception outside the database block gives ServerError with the exception message. A failed
-    /// query is logged and still returns Ok with an empty line list.
+    /// exception gives ServerError with the exception message. A failed
+    /// query is logged before that ServerError is returned.
     /// </summary>
     public async Task<Envelope<GetGalsaRoSupGoodReceiveNoteDListResponse>> Handle(GetGalsaRoSupGoodReceiveNoteDListQuery request,
         System.Threading.CancellationToken cancellationToken)
@@ -114,12 +114,13 @@ public class GetGalsaRoSupGoodReceiveNoteDListHandler
             }
             catch (Exception e)
             {
-                // The error is logged and swallowed so the response below is still built. The
-                // caller cannot tell a failed query from one that found no lines.
+                // The error is logged and returned as a ServerError, so the caller can tell a
+                // failed query from one that found no lines.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoSupGReceiveNDList", "Handle", JsonConvert.SerializeObject(e), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoSupGoodReceiveNoteDListResponse>.Result.ServerError(e.Message, false);
             }
 
-            // SyncedDate is set in UTC when this response is built, whether or not the query
+            // SyncedDate is set in UTC when this response is built, after the query
             // succeeded.
             var response = new GetGalsaRoSupGoodReceiveNoteDListResponse()
             {

@@ -24,8 +24,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 {
     /// <summary>
     /// Returns the detail lines of one supplier goods-received note. Setup is checked first. A
-    /// failed query is logged and answered with Ok and an empty list, so an empty list does not
-    /// prove the note has no lines.
+    /// failed query is logged and answered with a ServerError, so an Ok with an empty list means
+    /// the note has no lines.
     /// </summary>
     public class GetGalsaRoSupGoodReceiveNoteDListHandler : IRequestHandler<GetGalsaRoSupGoodReceiveNoteDListQuery, Envelope<GetGalsaRoSupGoodReceiveNoteDListResponse>>
     {
@@ -97,9 +97,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // Entries for this handler are logged under this name. Execution then
-                    // continues to an Ok response with the empty list.
+                    // Entries for this handler are logged under this name. A ServerError is
+                    // then returned.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoSupGReceiveNDList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoSupGoodReceiveNoteDListResponse>.Result.ServerError(ex.Message, false);
                 }
                 #endregion
 

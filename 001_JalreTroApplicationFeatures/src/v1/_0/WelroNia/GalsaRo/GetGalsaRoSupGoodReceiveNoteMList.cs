@@ -59,8 +59,8 @@ public class GetGalsaRoSupGoodReceiveNoteMListHandler
 
     /// <summary>
     /// This follows the same flow as the line query. Not set up gives Ok with an empty list, a
-    /// missing connection record gives BadRequest, and a failed query is logged but still returns
-    /// Ok.
+    /// missing connection record gives BadRequest, and a failed query is logged and returns
+    /// ServerError.
     /// </summary>
     public async Task<Envelope<GetGalsaRoSupGoodReceiveNoteMListResponse>> Handle(GetGalsaRoSupGoodReceiveNoteMListQuery request,
         System.Threading.CancellationToken cancellationToken)
@@ -126,9 +126,9 @@ public class GetGalsaRoSupGoodReceiveNoteMListHandler
             }
             catch (Exception e)
             {
-                // The error is logged and swallowed, so a failed query still returns Ok with an
-                // empty header list.
+                // The error is logged, and a failed query returns ServerError.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoSupGReceiveNMList", "Handle", JsonConvert.SerializeObject(e), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoSupGoodReceiveNoteMListResponse>.Result.ServerError(e.Message, false);
             }
 
             var response = new GetGalsaRoSupGoodReceiveNoteMListResponse()

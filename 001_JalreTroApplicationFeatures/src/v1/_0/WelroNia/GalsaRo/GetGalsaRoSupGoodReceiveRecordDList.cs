@@ -53,7 +53,7 @@ public class GetGalsaRoSupGoodReceiveRecordDListHandler
 
     /// <summary>
     /// Not set up gives Ok with an empty list, and a missing connection record gives BadRequest. A
-    /// failed query is logged and still returns Ok, and any other exception gives ServerError with
+    /// failed query is logged and gives ServerError, and any other exception gives ServerError with
     /// its message.
     /// </summary>
     public async Task<Envelope<GetGalsaRoSupGoodReceiveRecordDListResponse>> Handle(GetGalsaRoSupGoodReceiveRecordDListQuery request,
@@ -120,9 +120,10 @@ public class GetGalsaRoSupGoodReceiveRecordDListHandler
             }
             catch (Exception e)
             {
-                // The error is logged and swallowed. The caller gets Ok with an empty list and
-                // cannot tell it apart from a record with no lines.
+                // The error is logged and reported to the caller as ServerError, so it is not
+                // mistaken for a record with no lines.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoSupGReceiveRDList", "Handle", JsonConvert.SerializeObject(e), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoSupGoodReceiveRecordDListResponse>.Result.ServerError(e.Message, false);
             }
 
             var response = new GetGalsaRoSupGoodReceiveRecordDListResponse()

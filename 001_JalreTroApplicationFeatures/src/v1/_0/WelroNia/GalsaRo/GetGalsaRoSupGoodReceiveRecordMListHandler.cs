@@ -97,10 +97,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception xex)
                 {
-                    // A failed read is logged with the serialized exception and request and is not
-                    // rethrown. The handler still answers Ok with the list as it stood, which is
-                    // empty if the query never returned.
+                    // A failed read is logged with the serialized exception and request and is then
+                    // rethrown, so the handler answers with a server error.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoSupGReceiveRMList", "Handle", JsonConvert.SerializeObject(xex), JsonConvert.SerializeObject(request));
+                    throw;
                 }
 
                 var response = new GetGalsaRoSupGoodReceiveRecordMListResponse()
@@ -113,7 +113,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
             }
             catch (Exception ex)
             {
-                // Failures outside the read, such as a failing setup check, become a server error
+                // Failures, such as a failing setup check or a failed read, become a server error
                 // whose message is flagged not to be shown.
                 return Envelope<GetGalsaRoSupGoodReceiveRecordMListResponse>.Result.ServerError(ex.Message, IsShowContactSupport: false);
             }

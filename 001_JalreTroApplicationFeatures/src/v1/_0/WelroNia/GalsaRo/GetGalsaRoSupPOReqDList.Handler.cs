@@ -60,8 +60,8 @@ public class GetGalsaRoSupQuotationReqDListHandler : IRequestHandler<GetGalsaRoS
             
             var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-            // Failures in this block are logged, not rethrown. The caller still gets Ok, with an
-            // empty list if the query threw.
+            // Failures in this block are logged, and the caller gets ServerError carrying only
+            // the message.
             try
             {
                 // AsyncFlowOption.Enabled lets the ambient transaction flow across the await
@@ -108,9 +108,10 @@ public class GetGalsaRoSupQuotationReqDListHandler : IRequestHandler<GetGalsaRoS
             catch (Exception ex)
             {
                 await _exceptionLogService.LogExceptionError("GetGalsaRoSupQRDList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoSupQuotationReqDListResponse>.Result.ServerError(ex.Message);
             }
 
-            // SyncedDate is taken in UTC after the read, even when the read failed.
+            // SyncedDate is taken in UTC after a successful read.
             var response = new GetGalsaRoSupQuotationReqDListResponse() { CheckWelroNiaSetup = checkWelroNiaSetup, SupPRDList = processSQRDList, SyncedDate = DateTime.UtcNow };
 
             return Envelope<GetGalsaRoSupQuotationReqDListResponse>.Result.Ok(response);

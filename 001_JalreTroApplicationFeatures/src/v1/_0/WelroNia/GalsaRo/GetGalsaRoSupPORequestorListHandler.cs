@@ -86,9 +86,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception xex)
                 {
-                    // A failed read is logged with the serialized exception and request, then
-                    // execution continues. The handler returns Ok with an empty requestor list.
+                    // A failed read is logged with the serialized exception and request. The
+                    // handler then returns a server error without the contact-support prompt.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoSupPORequestorList", "Handle", JsonConvert.SerializeObject(xex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoSupPORequestorListResponse>.Result.ServerError(xex.Message, IsShowContactSupport: false);
                 }
 
                 var response = new GetGalsaRoSupPORequestorListResponse()

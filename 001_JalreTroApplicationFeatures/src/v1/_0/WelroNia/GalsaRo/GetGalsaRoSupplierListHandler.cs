@@ -87,9 +87,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception xex)
                 {
-                    // Read errors are logged and not rethrown. The result is still Ok, with the
-                    // supplier list empty if the query did not complete.
+                    // Read errors are logged and rethrown, so the caller gets a server error
+                    // rather than an empty supplier list.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoSupplierList", "Handle", JsonConvert.SerializeObject(xex), JsonConvert.SerializeObject(request));
+                    throw;
                 }
 
                 var response = new GetGalsaRoSupplierListResponse()
@@ -102,7 +103,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
             }
             catch (Exception ex)
             {
-                // Failures outside the read, such as in the setup check, become a server error
+                // Failures, such as in the setup check or the read, become a server error
                 // whose message is not shown.
                 return Envelope<GetGalsaRoSupplierListResponse>.Result.ServerError(ex.Message, IsShowContactSupport: false);
             }

@@ -104,13 +104,13 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 catch (Exception ex)
                 {
                     // The log name carries the group number, e.g. group 2 logs as
-                    // "GetGalsaRoUDGroup2MList". The error is not rethrown, so the handler still
-                    // answers Ok with an empty list.
+                    // "GetGalsaRoUDGroup2MList". The error is not rethrown; the handler answers
+                    // ServerError.
                     await _exceptionLogService.LogExceptionError($"GetGalsaRoUDGroup{request.GroupNumber}MList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoUDGroupMListResponse>.Result.ServerError(ex.Message);
 
                 }
-                // SyncedDate is the UTC time this response is built, stamped even when the query
-                // failed.
+                // SyncedDate is the UTC time this response is built.
                 var response = new GetGalsaRoUDGroupMListResponse()
                 {
                     CheckWelroNiaSetup = checkWelroNiaSetup,

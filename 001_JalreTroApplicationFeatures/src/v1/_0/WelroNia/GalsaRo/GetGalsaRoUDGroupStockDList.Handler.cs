@@ -59,7 +59,7 @@ public class GetGalsaRoUDGroupDListHandler : IRequestHandler<GetGalsaRoUDGroupDL
             var processUDGSList = new List<GalsaRoUDGroupStock>();
             var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-            // Failures here are logged, not rethrown, so the caller still gets Ok with an empty
+            // Failures here are logged, and the caller gets ServerError rather than an empty
             // list.
             try
             {
@@ -108,10 +108,10 @@ public class GetGalsaRoUDGroupDListHandler : IRequestHandler<GetGalsaRoUDGroupDL
                 // The logged name embeds the group number; for example, GroupNumber 3 logs as
                 // GetGalsaRoUDGroup3DList.
                 await _exceptionLogService.LogExceptionError($"GetGalsaRoUDGroup{request.GroupNumber}DList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoUDGroupDListResponse>.Result.ServerError(ex.Message);
             }
 
-            // SyncedDate is UTC after the read. GroupNumber echoes the request, even when the read
-            // failed.
+            // SyncedDate is UTC after the read. GroupNumber echoes the request.
             var response = new GetGalsaRoUDGroupDListResponse() { CheckWelroNiaSetup = checkWelroNiaSetup, UDGroupStockList = processUDGSList, SyncedDate = DateTime.UtcNow, GroupNumber = request.GroupNumber };
 
             return Envelope<GetGalsaRoUDGroupDListResponse>.Result.Ok(response);

@@ -74,8 +74,7 @@ public class GetGalsaRoUserLocationAsAllowedListHandler(IWelroNiaService welroNi
 			//get WelroNia Connection String
 			string? welroNiaConnectionStr = configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-			// A failure inside this block is logged and absorbed, and the response is still Ok and
-			// linked with an empty location list.
+			// A failure inside this block is logged and then passed on to the outer handler.
 			try {
 				using TransactionScope tranScope = new(TransactionScopeOption.Required, new TransactionOptions {
 					IsolationLevel = IsolationLevel.ReadCommitted,
@@ -104,6 +103,7 @@ public class GetGalsaRoUserLocationAsAllowedListHandler(IWelroNiaService welroNi
 				tranScope.Complete();
 			} catch (Exception ex) {
 				await exceptionLogService.LogExceptionError("GetGalsaRoUserLocationAsList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+				throw;
 			}
 
 			GetGalsaRoUserLocationAsAllowedListResponse response = new() {
@@ -114,8 +114,8 @@ public class GetGalsaRoUserLocationAsAllowedListHandler(IWelroNiaService welroNi
 			};
 			return Envelope<GetGalsaRoUserLocationAsAllowedListResponse>.Result.Ok(response);
 		} catch (Exception ex) {
-			// Any failure outside the inner block becomes a ServerError carrying the exception
-			// message.
+			// Any failure, including one rethrown by the inner block, becomes a ServerError carrying
+			// the exception message.
 			return Envelope<GetGalsaRoUserLocationAsAllowedListResponse>.Result.ServerError(ex.Message, false);
 		}
 	}

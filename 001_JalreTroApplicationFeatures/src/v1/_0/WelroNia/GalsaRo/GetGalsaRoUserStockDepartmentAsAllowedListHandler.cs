@@ -98,7 +98,7 @@ public class GetGalsaRoUserStockDepartmentAsAllowedListHandler(IWelroNiaService 
 				tranScopeInner.Complete();
 			} catch (Exception ex) {
 				await exceptionLogService.LogExceptionError("GetGalsaroStockDepartmentAllowedList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
-				// Unlike the location list, a failure here ends the request after logging.
+				// As in the location list, a failure here ends the request after logging.
 				return Envelope<GetGalsaRoUserStockDepartmentAsAllowedListResponse>.Result.ServerError(ex.Message, false);
 			}
 

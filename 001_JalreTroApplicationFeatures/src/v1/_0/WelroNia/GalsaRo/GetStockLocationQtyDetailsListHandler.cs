@@ -95,7 +95,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                             var spResult = await sqlConnection.QueryAsync<GalsaRoStockLocationQtyD>(sql, parameters, null, 500);
                             processDList = spResult.Select(item => item).ToList();
 
-                            if (processDList != null)
+                            if (processDList.Count > 0)
                             {
                                 isStockFound = true;
                             }

@@ -129,10 +129,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory.Commands
                 }
                 catch (Exception ex)
                 {
-                    // The error is logged and execution continues. The caller still gets Ok with
-                    // IsSuccess true and whatever message had been built, possibly only the
-                    // header.
+                    // The error is logged and the caller gets a ServerError carrying the
+                    // exception message.
                     await _exceptionLogService.LogExceptionError("SyncStockList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<CommonResponseWelroNia>.Result.ServerError(ex.Message, false);
                 }
 
                 var response = new CommonResponseWelroNia

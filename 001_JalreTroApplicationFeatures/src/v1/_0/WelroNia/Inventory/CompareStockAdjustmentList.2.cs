@@ -267,9 +267,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             }
             catch
             {
-                // Any exception, including a failed connection or query, returns the same tuple as
-                // a missing document. Callers cannot tell the two apart.
-                return (false, false, 0, 0, "");
+                // Any exception, including a failed connection or query, is passed on to the
+                // caller, so it is not mistaken for a missing document.
+                throw;
             }
         }
 

@@ -128,7 +128,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 if (details.IsMissingInGalsaRo == "N") existingMid.TotalItemGalsaRo += 1;
                                 // IsAllMatch can only be cleared here, never set back to true, so
                                 // a document reads as all matched only if no row has cleared it.
-                                if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y") existingMid.IsAllMatch = false;   // at least something not match
+                                if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y" || details.IsTypeMismatch == "Y") existingMid.IsAllMatch = false;   // at least something not match
                                 existingMid.TotalItemERP += 1;
                             }
                             else

@@ -130,7 +130,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
                             // IsAllMatch only ever goes from true to false here, so once a
                             // document has one failing row it stays unmatched.
-                            if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y")
+                            if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y" || details.IsMatchDocMismatch == "Y")
                             {
                                 existingEntry.IsAllMatch = false;
                             }

@@ -374,12 +374,14 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 transaction.Rollback();
                                 dbActionSuccess = false;
                                 Console.WriteLine($"[💥 Database] Database operation failed: {sqlEx.Message}");
+                                throw;
                             }
                             catch (Exception ex)
                             {
                                 transaction.Rollback();
                                 dbActionSuccess = false;
                                 Console.WriteLine($"[💥 Critical] Database operation failed: {ex.Message}");
+                                throw;
                             }
                         }
 
@@ -563,7 +565,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 // treated as not supplied and the command fails.
                 command.Parameters.AddWithValue("@Remark", (object)newMItem.Remark ?? DBNull.Value);
                 command.Parameters.AddWithValue("@TotalItem", newMItem.TotalItem);
-                command.Parameters.AddWithValue("@PostDocumentNo", newMItem.PostMID);
+                command.Parameters.AddWithValue("@PostDocumentNo", (object)newMItem.PostMID ?? DBNull.Value);
                 command.Parameters.AddWithValue("@CreatedOn", newMItem.CreatedOn);
                 command.Parameters.AddWithValue("@CreatedBy", newMItem.CreatedBy);
 

@@ -195,6 +195,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 catch (Exception ex)
                 {
                     await _exceptionLogService.LogExceptionError("GetStockTakeList", nameof(Handle), JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    throw;
                 }
 
                 // This runs outside the scope, so the entry is not part of the transaction that

@@ -138,9 +138,9 @@ public class GetStockTakeCycleListHandler : IRequestHandler<GetStockTakeCycleLis
             }
             catch (Exception ex)
             {
-                // After a failure here the error is logged and the handler still returns Ok, with
-                // an empty page and zero totals.
+                // After a failure here the error is logged and the handler returns ServerError.
                 await _exceptionLogService.LogExceptionError("GetStockTakeCycleList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetStockTakeCycleListResponse>.Result.ServerError(ex.Message, false);
             }
 
             // CurrentPage and TotalRowsPerPage echo the request and are not taken from the

@@ -75,8 +75,8 @@ public class GetStockTransferListHandler : IRequestHandler<GetStockTransferListQ
 
             string? connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-            // If the query or mapping fails here, the error is logged and not rethrown. The
-            // handler then still returns Ok, with zero totals and an empty list.
+            // If the query or mapping fails here, the error is logged and the handler returns a
+            // ServerError carrying the exception message.
             try
             {
                 using TransactionScope tranScope = new(TransactionScopeOption.Required, new TransactionOptions()
@@ -127,6 +127,7 @@ public class GetStockTransferListHandler : IRequestHandler<GetStockTransferListQ
             catch (Exception ex)
             {
                 await _exceptionLogService.LogExceptionError("GetStockTransferList", nameof(Handle), JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetStockTransferListResponse>.Result.ServerError(ex.Message);
             }
 
             // CurrentPage and TotalRowsPerPage echo the request, while the totals come from the

@@ -90,8 +90,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
                 string? connectionString = this.configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-                // Any failure from here to the end of the query is logged and swallowed. The
-                // handler then still returns Ok with zero totals and an empty item list.
+                // Any failure from here to the end of the query is logged. The handler then
+                // returns a server error.
                 try
                 {
                     TransactionOptions options = new TransactionOptions()
@@ -153,6 +153,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 catch (Exception ex)
                 {
                     await this.exceptionLogService.LogExceptionError("GetStockTransitList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetStockTransitListResponse>.Result.ServerError(ex.Message, false);
                 }
 
                 /* Process Response */

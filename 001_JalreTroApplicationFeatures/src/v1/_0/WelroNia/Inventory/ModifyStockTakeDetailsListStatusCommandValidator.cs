@@ -19,7 +19,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 .NotEmpty().WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " MID")));
             RuleFor(v => v.DocumentDIDList)
                 .Cascade(CascadeMode.Stop)
-                .Must(v => v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format("Details List")));
+                .Must(v => v != null && v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format("Details List")));
         }
     }
 }

@@ -90,9 +90,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 // The connection string name is fixed. If it is absent, the null value only fails
                 // at Open, inside the inner try below.
                 string? galsaRoConnectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
-                // Failures inside this block are logged, not rethrown. The caller then still gets
-                // Ok with execResponse as it stood: a default instance unless the procedure had
-                // already returned.
+                // Failures inside this block are logged, not rethrown. The caller then gets a
+                // server error instead of an Ok response.
                 try
                 {
                     // ReadCommitted with a 5-minute cap. Async flow keeps the ambient transaction
@@ -139,6 +138,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 catch (Exception ex)
                 {
                     await _exceptionLogService.LogExceptionError("Resync Stock Transit", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<CommonResponseWelroNia>.Result.ServerError(Resource.General_ErrorTryAgain, true);
                 }
 
                 CommonResponseWelroNia response = new()

@@ -18,7 +18,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup.Commands;
 
 /// <summary>
 /// Checks the WelroNia setup, loads the connection's settings record and runs the sync procedure.
-/// Sync failures are only logged, so the reply still reports success.
+/// Sync failures are logged and the reply reports IsSuccess false.
 /// </summary>
 public class SyncGalsaRoSettingsCommandHandler : IRequestHandler<SyncGalsaRoSettingsCommand, Envelope<CommonResponseWelroNia>>
 {
@@ -71,6 +71,7 @@ public class SyncGalsaRoSettingsCommandHandler : IRequestHandler<SyncGalsaRoSett
             }
 
             string successMessage = "Sync GalsaRo Settings Success.\n";
+            bool isSuccess = true;
 
             var connectionString = this.configuration.GetConnectionString("MultiTenantSharedDbConnection");
             try
@@ -105,8 +106,10 @@ public class SyncGalsaRoSettingsCommandHandler : IRequestHandler<SyncGalsaRoSett
             }
             catch (Exception ex)
             {
-                // The exception is swallowed here. The reply below still sets IsSuccess to true.
+                // The exception is logged here. The reply below sets IsSuccess to false.
                 await exceptionLogService.LogExceptionError("SyncGalsaRoSettings", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                isSuccess = false;
+                successMessage = "Sync GalsaRo Settings Failed.\n" + ex.Message;
             }
 
             var response = new CommonResponseWelroNia
@@ -114,7 +117,7 @@ public class SyncGalsaRoSettingsCommandHandler : IRequestHandler<SyncGalsaRoSett
                 CheckWelroNiaSetup = _checkWelroNiaSetupResponse,
                 Response = new ExecResponseWelroNia
                 {
-                    IsSuccess = true,
+                    IsSuccess = isSuccess,
                     Message = successMessage
                 }
             };

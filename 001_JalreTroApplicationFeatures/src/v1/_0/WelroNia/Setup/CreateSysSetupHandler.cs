@@ -187,9 +187,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 }
                 catch (Exception ex)
                 {
-                    // A failure in this block is logged rather than returned, and the steps below
-                    // still run.
+                    // A failure in this block is logged and returned, and the steps below do
+                    // not run.
                     await _exceptionLogService.LogExceptionError("Sync Sys Settings", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<CommonResponse>.Result.ServerError(ex.Message);
                 }
 
                 // Each routine runs in its own new scope, so a failure in one does not undo the

@@ -8,7 +8,8 @@ using JalreTro.Application.Common.Models;
 namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
 {
     /// <summary>
-    /// Returns the one numbering series matching connection, document type and company.
+    /// Returns the numbering series matching connection, document type, company and location, else
+    /// the default series of the document type, as WelroNia_GenerateSysDocNo draws from.
     /// </summary>
     public class GetSysDocNoHandler : IRequestHandler<GetSysDocNoQuery, Envelope<GetSysDocNoResponse>>
     {
@@ -23,13 +24,15 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
         {
             try
             {
-                // All three keys compare exactly, with no case folding. With several matches, the
-                // first row the database returns is used, because no order is applied.
+                // All keys compare exactly, with no case folding. The location's own series comes
+                // before the default one.
                 var sysDocNo = await dbContext.AcWelroNiaSysDocNo
                 .AsNoTracking()
                 .Where(c => c.AcWelroNiaConnectionID == request.ConnectionID
                 && c.DocType == request.DocType
-                && c.AcDYMCompanyID == request.CompanyID)
+                && c.AcDYMCompanyID == request.CompanyID
+                && (c.AcLocationID == request.LocationID || c.IsDefault))
+                .OrderBy(c => c.AcLocationID == request.LocationID ? 0 : 1)
                 .FirstOrDefaultAsync();
 
                 // A missing series is reported as a bad request rather than a server error.

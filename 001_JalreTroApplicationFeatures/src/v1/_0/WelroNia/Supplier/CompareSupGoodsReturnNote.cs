@@ -123,7 +123,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                             }
 
                             // Once IsAllMatch is false, no later row sets it back to true.
-                            if (item.IsMissingInGalsaRo == "Y" || item.IsQuantityMismatch == "Y")
+                            if (item.IsMissingInGalsaRo == "Y" || item.IsQuantityMismatch == "Y" || item.IsMatchDocMismatch == "Y")
                             {
                                 existingCompareResponse.IsAllMatch = false;
                             }

@@ -22,20 +22,20 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
 
             // Cascade Stop means the count-match check runs only once the list has at least one
             // note.
-            RuleFor(v => v.SupGoodsReturnNoteList).Cascade(CascadeMode.Stop).Must(v => v.Count > 0).WithMessage(m => string.Format(AppResources.Resource.Item_IsRequired,
+            RuleFor(v => v.SupGoodsReturnNoteList).Cascade(CascadeMode.Stop).Must(v => v != null && v.Count > 0).WithMessage(m => string.Format(AppResources.Resource.Item_IsRequired,
                                string.Format(AppResources.Resource.WelroNia_SupPOReq)))
-                               .Must(list => list.All(x => x.TotalItem == x.SupGoodsReturnNoteDList.Count)).WithMessage(m =>
+                               .Must(list => list.All(x => x.TotalItem == (x.SupGoodsReturnNoteDList?.Count ?? 0))).WithMessage(m =>
                                {
                                    // Only the first mismatching note is named in the message, even
                                    // when several mismatch. The "Unknown" and 0 fallbacks cover
                                    // the case where none is found. Example: TotalItem 3 with 2
                                    // lines gives "[MID] - TotalItem(3)" against "Details List
                                    // Count(2)".
-                                   var firstX = m.SupGoodsReturnNoteList.FirstOrDefault(x => x.TotalItem != x.SupGoodsReturnNoteDList.Count);
+                                   var firstX = m.SupGoodsReturnNoteList.FirstOrDefault(x => x.TotalItem != (x.SupGoodsReturnNoteDList?.Count ?? 0));
                                    string template = AppResources.Resource.Item_ANotSameB;
                                    string aValue = $"[{firstX?.DocumentMID ?? "Unknown"}] - " +
                                                    $"TotalItem({firstX?.TotalItem ?? 0})";
-                                   string bValue = $"Details List Count({firstX?.SupGoodsReturnNoteDList.Count ?? 0})";
+                                   string bValue = $"Details List Count({firstX?.SupGoodsReturnNoteDList?.Count ?? 0})";
 
                                    return string.Format(template, aValue, bValue);
                                });

@@ -661,7 +661,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                             commandTimeout: 500,
                             commandType: CommandType.StoredProcedure)).ToList();
 
-                if (spResponse == null)
+                if (spResponse == null || spResponse.Count == 0)
                     spResponse = new List<ExecResponseWelroNia>
                 {
                     new ExecResponseWelroNia

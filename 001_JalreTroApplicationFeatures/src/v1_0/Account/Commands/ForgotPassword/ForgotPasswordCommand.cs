@@ -33,9 +33,9 @@ namespace JalreTro.Application.Features.v1_0.Account.Commands.ForgotPassword
             {
                 var user = await _userManager.FindByEmailAsync(request.Email);
 
-                // An unknown email gets a different message from an ineligible user below.
+                // An unknown email gets the same message as an ineligible user below.
                 if (user == null)
-                    return Envelope<ForgetPasswordResponse>.Result.AddErrors(new Dictionary<string, string> { { "Email", "Invalid Email/User." } }, HttpStatusCode.UnprocessableEntity, null, false);
+                    return Envelope<ForgetPasswordResponse>.Result.AddErrors(new Dictionary<string, string> { { "Email", "Invalid User." } }, HttpStatusCode.UnprocessableEntity, null, false);
 
                 // An account with no password hash cannot reset one, so it is rejected.
                 var userHasPassword = await _userManager.HasPasswordAsync(user);

@@ -12,6 +12,7 @@ using Microsoft.Data.SqlClient;
 using Azure;
 using Newtonsoft.Json;
 using System.Transactions;
+using System.Globalization;
 
 namespace JalreTro.Application.Features.v1_0.Einvoice.Commands.UpdateBatchEinvoiceSubmissionData;
 
@@ -217,11 +218,11 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
         AcEInvoiceDocumentOverallStatusID = {stQuotedStr(masterData.AcEInvoiceDocumentOverallStatusID)},
         EInvoiceValidationLink = {stQuotedStr(masterData.EInvoiceValidationLink)},
         EInvoiceValidationUUID = {stQuotedStr(masterData.EInvoiceValidationUUID)},
-        EInvoiceValidationDate = '{masterData.EInvoiceValidationDate}',
-        EInvoiceValidationDateTime = '{masterData.EInvoiceValidationDateTime}',
+        EInvoiceValidationDate = {stDateStr(masterData.EInvoiceValidationDate)},
+        EInvoiceValidationDateTime = {stDateStr(masterData.EInvoiceValidationDateTime)},
         EInvoiceSubmissionUUID = {stQuotedStr(masterData.EInvoiceSubmissionUUID)},
-        EInvoiceDate = '{masterData.EInvoiceDate}',
-        EInvoiceDateTime = '{masterData.EInvoiceDateTime}',
+        EInvoiceDate = {stDateStr(masterData.EInvoiceDate)},
+        EInvoiceDateTime = {stDateStr(masterData.EInvoiceDateTime)},
         EInvoiceVersion = {stQuotedStr(masterData.EInvoiceVersion)},
         EInvoiceSubmissionDocumentUUID = {stQuotedStr(masterData.EInvoiceSubmissionDocumentUUID)},
         EInvoiceSubmissionDocumentInvoiceCodeNumber = {stQuotedStr(masterData.EInvoiceSubmissionDocumentInvoiceCodeNumber)},
@@ -230,10 +231,10 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
         EInvoiceSubmissionDocumentRejectedErrorMessage = {stQuotedStr(masterData.EInvoiceSubmissionDocumentRejectedErrorMessage)},
         EInvoiceSubmissionDocumentRejectedErrorTarget = {stQuotedStr(masterData.EInvoiceSubmissionDocumentRejectedErrorTarget)},
         EInvoiceSubmissionDocumentRejectedErrorDetails = {stQuotedStr(masterData.EInvoiceSubmissionDocumentRejectedErrorDetails)},
-        EInvoiceSubmissionRequestDate = '{masterData.EInvoiceSubmissionRequestDate}',
+        EInvoiceSubmissionRequestDate = {stDateStr(masterData.EInvoiceSubmissionRequestDate)},
         EInvoiceSubmissionRequestBy = {stQuotedStr(masterData.EInvoiceSubmissionRequestBy)},
         EInvoiceSubmissionRequestBody = {(masterData.AcEInvoiceDocumentFlowID == "Validated - Success" ? "NULL" : stQuotedStr(masterData.EInvoiceSubmissionRequestBody))},
-        EInvoiceSubmissionResponseDate = '{masterData.EInvoiceSubmissionResponseDate}',
+        EInvoiceSubmissionResponseDate = {stDateStr(masterData.EInvoiceSubmissionResponseDate)},
         EInvoiceSubmissionResponseBy = {stQuotedStr(masterData.EInvoiceSubmissionResponseBy)},
         EInvoiceSubmissionResponseBody = {(masterData.AcEInvoiceDocumentFlowID == "Validated - Success" ? "NULL" : stQuotedStr(masterData.EInvoiceSubmissionResponseBody))},
         EInvoiceSubmissionResponseIsError = {stQuotedStr(masterData.EInvoiceSubmissionResponseIsError ? "Y" : "N")},
@@ -242,10 +243,10 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
         EInvoiceSubmissionResponseErrorMessage = {stQuotedStr(masterData.EInvoiceSubmissionResponseErrorMessage)},
         EInvoiceSubmissionResponseErrorTarget = {stQuotedStr(masterData.EInvoiceSubmissionResponseErrorTarget)},
         EInvoiceSubmissionResponseErrorDetails = {(string.IsNullOrWhiteSpace(masterData.EInvoiceSubmissionResponseErrorDetails) || masterData.EInvoiceSubmissionResponseErrorDetails == "null" ? "NULL" : stQuotedStr(masterData.EInvoiceSubmissionResponseErrorDetails))},
-        EInvoiceGetSubmissionRequestDate = '{masterData.EInvoiceGetSubmissionRequestDate}',
+        EInvoiceGetSubmissionRequestDate = {stDateStr(masterData.EInvoiceGetSubmissionRequestDate)},
         EInvoiceGetSubmissionRequestBy = {stQuotedStr(masterData.EInvoiceGetSubmissionRequestBy)},
         EInvoiceGetSubmissionRequestBody = {(masterData.AcEInvoiceDocumentFlowID == "Validated - Success" ? "NULL" : stQuotedStr(masterData.EInvoiceGetSubmissionRequestBody))},
-        EInvoiceGetSubmissionResponseDate = '{masterData.EInvoiceGetSubmissionResponseDate}',
+        EInvoiceGetSubmissionResponseDate = {stDateStr(masterData.EInvoiceGetSubmissionResponseDate)},
         EInvoiceGetSubmissionResponseBy = {stQuotedStr(masterData.EInvoiceGetSubmissionResponseBy)},
         EInvoiceGetSubmissionResponseBody = {(masterData.AcEInvoiceDocumentFlowID == "Validated - Success" ? "NULL" : stQuotedStr(masterData.EInvoiceGetSubmissionResponseBody))},
         EInvoiceGetSubmissionResponseIsError = {stQuotedStr(masterData.EInvoiceGetSubmissionResponseIsError ? "Y" : "N")},
@@ -256,7 +257,7 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
         EInvoiceGetSubmissionResponseErrorDetails = {(string.IsNullOrWhiteSpace(masterData.EInvoiceGetSubmissionResponseErrorDetails) || masterData.EInvoiceGetSubmissionResponseErrorDetails == "null" ? "NULL" : stQuotedStr(masterData.EInvoiceGetSubmissionResponseErrorDetails))},
         EInvoiceGetSubmissionOutputSubmissionUUID = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputSubmissionUUID)},
         EInvoiceGetSubmissionOutputDocumentCount = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentCount.ToString())},
-        EInvoiceGetSubmissionOutputDateTimeReceived = '{masterData.EInvoiceGetSubmissionOutputDateTimeReceived}',
+        EInvoiceGetSubmissionOutputDateTimeReceived = {stDateStr(masterData.EInvoiceGetSubmissionOutputDateTimeReceived)},
         EInvoiceGetSubmissionOutputOverallStatus = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputOverallStatus)},
         EInvoiceGetSubmissionOutputDocumentUUID = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentUUID)},
         EInvoiceGetSubmissionOutputDocumentSubmissionUUID = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentSubmissionUUID)},
@@ -268,28 +269,28 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
         EInvoiceGetSubmissionOutputDocumentIssuerName = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentIssuerName)},
         EInvoiceGetSubmissionOutputDocumentReceiverID = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentReceiverID)},
         EInvoiceGetSubmissionOutputDocumentReceiverName = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentReceiverName)},
-        EInvoiceGetSubmissionOutputDocumentDateTimeIssued = '{masterData.EInvoiceGetSubmissionOutputDocumentDateTimeIssued}',
-        EInvoiceGetSubmissionOutputDocumentDateTimeReceived = '{masterData.EInvoiceGetSubmissionOutputDocumentDateTimeReceived}',
-        EInvoiceGetSubmissionOutputDocumentDateTimeValidated = '{masterData.EInvoiceGetSubmissionOutputDocumentDateTimeValidated}',
-        EInvoiceGetSubmissionOutputDocumentTotalSales = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentTotalSales.ToString())},
-        EInvoiceGetSubmissionOutputDocumentTotalDiscount = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentTotalDiscount.ToString())},
-        EInvoiceGetSubmissionOutputDocumentNetAmount = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentNetAmount.ToString())},
-        EInvoiceGetSubmissionOutputDocumentTotal = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentTotal.ToString())},
+        EInvoiceGetSubmissionOutputDocumentDateTimeIssued = {stDateStr(masterData.EInvoiceGetSubmissionOutputDocumentDateTimeIssued)},
+        EInvoiceGetSubmissionOutputDocumentDateTimeReceived = {stDateStr(masterData.EInvoiceGetSubmissionOutputDocumentDateTimeReceived)},
+        EInvoiceGetSubmissionOutputDocumentDateTimeValidated = {stDateStr(masterData.EInvoiceGetSubmissionOutputDocumentDateTimeValidated)},
+        EInvoiceGetSubmissionOutputDocumentTotalSales = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentTotalSales.ToString(CultureInfo.InvariantCulture))},
+        EInvoiceGetSubmissionOutputDocumentTotalDiscount = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentTotalDiscount.ToString(CultureInfo.InvariantCulture))},
+        EInvoiceGetSubmissionOutputDocumentNetAmount = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentNetAmount.ToString(CultureInfo.InvariantCulture))},
+        EInvoiceGetSubmissionOutputDocumentTotal = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentTotal.ToString(CultureInfo.InvariantCulture))},
         EInvoiceGetSubmissionOutputDocumentStatus = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentStatus)},
-        EInvoiceGetSubmissionOutputCancelDateTime = '{masterData.EInvoiceGetSubmissionOutputCancelDateTime}',
-        EInvoiceGetSubmissionOutputRejectRequestDateTime = '{masterData.EInvoiceGetSubmissionOutputRejectRequestDateTime}',
+        EInvoiceGetSubmissionOutputCancelDateTime = {stDateStr(masterData.EInvoiceGetSubmissionOutputCancelDateTime)},
+        EInvoiceGetSubmissionOutputRejectRequestDateTime = {stDateStr(masterData.EInvoiceGetSubmissionOutputRejectRequestDateTime)},
         EInvoiceGetSubmissionOutputDocumentStatusReason = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentStatusReason)},
         EInvoiceGetSubmissionOutputDocumentCreatedByUserID = {stQuotedStr(masterData.EInvoiceGetSubmissionOutputDocumentCreatedByUserID)},
 
         EInvoiceProcessStamp = EInvoiceProcessStamp + 1,
         EInvoiceProcessName = 'TellaNex',
         EInvoiceProcessBy = 'TellaNex',
-        EInvoiceProcessStartDate = '{DateTime.Now}',
-        EInvoiceProcessEndDate = '{DateTime.Now}',
+        EInvoiceProcessStartDate = {stDateStr(DateTime.Now)},
+        EInvoiceProcessEndDate = {stDateStr(DateTime.Now)},
         EInvoiceProcessLog = '',
 
         EditBy = 'TellaNex',
-        EditDate = '{DateTime.Now}',
+        EditDate = {stDateStr(DateTime.Now)},
         Stamp = Stamp + 1";
         
         if(type == 1)
@@ -310,6 +311,17 @@ public class UpdateBatchEinvoiceSubmissionDataCommandHandler : IRequestHandler<U
     private static bool CheckValidationErrors(Dictionary<string, string>? validationErrors)
     {
         return validationErrors is not null && validationErrors.Any();
+    }
+
+    private static string stDateStr(object value)
+    {
+        return value switch
+        {
+            DateTime dt => "'" + dt.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) + "'",
+            DateTimeOffset dto => "'" + dto.DateTime.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture) + "'",
+            string s when !string.IsNullOrWhiteSpace(s) => stQuotedStr(s),
+            _ => "NULL"
+        };
     }
 
     public static string stQuotedStr(string sStr) 

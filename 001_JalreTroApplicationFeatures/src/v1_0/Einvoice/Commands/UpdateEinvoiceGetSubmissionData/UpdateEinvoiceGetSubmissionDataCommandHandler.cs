@@ -196,8 +196,8 @@ namespace JalreTro.Application.Features.v1_0.Einvoice.Commands.UpdateEinvoiceGet
             var reqObj = request.RequestObj;
             var respObj = request.ResponseObj;
 
-            var decryptedBuyerDetails = EncryptionService.DecryptData(request.BuyerDetails, DataSecurityMethod.TripleDES_EldeNix);
-            var buyerDetails = JsonConvert.DeserializeObject<BuyerDetails>(decryptedBuyerDetails);
+            var decryptedBuyerDetails = (flowStatus == "Validated - Success" && ShouldIncludeBuyer(request.BuyerDetails)) ? EncryptionService.DecryptData(request.BuyerDetails, DataSecurityMethod.TripleDES_EldeNix) : null;
+            var buyerDetails = decryptedBuyerDetails != null ? JsonConvert.DeserializeObject<BuyerDetails>(decryptedBuyerDetails) : null;
 
             var docSum = respObj.ResponseBody.documentSummary.FirstOrDefault();
 

@@ -32,6 +32,11 @@ public class GetGalsaRoB2BUserCommandHandler : IRequestHandler<GetGalsaRoB2BUser
                 .Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
                    && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+        if (galsaroConfig == null)
+        {
+            return Envelope<GetGalsaRoB2BUserResponse>.Result.BadRequest("Bad Request", false);
+        }
+
         if (OperatingSystem.IsWindows())
         TransactionManager.ImplicitDistributedTransactions = true;
 

@@ -108,7 +108,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.B2B.Queries.GetItemListByVe
         }
 
         /// <summary>
-        /// Flattens the tree. Nodes at level 1 or below are skipped, and so is their whole subtree.
+        /// Flattens the tree. Nodes below level 1 are skipped, and so is their whole subtree.
         /// A node with children adds its descendants first, then itself. A node with null children
         /// adds only itself. A node with an empty child list adds nothing. For example, level-2 A
         /// with child level-3 B gives [B, A].
@@ -119,7 +119,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.B2B.Queries.GetItemListByVe
 
             foreach (var department in departments)
             {
-                if (department.NodeLevel > 1)
+                if (department.NodeLevel >= 1)
                 {
                     if (department.ChildDepartments != null && department.ChildDepartments.Count > 0)
                     {

@@ -127,10 +127,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.B2B.Queries.GetItemsForPORe
                             LEFT JOIN AcSupplier S ON S.AcSupplierID = SSA.AcSupplierID 
                             LEFT JOIN (
                             SELECT SGRND.AcStockID As StockID, 
-                            sum(case when SGRNM.DocumentDate >= dateadd(day,-30,GETDATE()) then SGRND.ItemQuantity end) as [30Days],  
-                            sum(case when SGRNM.DocumentDate >= dateadd(day,-90,GETDATE())  then SGRND.ItemQuantity end) as [90Days] 
+                            sum(case when SGRNM.DocumentDate >= dateadd(day,-30,GETDATE()) then SGRND.ItemQuantity * R.StockUOMRate end) as [30Days],  
+                            sum(case when SGRNM.DocumentDate >= dateadd(day,-90,GETDATE())  then SGRND.ItemQuantity * R.StockUOMRate end) as [90Days] 
                             FROM AcSupGoodsReceiveNoteD SGRND  
                             LEFT JOIN AcSupGoodsReceiveNoteM SGRNM  ON SGRND.AcSupGoodsReceiveNoteMID = SGRNM.AcSupGoodsReceiveNoteMID 
+                            OUTER APPLY (SELECT TOP 1 SCR.StockUOMRate FROM AcStockCompany SCR WHERE SCR.AcStockID = SGRND.AcStockID AND SCR.AcStockUOMID = SGRND.AcStockUOMID) R 
                             WHERE SGRNM.AcSupplierID = @SupplierID GROUP BY SGRND.AcStockID 
                             ) B  ON B.StockID = SSA.AcStockID 
                             LEFT JOIN ( 
@@ -205,13 +206,13 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.B2B.Queries.GetItemsForPORe
 
         /// <summary>
         /// Follows DepartmentParentId upward until it reaches a node with NodeLevel 2 and returns
-        /// that node's ID; a level-2 department returns itself. Every ID on the path must be in the
+        /// that node's ID; a level-2 or level-1 department returns itself. Every ID on the path must be in the
         /// list, otherwise FirstOrDefault yields null, the call throws, and Handle reports
         /// BadRequest.
         /// </summary>
         private async Task<string> DepartmentLevel(string department, List<DepartmentInfo> list)
         {
-            var departmentToCheck = list.Where(x => x.NodeLevel == 2 && x.DepartmentId == department).ToList();
+            var departmentToCheck = list.Where(x => x.NodeLevel <= 2 && x.DepartmentId == department).ToList();
             if (departmentToCheck.Any())
             {
                 return departmentToCheck.FirstOrDefault().DepartmentId;

@@ -134,6 +134,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
                 }
                 else
                 {
+                    LockingToken = Guid.NewGuid().ToString();
                     var doAutoDocumentNumberLok = await documentHelper.DoAutoDocumentNumberLock(connection, request.CreditNoteHeader.CreateBy, request.DocumentAsID, transaction, LockingToken);
                     if (!CollectionUtilities.IsNullOrEmpty(doAutoDocumentNumberLok.ErrorMessage))
                     {
@@ -155,7 +156,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
                             {
                                 return isDocumentNumberExists.ErrorMessage;
                             }
-                            if (trueFalseResponse.Result == true)
+                            if (isDocumentNumberExists.Result == true)
                             {
                                 var doUpdateNextAutoNumberByLock = await documentHelper.DoUpdateNextAutoNumberByLock(connection, LockingToken, request.CreditNoteHeader.DocumentDate, transaction);
                                 if (!CollectionUtilities.IsNullOrEmpty(doUpdateNextAutoNumberByLock))
@@ -656,7 +657,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
                 recHeader.EInvoiceVersion = "1.0";
             }
 
-            recHeader.EInvoiceDocumentNumber = recHeader.AcCusCreditNoteMID;
+            recHeader.EInvoiceDocumentNumber = docHeader.AcCusCreditNoteMID;
             recHeader.EInvoiceValidationUUID_Original = string.Empty;
             recHeader.EInvoiceCancelReason = string.Empty;
             recHeader.EInvoiceDate = docHeader.DocumentDate.Date;
@@ -672,14 +673,14 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
             recHeader.EInvoiceDocumentTotalTaxableAmountPerTaxType = 0;
             recHeader.EInvoiceDocumentTaxExemptionDetails = null;
             recHeader.EInvoiceDocumentAmountExemptedFromTax = 0;
-            recHeader.EInvoiceTotalDiscountValue = recHeader.DocumentItemDiscountAmountWithoutGST + recHeader.DocumentDiscountAmount;
-            recHeader.EInvoiceRoundingAmount = recHeader.DocumentCentBalance;
+            recHeader.EInvoiceTotalDiscountValue = docDetails.Sum(x => x.ItemDiscountAmountWithoutGST) + docDetails.Sum(x => x.ItemDiscountAmount);
+            recHeader.EInvoiceRoundingAmount = docHeader.DocumentCentBalance;
             recHeader.EInvoiceTotalFeeChargeAmount = 0;
-            recHeader.EInvoiceTotalTaxAmount = recHeader.DocumentItemGSTAmount;
-            recHeader.EInvoiceTotalNetAmount = recHeader.DocumentNetAmount;
-            recHeader.EInvoiceTotalExcludingTax = recHeader.DocumentItemTotalPriceWithoutGST - recHeader.DocumentDiscountAmount;
-            recHeader.EInvoiceTotalIncludingTax = recHeader.DocumentNetAmount;
-            recHeader.EInvoiceTotalPayableAmount = recHeader.DocumentFinalAmount;
+            recHeader.EInvoiceTotalTaxAmount = docDetails.Sum(x => x.ItemGSTAmount);
+            recHeader.EInvoiceTotalNetAmount = docDetails.Sum(x => x.ItemTotalPrice);
+            recHeader.EInvoiceTotalExcludingTax = docDetails.Sum(x => x.ItemTotalPriceWithoutGST) - docDetails.Sum(x => x.ItemDiscountAmount);
+            recHeader.EInvoiceTotalIncludingTax = docDetails.Sum(x => x.ItemTotalPrice);
+            recHeader.EInvoiceTotalPayableAmount = docDetails.Sum(x => x.ItemTotalPrice);
             recHeader.AcEInvoicePaymentModeID = null;
             recHeader.EInvoiceSupplierBankAccountNumber = null;
             recHeader.EInvoicePaymentTerms = null;
@@ -916,7 +917,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
             {
                 // Get stock details for account information
                 var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                    "SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,''), AcEInvoiceItemTaxTypeID, " +
+                    "SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn, AcEInvoiceItemTaxTypeID, " +
                     "AcEInvoiceItemClassificationID FROM Acvw_AcStockCompany WHERE AcCompanyID = @AcCompanyID " +
                     "AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                     new { AcCompanyID = companyId, AcStockID = detail.AcStockID, AcStockUOMID = detail.AcStockUOMID }, transaction);

@@ -56,7 +56,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Que
 				" FROM Acvw_AcCusCreditNoteM " +
 				" WHERE AcCusCreditNoteMID = @CreditNoteID";
 
-			var queryResult = await conn.QueryFirstAsync<CreditNoteHeader>(selectMasterSQL,
+			var queryResult = await conn.QueryFirstOrDefaultAsync<CreditNoteHeader>(selectMasterSQL,
 			new
 			{
 				CreditNoteID = request.AcCusCreditNoteMID,

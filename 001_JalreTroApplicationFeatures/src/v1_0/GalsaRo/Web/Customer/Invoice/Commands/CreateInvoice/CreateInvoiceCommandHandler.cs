@@ -818,7 +818,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
             {
                 recHeader.EInvoiceVersion = "1.0";
             }
-            recHeader.EInvoiceDocumentNumber = recHeader.AcCusInvoiceMID;
+            recHeader.EInvoiceDocumentNumber = docHeader.AcCusInvoiceMID;
             recHeader.EInvoiceValidationUUID_Original = string.Empty;
             recHeader.EInvoiceCancelReason = string.Empty;
 
@@ -837,14 +837,14 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
             recHeader.EInvoiceDocumentTotalTaxableAmountPerTaxType = decimal.Zero;
             recHeader.EInvoiceDocumentTaxExemptionDetails = null;
             recHeader.EInvoiceDocumentAmountExemptedFromTax = decimal.Zero;
-            recHeader.EInvoiceTotalDiscountValue = (recHeader.DocumentItemDiscountAmountWithoutGST + recHeader.DocumentDiscountAmount);
-            recHeader.EInvoiceRoundingAmount = recHeader.DocumentCentBalance;
+            recHeader.EInvoiceTotalDiscountValue = (docDetails.Sum(x => x.ItemDiscountAmountWithoutGST) + docDetails.Sum(x => x.ItemDiscountAmount));
+            recHeader.EInvoiceRoundingAmount = docHeader.DocumentCentBalance;
             recHeader.EInvoiceTotalFeeChargeAmount = decimal.Zero;
-            recHeader.EInvoiceTotalTaxAmount = recHeader.DocumentItemGSTAmount;
-            recHeader.EInvoiceTotalNetAmount = recHeader.DocumentNetAmount;
-            recHeader.EInvoiceTotalExcludingTax = (recHeader.DocumentItemTotalPriceWithoutGST - recHeader.DocumentDiscountAmount);
-            recHeader.EInvoiceTotalIncludingTax = recHeader.DocumentNetAmount;
-            recHeader.EInvoiceTotalPayableAmount = recHeader.DocumentFinalAmount;
+            recHeader.EInvoiceTotalTaxAmount = docDetails.Sum(x => x.ItemGSTAmount);
+            recHeader.EInvoiceTotalNetAmount = docDetails.Sum(x => x.ItemTotalPrice);
+            recHeader.EInvoiceTotalExcludingTax = (docDetails.Sum(x => x.ItemTotalPriceWithoutGST) - docDetails.Sum(x => x.ItemDiscountAmount));
+            recHeader.EInvoiceTotalIncludingTax = docDetails.Sum(x => x.ItemTotalPrice);
+            recHeader.EInvoiceTotalPayableAmount = docDetails.Sum(x => x.ItemTotalPrice);
             recHeader.AcEInvoicePaymentModeID = null;
             recHeader.EInvoiceSupplierBankAccountNumber = null;
             recHeader.EInvoicePaymentTerms = null;
@@ -1051,7 +1051,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
@@ -1074,7 +1074,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
                 // stockInfo is null when no row matches, and the null-conditional fallbacks below
                 // handle that case.
                 var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                @"SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,'') 
+                @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                 new { AcCompanyID = companyId, AcStockID = detail.AcStockID, AcStockUOMID = detail.AcStockUOMID }, transaction);

@@ -544,7 +544,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
             {
                 // Get stock information
                 var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                    @"SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,'') 
+                    @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                     new { AcCompanyID = companyId, detail.AcStockID, detail.AcStockUOMID }, transaction);

@@ -76,7 +76,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Querie
                     });
                 }
                 // The clause is built only when conditions exist. Otherwise whereSQL stays empty
-                // and the date filter below opens its own WHERE.
+                // and the filters below open their own WHERE.
                 whereSQL = SQLHelper.BuildSqlWhereClause(request.DocFilter.PageSort.FilterConditions);
             }
             if (request.DocFilter.DocumentDateFrom != null)
@@ -89,6 +89,18 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Querie
                 {
                     whereSQL += " AND DocumentDate >= @DateFrom ";
                 }
+            }
+            if (request.DocFilter.DocumentDateTo != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate <= @DateTo ";
+            }
+            if (request.DocFilter.TotalPriceMin != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount >= @TotalPriceMin ";
+            }
+            if (request.DocFilter.TotalPriceMax != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount <= @TotalPriceMax ";
             }
             // Column and direction are pasted into the SQL text. The column must be a plain
             // identifier or it falls back to CreateDate, and any direction other than DESC becomes

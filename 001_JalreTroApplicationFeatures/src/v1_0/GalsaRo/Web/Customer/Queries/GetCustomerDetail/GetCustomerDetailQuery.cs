@@ -126,9 +126,9 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCus
 
                 // Five sources are stacked with UNION ALL, so each CTE must return the same five
                 // columns in the same order. BETWEEN includes both end dates. The Statement part
-                // joins its detail rows to get a location: a statement with three detail lines
-                // yields three rows with the same header amount, and one with no lines yields one
-                // row with a NULL Location. The final ORDER BY sorts the whole union by DocType
+                // takes its location from one of its detail rows: each statement yields one row,
+                // and one with no detail lines yields a row with a NULL Location.
+                // The final ORDER BY sorts the whole union by DocType
                 // letter, giving groups D, I, O, Q, S, each with the newest first.
                 var queryCusDocuments = @"
                 WITH Quotation AS (
@@ -172,9 +172,13 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCus
                         CSM.LocalAmount AS Amount,
                         'S' AS DocType
                     FROM AcCusStatementM CSM
-                    LEFT JOIN AcCusStatementD CSD
-                        ON CSM.DocumentNo = CSD.DocumentNo
-                        AND CSM.AcCustomerID = CSD.AcCustomerID
+                    OUTER APPLY (
+                        SELECT TOP 1 D.AcLocationID
+                        FROM AcCusStatementD D
+                        WHERE CSM.DocumentNo = D.DocumentNo
+                        AND CSM.AcCustomerID = D.AcCustomerID
+                        ORDER BY D.AcLocationID
+                    ) CSD
                     WHERE CSM.AcCustomerID = @CustomerID
                     AND CSM.DocumentDate BETWEEN @From AND @To 
                 ),

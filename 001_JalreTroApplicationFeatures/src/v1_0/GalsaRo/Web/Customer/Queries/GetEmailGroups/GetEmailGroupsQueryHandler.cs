@@ -31,6 +31,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetEma
 
             AcGalsaroConfigurations galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
             && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+            if (galsaroConfig == null) return Envelope<GetEmailGroupsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
             string sql = "SELECT AcEmailGroupCusStatementMID AS ID, AcEmailGroupCusStatementMDesc AS Description FROM Acvw_popAcEmailGroupCusStatementM;";
 
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

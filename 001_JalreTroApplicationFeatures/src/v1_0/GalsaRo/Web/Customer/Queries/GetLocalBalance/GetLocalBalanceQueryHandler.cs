@@ -30,6 +30,8 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetLoc
             AcGalsaroConfigurations galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
             && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null) return Envelope<GetLocalBalanceResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+
             string galsaroConStr = EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr);
 
             string sql = "SELECT LocalBalanceAmount FROM AcCusStatementM WHERE AcCustomerID = @CustomerID AND DocumentType = @DocumentType AND DocumentNo = @DocumentNo";

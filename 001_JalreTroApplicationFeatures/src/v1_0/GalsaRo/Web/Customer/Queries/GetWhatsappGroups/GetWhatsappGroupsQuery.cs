@@ -42,6 +42,8 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetWha
             AcGalsaroConfigurations galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
             && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null) return Envelope<GetWhatsappGroupsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+
             string galsaroConStr = EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr);
 
             string whatsappGroupSQL = "SELECT AcCusStatementWhatsAppGroupMID AS ID, AcCusStatementWhatsAppGroupMDesc AS Description FROM Acvw_popAcCusStatementWhatsAppGroupM;";

@@ -76,6 +76,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                 // uncommitted SqlTransaction rolls it back, so a failed step leaves no header,
                 // lines or lock changes behind.
                 using var transaction = connection.BeginTransaction();
+                bool committed = false;
                 try
                 {
                     // Apply the validation (as per BR)  
@@ -102,6 +103,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                     // without a transaction, and SqlClient refuses that while a transaction is
                     // still open on the connection.
                     await transaction.CommitAsync();
+                    committed = true;
 
                     var createdOrder = await GetCreatedOrder(connection, request.QuotationHeader.AcCusQuotationMID);
 
@@ -113,9 +115,15 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                 }
                 catch (Exception ex)
                 {
-                    // Always rollback on error
-                    await transaction.RollbackAsync();
-                    return Envelope<CreateQuotationResponse>.Result.BadRequest(ex.Message, false);
+                    // Roll back on error unless the commit already succeeded
+                    if (!committed)
+                    {
+                        await transaction.RollbackAsync();
+                        return Envelope<CreateQuotationResponse>.Result.BadRequest(ex.Message, false);
+                    }
+                    response.ApiResult.Id = request.QuotationHeader.AcCusQuotationMID;
+                    response.ApiResult.SuccessMessage = "Quotation created successfully!";
+                    return Envelope<CreateQuotationResponse>.Result.Ok(response);
                 }
 
             }
@@ -164,6 +172,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                 else
                 {
                     // Second Validation - Lock token - START
+                    LockingToken = Guid.NewGuid().ToString();
                     TrueFalseResponse resultResponse = await documentHelper.DoAutoDocumentNumberLock(connection, request.QuotationHeader.CreateBy, request.DocumentAsID, transaction, LockingToken);
 
                     if (!string.IsNullOrEmpty(resultResponse.ErrorMessage))
@@ -191,7 +200,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                                 return responseDocumentNum.ErrorMessage;
                             }
 
-                            if (response.Result)
+                            if (responseDocumentNum.Result)
                             {
                                 string responseUpdateNextNumber = await documentHelper.DoUpdateNextAutoNumberByLock(connection, LockingToken, request.QuotationHeader.DocumentDate, transaction);
 
@@ -535,6 +544,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
             }
             catch (Exception ex)
             {
+                throw;
             }
 
         }
@@ -548,7 +558,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
             {
                 // Get stock information
                 var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                    @"SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,'') 
+                    @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(ISNULL(AccountNoSales,''),'') AS AccountNoSales, NULLIF(ISNULL(AccountNoSalesReturn,''),'') AS AccountNoSalesReturn 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                     new { AcCompanyID = companyId, detail.AcStockID, detail.AcStockUOMID },

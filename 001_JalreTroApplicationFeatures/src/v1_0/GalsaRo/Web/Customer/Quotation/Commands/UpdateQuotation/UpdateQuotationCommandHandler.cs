@@ -335,6 +335,16 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                 DocumentDate = @DocumentDate,
                 DeliveryDate = @DeliveryDate,
                 DocumentRemark = @DocumentRemark,
+                DocumentYourReference = @DocumentYourReference,
+                IsEnableGST = @IsEnableGST,
+                IsEnableSLT = @IsEnableSLT,
+                IsEnableSVT = @IsEnableSVT,
+                DocumentCentBalance = @DocumentCentBalance,
+                DocumentLocalCentBalance = @DocumentLocalCentBalance,
+                DocumentItemGSTAmount = @DocumentItemGSTAmount,
+                DocumentItemLocalGSTAmount = @DocumentLocalItemGSTAmount,
+                EditBy = @EditBy,
+                EditDate = @EditDate,
                 RefDocumentNo = @RefDocumentNo,
                 ShipToAddress1 = @ShipToAddress1,
                 ShipToAddress2 = @ShipToAddress2,
@@ -373,7 +383,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
             foreach (var detail in docDetails)
             {
                 // Get stock info
-                var stockInfoQuery = @"SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,'') 
+                var stockInfoQuery = @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID";
 

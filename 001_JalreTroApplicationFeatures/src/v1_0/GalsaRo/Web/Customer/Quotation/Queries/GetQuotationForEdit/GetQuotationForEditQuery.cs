@@ -48,14 +48,18 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Quer
                                 .Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() &&
                                 dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper())
                                 .FirstOrDefaultAsync(cancellationToken);
+            if (galsaroConfig is null)
+            {
+                return Envelope<GetQuotationForEditResponse>.Result.Ok(response);
+            }
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
             {
                 // The aliases rename the view columns to the QuotationHeader property names
                 // CustomerName and TermDescription, so Dapper can map them.
                 string querySOMaster = @"SELECT AcCusQuotationMID, AcCustomerID, AcCustomerName AS CustomerName, AcLocationID, DocumentDate, AcTermID, AcTermDesc AS TermDescription, AcSalesmanID, DeliveryDate, DocumentItemGrossTotal, DocumentItemDiscountTotal, DocumentItemTotalPrice, DocumentDiscountAmount, DocumentNetAmount, DocumentFinalAmount, DocumentCentBalance, DocumentLocalCentBalance, AcCurrencyID, CurrencyRate, DocumentLocalFinalAmount, RefDocumentNo, DocumentRemark, IsCancel, DocumentYourReference, ShipToAddress1, ShipToAddress2, ShipToAddress3, ShipToAddress4, ShipToPhone1, ShipToPhone2, ShipToFax, ShipToContact1, ShipToContact2, ShipToAttention,IsEnableGST, IsEnableSLT, IsEnableSVT, IsRoundCent,  CreateBy, CreateDate FROM Acvw_AcCusQuotationM  WHERE AcCusQuotationMID = @QuotationID";
 
-                // Dapper's QueryFirstAsync throws when no row matches the ID.
-                var queryResult = await conn.QueryFirstAsync<QuotationHeader>(querySOMaster, new
+                // Dapper's QueryFirstOrDefaultAsync returns null when no row matches the ID.
+                var queryResult = await conn.QueryFirstOrDefaultAsync<QuotationHeader>(querySOMaster, new
                 {
                     QuotationID = request.AcCusQuotationMID
                 });

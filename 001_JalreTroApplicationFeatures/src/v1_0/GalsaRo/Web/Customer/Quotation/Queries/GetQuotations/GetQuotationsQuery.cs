@@ -47,6 +47,10 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Quer
                                 .Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() &&
                                 dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper())
                                 .FirstOrDefaultAsync(cancellationToken);
+            if (galsaroConfig is null)
+            {
+                return Envelope<GetQuotationsResponse>.Result.Ok(response);
+            }
             // Set default sorting if not provided. For reverse chronology, which is most natural in needs of this problem.
             if (request.DocFilter.PageSort.SortByColumn.IsNullOrEmpty())
             {

@@ -220,7 +220,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.SalesOrder.Com
                                 return responseDocExists.ErrorMessage;
                             }
 
-                            if (response.Result)
+                            if (responseDocExists.Result)
                             {
                                 var responseUpdateNumber = await documentHelper.DoUpdateNextAutoNumberByLock(connection, LockingToken,
                                     request.SalesOrderHeader.DocumentDate, transaction);
@@ -579,7 +579,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.SalesOrder.Com
             {
                 // Query stock locally using the same connection and transaction; pass a single anonymous parameter object
                 var stockInfo = await connection.QueryFirstOrDefaultAsync<dynamic>(
-                    @"SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,'') 
+                    @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                     new { AcCompanyID = companyId, AcStockID = detail.AcStockID, AcStockUOMID = detail.AcStockUOMID },

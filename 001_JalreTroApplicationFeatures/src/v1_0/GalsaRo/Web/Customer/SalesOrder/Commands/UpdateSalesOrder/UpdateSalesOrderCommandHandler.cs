@@ -407,7 +407,7 @@ public class UpdateSalesOrderCommandHandler : IRequestHandler<UpdateSalesOrderCo
         {
             // Get stock info and account numbers
             var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                @"SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,'') 
+                @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                 new { AcCompanyID = companyId, detail.AcStockID, detail.AcStockUOMID }, transaction);

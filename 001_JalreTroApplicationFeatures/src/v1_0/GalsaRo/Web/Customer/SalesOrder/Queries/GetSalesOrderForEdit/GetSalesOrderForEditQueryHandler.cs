@@ -34,7 +34,7 @@ public class GetSalesOrderForEditQueryHandler : IRequestHandler<GetSalesOrderFor
         {
             string query1 = "SELECT AcCusSalesOrderMID, AcCustomerID, AcCustomerName AS CustomerName, AcLocationID, DocumentDate, AcTermID, AcTermDesc AS TermDescription, AcSalesmanID, DeliveryDate, DocumentItemGrossTotal, DocumentItemDiscountTotal, DocumentItemTotalPrice, DocumentDiscountAmount, DocumentNetAmount, DocumentFinalAmount, DocumentCentBalance, DocumentLocalCentBalance, AcCurrencyID, CurrencyRate, DocumentLocalFinalAmount, RefDocumentNo, DocumentRemark, IsCancel, DocumentYourReference, ShipToAddress1, ShipToAddress2, ShipToAddress3, ShipToAddress4, ShipToPhone1, ShipToPhone2, ShipToFax, ShipToContact1, ShipToContact2, ShipToAttention, IsEnableGST, IsEnableSLT, IsEnableSVT, IsRoundCent,  CreateBy, CreateDate FROM Acvw_AcCusSalesOrderM  WHERE AcCusSalesOrderMID = @SalesOrderID";
 
-            var queryResult1 = await conn.QueryFirstAsync<CustomerSalesOrder.SalesOrderHeader>(query1, new { SalesOrderID = request.AcCusSalesOrderMID });
+            var queryResult1 = await conn.QueryFirstOrDefaultAsync<CustomerSalesOrder.SalesOrderHeader>(query1, new { SalesOrderID = request.AcCusSalesOrderMID });
 
             if (queryResult1 != null)
             {

@@ -135,6 +135,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Dashboard.Queries.GetDa
                         dateRangeFilter += " BETWEEN '" + dateFromLastMonth + "' AND '" + dateToLastMonth + "'";
                         dateRangeSummary = dateFromLastMonth + "' , '" + dateToLastMonth + "'";
                     }
+                    else
+                    {
+                        dateRangeFilter += " BETWEEN '" + dateFrom + "' AND '" + dateTo + "'";
+                        dateRangeSummary = dateFrom + "' , '" + dateTo + "'";
+                    }
 
                     sql = @"EXEC dbo.pfims50680SalesDashboardByDateRangeSummary '" + dateRangeSummary;
 

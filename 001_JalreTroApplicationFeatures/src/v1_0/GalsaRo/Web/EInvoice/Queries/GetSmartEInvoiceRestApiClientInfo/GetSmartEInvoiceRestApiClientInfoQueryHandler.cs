@@ -117,7 +117,7 @@ public class GetSmartEInvoiceRestApiClientInfoQueryHandler : IRequestHandler<Get
             client.EInvoiceRegNumber = client.dtAcEInvoiceStore.EInvoiceRegNumber;
             client.TaxpayerSoftCertFileAttachment = client.dtAcEInvoiceStore.TaxpayerSoftCertFileAttachment ?? null;
             client.TaxpayerSoftCertFileName = client.dtAcEInvoiceStore.TaxpayerSoftCertFileName ?? string.Empty;
-            client.TaxpayerSoftCertFilePassword_Encrypted = client.dtAcEInvoiceStore.TaxpayerSoftCertFileName ?? string.Empty;
+            client.TaxpayerSoftCertFilePassword_Encrypted = client.dtAcEInvoiceStore.TaxpayerSoftCertFilePassword ?? string.Empty;
             client.IntermediarySoftCertFileAttachment = client.dtAcEInvoiceStore.IntermediarySoftCertFileAttachment ?? null;
             client.IntermediarySoftCertFileName = client.dtAcEInvoiceStore.IntermediarySoftCertFileName ?? string.Empty;
             client.IntermediarySoftCertFilePassword_Encrypted = client.dtAcEInvoiceStore.IntermediarySoftCertFilePassword ?? string.Empty;

@@ -28,6 +28,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetDocu
             // Initialize GalsaRo Connection
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken: cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetDocumentRunningNumberResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             string galsaroConStr;
 
             galsaroConStr = EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr);
@@ -54,7 +59,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetDocu
                         try
                         {
                             // Custom Date Format
-                            if (string.IsNullOrEmpty(row.YearMonthFormat.ToString()) || request.DocumentDate == default)
+                            if (string.IsNullOrEmpty(row.YearMonthFormat) || request.DocumentDate == default)
                             {
                                 sYearMonthFormatOutput = "";
                             }

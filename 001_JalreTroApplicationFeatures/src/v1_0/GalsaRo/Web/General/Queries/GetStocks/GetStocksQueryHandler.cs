@@ -105,7 +105,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetStoc
             // The inner query repeats the same filter, sort and offset to pick the item codes of
             // the page. The outer query then returns all unit rows for those codes. Paging must
             // change in both queries together, or the two lists fall out of step.
-            string stocksUOMSQL = "SELECT AcStockID AS StockID, AcStockUOMID AS StockUOMID, StockDescription1 AS StockDescription, StockUOMRate AS StockUOMRate, AcStockUOMDesc AS StockUOMDescription, StockPrice1 AS UnitPrice,StockBarcode AS StockBarcode,StockIsGSTInclusive AS ItemIsGSTInclusive FROM Acvw_popAcStockCompany " + whereSQL + " AND AcStockID in (SELECT AcStockID FROM Acvw_popAcStockCompany " + whereSQL + " GROUP BY AcStockID " + orderAndOffSetSQL + ");";
+            string stocksUOMSQL = "SELECT AcStockID AS StockID, AcStockUOMID AS StockUOMID, StockDescription1 AS StockDescription, StockUOMRate AS StockUOMRate, AcStockUOMDesc AS StockUOMDescription, StockPrice1 AS UnitPrice,StockBarcode AS StockBarcode,StockIsGSTInclusive AS ItemIsGSTInclusive FROM Acvw_popAcStockCompany " + whereSQL + " AND AcStockID in (SELECT AcStockID FROM Acvw_popAcStockCompany " + whereSQL + " GROUP BY AcStockID, StockDescription1 " + orderAndOffSetSQL + ");";
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
             {
                 var queryResult = await conn.QueryAsync<StockItemUOM>(stocksUOMSQL, new { LocationID = request.ItemFilter.LocationID, StringToFilter = request.ItemFilter.StringToFilter, PageNo = (request.ItemFilter.PageSort.PageNo - 1), NoOfRecords = request.ItemFilter.PageSort.PageSize});

@@ -102,7 +102,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Login.Queries.CheckGals
                         connection.Open();
 
                         var queryCheckDisplayResult = await connection.QueryFirstOrDefaultAsync<CompanySystemSetting>
-                        (companyDisplaySql, new { CompanyID = response.galsaRoLogin.UserSystemSetting.AcCompanyID });
+                        (companyDisplaySql, new { CompanyID = response.galsaRoLogin.UserSystemSetting?.AcCompanyID });
 
                         if (queryCheckDisplayResult != null)
                         {
@@ -121,7 +121,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Login.Queries.CheckGals
                         conn.Open();
 
                         var defaultCurrency = await conn.QueryFirstOrDefaultAsync<string>
-                        (defaultCurrencySQL, new { CompanyID = response.galsaRoLogin.UserSystemSetting.AcCompanyID });
+                        (defaultCurrencySQL, new { CompanyID = response.galsaRoLogin.UserSystemSetting?.AcCompanyID });
 
                         if (defaultCurrency != null)
                         {

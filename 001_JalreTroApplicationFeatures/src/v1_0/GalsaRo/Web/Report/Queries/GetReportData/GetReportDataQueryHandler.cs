@@ -321,13 +321,15 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Report.Queries.GetRepor
             return dataTable;
         }
 
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, XmlSerializer> SerializerCache = new System.Collections.Concurrent.ConcurrentDictionary<Type, XmlSerializer>();
+
         /// <summary>
         /// T's nested types are passed as extra types so the serializer knows them too.
         /// XmlSerializer reads a byte[] element as base64 text.
         /// </summary>
         private static T DeserializeObjectCustom<T>(string xml)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(T), typeof(T).GetNestedTypes());
+            XmlSerializer serializer = SerializerCache.GetOrAdd(typeof(T), t => new XmlSerializer(t, t.GetNestedTypes()));
 
             using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
             {
@@ -570,12 +572,12 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Report.Queries.GetRepor
             {
                 galsaRoReportFIlter.AccessibleLocationFilter = " AcEmailGroupCusStatementMID IN (" + string.Join(",", reportFilter.AccessibleLocationsSelected.Select(i => QuoteSqlLiteral(i.ID))) + ")";
             }
-            else if (!reportFilter.EmailGroupFrom.IsNullOrEmpty() && !reportFilter.EmailGroupTo.IsNullOrEmpty())
+            else if (!reportFilter.AccessibleLocationFrom.IsNullOrEmpty() && !reportFilter.AccessibleLocationTo.IsNullOrEmpty())
             {
                 using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
                 {
                     var accessibleLocationsToFIlter = await conn.QueryAsync<string>(
-                        "SELECT AcEmailGroupCusStatementMID FROM Acvw_popAcEmailGroupCusStatementM WHERE AcEmailGroupCusStatementMDesc >= @EmailGroupFrom AND AcEmailGroupCusStatementMDesc <= @EmailGroupTo ORDER BY AcEmailGroupCusStatementMDesc",
+                        "SELECT AcEmailGroupCusStatementMID FROM Acvw_popAcEmailGroupCusStatementM WHERE AcEmailGroupCusStatementMDesc >= @AccessibleLocationFrom AND AcEmailGroupCusStatementMDesc <= @AccessibleLocationTo ORDER BY AcEmailGroupCusStatementMDesc",
                         new { AccessibleLocationFrom = reportFilter.AccessibleLocationFrom, AccessibleLocationTo = reportFilter.AccessibleLocationTo }
                     );
 

@@ -31,6 +31,11 @@ public class GetReportFormatsQueryHandler : IRequestHandler<GetReportFormatsQuer
                 && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper())
             .FirstOrDefaultAsync(cancellationToken);
 
+        if (galsaroConfig == null) // No matching configuration
+        {
+            return Envelope<GetReportFormatsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+        }
+
         var reportFormatSQL = "SELECT AcReportFormatID AS ReportID, ReportTitle AS ReportTitle, " +
                             "ReportDisplaySeq AS DisplaySeq, IsSystem FROM AcReportFormatCompressed " +
                             " WHERE AcObjectID = @AcObjectID;";

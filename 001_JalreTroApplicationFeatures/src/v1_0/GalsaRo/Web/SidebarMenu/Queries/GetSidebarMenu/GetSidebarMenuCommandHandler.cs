@@ -33,6 +33,11 @@ public class GetSidebarMenuCommandHandler : IRequestHandler<GetSidebarMenuComman
                 && dc.ID.ToString().ToUpper() == request.galsaroConfigurationsID.ToUpper())
             .FirstOrDefaultAsync(cancellationToken);
 
+        if (galsaroConfig == null) // No configuration found
+        {
+            return Envelope<GetSidebarMenuResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+        }
+
         var galsaroConStr = EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr);
 
         string sql = "";

@@ -83,7 +83,7 @@ public class GetStocksCommandHandler : IRequestHandler<GetStocksCommand, Envelop
         }
         else
         {
-            string sql = "SELECT AcStockID, StockBarcode, StockDescription1 Name, StockDescription2 Name2, " +
+            string sql = "SELECT COUNT(*) OVER() AS TotalStock, AcStockID, StockBarcode, StockDescription1 Name, StockDescription2 Name2, " +
                         "AcStockUOMID UOM, StockReferenceCost ReferenceCost, StockPrice1 ItemPrice, AcCostingMethodDesc, " +
                         "StockCost, StockPriceMarkupOption, StockPriceMarkupByPercent, AcStockTypeID, AcStockBrandDesc, " +
                         "AcStockGroupID, AcStockCategoryDesc, AcStockColorDesc, AcStockSizeDesc, AcStockUDGroup1Desc, " +
@@ -106,8 +106,8 @@ public class GetStocksCommandHandler : IRequestHandler<GetStocksCommand, Envelop
             sql = sql + "ORDER BY AcStockID ";
 
             if (request.StockFilter.PageSort.PageSize != 1)
-                sql = sql + "OFFSET " + request.StockFilter.PageSort.PageNo.ToString() + " ROWS " +
-                    "FETCH NEXT " + request.StockFilter.PageSort.PageSize.ToString() + " ROWS ONLY";
+                sql = sql + "OFFSET @PageNo*@NoOfRecords ROWS " +
+                    "FETCH NEXT @NoOfRecords ROWS ONLY";
 
 
             var queryResult = await _dapperHelper.QueryAsync<AcStock>(sql,

@@ -34,16 +34,16 @@ public class GetRefreshedDefaultTaxInfoQueryHandler : IRequestHandler<GetRefresh
             var galsaroConStr = EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr);
 
             string sqlTaxInfo = "SELECT AcTaxID, AcTaxDesc, TaxOption, TaxPercent, TaxType " +
-                            "FROM AcTax ORDER BY TaxOption, TaxPercent, AcTaxID";
+                            "FROM AcTax WHERE AcTaxID = @TaxID ORDER BY TaxOption, TaxPercent, AcTaxID";
 
             string sqlEffectiveTaxInfo = "SELECT a.AcTaxID, b.AcTaxDesc, b.TaxOption, a.TaxPercent, " +
                 "a.EffectiveFrom, a.EffectiveTo, a.AcSystemTaxID FROM AcTaxEffectiveAs a " +
-                "JOIN AcTax b ON b.AcTaxID = a.AcTaxID ORDER BY b.TaxOption, a.TaxPercent, a.AcTaxID";
+                "JOIN AcTax b ON b.AcTaxID = a.AcTaxID WHERE a.AcTaxID = @TaxID ORDER BY b.TaxOption, a.TaxPercent, a.AcTaxID";
 
             string sqlCompanyTaxInfo = "SELECT a.AcCompanyID, a.AcTaxID, a.AccountNo, b.AccountDesc, " +
                 "c.TaxType FROM AcCompanyTaxAs a JOIN AcAccountChart b ON b.AccountNo = a.AccountNo " +
                 "AND b.AcCompanyID = a.AcCompanyID JOIN AcTax c ON a.AcTaxID = c.AcTaxID " +
-                "ORDER BY a.AcCompanyID, a.AcTaxID";
+                "WHERE a.AcTaxID = @TaxID ORDER BY a.AcCompanyID, a.AcTaxID";
 
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
             {
@@ -61,7 +61,11 @@ public class GetRefreshedDefaultTaxInfoQueryHandler : IRequestHandler<GetRefresh
 
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
             {
-                var queryResult = await conn.QueryFirstOrDefaultAsync<EffectiveTaxInfo>(sqlEffectiveTaxInfo);
+                var queryResult = await conn.QueryFirstOrDefaultAsync<EffectiveTaxInfo>(sqlEffectiveTaxInfo,
+                                new
+                                {
+                                    TaxID = request.TaxID
+                                });
 
                 if (queryResult != null) // Record found
                 {

@@ -28,7 +28,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Tax.Queries.GetTaxInfoT
             {
                 var response = new GetTaxInfoToSetResponse();
 
-                TaxInfo taxInfo = new TaxInfo();
+                TaxInfo taxInfo = null;
 
                 //get galsaro config
                 var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);

@@ -45,7 +45,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.User.Commands.UpdateUse
                 }
                 else
                 {
-                    var updateInsertSQL = $"IF NOT EXISTS(SELECT 1 FROM AcWebUserFormSetting WHERE AcUserID = @UserID AND AcObjectID = @ObjectID) BEGIN INSERT INTO AcWebUserFormSetting ([AcUserID], [AcObjectID], [AcWebFormSetting], [AcPageType])  VALUES (@UserID, @ObjectID, COMPRESS(@FormSetting), @PageType) END ELSE BEGIN UPDATE AcWebUserFormSetting  SET AcWebFormSetting = COMPRESS(@FormSetting)  WHERE AcUserID = @UserID AND AcObjectID = @ObjectID AND AcPageType = @PageType END";
+                    var updateInsertSQL = $"IF NOT EXISTS(SELECT 1 FROM AcWebUserFormSetting WHERE AcUserID = @UserID AND AcObjectID = @ObjectID AND AcPageType = @PageType) BEGIN INSERT INTO AcWebUserFormSetting ([AcUserID], [AcObjectID], [AcWebFormSetting], [AcPageType])  VALUES (@UserID, @ObjectID, COMPRESS(@FormSetting), @PageType) END ELSE BEGIN UPDATE AcWebUserFormSetting  SET AcWebFormSetting = COMPRESS(@FormSetting)  WHERE AcUserID = @UserID AND AcObjectID = @ObjectID AND AcPageType = @PageType END";
                     using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
                     {
                         var queryResult = await conn.ExecuteAsync(updateInsertSQL, new { UserID = request.UserID, ObjectID = request.ObjectID,FormSetting =request.FormSetting, PageType = request.PageType });

@@ -46,10 +46,9 @@ public class UpdateUserGroupCommand : IRequest<Envelope<string>>
             foreach (var accessRight in backupAccessRights)
             {
                 var isAllow = accessRight.IsAllow == "Y";
-                // A match needs the same row id and a different IsAllow. Stored rows whose id is
-                // absent from AccessRights, or present with the same IsAllow, fall through to
-                // removal.
-                var accessRightIndex = request.AccessRights.ToList().FindIndex(x => x.Id == accessRight.AcTellaNexUserGroupSecurityAsID && x.IsAllow != isAllow);
+                // A match needs the same row id. Stored rows whose id is absent from AccessRights
+                // fall through to removal.
+                var accessRightIndex = request.AccessRights.ToList().FindIndex(x => x.Id == accessRight.AcTellaNexUserGroupSecurityAsID);
                 AccessRight item = null;
 
                 if (accessRightIndex != -1)
@@ -58,8 +57,8 @@ public class UpdateUserGroupCommand : IRequest<Envelope<string>>
                 }
                 if (item is not null)
                 {
-                    // Either branch stores item.IsAllow as "Y"/"N". The match required a differing
-                    // value, so the flag flips.
+                    // Either branch stores item.IsAllow as "Y"/"N", so the flag flips only when the
+                    // requested value differs.
                     if (accessRight.IsAllow == "Y")
                         accessRight.IsAllow = item.IsAllow == true ? "Y" : "N";
                     else
@@ -74,7 +73,7 @@ public class UpdateUserGroupCommand : IRequest<Envelope<string>>
                     _dbContext.AcTellaNexUserGroupSecurityAs.Remove(accessRight);
                 }
 
-                if (item != null)
+                if (item != null && item.IsAllow != isAllow)
                 {
                     // ModifiedOn is stamped only when at least one flag changed.
                     userGroup.ModifiedOn = DateTime.UtcNow;

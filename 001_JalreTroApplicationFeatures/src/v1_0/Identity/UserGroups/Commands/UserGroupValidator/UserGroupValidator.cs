@@ -60,7 +60,7 @@ namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Commands.UserGr
             }
             else
             {
-                var owner = await dbContext.AcTellaNexUserGroup.Where(x => x == userGroup).FirstOrDefaultAsync();
+                var owner = await dbContext.AcTellaNexUserGroup.Where(x => x.AcTellaNexUserGroupDesc == roleName).FirstOrDefaultAsync();
                 if (owner != null)
                 {
                     var ownerId = await dbContext.AcTellaNexUserGroup.Where(x => x == owner).Select(x => x.AcTellaNexUserGroupID).FirstOrDefaultAsync();

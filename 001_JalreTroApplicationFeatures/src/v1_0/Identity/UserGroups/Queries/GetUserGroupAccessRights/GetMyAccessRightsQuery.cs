@@ -29,7 +29,7 @@ public class GetMyAccessRightsQuery: IRequest<Envelope<GetUserGroupAccessRightsR
         
         public async Task<Envelope<GetUserGroupAccessRightsResponse>> Handle(GetMyAccessRightsQuery request, CancellationToken cancellationToken)
         {
-            var userId = _httpContextAccessor.GetUserId();
+            var userId = _httpContextAccessor.GetUserId()?.ToLower();
             var user = await _dbContext.Users.FirstOrDefaultAsync(u => u.Id.ToLower() == userId);
             if (user == null)
             {

@@ -137,7 +137,7 @@ namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRecovery
                 var successMessages = new List<string>();
                 var galsaroDataList = new List<GalsaroData>(); // To store multiple GalsaroData objects
 
-                bool tableExists = await CheckIfAcSystemTellaNexTableExists(request.GalsaroConfigs[0].GalsaroConStr, request.GalsaroConfigs[0].DatabaseName, cancellationToken);
+                bool tableExists = await CheckIfAcSystemTellaNexTableExists(request.GalsaroConfigs[0].IsEncoded ? request.GalsaroConfigs[0].GalsaroConStr : EncryptionService.EncodeToBase64(request.GalsaroConfigs[0].GalsaroConStr), request.GalsaroConfigs[0].DatabaseName, cancellationToken);
                 if (!tableExists)
                 {
                     return Envelope<SEPRecoveryResponse>.Result.ServerError(string.Format(Resource.SEPRecovery_ValidationError_TableAcSystemTellaNexDoesNotExist, request.GalsaroConfigs[0].DatabaseName), false);
@@ -162,7 +162,9 @@ namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRecovery
                                     return Envelope<SEPRecoveryResponse>.Result.ServerError(Resource.SEPRecovery_ValidationError_DatabaseNameMissingFromConfiguration, false);
                                 }
 
-                                var connectionString = EncryptionService.DecodeFromBase64(config.GalsaroConStr);
+                                var connectionString = config.IsEncoded
+                                    ? EncryptionService.DecodeFromBase64(config.GalsaroConStr)
+                                    : config.GalsaroConStr;
 
                                 using (var con = new SqlConnection(connectionString))
                                 {
@@ -219,7 +221,7 @@ namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRecovery
                                         SepCompanyEmail = configData.SEPCompanyEmail,
                                         SepCompanyContactNo = configData.SEPCompanyContactNo,
                                         SepSubdomainName = configData.SEPSubDomainName,
-                                        ConnectionString = config.GalsaroConStr
+                                        ConnectionString = config.IsEncoded ? config.GalsaroConStr : EncryptionService.EncodeToBase64(config.GalsaroConStr)
                                     };
 
                                     // Add to the response list for return
@@ -256,7 +258,7 @@ namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRecovery
                             //insert data to update target database configure data table and smart configure table 
                             foreach (GalsaroData galsaroData in galsaroDataList)
                             {
-                                var galsaroResult = await InsertGalsaroConfigDataFromRecovery(request, galsaroData.ConfigId, galsaroData.GalsaroDesc, galsaroData.ConnectionString, request.GalsaroConfigs[0].DatabaseName, cancellationToken);
+                                var galsaroResult = await InsertGalsaroConfigDataFromRecovery(request, galsaroData.ConfigId, galsaroData.GalsaroDesc, galsaroData.ConnectionString, request.GalsaroConfigs[galsaroDataList.IndexOf(galsaroData)].DatabaseName, cancellationToken);
                                 if (galsaroResult.HttpStatusCode != System.Net.HttpStatusCode.OK)
                                 {
                                     await transaction.RollbackAsync(cancellationToken);
@@ -479,7 +481,7 @@ namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRecovery
                 var parts = connectionString.Split(';');
                 foreach (var part in parts)
                 {
-                    var keyValue = part.Split('=');
+                    var keyValue = part.Split('=', 2);
                     if (keyValue.Length == 2 && keyValue[0].Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
                     {
                         return keyValue[1].Trim();

@@ -38,6 +38,7 @@ public class SEPRecoveryCommandValidator : AbstractValidator<SEPRecoveryCommand>
             // A null list and an empty list give the same message, so step two needs at least one
             // configuration.
             RuleFor(v => v.GalsaroConfigs)
+                .Cascade(CascadeMode.Stop)
                 .NotNull()
                 .WithMessage(Resource.Company_ValidationError_GalsaroConfiguration)
                 .Must(galsaroConfigs => galsaroConfigs.Count > 0)

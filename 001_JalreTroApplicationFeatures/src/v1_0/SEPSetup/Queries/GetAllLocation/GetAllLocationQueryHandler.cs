@@ -101,6 +101,7 @@ public class GetAllLocationQueryHandler : IRequestHandler<GetAllLocationQuery, E
                             }
                         }
 
+                        bool scopeCompleted = false;
                         if (systemVersion != null && systemBuildNumber != null && systemHotfixNumber != null)
                         {
                             var commandText = string.Empty;
@@ -178,6 +179,7 @@ public class GetAllLocationQueryHandler : IRequestHandler<GetAllLocationQuery, E
 								// A failed location read marks only this database as errored.
 								// Processing then goes on with the next database.
 								tranScope.Complete();
+								scopeCompleted = true;
                                 companiesLocationList.IsError = true;
 								await _exceptionLogService.LogExceptionError("GetAllLocation", "SelectLocation", commandText + ";" + JsonConvert.SerializeObject(ex), null);
 							}
@@ -191,7 +193,10 @@ public class GetAllLocationQueryHandler : IRequestHandler<GetAllLocationQuery, E
                             con.Close();
                             return Envelope<GetAllLocationResponse>.Result.Ok(response);
                         }
-                        tranScope.Complete();
+                        if (!scopeCompleted)
+                        {
+                            tranScope.Complete();
+                        }
                         con.Close();
                     }
                 }

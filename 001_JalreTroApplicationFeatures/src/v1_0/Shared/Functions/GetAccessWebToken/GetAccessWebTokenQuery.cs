@@ -63,8 +63,14 @@ public class GetAccessWebTokenQuery : IRequest<Envelope<GetAccessWebTokenRespons
                 var user = await _userManager.FindByNameAsync(request.Email);
                 if (user == null)
                     return Envelope<GetAccessWebTokenResponse>.Result.ServerError(Resource.ValidationError_InvalidLoginAttempt, false);
-                if (!await _userManager.CheckPasswordAsync(user, request.Password))
+                if (await _userManager.IsLockedOutAsync(user))
                     return Envelope<GetAccessWebTokenResponse>.Result.ServerError(Resource.ValidationError_InvalidLoginAttempt, false);
+                if (!await _userManager.CheckPasswordAsync(user, request.Password))
+                {
+                    await _userManager.AccessFailedAsync(user);
+                    return Envelope<GetAccessWebTokenResponse>.Result.ServerError(Resource.ValidationError_InvalidLoginAttempt, false);
+                }
+                await _userManager.ResetAccessFailedCountAsync(user);
                 if (user.IsSuspended)
                     return Envelope<GetAccessWebTokenResponse>.Result.ServerError(Resource.ValidationError_YourAccountIsDeactivated, true);
 

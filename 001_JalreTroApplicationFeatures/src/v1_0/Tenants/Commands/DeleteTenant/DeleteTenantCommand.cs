@@ -30,7 +30,6 @@ namespace JalreTro.Application.Features.v1_0.Tenants.Commands.DeleteTenant
             {
                 _dbContext = dbContext;
                 _identityOptions = identityOptions;
-                DisablePasswordComplexity();
             }
 
             public async Task<Envelope<string>> Handle(DeleteTenantCommand request, CancellationToken cancellationToken)
@@ -83,7 +82,7 @@ namespace JalreTro.Application.Features.v1_0.Tenants.Commands.DeleteTenant
                     if (configsIDToRemove.Count > 0)
                     {
                         var smartUpdaterRecords = _dbContext.AcSmartUpdaterGalsaro.ToList()
-                            .Where(x => configsIDToRemove.Contains(x.AcGalsaroConfigurationID))
+                            .Where(x => configsIDToRemove.Contains(x.AcGalsaroConfigurationID.ToUpper()))
                             .ToList();
 
                         _dbContext.AcSmartUpdaterGalsaro.RemoveRange(smartUpdaterRecords);

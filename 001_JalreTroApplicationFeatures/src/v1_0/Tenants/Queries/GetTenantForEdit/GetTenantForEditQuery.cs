@@ -27,7 +27,6 @@ public class GetTenantForEditQuery : IRequest<Envelope<GetTenantForEditResponse>
         {
             _dbContext = dbContext;
             _identityOptions = identityOptions;
-            DisablePasswordComplexity();
         }
 
 

@@ -144,7 +144,7 @@ public class CompareSupGoodsReceiveNoteListHandler : IRequestHandler<CompareSupG
 
                         // On later rows IsAllMatch can only be cleared and never set back to true.
                         // These rows do not compare the supplier or stock department again.
-                        if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y")
+                        if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y" || compareResponse.DetailsList.Last().IsMatchDocMismatch == "Y")
                         {
                             compareResponse.IsAllMatch = false;
                         }

@@ -60,7 +60,8 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     public async Task J11_the_erp_companies_and_users_of_the_tenant_come_from_its_erp_database()
     {
         var companies = await Get("/api/v1.0/Functions/GetERPCompanyProfileList");
-        var users = await Get("/api/v1.0/Functions/GetGalsaRoUserList");
+        var users = await ErpFixture.Payload(await _erp.Client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "/api/v1.0/Functions/GetGalsaRoUserList")
+            { Headers = { Authorization = new("Bearer", _erp.Token) } }));
 
         JsonElement Config(JsonElement list) => list.GetProperty("erpCompanyProfiles").EnumerateArray()
             .SelectMany(t => t.GetProperty("galsaroConfigs").EnumerateArray()).Single(c => c.GetProperty("id").GetString() == _erp.ConfigurationId);

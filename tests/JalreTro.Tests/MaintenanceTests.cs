@@ -156,7 +156,8 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
             new Dictionary<string, string?> { ["ConnectionStrings:MultiTenantSharedDbConnection"] = shared.Replace("Database=JalreTro;", "Database=JalreTroVersion;") })));
         var client = own.CreateClient();
         var check = await client.PostAsJsonAsync(Functions + "CheckVersion", new { });
-        var sandbox = await client.PostAsJsonAsync(Functions + "UpdateSystemSetting", new { isSandbox = true });
+        var sandbox = await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, Functions + "UpdateSystemSetting")
+            { Content = JsonContent.Create(new { isSandbox = true }), Headers = { Authorization = new("Bearer", await SignIn(client)) } });
         var version = (await (await client.PostAsJsonAsync(Functions + "GetSystemVersion", new { })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");
         var login = await client.PostAsJsonAsync("/api/v1.0/account/Account/Login", new { email = "admin@jalretro.local", password = "Admin@12345" });
         var update = (await (await client.PostAsJsonAsync(Functions + "UpdateScript", new { })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("payload");

@@ -20,12 +20,13 @@ using System.Threading.Tasks;
 namespace JalreTro.WebAPI.Controllers.v1_0;
 
 [Route("api/v1.0/[controller]")]
-[AllowAnonymous]
+[Authorize]
 public class FunctionsController : ApiController
 {
     [ProducesResponseType(typeof(ApiSuccessResponse<GetAccessTokenResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(GetAccessToken))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetAccessToken(GetAccessTokenQuery request)
     {
         Envelope<GetAccessTokenResponse> response = await Sender.Send(request);
@@ -36,6 +37,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetAccessWebTokenResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(GetAccessWebToken))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetAccessWebToken(GetAccessWebTokenQuery request)
     {
         Envelope<GetAccessWebTokenResponse> response = await Sender.Send(request);
@@ -46,6 +48,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<TestConnectionResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(TestConnection))]
+    [AllowAnonymous]
     public async Task<IActionResult> TestConnection(TestConnectionCommand request)
     {
         Envelope<TestConnectionResponse> response = await Sender.Send(request);
@@ -55,6 +58,7 @@ public class FunctionsController : ApiController
         [ProducesResponseType(typeof(ApiSuccessResponse<GetInstanceNameResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(GetInstanceName))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetInstanceName(GetInstanceNameQuery request)
     {
         Envelope<GetInstanceNameResponse> response = await Sender.Send(request);
@@ -66,6 +70,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetSystemVersionResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(GetSystemVersion))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetSystemVersion(GetSystemVersionQuery request)
     {
         Envelope<GetSystemVersionResponse> response = await Sender.Send(request);
@@ -76,6 +81,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetDatabaseNameResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(GetDatabaseName))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetDatabaseName(GetDatabaseNameQuery request)
     {
         Envelope<GetDatabaseNameResponse> response = await Sender.Send(request);
@@ -86,6 +92,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<CheckUpdateResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(CheckUpdate))]
+    [AllowAnonymous]
     public async Task<IActionResult> CheckUpdate(CheckUpdateCommand request)
     {
         Envelope<CheckUpdateResponse> response = await Sender.Send(request);
@@ -96,6 +103,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<UpdateScriptResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(UpdateScript))]
+    [AllowAnonymous]
     public async Task<IActionResult> UpdateScript(UpdateScriptCommand request)
     {
         Envelope<UpdateScriptResponse> response = await Sender.Send(request);
@@ -116,6 +124,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<CheckVersionResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(CheckVersion))]
+    [AllowAnonymous]
     public async Task<IActionResult> CheckVersion(CheckVersionCommand request)
     {
         Envelope<CheckVersionResponse> response = await Sender.Send(request);
@@ -126,6 +135,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetCompanyProfileResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(GetCompanyProfile))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetCompanyProfile(GetCompanyProfileQuery request)
     {
         Envelope<GetCompanyProfileResponse> response = await Sender.Send(request);
@@ -136,6 +146,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetERPCompanyProfileListResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpGet(nameof(GetERPCompanyProfileList))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetERPCompanyProfileList()
     {
         Envelope<GetERPCompanyProfileListResponse> response = await Sender.Send(new GetERPCompanyProfileListQuery());
@@ -154,6 +165,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetWelroNiaConnectionListResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpGet(nameof(GetWelroNiaConnectionList))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetWelroNiaConnectionList()
     {
         Envelope<GetWelroNiaConnectionListResponse> response = await Sender.Send(new GetWelroNiaConnectionListQuery());
@@ -164,6 +176,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetWelroNiaConnectionListResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost("GetWelroNiaConnectionFilterList")]
+    [AllowAnonymous]
     public async Task<IActionResult> GetWelroNiaConnectionList(GetWelroNiaConnectionListQuery request)
     {
         Envelope<GetWelroNiaConnectionListResponse> response = await Sender.Send(request);
@@ -174,6 +187,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetWelroNiaAppVersionListResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(GetWelroNiaAppVersionList))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetWelroNiaAppVersionList(GetWelroNiaAppVersionListQuery request)
     {
         Envelope<GetWelroNiaAppVersionListResponse> response = await Sender.Send(request);
@@ -184,6 +198,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<GetWelroNiaAppLatestVersionResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(GetWelroNiaAppLatestVersion))]
+    [AllowAnonymous]
     public async Task<IActionResult> GetWelroNiaAppLatestVersion(GetWelroNiaAppLatestVersionQuery request)
     {
         Envelope<GetWelroNiaAppLatestVersionResponse> response = await Sender.Send(request);
@@ -194,6 +209,7 @@ public class FunctionsController : ApiController
     [ProducesResponseType(typeof(ApiSuccessResponse<CheckWelroNiaAppVersionResponse>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiErrorResponse), StatusCodes.Status500InternalServerError)]
     [HttpPost(nameof(CheckWelroNiaAppVersion))]
+    [AllowAnonymous]
     public async Task<IActionResult> CheckWelroNiaAppVersion(CheckWelroNiaAppVersionCommand request)
     {
         Envelope<CheckWelroNiaAppVersionResponse> response = await Sender.Send(request);

@@ -46,7 +46,7 @@ public partial class WelroNiaController : ApiController
     public async Task<IActionResult> GetStockTakeDetailsList(GetStockTakeDetailsListQuery request)
     {
         Envelope<GetStockTakeDetailsListResponse> response = await Sender.Send(request);
-        return Ok(response);
+        return TryGetResult(response);
     }
     /// <summary>
     /// Completing needs CanCompleteStockTake, a policy separate from the edit one, so being able to

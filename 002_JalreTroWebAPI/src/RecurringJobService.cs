@@ -72,14 +72,21 @@ public class RecurringJobService : IRecurringJobService
                 .Select(j => j.JobId)
                 .ToHashSet();
 
-            // A job that throws stops the loop and the whole load, and only the jobs added before
-            // it stay scheduled. Ids with no matching case below are still recorded as managed.
+            // A job that throws is skipped and the remaining jobs are still added. Ids with no
+            // matching case below are still recorded as managed.
             foreach (var jobConfig in jobConfiguration.Jobs)
             {
                 if (jobConfig.Enabled)
                 {
-                    AddOrUpdateJob(jobConfig, options);
-                    _managedJobIds.Add(jobConfig.JobId);
+                    try
+                    {
+                        AddOrUpdateJob(jobConfig, options);
+                        _managedJobIds.Add(jobConfig.JobId);
+                    }
+                    catch (Exception)
+                    {
+                        // AddOrUpdateJob has already logged the error.
+                    }
                 }
             }
 

@@ -136,9 +136,10 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                 }
                 catch (Exception ex)
                 {
-                    // The failure is logged with the exception and the request as JSON. The method
-                    // then carries on and returns Ok with zero totals and an empty list.
+                    // The failure is logged with the exception and the request as JSON, then
+                    // returned as a server error.
                     await _exceptionLogService.LogExceptionError("GetSupGoodsReceiveRecordList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetSupGoodsReceiveRecordListResponse>.Result.ServerError(ex.Message);
                 }
 
                 // CurrentPage and TotalRowsPerPage echo the request. SyncedDate is the server's

@@ -72,8 +72,7 @@ public class GetGalsaRoCompanyListHandler : IRequestHandler<GetGalsaRoCompanyLis
             List<GalsaRoCompany> processCList = new List<GalsaRoCompany>();
 
             string connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection")!;
-            // Query failures are logged and not rethrown, so the handler still returns Ok, with an
-            // empty list.
+            // Query failures are logged and returned as a server error.
             try
             {
                 TransactionScopeOption transactionScopeOption = TransactionScopeOption.Required;
@@ -115,9 +114,10 @@ public class GetGalsaRoCompanyListHandler : IRequestHandler<GetGalsaRoCompanyLis
             {
                 // Log specific transaction errors.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoCompanyList", "Handle", JsonConvert.SerializeObject(innerEx), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoCompanyListResponse>.Result.ServerError(innerEx.Message, false);
             }
 
-            // SyncedDate is taken in UTC, after the query has finished or failed.
+            // SyncedDate is taken in UTC, after the query has finished.
             GetGalsaRoCompanyListResponse response = new GetGalsaRoCompanyListResponse
             {
                 CheckWelroNiaSetup = welroNiaConn,

@@ -21,8 +21,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo;
 
 /// <summary>
 /// Looks up the supplier purchase cost of one stock item in the company's own accounting database.
-/// A failed lookup is logged and still answered Ok with IsStockFound false and a cost of 0, so the
-/// caller cannot tell it apart from an item with no cost.
+/// A failed lookup is logged and answered with a server error; an item with no cost is
+/// answered Ok with IsStockFound false and a cost of 0.
 /// </summary>
 public class GetGalsaRoStockCostHandler : IRequestHandler<GetGalsaRoStockCostQuery, Envelope<GetGalsaRoStockCostResponse>>
 {
@@ -131,6 +131,7 @@ public class GetGalsaRoStockCostHandler : IRequestHandler<GetGalsaRoStockCostQue
 			catch (Exception ex)
 			{
 				await _exceptionLogService.LogExceptionError("GetGalsaRoStockCostBySupplier", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+				return Envelope<GetGalsaRoStockCostResponse>.Result.ServerError(ex.Message, false);
 			}
 
 			GetGalsaRoStockCostResponse response = new GetGalsaRoStockCostResponse

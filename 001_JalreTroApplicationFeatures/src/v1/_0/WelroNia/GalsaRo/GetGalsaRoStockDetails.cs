@@ -24,7 +24,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo;
 
 /// <summary>
 /// Fetches one stock item's details by stock ID and unit of measure from the shared multi-tenant
-/// database. A not-found or failed lookup is still answered Ok, with IsStockFound false.
+/// database. A not-found lookup is answered Ok, with IsStockFound false; a failed lookup is
+/// answered with a server error.
 /// </summary>
 public class GetGalsaRoStockDetailsHandler : IRequestHandler<GetGalsaRoStockDetailsQuery, Envelope<GetGalsaRoStockDetailsResponse>>
 {
@@ -118,6 +119,7 @@ public class GetGalsaRoStockDetailsHandler : IRequestHandler<GetGalsaRoStockDeta
                 // Failures are logged under this name, with the request serialised alongside the
                 // exception.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoStockDetailsByCompany", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoStockDetailsResponse>.Result.ServerError(ex.Message, false);
             }
 
             GetGalsaRoStockDetailsResponse response = new GetGalsaRoStockDetailsResponse

@@ -168,9 +168,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // The error is logged and swallowed. The response below is still Ok, with
-                    // whatever stockQtyDetails held when the query stopped.
+                    // The error is logged and returned as a server error.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoStockQtyDetails", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoStockQtyDetailsResponse>.Result.ServerError(ex.Message, false);
                 }
 
                 GetGalsaRoStockQtyDetailsResponse response = new GetGalsaRoStockQtyDetailsResponse()

@@ -29,8 +29,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
     }
 
     /// <summary>
-    /// There is no found flag. An empty list can mean no lines, a connection that is not set up, or
-    /// a logged query failure; CheckWelroNiaSetup separates out the second case.
+    /// There is no found flag. An empty list can mean no lines or a connection that is not set up;
+    /// CheckWelroNiaSetup separates out the second case.
     /// </summary>
     public class GetGalsaRoStockTransitDListResponse
     {
@@ -160,9 +160,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // The error is logged and not rethrown. The response is still Ok, with the
-                    // list left empty.
+                    // The error is logged and returned as a server error.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoStockTransitDList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoStockTransitDListResponse>.Result.ServerError(ex.Message, false);
                 }
 
                 GetGalsaRoStockTransitDListResponse response = new GetGalsaRoStockTransitDListResponse()

@@ -33,7 +33,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
         public GalsaRoSupPOMForGRR SupPOMasterForGRR { get; set; } = new GalsaRoSupPOMForGRR();
         /// <summary>
         /// Callers should test IsMasterFound, not the master object. The master can be null when no
-        /// row matched, or an empty default instance when setup is missing or the read failed.
+        /// row matched, or an empty default instance when setup is missing.
         /// </summary>
         public bool IsMasterFound { get; set; } = false;
     }
@@ -130,9 +130,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex1)
                 {
-                    // A failure is logged and not rethrown. If the query threw before assigning,
-                    // the empty default master remains and IsMasterFound stays false.
+                    // A failure is logged and returned as a server error.
                     await this.exceptionLogService.LogExceptionError("GetGalsaRoSupPOM", "Handle", JsonConvert.SerializeObject(ex1), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoSupPurchaseOrderMForGRRResponse>.Result.ServerError(ex1.Message, IsShowContactSupport: false);
                 }
 
                 var response = new GetGalsaRoSupPurchaseOrderMForGRRResponse

@@ -23,7 +23,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 {
     /// <summary>
     /// Handles the query for a supplier's purchase orders for goods receipt. Setup problems return
-    /// early. Database failures are logged, and the caller still gets Ok with an empty list.
+    /// early. Database failures are logged and answered with a server error.
     /// </summary>
     public class GetGalsaRoSupPurchaseOrderMListForGRRHandler : IRequestHandler<GetGalsaRoSupPurchaseOrderMListForGRRQuery, Envelope<GetGalsaRoSupPurchaseOrderMListForGRRResponse>>
     {
@@ -72,8 +72,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                     return Envelope<GetGalsaRoSupPurchaseOrderMListForGRRResponse>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection));
                 }
 
-                // Declared outside the inner try so that a failed query still leaves an empty,
-                // non-null list for the response.
+                // Declared outside the inner try so that the response below can use it.
                 List<GalsaRoSupPOMForGRR> processSPOMList = new List<GalsaRoSupPOMForGRR>();
                 // The orders are read from the shared database named in configuration, not from a
                 // per-connection database.
@@ -140,10 +139,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // The error is logged, not rethrown, so the list stays empty and the handler
-                    // still returns Ok. If logging itself throws, the outer catch turns that into
-                    // a server error.
+                    // The error is logged and returned as a server error. If logging itself throws,
+                    // the outer catch turns that into a server error.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoSupPOMList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoSupPurchaseOrderMListForGRRResponse>.Result.ServerError(ex.Message);
                 }
 
                 GetGalsaRoSupPurchaseOrderMListForGRRResponse response2 = new GetGalsaRoSupPurchaseOrderMListForGRRResponse

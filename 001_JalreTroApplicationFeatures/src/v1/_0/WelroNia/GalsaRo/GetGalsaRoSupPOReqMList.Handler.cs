@@ -60,8 +60,7 @@ public class GetGalsaRoSupQuotationReqMListHandler : IRequestHandler<GetGalsaRoS
             var processSQRMList = new List<GalsaRoSupQRM>();
             var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-            // Failures here are logged, not rethrown, so the caller still gets Ok with an empty
-            // list.
+            // Failures here are logged and returned to the caller as a server error.
             try
             {
                 // AsyncFlowOption.Enabled lets the ambient transaction flow across the await
@@ -116,9 +115,10 @@ public class GetGalsaRoSupQuotationReqMListHandler : IRequestHandler<GetGalsaRoS
             catch (Exception ex)
             {
                 await _exceptionLogService.LogExceptionError("GetGalsaRoSupQRMList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoSupQuotationReqMListResponse>.Result.ServerError(ex.Message);
             }
 
-            // SyncedDate is taken in UTC after the read, even when the read failed.
+            // SyncedDate is taken in UTC after the read.
             var response = new GetGalsaRoSupQuotationReqMListResponse() { CheckWelroNiaSetup = checkWelroNiaSetup, SupQRMList = processSQRMList, SyncedDate = DateTime.UtcNow };
 
             return Envelope<GetGalsaRoSupQuotationReqMListResponse>.Result.Ok(response);

@@ -10,7 +10,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo;
 
 /// <summary>
 /// Returned by the quotation-request header query. SupQRMList stays empty when the tenant is not
-/// set up or the read fails.
+/// set up.
 /// </summary>
 public class GetGalsaRoSupQuotationReqMListResponse
 {

@@ -153,12 +153,12 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex1)
                 {
-                    // A failure while reading is logged and not rethrown. The handler goes on and
-                    // returns Ok with an empty list and a fresh SyncedDate.
+                    // A failure while reading is logged and returned as a server error.
                     await this.exceptionLogService.LogExceptionError("GetGalsaRoSupPODList", "Handle", JsonConvert.SerializeObject(ex1), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoSupPurchaseOrderDListResponse>.Result.ServerError(ex1.Message, IsShowContactSupport: false);
                 }
 
-                // SyncedDate is stamped in UTC after the read, whether or not the read succeeded.
+                // SyncedDate is stamped in UTC after the read.
                 var response = new GetGalsaRoSupPurchaseOrderDListResponse
                 {
                     CheckWelroNiaSetup = checkWelroNiaSetupResponse,

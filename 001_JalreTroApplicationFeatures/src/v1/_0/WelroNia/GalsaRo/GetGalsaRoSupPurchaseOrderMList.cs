@@ -24,7 +24,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
     /// <summary>
     /// Handles the query for a supplier's purchase orders, optionally narrowed to those relevant to
     /// goods receipt. The flow matches the goods-receipt list: setup problems return early, and
-    /// query failures yield Ok with an empty list.
+    /// query failures yield a server error.
     /// </summary>
     public class GetGalsaRoSupPurchaseOrderMListHandler : IRequestHandler<GetGalsaRoSupPurchaseOrderMListQuery, Envelope<GetGalsaRoSupPurchaseOrderMListResponse>>
     {
@@ -71,8 +71,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                     return Envelope<GetGalsaRoSupPurchaseOrderMListResponse>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection));
                 }
 
-                // Kept outside the inner try so that a failed query still leaves an empty list in
-                // the response.
+                // Declared outside the inner try so that the response below can use it.
                 List<GalsaRoSupPOM> processSPOMList = new List<GalsaRoSupPOM>();
                 string connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
@@ -137,9 +136,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 }
                 catch (Exception ex)
                 {
-                    // A failure here is logged and swallowed. The response is still Ok, with an
-                    // empty list and a fresh SyncedDate.
+                    // A failure here is logged and returned as a server error.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoSupPOMList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetGalsaRoSupPurchaseOrderMListResponse>.Result.ServerError(ex.Message);
                 }
 
                 GetGalsaRoSupPurchaseOrderMListResponse response2 = new GetGalsaRoSupPurchaseOrderMListResponse

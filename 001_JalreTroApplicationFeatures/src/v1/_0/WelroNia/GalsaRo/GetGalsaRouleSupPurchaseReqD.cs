@@ -100,13 +100,14 @@ public class GetGalsaRoSupPurchaseReqDListHandler : IRequestHandler<GetGalsaRoSu
             }
             catch (Exception ex)
             {
-                // A query failure is logged with the serialized exception and request. The handler
-                // then carries on and still returns Ok.
+                // A query failure is logged with the serialized exception and request, then
+                // returned as a server error.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoSupPODList", "Handle",
            JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoSupPurchaseReqDListResponse>.Result.ServerError(ex.Message);
             }
 
-            // SyncedDate is stamped in UTC even when the query failed and the list is empty.
+            // SyncedDate is stamped in UTC when the response is built.
             var response = new GetGalsaRoSupPurchaseReqDListResponse
             {
                 CheckWelroNiaSetup = checkWelroNiaSetupResponse,

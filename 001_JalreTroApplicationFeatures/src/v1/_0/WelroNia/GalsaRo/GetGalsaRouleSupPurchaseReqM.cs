@@ -97,12 +97,13 @@ public class GetGalsaRoSupPurchaseReqMListHandler : IRequestHandler<GetGalsaRoSu
             }
             catch (Exception ex)
             {
-                // Logs and swallows the failure, so callers receive Ok with an empty SupPRMList.
+                // Logs the failure and returns it as a server error.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoSupPRMList", "Handle",
            JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoSupPurchaseReqMListResponse>.Result.ServerError(ex.Message);
             }
 
-            // SyncedDate is the UTC time of this response, set whether or not the query succeeded.
+            // SyncedDate is the UTC time of this response.
             var response = new GetGalsaRoSupPurchaseReqMListResponse
             {
                 CheckWelroNiaSetup = checkWelroNiaSetupResponse,

@@ -51,7 +51,6 @@ public class GetGalsaRoSupQuotationReqDListHandler : IRequestHandler<GetGalsaRoS
                 return Envelope<GetGalsaRoSupQuotationReqDListResponse>.Result.BadRequest(strErrorMessage);
             }
 
-            // Left empty when the query fails, since that failure is logged, not rethrown.
             var processSQRDList = new List<GalsaRoSupQRD>();
             var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
@@ -90,10 +89,10 @@ public class GetGalsaRoSupQuotationReqDListHandler : IRequestHandler<GetGalsaRoS
             }
             catch (Exception ex)
             {
-                // After logging, execution falls through and returns Ok with whatever list was
-                // built.
+                // After logging, the failure is answered with a server error.
                 await _exceptionLogService.LogExceptionError("GetGalsaRoSupQRDList", "Handle",
            JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetGalsaRoSupQuotationReqDListResponse>.Result.ServerError(ex.Message);
             }
 
             var response = new GetGalsaRoSupQuotationReqDListResponse

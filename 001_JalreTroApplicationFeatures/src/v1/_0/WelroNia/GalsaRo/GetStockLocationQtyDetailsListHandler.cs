@@ -109,12 +109,12 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
                 {
                     // The exception and the request are both serialized to JSON for the log entry.
                     await _exceptionLogService.LogExceptionError("GetGalsaRoStockLocationQtyDetailsList", "Handle", Newtonsoft.Json.JsonConvert.SerializeObject(exSql), Newtonsoft.Json.JsonConvert.SerializeObject(request)); 
+                    return Envelope<GetStockLocationQtyDetailsListResponse>.Result.ServerError(exSql.Message, false);
                 }
 
          
  
-                // SyncedDate is stamped in UTC when the response is built, even after a failed
-                // query.
+                // SyncedDate is stamped in UTC when the response is built.
                 var response = new GetStockLocationQtyDetailsListResponse
                 {
                     CheckWelroNiaSetup = checkWelroNiaSetup,

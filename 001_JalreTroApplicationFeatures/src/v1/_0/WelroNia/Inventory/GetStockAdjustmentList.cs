@@ -129,6 +129,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 catch (Exception ex)
                 {
                     await _exceptionLogService.LogExceptionError("GetStockAdjustmentList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetStockAdjustmentListResponse>.Result.ServerError(ex.Message, false);
                 }
 
                 // Paging fields echo the request. SyncedDate is the time this response was built,

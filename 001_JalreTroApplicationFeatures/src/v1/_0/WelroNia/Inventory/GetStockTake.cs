@@ -147,15 +147,15 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 }
                 catch (Exception ex)
                 {
-                    // A failure anywhere in the procedure call is logged here and not rethrown, so
-                    // the caller still gets an Ok response with an empty page and zero totals.
+                    // A failure anywhere in the procedure call is logged here and returned as a
+                    // server error.
                     await _exceptionLogService.LogExceptionError("GetStockTakeList", "Handle",
                         JsonConvert.SerializeObject(ex),
                         JsonConvert.SerializeObject(request));
+                    return Envelope<GetStockTakeListResponse>.Result.ServerError(ex.Message, false);
                 }
 
-                // Built even after a logged failure, echoing the requested page number and rows
-                // per page.
+                // Echoes the requested page number and rows per page.
                 var response = new GetStockTakeListResponse
                 {
                     CheckWelroNiaSetup = checkWelroNiaSetupResponse,

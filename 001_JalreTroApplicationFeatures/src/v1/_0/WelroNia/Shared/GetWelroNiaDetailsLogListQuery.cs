@@ -80,8 +80,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
 
                 var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-                // A failure in the procedure call is logged and swallowed. The handler then still
-                // returns Ok with an empty page and zero totals.
+                // A failure in the procedure call is logged and returned as a server error.
                 try
                 {
                     using (var tranScope = new TransactionScope(
@@ -133,6 +132,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
                 catch (Exception ex)
                 {
                     await _exceptionLogService.LogExceptionError("GetStoc2GoDetailsLogList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetWelroNiaDetailsLogListResponse>.Result.ServerError(ex.Message, false);
                 }
 
                 // CurrentPage and TotalRowsPerPage echo the request, not values returned by the

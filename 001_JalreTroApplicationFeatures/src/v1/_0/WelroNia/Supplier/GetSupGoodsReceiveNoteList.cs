@@ -98,8 +98,7 @@ public class GetSupGoodsReceiveNoteListHandler : IRequestHandler<GetSupGoodsRece
             List<SupGoodsReceiveNoteERP> processSupGoodsReceiveNoteList = new List<SupGoodsReceiveNoteERP>();
             string connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
-            // A failure in this block is logged, and the handler still returns Ok with an empty
-            // page and zero totals rather than an error.
+            // A failure in this block is logged and returned as a server error.
             try
             {
                 // Async flow must stay enabled because the body awaits; without it the ambient
@@ -145,6 +144,7 @@ public class GetSupGoodsReceiveNoteListHandler : IRequestHandler<GetSupGoodsRece
             catch (Exception ex)
             {
                 await _exceptionLogService.LogExceptionError("GetSupGoodsReceiveNoteList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetSupGoodsReceiveNoteListResponse>.Result.ServerError(ex.Message, false);
             }
 
             // Paging echoes the requested page and size, while the totals come from the procedure.

@@ -126,9 +126,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 }
                 catch (Exception ex)
                 {
-                    // Failures inside the scope are logged and not rethrown. The reply is still
-                    // Ok, with an empty item list and both totals at 0.
+                    // Failures inside the scope are logged and returned as a server error.
                     await _exceptionLogService.LogExceptionError("GetSupGoodsReturnNoteList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<GetSupGoodsReturnNoteListResponse>.Result.ServerError(ex.Message);
                 }
 
                 GetSupGoodsReturnNoteListResponse response = new()

@@ -127,9 +127,9 @@ public class GetSupPurchaseOrderListHandler : IRequestHandler<GetSupPurchaseOrde
             }
             catch (Exception ex)
             {
-                // A query failure is logged and does not end the request. The response below is
-                // still Ok, with an empty page and zero totals.
+                // A query failure is logged and returned as a server error.
                 await _exceptionLogService.LogExceptionError("GetSupPurchaseOrderList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetSupPurchaseOrderListResponse>.Result.ServerError(ex.Message, false);
             }
 
             #region Response

@@ -124,6 +124,7 @@ public class GetSupPurchaseReqListHandler : IRequestHandler<GetSupPurchaseReqLis
             catch (Exception ex)
             {
                 await _exceptionLogService.LogExceptionError("GetSupPurchaseReqList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                return Envelope<GetSupPurchaseReqListResponse>.Result.ServerError(ex.Message, false);
             }
 
             // CurrentPage and TotalRowsPerPage repeat the request values rather than anything the

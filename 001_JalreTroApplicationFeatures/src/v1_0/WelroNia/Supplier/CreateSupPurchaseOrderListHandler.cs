@@ -280,8 +280,8 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
         /// Reports whether the document's master row exists and whether its stored TotalItem and
         /// summed line quantity equal the expected values. The LEFT JOIN keeps a master row with no
         /// lines, whose quantity then reads 0 through ISNULL. Grouping by the master's own columns
-        /// yields one row per document. Any exception is reported as not found, so the caller goes
-        /// on to insert.
+        /// yields one row per document. Any exception is passed on, so the caller does not go on to
+        /// insert.
         /// </summary>
         private async Task<(bool exists, bool totalsMatch, decimal existingTotalItems, decimal existingTotalQuantity, string postMID)> CheckExistingDocumentWithTotals(SqlConnection connection, string documentMID, decimal expectedTotalItems, decimal expectedTotalQuantity)
         {
@@ -316,8 +316,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
             }
             catch (Exception)
             {
-                // Assume document doesn't exist to allow processing
-                return (exists: false, totalsMatch: false, 0, 0, "");
+                throw;
             }
         }
         /// <summary>

@@ -323,8 +323,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         /// <summary>
         /// Looks up a header by ID and returns its TotalItem and the sum of its line quantities. It
-        /// also reports whether both equal the expected values. A missing document and any error
-        /// both give (false, false, 0, 0), so the caller cannot tell them apart.
+        /// also reports whether both equal the expected values. A missing document gives
+        /// (false, false, 0, 0); any error is passed on to the caller.
         /// </summary>
         private async Task<(bool exists, bool isMatching, decimal totalItems, decimal totalQuantity)> CheckExistingDocumentWithTotals(
             SqlConnection connection, 
@@ -367,8 +367,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             }
             catch
             {
-                // Any failure of the lookup reads as "no document".
-                return (false, false, 0, 0);
+                // Any failure of the lookup is passed on, so it is not read as "no document".
+                throw;
             }
         }
 

@@ -274,9 +274,8 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
     }
 
     /// <summary>
-    /// Any error during this lookup is reported as "not found", so the handler falls through to the
-    /// create path. If the header does exist, the insert then fails with unique key error 2627 and
-    /// is reported as an error rather than as skipped or edited.
+    /// Any error during this lookup is passed on rather than reported as "not found", so the
+    /// handler does not fall through to the create path.
     /// </summary>
     private async Task<(bool exists, bool matching, decimal existingTotalItems, decimal existingTotalQuantity, string existingPostMID)> CheckExistingDocumentWithTotals(
        SqlConnection connection, string documentMID, decimal expectedTotalItems, decimal expectedTotalQuantity)
@@ -321,7 +320,7 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
         }
         catch
         {
-            return (false, false, 0m, 0m, "");
+            throw;
         }
     }
 

@@ -453,8 +453,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         /// <summary>
         /// Returns whether the master row exists, its stored TotalItem, the sum of stored detail
-        /// quantities and PostMID. Any exception is reported as "not found", so that document is
-        /// then treated as new.
+        /// quantities and PostMID. Any exception is passed on, so that document is not treated as
+        /// new.
         /// </summary>
         private async Task<(bool documentExists, bool isMatching, decimal existingTotalItems, decimal existingTotalQuantity, string postMID)>
       CheckExistingDocumentWithTotals(SqlConnection connection, string documentMID, decimal expectedTotalItems, decimal expectedTotalQuantity)
@@ -496,7 +496,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             }
             catch
             {
-                return (false, false, 0m, 0m, "");
+                throw;
             }
         }
 

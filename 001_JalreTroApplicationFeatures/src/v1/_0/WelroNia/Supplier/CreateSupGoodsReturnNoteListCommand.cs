@@ -442,8 +442,8 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
     /// Finds out whether a master row with this MID already exists and whether its totals match.
     /// TotalItem is compared with the stored master TotalItem, not with a count of detail rows. For
     /// example, a request with 3 items and quantities 2 + 1.5 + 4 = 7.5 matches a stored row
-    /// holding 3 and 7.5. Any exception is reported as "not existing", so the note then goes on to
-    /// be inserted.
+    /// holding 3 and 7.5. Any exception is passed on, so it is not reported as "not existing" and
+    /// the note is not inserted.
     /// </summary>
     private async Task<(bool Exists, bool IsMatching, decimal ExistingTotalItems, decimal ExistingTotalQuantity, string PostMID)> CheckExistingDocumentWithTotals(
     SqlConnection connection,
@@ -482,7 +482,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
         }
         catch
         {
-            return (false, false, 0, 0, "");
+            throw;
         }
     }
 

@@ -632,9 +632,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
             }
             catch
             {
-                // A failed lookup reports "not found", so the caller goes on as if the document
+                // A failed lookup is passed on, so the caller does not go on as if the document
                 // were new.
-                return (false, false, 0, 0, "");
+                throw;
             }
         }
 

@@ -350,8 +350,8 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
 
     /// <summary>
     /// The lookup goes through the EF context rather than the passed connection. Any error while
-    /// querying is swallowed and reported as "not found", so the caller will then attempt the
-    /// insert. A found row returns its PostMID; a missing one returns an empty string.
+    /// querying is passed on, so it is not reported as "not found" and no insert is attempted.
+    /// A found row returns its PostMID; a missing one returns an empty string.
     /// </summary>
     private async Task<(bool exists, string postMID)> CheckExistingDocumentWithTotals(SqlConnection connection, string documentMID)
     {
@@ -370,7 +370,7 @@ public async Task<Envelope<SyncResponseWelroNia>> Handle(CreateSupGoodsReceiveRe
         }
         catch
         {
-            return (false, "");
+            throw;
         }
     }
 

@@ -118,10 +118,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Customer
                             }
 
                             // Once false, IsAllMatch stays false, because later rows can only
-                            // clear it. Later rows test only the missing and quantity flags. The
-                            // match-doc flag and the header IDs are judged on the document's first
-                            // row alone.
-                            if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y")
+                            // clear it. Later rows test the missing, quantity and match-doc flags.
+                            // The header IDs are judged on the document's first row alone.
+                            if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y" || details.IsMatchDocMismatch == "Y")
                             {
                                 existingMid.IsAllMatch = false;
                             }

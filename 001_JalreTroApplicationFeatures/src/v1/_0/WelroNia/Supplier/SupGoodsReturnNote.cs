@@ -209,7 +209,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                     // IsAllMatch is only ever cleared here, never set back to
                                     // true. One missing or mismatched row marks the whole document
                                     // as not matching.
-                                    if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y")
+                                    if (details.IsMissingInGalsaRo == "Y" || details.IsQuantityMismatch == "Y" || details.IsMatchDocMismatch == "Y")
                                     {
                                         exist.IsAllMatch = false;
                                     }

@@ -28,7 +28,7 @@ public class AssignStockTakeMasterListCommandValidator : AbstractValidator<Assig
         // An empty list fails this rule, and the message names the stock-take as required.
         RuleFor(v => v.DocumentMIDList)
             .Cascade(CascadeMode.Stop)
-            .Must(v => v.Count > 0).WithMessage(m => string.Format(
+            .Must(v => v != null && v.Count > 0).WithMessage(m => string.Format(
                 AppResources.Resource.Item_IsRequired,
                 string.Format(AppResources.Resource.WelroNia_StockTake)));
     }

@@ -19,18 +19,18 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
             // Stop means the count-match check only runs when the list has at least one transfer.
             RuleFor(v => v.StockTransitList).Cascade(CascadeMode.Stop)
-            .Must(v => v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.WelroNia_StockTransit)))
+            .Must(v => v != null && v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.WelroNia_StockTransit)))
             .Must(list =>
                 // 確保所有 TotalItem 都等於對應的 DetailList 長度
-                list.All(x => x.TotalItem == x.StockTransitDList.Count)
+                list.All(x => x.TotalItem == (x.StockTransitDList?.Count ?? 0))
             ).WithMessage(m => {
                 string mismatch = Resource.Item_ANotSameB;
                 // The message looks up the first mismatched transfer again, so only that one is
                 // reported even when several mismatch. For example, TotalItem 3 with 2 lines gives
                 // "[MID] - TotalItem(3)" against "Details List Count(2)".
-                string aValue = $"[{m.StockTransitList.FirstOrDefault(x => x.TotalItem != x.StockTransitDList.Count)?.DocumentMID ?? "Unknown"}] - " +
-                                $"TotalItem({m.StockTransitList.FirstOrDefault(x => x.TotalItem != x.StockTransitDList.Count)?.TotalItem ?? 0})";
-                string bValue = $"Details List Count({m.StockTransitList.FirstOrDefault(x => x.TotalItem != x.StockTransitDList.Count)?.StockTransitDList.Count ?? 0})";
+                string aValue = $"[{m.StockTransitList.FirstOrDefault(x => x.TotalItem != (x.StockTransitDList?.Count ?? 0))?.DocumentMID ?? "Unknown"}] - " +
+                                $"TotalItem({m.StockTransitList.FirstOrDefault(x => x.TotalItem != (x.StockTransitDList?.Count ?? 0))?.TotalItem ?? 0})";
+                string bValue = $"Details List Count({m.StockTransitList.FirstOrDefault(x => x.TotalItem != (x.StockTransitDList?.Count ?? 0))?.StockTransitDList?.Count ?? 0})";
 
                 return string.Format(mismatch, aValue, bValue);
             });

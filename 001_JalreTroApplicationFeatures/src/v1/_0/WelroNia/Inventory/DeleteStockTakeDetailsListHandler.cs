@@ -236,7 +236,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
             // At least one detail ID is required.
             RuleFor(v => v.DocumentDIDList)
-                .Must(v => v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format("Details List")));
+                .Must(v => v != null && v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format("Details List")));
         }
     }
 }

@@ -16,12 +16,12 @@ public class CreateSupGoodsReceiveNoteListCommandValidator : AbstractValidator<C
 
         // Cascade.Stop makes an empty list fail with only the "required" message, so the
         // item-count comparison runs only on a non-empty list.
-        RuleFor(v => v.SupGoodsReceiveNoteList).Cascade(CascadeMode.Stop).Must(v => v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.WelroNia_GReceiveN)))
-            .Must(list => list.All(x => x.TotalItem == x.SupGoodsReceiveNoteDList.Count))
+        RuleFor(v => v.SupGoodsReceiveNoteList).Cascade(CascadeMode.Stop).Must(v => v != null && v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format(Resource.WelroNia_GReceiveN)))
+            .Must(list => list.All(x => x.TotalItem == (x.SupGoodsReceiveNoteDList?.Count ?? 0)))
             .WithMessage(m => string.Format(Resource.Item_ANotSameB,
-            $"[{m.SupGoodsReceiveNoteList.FirstOrDefault(x => x.TotalItem != x.SupGoodsReceiveNoteDList.Count)?.DocumentMID ?? "Unknown"}] - " +
-             $"TotalItem({m.SupGoodsReceiveNoteList.FirstOrDefault(x => x.TotalItem != x.SupGoodsReceiveNoteDList.Count)?.TotalItem ?? 0})",
-            $"Details List Count({m.SupGoodsReceiveNoteList.FirstOrDefault(x => x.TotalItem != x.SupGoodsReceiveNoteDList.Count)?.SupGoodsReceiveNoteDList.Count ?? 0})"));
+            $"[{m.SupGoodsReceiveNoteList.FirstOrDefault(x => x.TotalItem != (x.SupGoodsReceiveNoteDList?.Count ?? 0))?.DocumentMID ?? "Unknown"}] - " +
+             $"TotalItem({m.SupGoodsReceiveNoteList.FirstOrDefault(x => x.TotalItem != (x.SupGoodsReceiveNoteDList?.Count ?? 0))?.TotalItem ?? 0})",
+            $"Details List Count({m.SupGoodsReceiveNoteList.FirstOrDefault(x => x.TotalItem != (x.SupGoodsReceiveNoteDList?.Count ?? 0))?.SupGoodsReceiveNoteDList?.Count ?? 0})"));
 
         // Each document and detail line is checked separately, and messages are prefixed with its
         // MID or DID so a failure can be traced to its record.

@@ -77,7 +77,7 @@ public class GetWelroNiaAppVersionListQueryHandler : IRequestHandler<GetWelroNia
                     // Each release is scored against the app's current version. Releases older
                     // than the app get -1 and the matching one gets 0. Each release uses its own
                     // MinAPIVersion to decide between 1 and 2.
-                    log.VersionStatus = GetWelroNiaAppVersionListQueryHandler.GetVersionStatus(request.CurrentAppVersion, log.SystemVersion, sysVersion, log.MinAPIVersion); // App API Version, Backend API Version, Local System API Version
+                    log.VersionStatus = GetWelroNiaAppVersionListQueryHandler.GetVersionStatus(request.CurrentAppVersion, log.SystemVersion, sysVersion, log.MinAPIVersion ?? sysVersion); // App API Version, Backend API Version, Local System API Version
                 }
 
                 return Envelope<GetWelroNiaAppVersionListResponse>.Result.Ok(apiResponse.Payload.LogList);

@@ -59,9 +59,9 @@ namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Queries.GetAcce
 
             public async Task<Envelope<GetAccessRightsResponse>> Handle(GetAccessRightsQuery request, CancellationToken cancellationToken)
             {
-                var userId = _httpContextAccessor.GetUserId();
-                // Only the stored Id is lower-cased, so a user is found only when userId is
-                // already in lower case.
+                var userId = _httpContextAccessor.GetUserId()?.ToLower();
+                // Both the stored Id and userId are lower-cased, so the letter case of either does
+                // not matter.
                 var user = await _dbContext.Users.Where(u => u.Id.ToLower() == userId).FirstOrDefaultAsync();
 
                 // An unknown caller gets BadRequest and no module data.

@@ -42,7 +42,7 @@ namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Queries.GetUser
             // which ignores them.
             var userGroups = await _dbContext.AcTellaNexUserGroup.ToListAsync(cancellationToken);
 
-            string userId = _httpContextAccessor.GetUserId();
+            string userId = _httpContextAccessor.GetUserId()?.ToLower();
 
             // Looks up the caller's account. If nothing matches, BadRequest is returned and no
             // list is built.

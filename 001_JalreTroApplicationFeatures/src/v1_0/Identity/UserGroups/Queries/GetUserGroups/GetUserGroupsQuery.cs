@@ -42,7 +42,7 @@ namespace JalreTro.Application.Features.v1_0.Identity.UserGroups.Queries.GetUser
             public async Task<Envelope<GetUserGroupsResponse>> Handle(GetUserGroupsQuery request, CancellationToken cancellationToken)
             {
                 // Get current login user id.
-                string userId = _httpContextAccessor.GetUserId();
+                string userId = _httpContextAccessor.GetUserId()?.ToLower();
 
                 // The caller's account decides whether built-in groups are listed. If no account
                 // matches, BadRequest is returned before any group is read.

@@ -54,6 +54,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCre
                 .Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper())
                 .FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetCreditTermCountResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             if (request.IsExcludeDocumentNo)
             {
                 isExcludeDocumentNo = "Y"; 

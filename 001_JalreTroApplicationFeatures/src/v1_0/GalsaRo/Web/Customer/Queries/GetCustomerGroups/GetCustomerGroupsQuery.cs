@@ -67,6 +67,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCus
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations
                 .Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper())
                 .FirstOrDefaultAsync(cancellationToken);
+            if (galsaroConfig == null) return Envelope<GetCustomerGroupsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
 
             using var conn = new SqlConnection(galsaroConfig.GalsaroConStr.DecodeFromBase64());
 

@@ -34,6 +34,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCus
             AcGalsaroConfigurations galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
             && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetCustomerStatementsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             string customerSQL = "SELECT AcCustomerID AS CustomerID, AcCustomerName AS CustomerName, BillingContact1 AS PhoneNumber, BillingEmail AS Email, BillingAddress1 AS Address1, BillingAddress2 AS Address2, BillingAddress3 AS Address3, C.AcCurrencyID AS CurrencyID, CR.AcCurrencyDesc AS CurrencyDescription, C.AcTermID AS TermID, T.AcTermDesc AS TermDescription, C.PriceCode AS PriceCode FROM AcCustomer C LEFT JOIN AcTerm T ON C.AcTermID = T.AcTermID LEFT JOIN AcCurrency CR ON C.AcCurrencyID = CR.AcCurrencyID ";
 
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

@@ -31,6 +31,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Queries.GetCus
 
             AcGalsaroConfigurations galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
             && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetCustomerUDGroupsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
             string sql = "SELECT AcCusUDGroupID AS ID, AcCusUDGroupDesc AS Description FROM Acvw_popAcCusUDGroup;";
 
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

@@ -29,6 +29,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetArea
             // Initialize GalsaRo Connection
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken: cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetAreasResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
             {
                 // Define SQL Query

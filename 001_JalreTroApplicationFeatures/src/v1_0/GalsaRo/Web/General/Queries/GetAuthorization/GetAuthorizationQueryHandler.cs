@@ -28,6 +28,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetAuth
             // Initialize GalsaRo Connection
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken: cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetAuthorizationResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             string encryptedPassword = EncryptionService.EncryptData(request.Authorization, DataSecurityMethod.TripleDES_EldeNix);
 
             response.result = false;

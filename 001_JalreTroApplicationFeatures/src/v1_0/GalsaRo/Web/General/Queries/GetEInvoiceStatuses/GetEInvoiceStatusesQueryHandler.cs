@@ -25,6 +25,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetEInv
             GetEInvoiceStatusesResponse response = new GetEInvoiceStatusesResponse();
             response.eInvoiceStatusList = new List<ItemInfo>();
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetEInvoiceStatusesResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
             // DisplaySeqFlow is both the sort key and the DisplaySeq value returned, so callers
             // can re-sort without another query.
             string eInvoiceStatusSQL = "SELECT AcEInvoiceDocumentFlowID AS ID, AcEInvoiceDocumentFlowDesc AS Description, DisplaySeqFlow AS DisplaySeq FROM Acvw_AcEInvoiceDocumentFlow ORDER BY DisplaySeqFlow;";

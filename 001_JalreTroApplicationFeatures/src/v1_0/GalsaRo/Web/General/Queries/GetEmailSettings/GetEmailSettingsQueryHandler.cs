@@ -22,6 +22,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetEmai
             GetEmailSettingsResponse response = new GetEmailSettingsResponse();
             response.emailSettings = new List<ItemInfo>();
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetEmailSettingsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
             // Only accounts flagged 'Y' as active are listed. The flag is bound as a parameter
             // rather than written into the SQL.
             string emailSettingSQL = "SELECT AcCompanyEmailSettingID AS ID, CompanyEmailAddress AS Description FROM Acvw_popAcCompanyEmailSetting WHERE AcCompanyID = @CompanyID AND IsActive = @IsActive;";

@@ -25,6 +25,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetGrid
             GetGridColumnsResponse response = new GetGridColumnsResponse();
             response.eInvoiceStatusList = new List<ItemInfo>();
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetGridColumnsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
             // Same query as GetEInvoiceStatuses. Ordering by DisplaySeqFlow returns statuses in
             // display order, and DisplaySeq carries that order to the caller.
             string eInvoiceStatusSQL = "SELECT AcEInvoiceDocumentFlowID AS ID, AcEInvoiceDocumentFlowDesc AS Description, DisplaySeqFlow AS DisplaySeq FROM Acvw_AcEInvoiceDocumentFlow ORDER BY DisplaySeqFlow;";

@@ -27,6 +27,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetLoca
             response.Locations = new List<AcLocation>();
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetLocationsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))
             {
                 var queryResult = await conn.QueryAsync<AcLocation>("SELECT AcLocationID, AcCompanyID, AcLocationDesc FROM AcLocation WHERE AcCompanyID = @CompanyID ORDER BY AcLocationID", new { CompanyID = request.CompanyID });

@@ -25,6 +25,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetPric
             GetPriceCodesResponse response = new GetPriceCodesResponse();
             response.priceCodeList = new List<string>();
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetPriceCodesResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
             // Codes are taken as distinct values from customers, so a code appears only once some
             // customer carries it. A NULL PriceCode would come back as a null entry sorted first.
             string priceCodeSQL = "SELECT DISTINCT PriceCode FROM AcCustomer ORDER BY PriceCode ";

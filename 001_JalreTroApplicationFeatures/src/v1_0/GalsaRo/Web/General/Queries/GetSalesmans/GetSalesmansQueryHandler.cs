@@ -28,6 +28,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetSale
             // when the query yields nothing.
             response.salesmanList = new List<ItemInfo>();
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetSalesmansResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
             string salesmanSQL = "SELECT AcSalesmanID AS ID, AcSalesmanName AS Description FROM Acvw_popAcSalesman;";
             // Each call opens its own connection from the decoded connection string and disposes
             // of it when the block ends.

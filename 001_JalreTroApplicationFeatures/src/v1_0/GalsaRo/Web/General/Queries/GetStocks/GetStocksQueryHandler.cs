@@ -35,6 +35,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetStoc
             // string, Base64-encoded.
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetStocksResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             if (request.ItemFilter != null)
             {
                 if (request.ItemFilter.StringToFilter.IsNullOrEmpty() == false)

@@ -23,6 +23,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.General.Queries.GetTerm
 
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetTermsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             string sql = "SELECT AcTermID AS ID, AcTermDesc AS Description FROM AcTerm ";
 
             using (Microsoft.Data.SqlClient.SqlConnection conn = new Microsoft.Data.SqlClient.SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

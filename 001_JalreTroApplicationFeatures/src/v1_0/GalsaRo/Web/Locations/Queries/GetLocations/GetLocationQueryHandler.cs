@@ -24,6 +24,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Locations.Queries.GetLo
 
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetLocationsResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             string sql = "SELECT AcLocationID, AcCompanyID, AcLocationDesc FROM AcLocation ORDER BY AcLocationID";
 
             using (SqlConnection conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

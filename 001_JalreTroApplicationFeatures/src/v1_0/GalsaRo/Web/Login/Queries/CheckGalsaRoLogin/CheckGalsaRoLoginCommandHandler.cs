@@ -37,6 +37,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Login.Queries.CheckGals
 
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString() == request.databaseId).FirstOrDefaultAsync(cancellationToken);
 
+            if (galsaroConfig == null)
+            {
+                return Envelope<CheckGalsaRoLoginResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
+
             var galsaroConStr = EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr);
 
             string sql = @"SELECT AcUserID FROM AcUser WHERE AcUserID = @AcUserID AND PwdLogin = @PwdLogin";

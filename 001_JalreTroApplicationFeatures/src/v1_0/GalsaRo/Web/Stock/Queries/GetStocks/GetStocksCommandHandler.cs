@@ -39,6 +39,11 @@ public class GetStocksCommandHandler : IRequestHandler<GetStocksCommand, Envelop
                 && dc.ID.ToString().ToUpper() == request.galsaroConfigurationsID.ToUpper())
             .FirstOrDefaultAsync(cancellationToken);
 
+        if (galsaroConfig == null)
+        {
+            return Envelope<GetStocksResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+        }
+
         var galsaroConStr = EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr);
 
         _dapperHelper.SetConnectionString(galsaroConStr);

@@ -41,6 +41,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Que
 				.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
 						&& dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper())
 				.FirstOrDefaultAsync(cancellationToken: cancellationToken);
+			if (galsaroConfig == null) return Envelope<GetCreditNoteForEditResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
 
 			// The configuration row is matched on tenant and configuration ID compared as
 			// upper-case strings, so request IDs match regardless of letter case. Its connection

@@ -50,6 +50,11 @@ public class GetCreditNotesQueryHandler : IRequestHandler<GetCreditNotesQuery, E
           dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
           && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+        if (galsaroConfig == null)
+        {
+            return Envelope<GetCreditNotesResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+        }
+
         if (request.DocFilter.PageSort.SortByColumn.IsNullOrEmpty())
         {
             request.DocFilter.PageSort.SortByColumn = "CreateDate";

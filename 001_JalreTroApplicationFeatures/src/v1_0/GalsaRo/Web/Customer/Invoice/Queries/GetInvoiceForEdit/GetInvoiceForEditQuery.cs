@@ -47,6 +47,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Querie
             response.InvoiceDetails = new List<InvoiceDetail>();
 
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+
+            if (galsaroConfig == null)
+            {
+                return Envelope<GetInvoiceForEditResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+            }
             // Both queries share this connection in turn. Dapper opens and closes it around each
             // call.
             using (var conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

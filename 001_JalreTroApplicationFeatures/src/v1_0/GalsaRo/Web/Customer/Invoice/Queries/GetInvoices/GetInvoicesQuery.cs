@@ -53,6 +53,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Querie
             response.invoicesInfo = new List<JalreTro.Application.Common.Helpers.GalsaRo.Web.CustomerInvoiceHeader>(); 
 
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+            if (galsaroConfig == null) return Envelope<GetInvoicesResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
             // With no sort column given, the newest-created invoices come first.
             if (request.DocFilter.PageSort.SortByColumn.IsNullOrEmpty())
             {

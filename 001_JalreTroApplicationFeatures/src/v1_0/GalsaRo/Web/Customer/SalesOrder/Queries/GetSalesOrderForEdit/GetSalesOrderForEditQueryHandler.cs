@@ -28,6 +28,7 @@ public class GetSalesOrderForEditQueryHandler : IRequestHandler<GetSalesOrderFor
         response.SalesOrderDetails = new List<CustomerSalesOrder.SalesOrderDetail>();
 
         var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+        if (galsaroConfig == null) return Envelope<GetSalesOrderForEditResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
 
 
         using (var conn = new SqlConnection(EncryptionService.DecodeFromBase64(galsaroConfig.GalsaroConStr)))

@@ -182,6 +182,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
                     // Every path through this block ends by deleting the auto-number lock token
                     // before validation continues. Only one path also updates the next auto number
                     // first.
+                    LockingToken = Guid.NewGuid().ToString();
                     var response1 = await documentHelper.DoAutoDocumentNumberLock(connection, request.InvoiceHeader.CreateBy, request.DocumentAsID, transaction, LockingToken);
                     if (!response1.ErrorMessage.IsNullOrEmpty())
                     {
@@ -206,7 +207,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
                                 return response3.ErrorMessage;
                             }
 
-                            if (response.Result)
+                            if (response3.Result)
                             {
                                 string updateLastDocumentDateFailResult = await documentHelper.DoUpdateNextAutoNumberByLock(connection, LockingToken, request.InvoiceHeader.DocumentDate, transaction);
 

@@ -311,7 +311,7 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
     /// <summary>
     /// Builds a complete AcCusCreditNoteM from the request and the company and customer settings.
     /// Only the columns named in the UPDATE statement are actually written. Fields such as
-    /// CreateDate, EditDate, DocumentCentBalance and Stamp are set here but never stored. The
+    /// CreateDate and Stamp are set here but never stored. The
     /// record is returned as object so Dapper binds the parameters by property name.
     /// </summary>
     private async Task<object> PrepareMasterRecord(CreditNoteHeader docHeader, List<CreditNoteDetail> docDetails, 
@@ -500,6 +500,16 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
                 DocumentLocalNetAmount = @DocumentLocalNetAmount,
                 DocumentDate = @DocumentDate,
                 DocumentRemark = @DocumentRemark,
+                DocumentYourReference = @DocumentYourReference,
+                IsEnableGST = @IsEnableGST,
+                IsEnableSLT = @IsEnableSLT,
+                IsEnableSVT = @IsEnableSVT,
+                DocumentCentBalance = @DocumentCentBalance,
+                DocumentLocalCentBalance = @DocumentLocalCentBalance,
+                DocumentItemGSTAmount = @DocumentItemGSTAmount,
+                DocumentItemLocalGSTAmount = @DocumentItemLocalGSTAmount,
+                EditBy = @EditBy,
+                EditDate = @EditDate,
                 RefDocumentNo = @RefDocumentNo,
                 ShipToAddress1 = @ShipToAddress1,
                 ShipToAddress2 = @ShipToAddress2,
@@ -542,7 +552,7 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
         {
             // Get stock account settings
             var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                @"SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,'') 
+                @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                 new 

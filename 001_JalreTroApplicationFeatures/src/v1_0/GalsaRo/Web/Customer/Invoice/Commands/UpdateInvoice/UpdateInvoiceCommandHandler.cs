@@ -455,8 +455,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
 
         /// <summary>
         /// Only the columns named in the SET list are written. Values such as CreateBy, CreateDate,
-        /// EditBy, EditDate, Stamp and the e-invoice enable flags are set on the record but left
-        /// unchanged in the table.
+        /// Stamp and the e-invoice enable flags are set on the record but left unchanged in the table.
         /// </summary>
         private async Task UpdateMasterRecord(SqlConnection connection, SqlTransaction transaction, object masterRecord)
         {
@@ -497,6 +496,16 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
                 DocumentLocalNetAmount = @DocumentLocalNetAmount,
                 DocumentDate = @DocumentDate,
                 DocumentRemark = @DocumentRemark,
+                DocumentYourReference = @DocumentYourReference,
+                IsEnableGST = @IsEnableGST,
+                IsEnableSLT = @IsEnableSLT,
+                IsEnableSVT = @IsEnableSVT,
+                DocumentCentBalance = @DocumentCentBalance,
+                DocumentLocalCentBalance = @DocumentLocalCentBalance,
+                DocumentItemGSTAmount = @DocumentItemGSTAmount,
+                DocumentItemLocalGSTAmount = @DocumentItemLocalGSTAmount,
+                EditBy = @EditBy,
+                EditDate = @EditDate,
                 RefDocumentNo = @RefDocumentNo,
                 ShipToAddress1 = @ShipToAddress1,
                 ShipToAddress2 = @ShipToAddress2,

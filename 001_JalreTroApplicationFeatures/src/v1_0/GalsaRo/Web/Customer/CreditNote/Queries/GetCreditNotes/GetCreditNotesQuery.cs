@@ -82,6 +82,22 @@ public class GetCreditNotesQueryHandler : IRequestHandler<GetCreditNotesQuery, E
             }
             whereSQL = SQLHelper.BuildSqlWhereClause(request.DocFilter.PageSort.FilterConditions);
         }
+        if (request.DocFilter.DocumentDateFrom != null)
+        {
+            whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate >= @DocumentDateFrom ";
+        }
+        if (request.DocFilter.DocumentDateTo != null)
+        {
+            whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate <= @DocumentDateTo ";
+        }
+        if (request.DocFilter.TotalPriceMin != null)
+        {
+            whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount >= @TotalPriceMin ";
+        }
+        if (request.DocFilter.TotalPriceMax != null)
+        {
+            whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount <= @TotalPriceMax ";
+        }
 
         var sortByColumn = Regex.IsMatch(request.DocFilter.PageSort.SortByColumn, "^[A-Za-z_][A-Za-z0-9_]*$")
             ? request.DocFilter.PageSort.SortByColumn : "CreateDate";

@@ -113,6 +113,22 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Quer
                 }
             }
 
+            if (request.DocFilter.DocumentDateFrom != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate >= @DocumentDateFrom ";
+            }
+            if (request.DocFilter.DocumentDateTo != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate <= @DocumentDateTo ";
+            }
+            if (request.DocFilter.TotalPriceMin != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount >= @TotalPriceMin ";
+            }
+            if (request.DocFilter.TotalPriceMax != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount <= @TotalPriceMax ";
+            }
 
             // Construct the ORDER BY, OFFSET and FETCH NEXT clauses.
             var sortColumn = "[" + request.DocFilter.PageSort.SortByColumn.Replace("]", "]]") + "]";

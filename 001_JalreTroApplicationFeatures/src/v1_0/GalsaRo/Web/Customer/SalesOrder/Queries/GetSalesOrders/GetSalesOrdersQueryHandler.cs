@@ -80,6 +80,22 @@ public class GetSalesOrdersQueryHandler : IRequestHandler<GetSalesOrdersQuery, E
                 }
 
             }
+            if (request.DocFilter.DocumentDateFrom != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate >= @DocumentDateFrom ";
+            }
+            if (request.DocFilter.DocumentDateTo != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate <= @DocumentDateTo ";
+            }
+            if (request.DocFilter.TotalPriceMin != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount >= @TotalPriceMin ";
+            }
+            if (request.DocFilter.TotalPriceMax != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount <= @TotalPriceMax ";
+            }
 
             var sortByColumn = Regex.IsMatch(request.DocFilter.PageSort.SortByColumn, "^[A-Za-z0-9_]+$") ? request.DocFilter.PageSort.SortByColumn : "CreateDate";
             var sortDirection = string.Equals(request.DocFilter.PageSort.SortDirection, "ASC", StringComparison.OrdinalIgnoreCase) ? "ASC"

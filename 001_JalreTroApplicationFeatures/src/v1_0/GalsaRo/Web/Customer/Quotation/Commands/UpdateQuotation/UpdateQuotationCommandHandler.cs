@@ -52,6 +52,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
 
                     using (var transaction = conn.BeginTransaction())
                     {
+                        bool committed = false;
                         try
                         {
                             // Validate request data
@@ -64,6 +65,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                             await PostDocument(conn, transaction, request.QuotationHeader.AcCusQuotationMID);
 
                             await transaction.CommitAsync();
+                            committed = true;
 
                             // Get updated quotation to return
                             var UpdatedOrder = await GetUpdatedOrder(conn, request.QuotationHeader.AcCusQuotationMID);
@@ -76,6 +78,12 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                         }
                         catch (Exception)
                         {
+                            if (committed)
+                            {
+                                response.ApiResult.Id = request.QuotationHeader.AcCusQuotationMID;
+                                response.ApiResult.SuccessMessage = "Quotation Updated successfully!";
+                                return Envelope<UpdateQuotationResponse>.Result.Ok(response);
+                            }
                             await transaction.RollbackAsync();
                             throw;
                         }

@@ -63,6 +63,7 @@ public class UpdateSalesOrderCommandHandler : IRequestHandler<UpdateSalesOrderCo
                 
                 using (var transaction = conn.BeginTransaction())
                 {
+                    bool committed = false;
                     try
                     {
                         // Validation
@@ -75,6 +76,7 @@ public class UpdateSalesOrderCommandHandler : IRequestHandler<UpdateSalesOrderCo
                         await PostDocument(conn, transaction, request.SalesOrderHeader.AcCusSalesOrderMID);
                         
                         await transaction.CommitAsync();
+                        committed = true;
 
                         // Get updated order for response
                         var UpdatedOrder = await GetUpdatedOrder(conn, request.SalesOrderHeader.AcCusSalesOrderMID);
@@ -87,6 +89,12 @@ public class UpdateSalesOrderCommandHandler : IRequestHandler<UpdateSalesOrderCo
                     }
                     catch (Exception)
                     {
+                        if (committed)
+                        {
+                            response.ApiResult.Id = request.SalesOrderHeader.AcCusSalesOrderMID;
+                            response.ApiResult.SuccessMessage = "Sales order Updated successfully!";
+                            return Envelope<UpdateSalesOrderResponse>.Result.Ok(response);
+                        }
                         await transaction.RollbackAsync();
                         throw;
                     }
@@ -370,6 +378,16 @@ public class UpdateSalesOrderCommandHandler : IRequestHandler<UpdateSalesOrderCo
                 DocumentDate = @DocumentDate,
                 DeliveryDate = @DeliveryDate,
                 DocumentRemark = @DocumentRemark,
+                DocumentYourReference = @DocumentYourReference,
+                IsEnableGST = @IsEnableGST,
+                IsEnableSLT = @IsEnableSLT,
+                IsEnableSVT = @IsEnableSVT,
+                DocumentCentBalance = @DocumentCentBalance,
+                DocumentLocalCentBalance = @DocumentLocalCentBalance,
+                DocumentItemGSTAmount = @DocumentItemGSTAmount,
+                DocumentItemLocalGSTAmount = @DocumentItemLocalGSTAmount,
+                EditBy = @EditBy,
+                EditDate = @EditDate,
                 RefDocumentNo = @RefDocumentNo,
                 ShipToAddress1 = @ShipToAddress1,
                 ShipToAddress2 = @ShipToAddress2,

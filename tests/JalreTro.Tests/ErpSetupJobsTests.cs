@@ -67,6 +67,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
             .SelectMany(t => t.GetProperty("galsaroConfigs").EnumerateArray()).Single(c => c.GetProperty("id").GetString() == _erp.ConfigurationId);
         Assert.Equal(["HQ"], Strings(Config(companies).GetProperty("galsaroCompanies"), "acCompanyID"));
         Assert.Subset(Strings(Config(users).GetProperty("galsaroUsers"), "acUserID").ToHashSet(), new HashSet<string> { "ADMIN", "USER01" });
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _erp.Client.GetAsync("/api/v1.0/Functions/GetGalsaRoUserList")).StatusCode);
     }
 
     [Fact]
@@ -121,6 +122,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         var secondPage = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 2, rowsPerPage = 10 });
         var row = list.GetProperty("sysDocNoList").GetProperty("items").EnumerateArray().Single(r => r.GetProperty("docType").GetString() == "DELIVERY ORDER");
         var id = row.GetProperty("sysDocNoID").GetString();
+        var own = await Ok("/api/v1.0/WelroNia/GetSysDocNo", new { connectionID = _erp.ConnectionId, companyID = "HQ", locationID = "HQ-02", docType = "DELIVERY ORDER" });
         var changed = await _erp.Post("/api/v1.0/WelroNia/ModifySysDocNo", new
         {
             sysDocNoID = id, connectionID = _erp.ConnectionId, companyID = "HQ", locationID = "HQ-02", docType = "DELIVERY ORDER",
@@ -137,6 +139,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         Assert.Equal(16, list.GetProperty("totalSysDocNo").GetInt32());
         Assert.Equal(Strings(list.GetProperty("sysDocNoList").GetProperty("items"), "sysDocNoID")[10..], Strings(secondPage.GetProperty("sysDocNoList").GetProperty("items"), "sysDocNoID"));
         Assert.Equal("DO-HQ-02-", row.GetProperty("prefix").GetString());
+        Assert.Equal("DO-HQ-02-", own.GetProperty("prefix").GetString());
         Assert.Equal(HttpStatusCode.OK, changed.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
         var edited = after.GetProperty("sysDocNoList").GetProperty("items").EnumerateArray().Single(r => r.GetProperty("sysDocNoID").GetString() == id);

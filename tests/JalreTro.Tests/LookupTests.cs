@@ -48,6 +48,7 @@ public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
         var page2 = await Call("GetGalsaRoStockListByBatch", new { connectionID = _erp.ConnectionId, locationID = "HQ-01", pageNumber = 2, rowsPerPage = 4 });
         var pos = await Call("GetGalsaRoStockPOSDetails", new { connectionID = _erp.ConnectionId, locationID = "HQ-01", barcode = "9550000000042" });
         var unknown = await Call("GetGalsaRoStockPOSDetails", new { connectionID = _erp.ConnectionId, locationID = "HQ-01", barcode = "0000000000000" });
+        var noStock = await Call("GetStockLocationQtyDetailsList", new { connectionID = _erp.ConnectionId, acStockID = "NO-SUCH", acStockUOMID = "UNIT" });
 
         Assert.Equal(4, page1.GetProperty("stockList").GetArrayLength());
         Assert.True(page1.GetProperty("hasNextPage").GetBoolean());
@@ -58,6 +59,7 @@ public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
         Assert.True(stock.GetProperty("hasPromo").GetBoolean());
         Assert.Equal(5.5m, stock.GetProperty("stockPOSPromoPrice").GetDecimal());
         Assert.False(unknown.GetProperty("isStockFound").GetBoolean());
+        Assert.False(noStock.GetProperty("isStockFound").GetBoolean());
     }
 
     [Fact]

@@ -264,6 +264,12 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
         Assert.Equal(HttpStatusCode.UnprocessableEntity, refused.StatusCode);
         Assert.Contains(string.Format(Resource.Item_IsRequired, string.Format(Resource.General_Document, " MID")), await refused.Content.ReadAsStringAsync());
         Assert.DoesNotContain(good, await Listed(DeliveryOrder));
+
+        // An order whose two lines share one ID fails as a whole: its header and first line are not kept.
+        var twice = "DOT" + Guid.NewGuid().ToString("N")[..6].ToUpper();
+        await erp.Post(Route + DeliveryOrder.Create, Body(DeliveryOrder, [twice],
+            new { cusDeliveryOrderDList = new[] { Line(twice, 1, "ITEM001", "CTN", 1), Line(twice, 1, "ITEM002", "UNIT", 1) } }));
+        Assert.DoesNotContain(twice, await Listed(DeliveryOrder));
     }
     [Fact] public Task J60_delivery_orders_sync_and_resync() => SyncAndResync(DeliveryOrder);
     [Fact] public Task J61_delivery_orders_compare() => Compare(DeliveryOrder);

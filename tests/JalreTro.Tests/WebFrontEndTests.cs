@@ -267,6 +267,8 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
         var groups = await Web("B2B/GetUserGroupListForPOApproval", new { departmentList = beverages });
         var forRequest = await Web("B2B/GetDepartmentForPORequest", new { vendorCode = "V001", departmentListString = "D1" });
         var creation = await Web("B2B/GetItemsForPORequestCreation", new { vendorCode = "V001", departmentList = new[] { "D1-01" } });
+        var byRoot = await Web("B2B/GetItemsForPORequestCreation", new { vendorCode = "V001", departmentList = new[] { "D1" } });
+        var itemsByTree = await Web("B2B/GetItemListByVendorByDepartment", new { vendorCode = "V001", departmentList = departments.GetProperty("departmentList") });
 
         var id = "POR-" + Guid.NewGuid().ToString("N")[..8];
         object Request(string mid) => new
@@ -288,6 +290,9 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
         Assert.Equal(new[] { "APG1" }, Ids(groups.GetProperty("userGroupList")));
         Assert.Equal(new[] { "D1" }, Ids(forRequest.GetProperty("departmentList"), "departmentId"));
         Assert.Equal(new[] { "ITEM001", "ITEM002" }, Ids(creation.GetProperty("poRequestDetailList"), "stockID"));
+        // a level-1 department is answered, not refused
+        Assert.Equal(JsonValueKind.Array, byRoot.GetProperty("poRequestDetailList").ValueKind);
+        Assert.True(itemsByTree.GetProperty("stockList").GetArrayLength() >= 2);
         Assert.Equal(50.18m, created.GetProperty("documentFinalAmount").GetDecimal());
         Assert.Equal(50.18m, await Erp<decimal>("SELECT DocumentFinalAmount FROM AcApprovalSupPurchaseOrderM WHERE AcApprovalSupPurchaseOrderMID = @id", new { id }));
         Assert.Equal(3, await Erp<int>("SELECT COUNT(*) FROM AcApprovalSupPurchaseOrderD WHERE AcApprovalSupPurchaseOrderMID = @id", new { id }));

@@ -374,12 +374,14 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 transaction.Rollback();
                                 dbActionSuccess = false;
                                 Console.WriteLine($"[💥 Database] Database operation failed: {sqlEx.Message}");
+                                throw;
                             }
                             catch (Exception ex)
                             {
                                 transaction.Rollback();
                                 dbActionSuccess = false;
                                 Console.WriteLine($"[💥 Critical] Database operation failed: {ex.Message}");
+                                throw;
                             }
                         }
 
@@ -451,8 +453,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         /// <summary>
         /// Returns whether the master row exists, its stored TotalItem, the sum of stored detail
-        /// quantities and PostMID. Any exception is reported as "not found", so that document is
-        /// then treated as new.
+        /// quantities and PostMID. Any exception is passed on, so that document is not treated as
+        /// new.
         /// </summary>
         private async Task<(bool documentExists, bool isMatching, decimal existingTotalItems, decimal existingTotalQuantity, string postMID)>
       CheckExistingDocumentWithTotals(SqlConnection connection, string documentMID, decimal expectedTotalItems, decimal expectedTotalQuantity)
@@ -494,7 +496,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             }
             catch
             {
-                return (false, false, 0m, 0m, "");
+                throw;
             }
         }
 
@@ -563,7 +565,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 // treated as not supplied and the command fails.
                 command.Parameters.AddWithValue("@Remark", (object)newMItem.Remark ?? DBNull.Value);
                 command.Parameters.AddWithValue("@TotalItem", newMItem.TotalItem);
-                command.Parameters.AddWithValue("@PostDocumentNo", newMItem.PostMID);
+                command.Parameters.AddWithValue("@PostDocumentNo", (object)newMItem.PostMID ?? DBNull.Value);
                 command.Parameters.AddWithValue("@CreatedOn", newMItem.CreatedOn);
                 command.Parameters.AddWithValue("@CreatedBy", newMItem.CreatedBy);
 

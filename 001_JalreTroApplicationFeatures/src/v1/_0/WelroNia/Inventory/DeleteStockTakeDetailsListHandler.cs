@@ -195,6 +195,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 catch (Exception ex)
                 {
                     await _exceptionLogService.LogExceptionError("GetStockTakeList", nameof(Handle), JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    throw;
                 }
 
                 // This runs outside the scope, so the entry is not part of the transaction that
@@ -235,7 +236,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
             // At least one detail ID is required.
             RuleFor(v => v.DocumentDIDList)
-                .Must(v => v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format("Details List")));
+                .Must(v => v != null && v.Count > 0).WithMessage(m => string.Format(Resource.Item_IsRequired, string.Format("Details List")));
         }
     }
 }

@@ -50,6 +50,11 @@ public class GetCreditNotesQueryHandler : IRequestHandler<GetCreditNotesQuery, E
           dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper()
           && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
 
+        if (galsaroConfig == null)
+        {
+            return Envelope<GetCreditNotesResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
+        }
+
         if (request.DocFilter.PageSort.SortByColumn.IsNullOrEmpty())
         {
             request.DocFilter.PageSort.SortByColumn = "CreateDate";
@@ -76,6 +81,22 @@ public class GetCreditNotesQueryHandler : IRequestHandler<GetCreditNotesQuery, E
 
             }
             whereSQL = SQLHelper.BuildSqlWhereClause(request.DocFilter.PageSort.FilterConditions);
+        }
+        if (request.DocFilter.DocumentDateFrom != null)
+        {
+            whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate >= @DocumentDateFrom ";
+        }
+        if (request.DocFilter.DocumentDateTo != null)
+        {
+            whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate <= @DocumentDateTo ";
+        }
+        if (request.DocFilter.TotalPriceMin != null)
+        {
+            whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount >= @TotalPriceMin ";
+        }
+        if (request.DocFilter.TotalPriceMax != null)
+        {
+            whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount <= @TotalPriceMax ";
         }
 
         var sortByColumn = Regex.IsMatch(request.DocFilter.PageSort.SortByColumn, "^[A-Za-z_][A-Za-z0-9_]*$")

@@ -53,6 +53,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Querie
             response.invoicesInfo = new List<JalreTro.Application.Common.Helpers.GalsaRo.Web.CustomerInvoiceHeader>(); 
 
             var galsaroConfig = await _dbContext.AcGalsaroConfigurations.Where(dc => dc.TenantID.ToString().ToUpper() == request.ERPTenantID.ToUpper() && dc.ID.ToString().ToUpper() == request.GalsaroConfigurationsID.ToUpper()).FirstOrDefaultAsync(cancellationToken);
+            if (galsaroConfig == null) return Envelope<GetInvoicesResponse>.Result.BadRequest("Invalid tenant or configuration ID", false);
             // With no sort column given, the newest-created invoices come first.
             if (request.DocFilter.PageSort.SortByColumn.IsNullOrEmpty())
             {
@@ -76,7 +77,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Querie
                     });
                 }
                 // The clause is built only when conditions exist. Otherwise whereSQL stays empty
-                // and the date filter below opens its own WHERE.
+                // and the filters below open their own WHERE.
                 whereSQL = SQLHelper.BuildSqlWhereClause(request.DocFilter.PageSort.FilterConditions);
             }
             if (request.DocFilter.DocumentDateFrom != null)
@@ -89,6 +90,18 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Querie
                 {
                     whereSQL += " AND DocumentDate >= @DateFrom ";
                 }
+            }
+            if (request.DocFilter.DocumentDateTo != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentDate <= @DateTo ";
+            }
+            if (request.DocFilter.TotalPriceMin != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount >= @TotalPriceMin ";
+            }
+            if (request.DocFilter.TotalPriceMax != null)
+            {
+                whereSQL += (whereSQL.IsNullOrEmpty() ? " WHERE" : " AND") + " DocumentFinalAmount <= @TotalPriceMax ";
             }
             // Column and direction are pasted into the SQL text. The column must be a plain
             // identifier or it falls back to CreateDate, and any direction other than DESC becomes

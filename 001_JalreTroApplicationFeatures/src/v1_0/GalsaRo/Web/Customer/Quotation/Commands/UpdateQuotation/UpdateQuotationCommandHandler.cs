@@ -52,6 +52,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
 
                     using (var transaction = conn.BeginTransaction())
                     {
+                        bool committed = false;
                         try
                         {
                             // Validate request data
@@ -64,6 +65,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                             await PostDocument(conn, transaction, request.QuotationHeader.AcCusQuotationMID);
 
                             await transaction.CommitAsync();
+                            committed = true;
 
                             // Get updated quotation to return
                             var UpdatedOrder = await GetUpdatedOrder(conn, request.QuotationHeader.AcCusQuotationMID);
@@ -76,6 +78,12 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                         }
                         catch (Exception)
                         {
+                            if (committed)
+                            {
+                                response.ApiResult.Id = request.QuotationHeader.AcCusQuotationMID;
+                                response.ApiResult.SuccessMessage = "Quotation Updated successfully!";
+                                return Envelope<UpdateQuotationResponse>.Result.Ok(response);
+                            }
                             await transaction.RollbackAsync();
                             throw;
                         }
@@ -335,6 +343,16 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                 DocumentDate = @DocumentDate,
                 DeliveryDate = @DeliveryDate,
                 DocumentRemark = @DocumentRemark,
+                DocumentYourReference = @DocumentYourReference,
+                IsEnableGST = @IsEnableGST,
+                IsEnableSLT = @IsEnableSLT,
+                IsEnableSVT = @IsEnableSVT,
+                DocumentCentBalance = @DocumentCentBalance,
+                DocumentLocalCentBalance = @DocumentLocalCentBalance,
+                DocumentItemGSTAmount = @DocumentItemGSTAmount,
+                DocumentItemLocalGSTAmount = @DocumentLocalItemGSTAmount,
+                EditBy = @EditBy,
+                EditDate = @EditDate,
                 RefDocumentNo = @RefDocumentNo,
                 ShipToAddress1 = @ShipToAddress1,
                 ShipToAddress2 = @ShipToAddress2,
@@ -373,7 +391,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
             foreach (var detail in docDetails)
             {
                 // Get stock info
-                var stockInfoQuery = @"SELECT AcStockID, AcStockUOMID, StockBarcode, ISNULL(AccountNoSales,''), ISNULL(AccountNoSalesReturn,'') 
+                var stockInfoQuery = @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID";
 

@@ -1,5 +1,5 @@
 -- Stands in for the ERP's (GalsaRo's) customer documents as the web front end writes them, its report formats with
--- their data-source procedures, and its company e-mail settings (issue 20). Loaded after 00-05 by stubs/GalsaRo.
+-- their data-source procedures, and its company e-mail settings. Loaded after 00-05 by stubs/GalsaRo.
 USE GalsaRoDemo;
 GO
 -- The web invoice and credit note write their e-invoice flags as 'Y'/'N'.

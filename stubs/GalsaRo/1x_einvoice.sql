@@ -1,4 +1,4 @@
--- Part of the ERP (GalsaRo) stand-in, from the e-invoice/SEP work (issue 21): points the e-invoice store at the HTTPS
+-- Part of the ERP (GalsaRo) stand-in for e-invoice and SEP: points the e-invoice store at the HTTPS
 -- stand-in's e-invoice platform (stubs/Https/EInvoicePlatform.cs, https://api.einvoice.example; the seed's
 -- https://einvoice.example was a placeholder) and makes the company log in as an intermediary system ('IS', static
 -- client) whose stored soft certificate has expired, so GetSmartEInvoiceRestApiClientInfo downloads a new one from the

@@ -6,7 +6,7 @@ using Microsoft.Data.SqlClient;
 namespace JalreTro.Tests;
 
 /// <summary>
-/// The ERP web front end (issue 19) through the API, on a tenant whose ERP configuration points at the ERP stand-in.
+/// The ERP web front end through the API, on a tenant whose ERP configuration points at the ERP stand-in.
 /// </summary>
 public class WebFrontEndTests : IClassFixture<ErpFixture>
 {

@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace JalreTro.Tests;
 
 /// <summary>
-/// Accounts and administration (J01-J08, users, login, forgot password) through the API. Users other than the
+/// Accounts and administration (users, login, forgot password) through the API. Users other than the
 /// administrator are made with the program's own user manager, as no route creates one.
 /// </summary>
 public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
@@ -18,7 +18,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     private const string Password = "Clerk@12345";
 
     [Fact]
-    public async Task J01_GetAccessToken_lists_the_tenant_ERP_database_that_cannot_be_opened()
+    public async Task GetAccessToken_lists_the_tenant_ERP_database_that_cannot_be_opened()
     {
         var admin = await AdminToken();
         var database = "Erp" + Unique();
@@ -32,7 +32,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J02_a_user_updates_the_profile_and_changes_the_password_only_with_the_current_one()
+    public async Task a_user_updates_the_profile_and_changes_the_password_only_with_the_current_one()
     {
         var email = await NewUser();
         var token = await Token(email);
@@ -46,7 +46,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J02_an_email_change_is_confirmed_with_the_code_mailed_to_the_new_address()
+    public async Task an_email_change_is_confirmed_with_the_code_mailed_to_the_new_address()
     {
         var email = await NewUser();
         var newEmail = "new" + Unique() + "@jalretro.local";
@@ -60,7 +60,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J03_the_verification_code_shown_grants_only_the_rights_of_the_users_group()
+    public async Task the_verification_code_shown_grants_only_the_rights_of_the_users_group()
     {
         var email = await NewUser();
         var token = await Token(email);
@@ -78,7 +78,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J04_roles_are_created_refused_twice_updated_with_permissions_and_deleted()
+    public async Task roles_are_created_refused_twice_updated_with_permissions_and_deleted()
     {
         var admin = await AdminToken();
         var (first, second) = ("Role" + Unique(), "Role" + Unique());
@@ -97,7 +97,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J05_user_group_rights_are_flipped_by_row_and_a_duplicate_or_empty_name_refused()
+    public async Task user_group_rights_are_flipped_by_row_and_a_duplicate_or_empty_name_refused()
     {
         var admin = await AdminToken();
         var (first, second) = ("G" + Unique(), "G" + Unique());
@@ -120,7 +120,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J06_a_restricted_group_sees_only_its_menu_entry_and_is_refused_the_user_list()
+    public async Task a_restricted_group_sees_only_its_menu_entry_and_is_refused_the_user_list()
     {
         var admin = await AdminToken();
         var group = "G" + Unique();
@@ -136,7 +136,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J07_tenants_are_created_with_their_ERP_configuration_updated_and_deleted()
+    public async Task tenants_are_created_with_their_ERP_configuration_updated_and_deleted()
     {
         var admin = await AdminToken();
         var (first, second) = ("t" + Unique(), "t" + Unique());
@@ -157,7 +157,7 @@ public class AccountTests(ApiFixture api) : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J08_an_uploaded_profile_picture_is_kept_and_read_back_as_the_avatar()
+    public async Task an_uploaded_profile_picture_is_kept_and_read_back_as_the_avatar()
     {
         var token = await Token(await NewUser());
         var form = new MultipartFormDataContent { { new ByteArrayContent([0x89, 0x50, 0x4E, 0x47]), "file", $"{Unique()}.png" } };

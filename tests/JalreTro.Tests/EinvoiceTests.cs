@@ -8,7 +8,7 @@ using Microsoft.Data.SqlClient;
 
 namespace JalreTro.Tests;
 
-// E-invoice and SEP jobs (J15, J16, J83, J84, e-invoice data and submission) through the API, against the HTTPS
+// E-invoice and SEP (registration, recovery, client login, taxpayer look-ups, e-invoice data and submission) through the API, against the HTTPS
 // stand-in (stubs/Https: SepApi, CertPortal, EInvoicePlatform) running on 443 and the ERP stand-in.
 public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
 {
@@ -38,7 +38,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J15_registers_the_tenant_with_SEP_and_recovers_it_by_TIN()
+    public async Task registers_the_tenant_with_SEP_and_recovers_it_by_TIN()
     {
         var (tin, registered) = await Register();
         string sepTenantId = registered.GetProperty("id").GetString()!;
@@ -72,7 +72,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J16_configures_the_tenants_locations_for_the_SEP_portal()
+    public async Task configures_the_tenants_locations_for_the_SEP_portal()
     {
         var (_, registered) = await Register();
         var all = await ErpFixture.Payload(await erp.Post("/api/v1.0/SEPSetup/GetAllLocation", new { tenantID = erp.TenantId }));
@@ -94,7 +94,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
     private object Erp(object? client = null) =>
         new { erpTenantID = erp.TenantId, galsaroConfigurationsID = erp.ConfigurationId, companyID = ErpFixture.ErpCompany, userID = "ADMIN", client };
 
-    // J83's two calls: the client info (downloading a new intermediary soft certificate when the stored one has
+    // The client-info test's two calls: the client info (downloading a new intermediary soft certificate when the stored one has
     // expired), then the login on behalf of the company's TIN; gives the logged-in client manager.
     private async Task<JsonNode> LoggedInClient()
     {
@@ -105,7 +105,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J83_gets_the_client_info_with_a_new_soft_certificate_and_stores_the_login_token()
+    public async Task gets_the_client_info_with_a_new_soft_certificate_and_stores_the_login_token()
     {
         var client = await LoggedInClient();
         Assert.True((bool)client["isLoginSuccess"]!);
@@ -117,7 +117,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J83_a_taxpayer_system_logs_in_with_its_own_client()
+    public async Task a_taxpayer_system_logs_in_with_its_own_client()
     {
         const string store = "UPDATE AcEInvoiceStore SET ClientLoginOption = @Option, ClientID = @Client, ClientSecret = @Secret, AccessToken = '' WHERE AcEInvoiceStoreID = 'ST01'";
         var intermediary = (await ErpScalar<string>("SELECT ClientID FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"), await ErpScalar<string>("SELECT ClientSecret FROM AcEInvoiceStore WHERE AcEInvoiceStoreID = 'ST01'"));
@@ -135,7 +135,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J84_validates_and_searches_taxpayers_and_reads_a_state()
+    public async Task validates_and_searches_taxpayers_and_reads_a_state()
     {
         var client = await LoggedInClient();
         async Task<JsonElement> Ask(string action, object body) => await ErpFixture.Payload(await erp.Post("/api/v1.0/web/EInvoice/" + action, body));
@@ -200,7 +200,7 @@ public class EinvoiceTests(ErpFixture erp) : IClassFixture<ErpFixture>
         var validation = await Ask("GetEinvoiceValidation", new { acGalsaroConfigurationID = id, documentNumber = "IV-0101" });
         Assert.Equal("IV-0101", validation.GetProperty("documentNumber").GetString());
 
-        // The submitting side sends both documents to the platform with the token J83 stored, then hands each reply back.
+        // The submitting side sends both documents to the platform with the token the login stored, then hands each reply back.
         var client = await LoggedInClient();
         using var platform = new HttpClient { BaseAddress = new Uri((string)client["apiBaseUrl"]!) };
         platform.DefaultRequestHeaders.Authorization = new("Bearer", (string)client["accessToken"]!);

@@ -5,7 +5,7 @@ using Microsoft.Data.SqlClient;
 namespace JalreTro.Tests;
 
 /// <summary>
-/// The set-up jobs that lead to the ERP (jobs J09, J11, J12, J14, J17–J25 and the recurring syncs), on a tenant whose
+/// The set-up jobs that lead to the ERP (and the recurring syncs), on a tenant whose
 /// ERP configuration points at the ERP stand-in database (ErpFixture).
 /// </summary>
 public class ErpSetupJobsTests : IClassFixture<ErpFixture>
@@ -35,7 +35,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         items.EnumerateArray().Select(i => i.GetProperty(property).GetString()!).ToArray();
 
     [Fact]
-    public async Task J09_the_diagnostics_reach_the_erp_database_and_report_an_unknown_one()
+    public async Task the_diagnostics_reach_the_erp_database_and_report_an_unknown_one()
     {
         var server = new SqlConnectionStringBuilder(_erp.ErpConnectionString).DataSource;
         var login = new { server, username = "sa", password = "x" };
@@ -57,7 +57,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J11_the_erp_companies_and_users_of_the_tenant_come_from_its_erp_database()
+    public async Task the_erp_companies_and_users_of_the_tenant_come_from_its_erp_database()
     {
         var companies = await Get("/api/v1.0/Functions/GetERPCompanyProfileList");
         var users = await ErpFixture.Payload(await _erp.Client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "/api/v1.0/Functions/GetGalsaRoUserList")
@@ -71,7 +71,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J12_the_connection_picker_lists_the_new_connection()
+    public async Task the_connection_picker_lists_the_new_connection()
     {
         var all = await Get("/api/v1.0/Functions/GetWelroNiaConnectionList");
         var active = await Ok("/api/v1.0/Functions/GetWelroNiaConnectionFilterList", new { excludeInActive = true });
@@ -84,7 +84,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J14_the_environment_settings_are_served_without_a_token()
+    public async Task the_environment_settings_are_served_without_a_token()
     {
         var settings = await Get("/api/v1.0/web/System/GetSystemEnvironmentSettings");
 
@@ -92,7 +92,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J17_a_connection_is_created_with_numbers_and_erp_settings_read_updated_and_deleted()
+    public async Task a_connection_is_created_with_numbers_and_erp_settings_read_updated_and_deleted()
     {
         var setup = await Ok("/api/v1.0/WelroNia/GetSysSetup", new { connectionID = _erp.ConnectionId });
         var duplicate = await _erp.Post("/api/v1.0/WelroNia/CreateSysSetup", new { galsaRoConfigurationID = _erp.ConfigurationId, companyID = "hq" });
@@ -116,7 +116,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J18_a_document_number_series_is_listed_changed_and_deleted()
+    public async Task a_document_number_series_is_listed_changed_and_deleted()
     {
         var list = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 1, rowsPerPage = 50 });
         var secondPage = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 2, rowsPerPage = 10 });
@@ -149,7 +149,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J19_a_barcode_scan_rule_is_created_read_and_deleted_and_needs_a_keyword()
+    public async Task a_barcode_scan_rule_is_created_read_and_deleted_and_needs_a_keyword()
     {
         var id = (await Ok("/api/v1.0/WelroNia/ModifySysBarcodeScanRule", new { connectionID = _erp.ConnectionId, keyword = "21", isSkipStart = true, isActive = true })).GetProperty("id").GetString();
         var noKeyword = await _erp.Post("/api/v1.0/WelroNia/ModifySysBarcodeScanRule", new { connectionID = _erp.ConnectionId, keyword = "", isSkipStart = true });
@@ -166,7 +166,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J20_the_settings_are_read_and_updated_but_the_erp_flags_stay()
+    public async Task the_settings_are_read_and_updated_but_the_erp_flags_stay()
     {
         var settings = await Ok("/api/v1.0/WelroNia/GetSysSettingsByConnection", new { connectionID = _erp.ConnectionId });
         var id = settings.GetProperty("sysSettingID").GetString();
@@ -187,7 +187,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J21_pulling_the_erp_settings_restores_the_flags_the_erp_holds()
+    public async Task pulling_the_erp_settings_restores_the_flags_the_erp_holds()
     {
         await Sql("UPDATE AcWelroNiaSysSettings SET IsEnableLocationControl = 0, IsPurchaseOrderApproval = 0 WHERE AcWelroNiaConnectionID = @c", ("@c", _erp.ConnectionId));
 
@@ -203,7 +203,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J22_J23_the_stock_refresh_brings_each_erp_barcode_once_into_the_cached_list()
+    public async Task the_stock_refresh_brings_each_erp_barcode_once_into_the_cached_list()
     {
         await Sql("DELETE FROM AcStocks WHERE AcWelroNiaConnectionID = @c", ("@c", _erp.ConnectionId));
         var first = await Ok("/api/v1.0/WelroNia/SyncStockList", new { connectionID = _erp.ConnectionId });
@@ -225,7 +225,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J24_a_new_post_id_draws_the_next_number_of_the_locations_series()
+    public async Task a_new_post_id_draws_the_next_number_of_the_locations_series()
     {
         // An unposted stock take at the location (the connection's post-date range is open) is posted with the next number.
         var mid = Guid.NewGuid().ToString();
@@ -244,7 +244,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J25_the_line_change_log_comes_newest_first_a_page_at_a_time()
+    public async Task the_line_change_log_comes_newest_first_a_page_at_a_time()
     {
         var line = Guid.NewGuid().ToString();
         foreach (var (type, minutes) in new[] { ("C", 3), ("E", 2), ("E", 1) })

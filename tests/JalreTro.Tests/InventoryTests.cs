@@ -7,7 +7,7 @@ namespace JalreTro.Tests;
 /// <summary>
 /// The terminal's inventory documents through the API on a WelroNia connection to the ERP stand-in:
 /// upload, list, get, sync into the ERP, resync, compare, delete, stock-take counting and the
-/// recurring stock-take processing (J30–J44, J62, J89).
+/// recurring stock-take processing.
 /// </summary>
 public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
 {
@@ -131,13 +131,13 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J30_StockAdjustments_ListGetDelete() => await ListGetDelete("StockAdjustment", "StockAdjustmentMID", await Upload("StockAdjustment"));
+    public async Task StockAdjustments_ListGetDelete() => await ListGetDelete("StockAdjustment", "StockAdjustmentMID", await Upload("StockAdjustment"));
 
     [Fact]
-    public async Task J31_StockAdjustments_SyncIntoTheErpAndResync() => await SyncResync("StockAdjustment", "StockAdjustmentMID", "AcStockAdjustmentM", await Upload("StockAdjustment"));
+    public async Task StockAdjustments_SyncIntoTheErpAndResync() => await SyncResync("StockAdjustment", "StockAdjustmentMID", "AcStockAdjustmentM", await Upload("StockAdjustment"));
 
     [Fact]
-    public async Task J32_StockAdjustments_CompareWithTheErp()
+    public async Task StockAdjustments_CompareWithTheErp()
     {
         var mids = await Upload("StockAdjustment");
         await Sync("StockAdjustment", mids);
@@ -145,7 +145,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J33_StockTakes_ListGetDeleteAndAMiscountedUpload()
+    public async Task StockTakes_ListGetDeleteAndAMiscountedUpload()
     {
         await ListGetDelete("StockTake", "StockTakeMID", await Upload("StockTake"));
         var miscounted = Document(NewId(), "StockTakeDList", 0, [("LocationID", "HQ-01")]);
@@ -156,10 +156,10 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J34_StockTakes_CompletedOnesSyncIntoTheErpAndResync() => await SyncResync("StockTake", "StockTakeMID", "AcStockTakeM", await CompletedStockTakes());
+    public async Task StockTakes_CompletedOnesSyncIntoTheErpAndResync() => await SyncResync("StockTake", "StockTakeMID", "AcStockTakeM", await CompletedStockTakes());
 
     [Fact]
-    public async Task J35_StockTakes_CompareWithTheErp()
+    public async Task StockTakes_CompareWithTheErp()
     {
         var mids = await CompletedStockTakes();
         await Sync("StockTake", mids);
@@ -167,7 +167,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J36_StockTakeCycles_OpenCountCloseAndDelete()
+    public async Task StockTakeCycles_OpenCountCloseAndDelete()
     {
         var cycle = await ClosedCycle();
         // the upload stores the cycle closed, so both closing routes answer that it is closed
@@ -183,7 +183,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J37_StockTakeCycles_ClosedOnesSyncIntoTheErpAndResync()
+    public async Task StockTakeCycles_ClosedOnesSyncIntoTheErpAndResync()
     {
         var cycle = await ClosedCycle();
         Assert.All(await Sync("StockTakeCycle", cycle), r => Assert.True(r.GetProperty("isSuccess").GetBoolean()));
@@ -193,7 +193,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J38_StockTakeCycles_CompareWithTheErp()
+    public async Task StockTakeCycles_CompareWithTheErp()
     {
         var cycle = await ClosedCycle();
         await Sync("StockTakeCycle", cycle);
@@ -201,13 +201,13 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J39_StockTransits_ListGetDelete() => await ListGetDelete("StockTransit", "StockTransitMID", await Upload("StockTransit"));
+    public async Task StockTransits_ListGetDelete() => await ListGetDelete("StockTransit", "StockTransitMID", await Upload("StockTransit"));
 
     [Fact]
-    public async Task J40_StockTransits_SyncIntoTheErpAndResync() => await SyncResync("StockTransit", "StockTransitMID", "AcStockTransitM", await Upload("StockTransit"));
+    public async Task StockTransits_SyncIntoTheErpAndResync() => await SyncResync("StockTransit", "StockTransitMID", "AcStockTransitM", await Upload("StockTransit"));
 
     [Fact]
-    public async Task J41_StockTransits_CompareWithTheErp()
+    public async Task StockTransits_CompareWithTheErp()
     {
         var mids = await Upload("StockTransit");
         await Sync("StockTransit", mids);
@@ -215,13 +215,13 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J42_StockTransfers_ListGetDelete() => await ListGetDelete("StockTransfer", "StockTransferMID", await Upload("StockTransfer"));
+    public async Task StockTransfers_ListGetDelete() => await ListGetDelete("StockTransfer", "StockTransferMID", await Upload("StockTransfer"));
 
     [Fact]
-    public async Task J43_StockTransfers_SyncIntoTheErpAndResync() => await SyncResync("StockTransfer", "StockTransferMID", "AcStockTransferM", await Upload("StockTransfer"));
+    public async Task StockTransfers_SyncIntoTheErpAndResync() => await SyncResync("StockTransfer", "StockTransferMID", "AcStockTransferM", await Upload("StockTransfer"));
 
     [Fact]
-    public async Task J44_StockTransfers_CompareWithTheErp()
+    public async Task StockTransfers_CompareWithTheErp()
     {
         var mids = await Upload("StockTransfer");
         await Sync("StockTransfer", mids);
@@ -238,7 +238,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J62_StockTakeCounting_AssignEditRecountDeleteComplete()
+    public async Task StockTakeCounting_AssignEditRecountDeleteComplete()
     {
         var mid = (await Upload("StockTake"))[0];
         await Call("AssignStockTakeList", new() { ["DocumentMIDList"] = new[] { mid }, ["IsAssignOthers"] = false });
@@ -252,7 +252,7 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J89_ProcessStockTakeList_AppliesHeldStockTakesFromTheRecurringJob()
+    public async Task ProcessStockTakeList_AppliesHeldStockTakesFromTheRecurringJob()
     {
         var setting = await Call("GetSysSettingsByConnection", new());
         await Call("UpdateSysSettings", new()

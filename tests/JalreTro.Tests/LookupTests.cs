@@ -5,7 +5,7 @@ using Microsoft.Data.SqlClient;
 namespace JalreTro.Tests;
 
 /// <summary>
-/// The terminal's ERP look-ups (J26-J29) through the API, on a WelroNia connection to the ERP stand-in.
+/// The terminal's ERP look-ups through the API, on a WelroNia connection to the ERP stand-in.
 /// </summary>
 public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
 {
@@ -31,7 +31,7 @@ public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
     private static string[] Column(JsonElement list, string name) => list.EnumerateArray().Select(r => r.GetProperty(name).GetString()!).ToArray();
 
     [Fact]
-    public async Task J26_master_data_lists_the_connections_company_and_an_unknown_connection_gets_no_rows()
+    public async Task master_data_lists_the_connections_company_and_an_unknown_connection_gets_no_rows()
     {
         var locations = await Call("GetGalsaRoLocationList", new { connectionID = _erp.ConnectionId });
         var unknown = await Call("GetGalsaRoLocationList", new { connectionID = "no-such-connection" });
@@ -42,7 +42,7 @@ public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
     }
 
     [Fact]
-    public async Task J27_stock_list_pages_and_a_sub_barcode_finds_its_stock_with_todays_promotion()
+    public async Task stock_list_pages_and_a_sub_barcode_finds_its_stock_with_todays_promotion()
     {
         var page1 = await Call("GetGalsaRoStockListByBatch", new { connectionID = _erp.ConnectionId, locationID = "HQ-01", pageNumber = 1, rowsPerPage = 4 });
         var page2 = await Call("GetGalsaRoStockListByBatch", new { connectionID = _erp.ConnectionId, locationID = "HQ-01", pageNumber = 2, rowsPerPage = 4 });
@@ -63,7 +63,7 @@ public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
     }
 
     [Fact]
-    public async Task J28_a_user_linked_to_an_ERP_user_gets_only_the_locations_that_user_is_allowed()
+    public async Task a_user_linked_to_an_ERP_user_gets_only_the_locations_that_user_is_allowed()
     {
         // No route links a user of this program to an ERP user, so the link row is written here.
         var me = await ErpFixture.Payload(await _erp.Client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "/api/v1.0/account/Manage/GetCurrentUser")
@@ -86,7 +86,7 @@ public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
     }
 
     [Fact]
-    public async Task J29_open_purchase_orders_of_a_location_and_supplier_with_received_and_open_quantities()
+    public async Task open_purchase_orders_of_a_location_and_supplier_with_received_and_open_quantities()
     {
         var orders = await Call("GetGalsaRoSupPurchaseOrderMList", new { connectionID = _erp.ConnectionId, locationID = "HQ-01", supplierID = "V001" });
         var lines = await Call("GetGalsaRoSupPurchaseOrderDList", new { connectionID = _erp.ConnectionId, acSupPurchaseOrderMID = "PO-0001" });

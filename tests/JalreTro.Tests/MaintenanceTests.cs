@@ -56,7 +56,7 @@ public class MaintenanceTests : IClassFixture<MaintenanceFixture>
     }
 
     [Fact]
-    public async Task J10_CheckUpdate_reads_the_latest_update_and_upgrade_from_the_update_server()
+    public async Task CheckUpdate_reads_the_latest_update_and_upgrade_from_the_update_server()
     {
         var payload = (await Post("CheckUpdate", new { })).GetProperty("payload");
 
@@ -65,7 +65,7 @@ public class MaintenanceTests : IClassFixture<MaintenanceFixture>
     }
 
     [Fact]
-    public async Task J13_the_licence_server_refuses_and_each_app_version_route_answers_as_on_a_refusal()
+    public async Task the_licence_server_refuses_and_each_app_version_route_answers_as_on_a_refusal()
     {
         var list = await _client.PostAsJsonAsync(Functions + "GetWelroNiaAppVersionList", new { currentAppVersion = "2.0.1" });
         var latest = await Post("GetWelroNiaAppLatestVersion", new { currentAppVersion = "2.0.1" });
@@ -79,11 +79,11 @@ public class MaintenanceTests : IClassFixture<MaintenanceFixture>
     }
 
     [Fact]
-    public async Task J88_ClearSystemLog_triggered_from_hangfire_keeps_only_the_logs_of_today()
+    public async Task ClearSystemLog_triggered_from_hangfire_keeps_only_the_logs_of_today()
     {
-        var old = new SysExceptionErrorLog { ID = Guid.NewGuid(), FunctionName = "J88", CreatedBy = "test", CreatedOn = DateTime.UtcNow.Date.AddDays(-3) };
-        var yesterday = new SysAPILog { ID = Guid.NewGuid(), APIType = "J88", CreatedBy = "test", CreatedOn = DateTime.UtcNow.Date.AddSeconds(-1) };
-        var today = new SysExceptionErrorLog { ID = Guid.NewGuid(), FunctionName = "J88", CreatedBy = "test", CreatedOn = DateTime.UtcNow };
+        var old = new SysExceptionErrorLog { ID = Guid.NewGuid(), FunctionName = "ClearSystemLogTest", CreatedBy = "test", CreatedOn = DateTime.UtcNow.Date.AddDays(-3) };
+        var yesterday = new SysAPILog { ID = Guid.NewGuid(), APIType = "ClearSystemLogTest", CreatedBy = "test", CreatedOn = DateTime.UtcNow.Date.AddSeconds(-1) };
+        var today = new SysExceptionErrorLog { ID = Guid.NewGuid(), FunctionName = "ClearSystemLogTest", CreatedBy = "test", CreatedOn = DateTime.UtcNow };
         using (var scope = _api.Services.CreateScope())
         {
             var db = scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
@@ -110,7 +110,7 @@ public class MaintenanceTests : IClassFixture<MaintenanceFixture>
     }
 
     [Fact]
-    public async Task J92_health_is_Healthy_and_the_hangfire_dashboard_opens()
+    public async Task health_is_Healthy_and_the_hangfire_dashboard_opens()
     {
         Assert.Equal("Healthy", await _client.GetStringAsync("/health"));
         Assert.Equal(HttpStatusCode.OK, (await _client.GetAsync("/hangfire")).StatusCode);
@@ -148,7 +148,7 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
     }
 
     [Fact]
-    public async Task J10_CheckVersion_finds_the_started_database_at_this_build_and_sign_in_and_the_update_go_on()
+    public async Task CheckVersion_finds_the_started_database_at_this_build_and_sign_in_and_the_update_go_on()
     {
         // on a database of its own: the sandbox flag it sets is read by the other tests
         var shared = _api.Services.GetRequiredService<IConfiguration>().GetConnectionString("MultiTenantSharedDbConnection")!;
@@ -176,7 +176,7 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
     }
 
     [Fact]
-    public async Task J86_a_second_start_over_the_same_database_doubles_nothing_and_loses_nothing()
+    public async Task a_second_start_over_the_same_database_doubles_nothing_and_loses_nothing()
     {
         using var scope = _api.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<IApplicationDbContext>();
@@ -196,7 +196,7 @@ public class StartVersionAndHubTests : IClassFixture<MaintenanceFixture>
     }
 
     [Fact]
-    public async Task J91_the_dashboard_hub_accepts_a_signed_in_client_and_refuses_one_without_a_token()
+    public async Task the_dashboard_hub_accepts_a_signed_in_client_and_refuses_one_without_a_token()
     {
         var token = await SignIn(_client);
 
@@ -233,7 +233,7 @@ public class JobConfigurationTests : IClassFixture<ApiFixture>
     }
 
     [Fact]
-    public async Task J87_a_job_disabled_in_hangfirejobs_json_leaves_the_recurring_jobs_and_comes_back_when_enabled()
+    public async Task a_job_disabled_in_hangfirejobs_json_leaves_the_recurring_jobs_and_comes_back_when_enabled()
     {
         var original = await File.ReadAllTextAsync("hangfirejobs.json");
         var config = JsonNode.Parse(original)!;

@@ -6,7 +6,7 @@ using JalreTro.AppResources;
 namespace JalreTro.Tests;
 
 /// <summary>
-/// The WelroNia supplier and customer documents (jobs J45–J61, J90) through the API, on a WelroNia connection of
+/// The WelroNia supplier and customer documents through the API, on a WelroNia connection of
 /// the ERP stand-in: each kind is uploaded as two documents of two lines (matched to the stand-in's open source
 /// documents where the kind has them), listed, got, synced into the ERP, resynced, compared and deleted.
 /// </summary>
@@ -204,9 +204,9 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
         Assert.All(compared, c => Assert.True(c.GetProperty("isAllMatch").GetBoolean()));
     }
 
-    [Fact] public Task J45_purchase_requisitions_upload_list_get_delete() => Documents(PurchaseReq);
+    [Fact] public Task purchase_requisitions_upload_list_get_delete() => Documents(PurchaseReq);
     [Fact]
-    public async Task J45_a_requisition_naming_a_requestor_the_ERP_lacks_is_refused()
+    public async Task a_requisition_naming_a_requestor_the_ERP_lacks_is_refused()
     {
         await Upload(PurchaseReq);
         var mid = "PRX" + Guid.NewGuid().ToString("N")[..8].ToUpper();
@@ -215,21 +215,21 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
         Assert.Contains($"The SupPO Requestor ID R999 from doc no {mid} does not exist in the Application", await refused.Content.ReadAsStringAsync());
     }
 
-    [Fact] public Task J46_purchase_requisitions_sync_and_resync() => SyncAndResync(PurchaseReq);
-    [Fact] public Task J47_purchase_requisitions_compare() => Compare(PurchaseReq);
-    [Fact] public Task J48_purchase_orders_upload_list_get_delete() => Documents(PurchaseOrder);
-    [Fact] public Task J50_purchase_orders_compare() => Compare(PurchaseOrder);
-    [Fact] public Task J51_goods_receive_notes_upload_list_get_delete() => Documents(GoodsReceiveNote);
-    [Fact] public Task J52_goods_receive_notes_sync_and_resync() => SyncAndResync(GoodsReceiveNote);
-    [Fact] public Task J53_goods_receive_notes_compare() => Compare(GoodsReceiveNote);
-    [Fact] public Task J54_goods_return_notes_upload_list_get_delete() => Documents(GoodsReturnNote);
+    [Fact] public Task purchase_requisitions_sync_and_resync() => SyncAndResync(PurchaseReq);
+    [Fact] public Task purchase_requisitions_compare() => Compare(PurchaseReq);
+    [Fact] public Task purchase_orders_upload_list_get_delete() => Documents(PurchaseOrder);
+    [Fact] public Task purchase_orders_compare() => Compare(PurchaseOrder);
+    [Fact] public Task goods_receive_notes_upload_list_get_delete() => Documents(GoodsReceiveNote);
+    [Fact] public Task goods_receive_notes_sync_and_resync() => SyncAndResync(GoodsReceiveNote);
+    [Fact] public Task goods_receive_notes_compare() => Compare(GoodsReceiveNote);
+    [Fact] public Task goods_return_notes_upload_list_get_delete() => Documents(GoodsReturnNote);
     // Long IDs that begin alike: their ERP numbers (company_connection_document_terminal) run past 50 characters.
-    [Fact] public Task J55_goods_return_notes_sync_and_resync() => SyncAndResync(GoodsReturnNote, "-RETURNED-AT-THE-BACK-DOOR-");
-    [Fact] public Task J56_goods_return_notes_compare() => Compare(GoodsReturnNote);
-    [Fact] public Task J57_goods_receive_records_upload_list_get_delete() => Documents(GoodsReceiveRecord);
+    [Fact] public Task goods_return_notes_sync_and_resync() => SyncAndResync(GoodsReturnNote, "-RETURNED-AT-THE-BACK-DOOR-");
+    [Fact] public Task goods_return_notes_compare() => Compare(GoodsReturnNote);
+    [Fact] public Task goods_receive_records_upload_list_get_delete() => Documents(GoodsReceiveRecord);
 
     [Fact]
-    public async Task J58_goods_receive_records_sync_with_the_enforce_setting_on_and_off_and_lower_each_purchase_order()
+    public async Task goods_receive_records_sync_with_the_enforce_setting_on_and_off_and_lower_each_purchase_order()
     {
         foreach (var enforce in new[] { true, false })
         {
@@ -248,7 +248,7 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
             .GetProperty("supPOMasterForGRR").GetProperty("balanceAmount").GetDecimal();
 
     [Fact]
-    public async Task J59_delivery_orders_uploaded_with_nothing_pending_are_kept_synced_and_compared()
+    public async Task delivery_orders_uploaded_with_nothing_pending_are_kept_synced_and_compared()
     {
         // With nothing pending, the upload's own sync still answers a row, and the orders are kept.
         await Call(DeliveryOrder.Sync, new { connectionID = erp.ConnectionId });
@@ -271,11 +271,11 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
             new { cusDeliveryOrderDList = new[] { Line(twice, 1, "ITEM001", "CTN", 1), Line(twice, 1, "ITEM002", "UNIT", 1) } }));
         Assert.DoesNotContain(twice, await Listed(DeliveryOrder));
     }
-    [Fact] public Task J60_delivery_orders_sync_and_resync() => SyncAndResync(DeliveryOrder);
-    [Fact] public Task J61_delivery_orders_compare() => Compare(DeliveryOrder);
+    [Fact] public Task delivery_orders_sync_and_resync() => SyncAndResync(DeliveryOrder);
+    [Fact] public Task delivery_orders_compare() => Compare(DeliveryOrder);
 
     [Fact]
-    public async Task J49_purchase_orders_sync_lower_the_requisition_balance_and_resync()
+    public async Task purchase_orders_sync_lower_the_requisition_balance_and_resync()
     {
         const string matched = "SELECT ISNULL(SUM(ItemQuantity), 0) FROM AcSupPurchaseOrderD WHERE MatchDocumentNo = @V AND MatchItemNo = 1";
         var before = await InErp(matched, "PR-0001");
@@ -284,7 +284,7 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J90_the_recurring_push_posts_what_is_pending()
+    public async Task the_recurring_push_posts_what_is_pending()
     {
         // Notes pending approval wait for their own series; once it exists, the job triggered from /hangfire posts them.
         var mids = await Upload(GoodsReceiveNote, new { isPendingApproval = true });

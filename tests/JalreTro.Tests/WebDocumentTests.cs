@@ -6,7 +6,7 @@ using Microsoft.Data.SqlClient;
 namespace JalreTro.Tests;
 
 /// <summary>
-/// The web front end's customer documents (J74-J77), reports (J79) and report e-mail (J80) through the API on the ERP
+/// The web front end's customer documents, reports and report e-mail through the API on the ERP
 /// stand-in: numbers come from the ERP's running-number series, each create posts, and a create the code refuses
 /// leaves nothing behind.
 /// </summary>
@@ -21,19 +21,19 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
     internal static readonly Kind CreditNote = new("CreditNote", "creditNote", "AcCusCreditNote", "CN-HQ", "CN" + DateTime.Today.ToString("yyMM"), "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusCreditNoteM m ON m.AcCusCreditNoteMID = s.DocumentNo WHERE s.DocumentNo = @No", "-51.0000 Ready to Submit 02");
 
     [Fact]
-    public Task J74_Quotations_with_an_unknown_customer_refused() => DocumentJob(Quotation, (b, _) => Header(b, Quotation)["acCustomerID"] = "C9999", "Customer not exists. Customer ID: C9999");
+    public Task Quotations_with_an_unknown_customer_refused() => DocumentRoundTrip(Quotation, (b, _) => Header(b, Quotation)["acCustomerID"] = "C9999", "Customer not exists. Customer ID: C9999");
 
     [Fact]
-    public Task J75_SalesOrders_with_an_unknown_location_refused() => DocumentJob(SalesOrder, (b, _) => Header(b, SalesOrder)["acLocationID"] = "HQ-99", "Location not exists. Location ID: HQ-99");
+    public Task SalesOrders_with_an_unknown_location_refused() => DocumentRoundTrip(SalesOrder, (b, _) => Header(b, SalesOrder)["acLocationID"] = "HQ-99", "Location not exists. Location ID: HQ-99");
 
     [Fact]
-    public Task J76_Invoices_with_an_unknown_stock_refused() => DocumentJob(Invoice, (b, _) => ((List<Dictionary<string, object?>>)b["invoiceDetails"]!)[1]["acStockID"] = "NOSUCH", "Stock not exists. Stock ID: NOSUCH");
+    public Task Invoices_with_an_unknown_stock_refused() => DocumentRoundTrip(Invoice, (b, _) => ((List<Dictionary<string, object?>>)b["invoiceDetails"]!)[1]["acStockID"] = "NOSUCH", "Stock not exists. Stock ID: NOSUCH");
 
     [Fact]
-    public Task J77_CreditNotes_with_a_duplicate_number_refused() => DocumentJob(CreditNote, (b, first) => Header(b, CreditNote)["acCusCreditNoteMID"] = first, "Record already exists. CreditNote Number");
+    public Task CreditNotes_with_a_duplicate_number_refused() => DocumentRoundTrip(CreditNote, (b, first) => Header(b, CreditNote)["acCusCreditNoteMID"] = first, "Record already exists. CreditNote Number");
 
     [Fact]
-    public async Task J79_Invoice_report_is_a_pdf_of_its_figures()
+    public async Task Invoice_report_is_a_pdf_of_its_figures()
     {
         var number = await CreateInvoice();
         var formats = await Text(await erp.Post("/api/v1.0/web/Report/GetReportFormats", Erp(new() { ["objectID"] = "AcCusInvoice" })));
@@ -47,7 +47,7 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J80_Report_email_lands_with_the_pdf_attached()
+    public async Task Report_email_lands_with_the_pdf_attached()
     {
         var number = await CreateInvoice();
         var pdf = await Report(number);
@@ -71,7 +71,7 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
     /// is updated to three lines and reposted; a create spoilt by <paramref name="spoil"/> (given the first number) gets the code's answer and
     /// leaves no document, number or lock behind.
     /// </summary>
-    async Task DocumentJob(Kind kind, Action<Dictionary<string, object?>, string> spoil, string refusal)
+    async Task DocumentRoundTrip(Kind kind, Action<Dictionary<string, object?>, string> spoil, string refusal)
     {
         var last = await LastNumber(kind);
         string[] numbers = [Number(kind, last + 1), Number(kind, last + 2)];

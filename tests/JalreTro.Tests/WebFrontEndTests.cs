@@ -37,7 +37,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J63_an_ERP_user_signs_in_with_the_session_defaults_and_a_wrong_password_gets_none()
+    public async Task an_ERP_user_signs_in_with_the_session_defaults_and_a_wrong_password_gets_none()
     {
         object Login(string password) => new { erpTenantID = Tenant, databaseId = Config, email = "admin@jalretro.local", userID = "ADMIN", password };
 
@@ -52,7 +52,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J64_a_tenants_ERP_databases_and_their_company_profile()
+    public async Task a_tenants_ERP_databases_and_their_company_profile()
     {
         // a second tenant with two configurations on the ERP stand-in
         var erp = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_erp.ErpConnectionString));
@@ -68,7 +68,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J65_the_sidebar_menu_comes_from_the_ERP_modules()
+    public async Task the_sidebar_menu_comes_from_the_ERP_modules()
     {
         var menu = await Web("web/SidebarMenu/GetSidebarMenu");
 
@@ -77,7 +77,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J66_reference_look_ups_list_the_ERP_rows()
+    public async Task reference_look_ups_list_the_ERP_rows()
     {
         var lists = new Dictionary<string, (string Route, object? Fields)>
         {
@@ -98,7 +98,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J67_an_authorisation_prompt_checks_the_ERP_users_password()
+    public async Task an_authorisation_prompt_checks_the_ERP_users_password()
     {
         var right = await Web("web/General/GetAuthorization", new { userID = "USER01", authorization = "User123" });
         var wrong = await Web("web/General/GetAuthorization", new { userID = "USER01", authorization = "Admin123" });
@@ -108,7 +108,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J68_the_next_running_number_follows_the_default_series()
+    public async Task the_next_running_number_follows_the_default_series()
     {
         var last = await Erp<int>("SELECT LastNumber FROM AcDocumentAs WHERE AcDocumentAsID = 'QT-HQ'");
         var date = new DateTime(2026, 12, 13);
@@ -122,7 +122,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J69_stock_browse_lists_stocks_with_their_UOMs()
+    public async Task stock_browse_lists_stocks_with_their_UOMs()
     {
         var general = await Web("web/General/GetStocks", new { itemFilter = new { locationID = "HQ-01", pageSort = new { pageNo = 1, pageSize = 10 } } });
         var stock = await Web("web/Stock/GetStocks", new { isDetail = false, stockFilter = new { pageSort = new { pageNo = 1, pageSize = 10 } } });
@@ -134,7 +134,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J70_a_stock_category_by_ID()
+    public async Task a_stock_category_by_ID()
     {
         var category = await ErpFixture.Payload(await _erp.Post("/api/v1.0/AcStockCategory/GetById",
             new { acGalsaroConfigurationID = _erp.ConfigurationId, acStockCategoryID = "CAT2" }));
@@ -143,7 +143,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J71_a_customer_created_through_the_API_is_listed_got_back_and_updated()
+    public async Task a_customer_created_through_the_API_is_listed_got_back_and_updated()
     {
         var id = "W" + Guid.NewGuid().ToString("N")[..8].ToUpperInvariant();
         object Customer(string name, params string[] shipTo) => new
@@ -175,7 +175,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J72_a_customers_documents_balance_and_documents_past_the_credit_term()
+    public async Task a_customers_documents_balance_and_documents_past_the_credit_term()
     {
         var detail = await Web("web/Customer/GetCustomerDetail", new { customerID = "C0001", docDateFrom = "2026-01-01", docDateTo = "2026-12-31" });
         var balance = await Web("web/Customer/GetLocalBalance", new { customerID = "C0002", documentType = "Customer Invoice", documentNo = "IV-0002" });
@@ -190,7 +190,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J73_the_import_picker_lists_open_documents_and_their_outstanding_lines()
+    public async Task the_import_picker_lists_open_documents_and_their_outstanding_lines()
     {
         Task<JsonElement> Pick(string objectType, string customer) => Web("web/Customer/GetCustomerMatchingDocumentItems", new
         {
@@ -210,7 +210,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J78_tax_look_ups_and_defaults()
+    public async Task tax_look_ups_and_defaults()
     {
         var tax = await Web("web/Tax/GetTaxInfoByTaxID", new { taxID = "SR" });
         var unknown = await Web("web/Tax/GetTaxInfoByTaxID", new { taxID = "XX" });
@@ -230,7 +230,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J81_a_users_accessible_locations_and_whether_location_control_applies()
+    public async Task a_users_accessible_locations_and_whether_location_control_applies()
     {
         var clerk = await Web("web/User/GetLocationAccessibleFilter", new { userID = "USER01", companyID = "HQ" });
         var admin = await Web("web/User/GetLocationAccessibleFilter", new { userID = "ADMIN", companyID = "HQ" });
@@ -244,7 +244,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J82_a_users_form_setting_is_kept_and_read_back()
+    public async Task a_users_form_setting_is_kept_and_read_back()
     {
         var objectID = "Form" + Guid.NewGuid().ToString("N")[..6];
         var setting = "{\"columns\":[\"AcCustomerID\",\"DocumentDate\"]}";
@@ -256,7 +256,7 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
     }
 
     [Fact]
-    public async Task J85_a_B2B_purchase_order_request_is_built_from_vendor_department_and_items_and_held_in_the_ERP()
+    public async Task a_B2B_purchase_order_request_is_built_from_vendor_department_and_items_and_held_in_the_ERP()
     {
         var branches = await ErpFixture.Payload(await _erp.Post("/api/v1.0/B2B/GetBranchList", new { erpTenantID = Tenant }));
         var user = await Web("B2B/GetGalsaRoB2BUser");

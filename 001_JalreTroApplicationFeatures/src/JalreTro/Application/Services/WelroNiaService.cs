@@ -26,13 +26,13 @@ namespace JalreTro.Application.Services
     /// </summary>
     public class WelroNiaService : IWelroNiaService, IDisposable
     {
-        private readonly IApplicationDbContext bzn;
+        private readonly IApplicationDbContext _dbContext;
         private readonly IHttpContextAccessor _httpContextAccessor;
         private readonly IConfiguration _configuration;
 
         public WelroNiaService(IApplicationDbContext dbContext, IHttpContextAccessor httpContextAccessor, IConfiguration configuration)
         {
-            bzn = dbContext;
+            _dbContext = dbContext;
             _httpContextAccessor = httpContextAccessor;
             _configuration = configuration;
         }
@@ -50,23 +50,23 @@ namespace JalreTro.Application.Services
                 CheckWelroNiaSetupResponse response = new CheckWelroNiaSetupResponse();
                 response.TerminalID = request.TerminalID;
                 response.ConnectionID = request.ConnectionID;
-                response.IsWelroNiaDBConnectionExist = isConnectionIDExist ? await bzn.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaConnections.AnyAsync();
-                response.IsWelroNiaDBConnectionActivate = isConnectionIDExist ? await bzn.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID && p.Enabled == true).AnyAsync() : await bzn.AcWelroNiaConnections.Where(p => p.Enabled == true).AnyAsync();
-                response.IsWelroNiaSysDocNoExist = isConnectionIDExist ? await bzn.AcWelroNiaSysDocNo.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaSysDocNo.AnyAsync();
-                response.IsWelroNiaSysSettingsExist = isConnectionIDExist ? await bzn.AcWelroNiaSysSettings.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await bzn.AcWelroNiaSysSettings.AnyAsync();
+                response.IsWelroNiaDBConnectionExist = isConnectionIDExist ? await _dbContext.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await _dbContext.AcWelroNiaConnections.AnyAsync();
+                response.IsWelroNiaDBConnectionActivate = isConnectionIDExist ? await _dbContext.AcWelroNiaConnections.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID && p.Enabled == true).AnyAsync() : await _dbContext.AcWelroNiaConnections.Where(p => p.Enabled == true).AnyAsync();
+                response.IsWelroNiaSysDocNoExist = isConnectionIDExist ? await _dbContext.AcWelroNiaSysDocNo.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await _dbContext.AcWelroNiaSysDocNo.AnyAsync();
+                response.IsWelroNiaSysSettingsExist = isConnectionIDExist ? await _dbContext.AcWelroNiaSysSettings.Where(p => request.ConnectionID == p.AcWelroNiaConnectionID).AnyAsync() : await _dbContext.AcWelroNiaSysSettings.AnyAsync();
                 // Setup counts as complete only when all four checks pass.
                 response.IsWelroNiaSetup = response.IsWelroNiaSysDocNoExist && response.IsWelroNiaSysSettingsExist && response.IsWelroNiaDBConnectionExist && response.IsWelroNiaDBConnectionActivate;
                 
                 if (isConnectionIDExist) {
                     // CurrentConnection stays null when no ID is given or the ID has no matching
                     // row.
-                    response.CurrentConnection = await bzn.AcWelroNiaConnections.Where(p => p.AcWelroNiaConnectionID == request.ConnectionID).FirstOrDefaultAsync();
+                    response.CurrentConnection = await _dbContext.AcWelroNiaConnections.Where(p => p.AcWelroNiaConnectionID == request.ConnectionID).FirstOrDefaultAsync();
                 }
 
                 if (response.CurrentConnection != null)
                 {
-                    response.LastSyncOn = await bzn.AcWelroNiaSupGoodsReturnNoteM.Where(p => p.AcWelroNiaConnectionID == request.ConnectionID && p.PostDate != null).MaxAsync(p => p.PostDate) ?? DateTime.MinValue;
-                    var sysSettings = await bzn.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
+                    response.LastSyncOn = await _dbContext.AcWelroNiaSupGoodsReturnNoteM.Where(p => p.AcWelroNiaConnectionID == request.ConnectionID && p.PostDate != null).MaxAsync(p => p.PostDate) ?? DateTime.MinValue;
+                    var sysSettings = await _dbContext.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
                     if (sysSettings != null)
                     {
                         response.GalsaroStockAdjustmentConfig.AcDYMLocationID = sysSettings.StockAdjustmentLocationID;
@@ -75,7 +75,7 @@ namespace JalreTro.Application.Services
                         response.GalsaroStockAdjustmentConfig.AcDYM_RetryCount = sysSettings.StockAdjustmentRetryCount ?? 0;
                     }
                     response.ConnectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
-                    var galsaroConfiguration = Guid.TryParse(response.CurrentConnection.AcGalsaroConfigurationID, out var galsaroConfigurationID) ? await bzn.AcGalsaroConfigurations.FirstOrDefaultAsync(p => p.ID == galsaroConfigurationID) : null;
+                    var galsaroConfiguration = Guid.TryParse(response.CurrentConnection.AcGalsaroConfigurationID, out var galsaroConfigurationID) ? await _dbContext.AcGalsaroConfigurations.FirstOrDefaultAsync(p => p.ID == galsaroConfigurationID) : null;
                     if (!string.IsNullOrEmpty(galsaroConfiguration?.GalsaroConStr))
                         response.GalsaRoConnectionString = EncryptionService.DecodeFromBase64(galsaroConfiguration.GalsaroConStr);
                 }
@@ -97,7 +97,7 @@ namespace JalreTro.Application.Services
         /// </summary>
         public async Task<SyncResponseWelroNia> SyncUpload(SyncUploadCommand request)
         {
-            var sysSettings = await bzn.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
+            var sysSettings = await _dbContext.AcWelroNiaSysSettings.FirstOrDefaultAsync(p => p.AcWelroNiaConnectionID == request.ConnectionID);
             if (sysSettings == null)
                 return new SyncResponseWelroNia { IsSuccess = false, ErrorMessage = Resource.WelroNia_SetupInvalid_or_SetupNotFound_Message };
             if (!request.IsForceStructureSync && sysSettings.ModifiedOn != null)
@@ -536,7 +536,7 @@ namespace JalreTro.Application.Services
         {
             // The number of distinct ParentId values serves as the depth cap for
             // GetPermissionItem. For example, five distinct parents allow up to five levels.
-            int maxParentCount = await bzn.ApplicationPermissions.Select(p => p.ParentId).Distinct().CountAsync();
+            int maxParentCount = await _dbContext.ApplicationPermissions.Select(p => p.ParentId).Distinct().CountAsync();
             return maxParentCount;
         }
 
@@ -563,7 +563,7 @@ namespace JalreTro.Application.Services
 
         public async Task<ExecResponseWelroNia?> EditExistingStockTakeWithTotals(string documentMID, int totalItem, string? remark, int status)
         {
-            var stockTakeM = await bzn.AcWelroNiaStockTakeM.FirstOrDefaultAsync(p => p.AcWelroNiaStockTakeMID == documentMID);
+            var stockTakeM = await _dbContext.AcWelroNiaStockTakeM.FirstOrDefaultAsync(p => p.AcWelroNiaStockTakeMID == documentMID);
             if (stockTakeM == null)
                 return new ExecResponseWelroNia { DocumentMID = documentMID, Status = "4", IsSuccess = false, StatusDescription = "NOT FOUND" };
 
@@ -574,7 +574,7 @@ namespace JalreTro.Application.Services
             stockTakeM.Status = status;
             stockTakeM.ModifiedOn = DateTime.Now;
             stockTakeM.ModifiedBy = _httpContextAccessor.GetUserId();
-            await bzn.SaveChangesAsync();
+            await _dbContext.SaveChangesAsync();
             return null;
         }
     }

@@ -44,18 +44,18 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
     {
         var resultRequest = StockDocumentExtensions.MapToResultStockTakeRequest(request.Data);
 
-        var AcCompanyID = resultRequest.AcDYMCompanyID;
-        var AcT2GCompanyID = resultRequest.AcWelroNiaConnectionID;
+        var companyID = resultRequest.AcDYMCompanyID;
+        var connectionID = resultRequest.AcWelroNiaConnectionID;
         // Validate all required IDs match
-        var terminalResponse = await StockDocumentExtensions.ValidateWelroNiaSetup(AcCompanyID, AcT2GCompanyID, _welroniaService, cancellationToken);
+        var terminalResponse = await StockDocumentExtensions.ValidateWelroNiaSetup(companyID, connectionID, _welroniaService, cancellationToken);
         if (terminalResponse != null)
         {
             return Envelope<SyncResponseWelroNia>.Create(data: terminalResponse, status: SharedResponseStatus.Failed);
         }
-        var resultRequest1 = StockDocumentExtensions.ValidateList(request.Data);
-        if (resultRequest1 != null)
+        var listError = StockDocumentExtensions.ValidateList(request.Data);
+        if (listError != null)
         {
-            return Envelope<SyncResponseWelroNia>.Create(data: resultRequest1, status: SharedResponseStatus.Failed);
+            return Envelope<SyncResponseWelroNia>.Create(data: listError, status: SharedResponseStatus.Failed);
         }
         try
         {

@@ -69,8 +69,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
     /// </summary>
     public class CreateStockTransferListHandler : IRequestHandler<CreateStockTransferListCommand, Envelope<SyncResponseWelroNia>>
     {
-        private readonly IHttpContextAccessor _statecontext;
-        private readonly IWelroNiaService _welroniaservice;
+        private readonly IHttpContextAccessor _httpContextAccessor;
+        private readonly IWelroNiaService _welroNiaService;
         private readonly IConfiguration _configuration;
         private readonly ExceptionLogService _exceptionLogService;
 
@@ -82,8 +82,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             IConfiguration configuration,
             ExceptionLogService exceptionLogService)
         {
-            _statecontext = httpContextAccessor;
-            _welroniaservice = welroNiaService;
+            _httpContextAccessor = httpContextAccessor;
+            _welroNiaService = welroNiaService;
             _configuration = configuration;
             _exceptionLogService = exceptionLogService;
 
@@ -94,8 +94,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             var ConnectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
 
             // Execute WelroNia Sync 
-            var getStaffNo = _statecontext.HttpContext.User.Claims.FirstOrDefault(t => t.Type == "StaffNo").Value;
-            var getLatestAccessToken = await _welroniaservice.GetLatestAccessToken();
+            var getStaffNo = _httpContextAccessor.HttpContext.User.Claims.FirstOrDefault(t => t.Type == "StaffNo").Value;
+            var getLatestAccessToken = await _welroNiaService.GetLatestAccessToken();
             // Both branches below only pick which setup to check. A failed check returns the
             // setup's message with HasError set, before the token is examined.
             var checkDefaultSetup = (CheckWelroNiaSetupResponse)null;
@@ -105,7 +105,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             if (request.ConnectionID != null)
             {
                 // Check Default WelroNia Setup
-                checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand(), request.ConnectionID);
+                checkDefaultSetup = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand(), request.ConnectionID);
                 if (!checkDefaultSetup.IsWelroNiaSetup)
                 {
                     Item.HasError = true;
@@ -116,7 +116,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             else
             {
                 // Check Default WelroNia Setup
-                checkDefaultSetup = await _welroniaservice.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand());
+                checkDefaultSetup = await _welroNiaService.CheckWelroNiaSetup(new CheckWelroNiaSetupCommand());
                 if (!checkDefaultSetup.IsWelroNiaSetup)
                 {
                     Item.HasError = true;

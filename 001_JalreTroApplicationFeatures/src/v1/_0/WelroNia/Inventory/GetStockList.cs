@@ -14,11 +14,11 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
     /// </summary>
     public class GetStockListHandler : IRequestHandler<GetStockListQuery, List<GalsaRoStockD>>
     {
-        private readonly IApplicationDbContext css;
+        private readonly IApplicationDbContext _dbContext;
 
         public GetStockListHandler(IApplicationDbContext dbContext)
         {
-            css = dbContext;
+            _dbContext = dbContext;
         }
 
         public async Task<List<GalsaRoStockD>> Handle(GetStockListQuery request, CancellationToken cancellationToken)
@@ -34,7 +34,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     // Lower-casing both sides makes the connection match case-insensitive.
                     // Ordering by stock ID, then UOM ID, keeps the row order the same across
                     // calls.
-                    stockDBList = await css.AcStocks
+                    stockDBList = await _dbContext.AcStocks
                         .Where(x => x.AcWelroNiaConnectionID.ToLower() == request.ConnectionID.ToLower() && x.IsActive == true)
                         .OrderBy(x => x.AcDYMStockID)
                         .ThenBy(x => x.AcDYMUOMID)
@@ -44,7 +44,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 }
                 else
                 {
-                    stockDBList = await css.AcStocks
+                    stockDBList = await _dbContext.AcStocks
                         .Where(x => x.AcWelroNiaConnectionID.ToLower() == request.ConnectionID.ToLower() && x.SyncedOn > request.SyncedDate)
                         .OrderBy(x => x.AcDYMStockID)
                         .ThenBy(x => x.AcDYMUOMID)

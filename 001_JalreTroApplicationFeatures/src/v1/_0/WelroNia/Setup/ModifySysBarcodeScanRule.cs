@@ -19,7 +19,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
     /// </summary>
     public class ModifySysBarcodeScanRuleHandler(IApplicationDbContext dbContext) : IRequestHandler<ModifySysBarcodeScanRuleCommand, Envelope<CommonResponse>>
     {
-        private readonly IApplicationDbContext cio = dbContext;
+        private readonly IApplicationDbContext _dbContext = dbContext;
         public async Task<Envelope<CommonResponse>> Handle(ModifySysBarcodeScanRuleCommand request, CancellationToken cancellationToken)
         {
             try
@@ -30,7 +30,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 // Validation Check
 
                 // Validate connection exist
-                AcWelroNiaConnections? connection = await cio.AcWelroNiaConnections.Where(c => c.AcWelroNiaConnectionID == request.ConnectionID).AsNoTracking().FirstOrDefaultAsync();
+                AcWelroNiaConnections? connection = await _dbContext.AcWelroNiaConnections.Where(c => c.AcWelroNiaConnectionID == request.ConnectionID).AsNoTracking().FirstOrDefaultAsync();
                 if (connection is null)
                 {
                     return Envelope<CommonResponse>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection), false);
@@ -40,7 +40,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 if (request.IsEdit)
                 {
                     // Validate exist
-                    AcWelroNiaSysBarcodeScanRule? updateSysBarcodeRule = await cio.AcWelroNiaSysBarcodeScanRule.Where(c => c.AcWelroNiaBarcodeScanRuleID == request.BarcodeScanRuleID && c.AcWelroNiaConnectionID == request.ConnectionID).AsNoTracking().FirstOrDefaultAsync();
+                    AcWelroNiaSysBarcodeScanRule? updateSysBarcodeRule = await _dbContext.AcWelroNiaSysBarcodeScanRule.Where(c => c.AcWelroNiaBarcodeScanRuleID == request.BarcodeScanRuleID && c.AcWelroNiaConnectionID == request.ConnectionID).AsNoTracking().FirstOrDefaultAsync();
                     if ((updateSysBarcodeRule is null))
                     {
                         return Envelope<CommonResponse>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_BarcodeScanRule), false);
@@ -57,7 +57,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 else
                 {
                     // Validate exist
-                    AcWelroNiaSysBarcodeScanRule? sysBarcodeRule = await cio.AcWelroNiaSysBarcodeScanRule.Where(c => c.SkipString == request.Keyword && c.AcWelroNiaConnectionID == request.ConnectionID).AsNoTracking().FirstOrDefaultAsync();
+                    AcWelroNiaSysBarcodeScanRule? sysBarcodeRule = await _dbContext.AcWelroNiaSysBarcodeScanRule.Where(c => c.SkipString == request.Keyword && c.AcWelroNiaConnectionID == request.ConnectionID).AsNoTracking().FirstOrDefaultAsync();
                     // On create, a keyword that exactly matches one already on the same connection
                     // is rejected. The same keyword may exist on other connections.
                     if ((sysBarcodeRule is not null))
@@ -87,14 +87,14 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 {
                     if (request.IsEdit)
                     {
-                        cio.AcWelroNiaSysBarcodeScanRule.Update(modifySysBarcodeRule);
+                        _dbContext.AcWelroNiaSysBarcodeScanRule.Update(modifySysBarcodeRule);
                     }
                     else
                     {
-                        await cio.AcWelroNiaSysBarcodeScanRule.AddAsync(modifySysBarcodeRule);
+                        await _dbContext.AcWelroNiaSysBarcodeScanRule.AddAsync(modifySysBarcodeRule);
                     }
 
-                    await cio.SaveChangesAsync(cancellationToken);
+                    await _dbContext.SaveChangesAsync(cancellationToken);
                     scope.Complete();
                 }
 

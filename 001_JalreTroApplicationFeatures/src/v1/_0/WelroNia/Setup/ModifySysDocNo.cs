@@ -34,7 +34,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
    
     public class ModifySysDocNoHandler(IApplicationDbContext dbContext) : IRequestHandler<ModifySysDocNoCommand, Envelope<CommonResponse>>
     {
-        private readonly IApplicationDbContext cip = dbContext;
+        private readonly IApplicationDbContext _dbContext = dbContext;
         public async Task<Envelope<CommonResponse>> Handle(ModifySysDocNoCommand request, CancellationToken cancellationToken)
         {
             try
@@ -47,7 +47,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 // Validation Check
 
                 // Validate connection exist
-                AcWelroNiaConnections? connection = await cip.AcWelroNiaConnections.Where(c => c.AcWelroNiaConnectionID == request.ConnectionID).AsNoTracking().FirstOrDefaultAsync();
+                AcWelroNiaConnections? connection = await _dbContext.AcWelroNiaConnections.Where(c => c.AcWelroNiaConnectionID == request.ConnectionID).AsNoTracking().FirstOrDefaultAsync();
                 if (connection is null)
                 {
                     return Envelope<CommonResponse>.Result.BadRequest(string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection), false);
@@ -61,7 +61,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 if (request.IsEdit)
                 {
                     // Validate exist
-                    AcWelroNiaSysDocNo? updateSysDocNo = await cip.AcWelroNiaSysDocNo.Where(c => c.AcWelroNiaSysDocNoID.ToLower() == request.SysDocNoID.ToLower()).FirstOrDefaultAsync();
+                    AcWelroNiaSysDocNo? updateSysDocNo = await _dbContext.AcWelroNiaSysDocNo.Where(c => c.AcWelroNiaSysDocNoID.ToLower() == request.SysDocNoID.ToLower()).FirstOrDefaultAsync();
                     // Edit looks up by ID alone, ignoring case. The request's connection, company
                     // and doc type are used only in messages and the default search. They are
                     // never written to the record.
@@ -95,7 +95,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 else
                 {
                     // Validate exist
-                    AcWelroNiaSysDocNo? existSysDocNo = await cip.AcWelroNiaSysDocNo.Where(c => c.DocType.ToUpper() == request.DocType.ToUpper() && c.AcWelroNiaConnectionID == request.ConnectionID && c.AcDYMCompanyID.ToUpper() == request.CompanyID.ToUpper() && c.AcLocationID.ToUpper() == request.LocationID.ToUpper()).FirstOrDefaultAsync();
+                    AcWelroNiaSysDocNo? existSysDocNo = await _dbContext.AcWelroNiaSysDocNo.Where(c => c.DocType.ToUpper() == request.DocType.ToUpper() && c.AcWelroNiaConnectionID == request.ConnectionID && c.AcDYMCompanyID.ToUpper() == request.CompanyID.ToUpper() && c.AcLocationID.ToUpper() == request.LocationID.ToUpper()).FirstOrDefaultAsync();
                     // Create rejects a second record for the same connection, company, location
                     // and doc type, comparing text without regard to case.
                     if ((existSysDocNo is not null))
@@ -132,7 +132,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 if (isNewDefaultSysDocNo)
                 {
                     // Get Existed Default SysDoc ID
-                    AcWelroNiaSysDocNo? existDefaultSysDocNo= await cip.AcWelroNiaSysDocNo.Where(c => c.DocType.ToUpper() == request.DocType.ToUpper() && c.AcDYMCompanyID.ToUpper() == request.CompanyID.ToUpper() && c.AcWelroNiaConnectionID == request.ConnectionID && c.IsDefault == true && c.AcWelroNiaSysDocNoID.ToUpper() != modifySysDocNo.AcWelroNiaSysDocNoID.ToUpper()).FirstOrDefaultAsync();
+                    AcWelroNiaSysDocNo? existDefaultSysDocNo= await _dbContext.AcWelroNiaSysDocNo.Where(c => c.DocType.ToUpper() == request.DocType.ToUpper() && c.AcDYMCompanyID.ToUpper() == request.CompanyID.ToUpper() && c.AcWelroNiaConnectionID == request.ConnectionID && c.IsDefault == true && c.AcWelroNiaSysDocNoID.ToUpper() != modifySysDocNo.AcWelroNiaSysDocNoID.ToUpper()).FirstOrDefaultAsync();
                     // The default search is scoped by doc type, company and connection, not by
                     // location. So one default covers all locations, and this record's own ID is
                     // excluded. Only the first match found is demoted.
@@ -141,7 +141,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                         // This entity is tracked, so the demotion is saved by the SaveChangesAsync
                         // inside the scope below, in the same transaction as the main record.
                         existDefaultSysDocNo.IsDefault = false;
-                        cip.AcWelroNiaSysDocNo.Update(existDefaultSysDocNo);
+                        _dbContext.AcWelroNiaSysDocNo.Update(existDefaultSysDocNo);
                     }                    
                 }
 
@@ -150,14 +150,14 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 {
                     if (request.IsEdit)
                     {  
-                        cip.AcWelroNiaSysDocNo.Update(modifySysDocNo);
+                        _dbContext.AcWelroNiaSysDocNo.Update(modifySysDocNo);
                     }
                     else
                     {
-                        cip.AcWelroNiaSysDocNo.Add(modifySysDocNo);
+                        _dbContext.AcWelroNiaSysDocNo.Add(modifySysDocNo);
                     }
 
-                    await cip.SaveChangesAsync(cancellationToken);
+                    await _dbContext.SaveChangesAsync(cancellationToken);
                     scope.Complete();
                 }
 

@@ -42,10 +42,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                         string documentMid = firstMismatch?.DocumentMID ?? "Unknown";
                         string totalItem = $"TotalItem({firstMismatch?.TotalItem ?? 0})";
                         string detailsCount = $"Details List Count({firstMismatch?.SupPurchaseOrderDList.Count ?? 0})";
-                        string nota = Resource.Item_ANotSameB;
                         string a = $"[{documentMid}] - {totalItem}";
                         string b = $"{detailsCount}";
-                        return string.Format(nota, a, b);
+                        return string.Format(Resource.Item_ANotSameB, a, b);
                     });
 
             // Per-order rules. Header messages start with "[DocumentMID]", and detail messages

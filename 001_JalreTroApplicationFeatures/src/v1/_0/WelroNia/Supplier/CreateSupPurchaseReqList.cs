@@ -574,7 +574,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 // Only exceptions outside the per-document catch end here, such as config or
                 // validation lookups. The caller gets a generic message, and the details go to the
                 // exception log.
-                var tS80 = await _exceptionLogService.InsertLogAsync(
+                await _exceptionLogService.InsertLogAsync(
                     deviceName,
                     functionAction,
                     ex.Message,

@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
+using JalreTro.Application.Common.Enums;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.AppResources;
@@ -99,7 +100,7 @@ public class CompleteStockTakeHandler : IRequestHandler<CompleteStockTakeCommand
             }
 
             //check if already Completed
-            if (existStockTake.Status == 5)
+            if (existStockTake.Status == (int)StockTakeStatusEnum.Completed)
             {
                 // Completing twice is rejected here, before any save or audit, so each stock take
                 // gets at most one Completed entry from this handler.
@@ -117,7 +118,7 @@ public class CompleteStockTakeHandler : IRequestHandler<CompleteStockTakeCommand
             }
 
             //update stock take status to `Completed`
-            existStockTake.Status = 5;
+            existStockTake.Status = (int)StockTakeStatusEnum.Completed;
 
             // A completed stock take not numbered yet takes its number from the "STOCK TAKE" series.
             if (string.IsNullOrEmpty(existStockTake.PostMID))

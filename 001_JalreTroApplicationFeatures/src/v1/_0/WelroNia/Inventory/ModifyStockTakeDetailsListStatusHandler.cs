@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Contracts.Infrastructure.Logging;
 using JalreTro.Application.Common.Contracts.Infrastructure.Persistence;
+using JalreTro.Application.Common.Enums;
 using JalreTro.Application.Common.Extensions;
 using JalreTro.Application.Common.Models;
 using JalreTro.Domain.Entities.WelroNia;
@@ -66,13 +67,13 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 {
                     return Envelope<CommonResponseWelroNia>.Result.BadRequest(string.Format(AppResources.Resource.Item_NotFound, AppResources.Resource.WelroNia_StockTake), false);
                 }
-                // Status 3 is rejected with the processing message and status 5 with the completed
-                // message; every other status may be changed.
-                if (existStockTakeM.Status == 3) 
+                // A processing stock take is rejected with the processing message and a completed
+                // stock take with the completed message; every other status may be changed.
+                if (existStockTakeM.Status == (int)StockTakeStatusEnum.Processing) 
                 {
                     return Envelope<CommonResponseWelroNia>.Result.BadRequest(string.Format(AppResources.Resource.ValidationError_AssignFailed_Processing, AppResources.Resource.WelroNia_StockTake), false);
                 }
-                if (existStockTakeM.Status == 5)
+                if (existStockTakeM.Status == (int)StockTakeStatusEnum.Completed)
                 {
                     return Envelope<CommonResponseWelroNia>.Result.BadRequest(string.Format(AppResources.Resource.ValidationError_AssignFailed_Completed, AppResources.Resource.WelroNia_StockTake), false);
                 }

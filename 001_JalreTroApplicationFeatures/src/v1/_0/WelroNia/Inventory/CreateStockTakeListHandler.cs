@@ -201,7 +201,7 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 2627
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Unique Key Violation caused issue: {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, Unique Key Violation caused issue: {sqlEx.Message}"
 
 
                     };
@@ -213,7 +213,7 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 5011
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Trigger Error {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, Trigger Error {sqlEx.Message}"
 
 
                     };
@@ -226,7 +226,7 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 1205
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Deadlock detected in {100}: {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, Deadlock detected in {100}: {sqlEx.Message}"
 
 
                     };
@@ -239,7 +239,7 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // -2
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Timeout in {100}: {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, Timeout in {100}: {sqlEx.Message}"
 
 
                     };
@@ -252,7 +252,7 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // sqlEx.Number
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, SQL error in {100} (Number {sqlEx.Number}): {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, SQL error in {100} (Number {sqlEx.Number}): {sqlEx.Message}"
 
 
                     };

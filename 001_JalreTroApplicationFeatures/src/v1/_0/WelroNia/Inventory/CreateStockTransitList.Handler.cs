@@ -293,7 +293,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                         // The master is inserted before its details so the detail rows' MID refers
                         // to a row already written in the same transaction. An exception before
                         // the commit rolls back both master and details.
-                        await InsertStockTransitMaster(checkResponse.dynaConnection!, (SqlTransaction)sqlTrans, newMItem);
+                        await InsertStockTransitMaster(checkResponse.dynaConnection!, sqlTrans, newMItem);
 
 
                         foreach (var dItem in results.validItems)
@@ -315,7 +315,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 CreatedOn = dItem.CreatedOn,
                                 CreatedBy = newMItem.CreatedBy.Trim()
                             };
-                            await InsertStockTransitDetail(checkResponse.dynaConnection!, (SqlTransaction)sqlTrans, newDItem);
+                            await InsertStockTransitDetail(checkResponse.dynaConnection!, sqlTrans, newDItem);
 
                         }
 
@@ -325,7 +325,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
                         // Numbering applies only when the database name, lowercased and trimmed,
                         // is in this list. List entries must therefore be lowercase to match.
-                        if(AppGlobal.DefaultApplyGenSequenceSettingIDs.Contains(checkResponse.dynaConnection.Database.ToLower().Trim().ToString()))
+                        if(AppGlobal.DefaultApplyGenSequenceSettingIDs.Contains(checkResponse.dynaConnection.Database.ToLower().Trim()))
                         {
                             // The setting must exist. A missing key gives null, and ToUpper then
                             // throws.

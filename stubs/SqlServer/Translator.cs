@@ -431,8 +431,7 @@ sealed partial class Translator(Session s, Frame f)
 
     string Sub(QueryExpression q, out List<Col> cols)
     {
-        var sql = Query(q, out cols);
-        return sql;
+        return Query(q, out cols);
     }
 
     public E Variable(string name)

@@ -86,8 +86,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                     // already stored and synced.
                     if (d.SupPurchaseOrderDList == null || d.SupPurchaseOrderDList.Count() == 0)
                     {
-                        var syncZeroItemResponse = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Scanned Item is zero" };
-                        return new Envelope<SyncResponseWelroNia>(syncZeroItemResponse);
+                        return new Envelope<SyncResponseWelroNia>(new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Scanned Item is zero" });
                     }
                     // All orders use the same terminal database, taken from the setup check.
                     cnString = cs.ConnectionString;
@@ -123,8 +122,7 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                         {
                             // Document exists and totals match
 
-                            var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = $"Document {d.DocumentMID} already exists with matching data." };
-                            return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
+                            return new Envelope<SyncResponseWelroNia>(new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = $"Document {d.DocumentMID} already exists with matching data." });
                         }
 
                         else if (!existsAndMatches)
@@ -256,24 +254,20 @@ namespace JalreTro.Application.Features.v1_0.WelroNia.Supplier
                     // committed rows.
                     if (errorR != string.Empty)
                     {
-                        var syncErrorResponse3 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = errorR };
-                        return new Envelope<SyncResponseWelroNia>(syncErrorResponse3);
+                        return new Envelope<SyncResponseWelroNia>(new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = errorR });
                     }
                 }
 
                 // Reached only when every order in the list passed without a sync error.
-                var syncSuccessResponse = new SyncResponseWelroNia { StockList = null, SyncStatus = 0, ErrorMessage = "Purchase Order List sync to GalsaRo Complete." };
-                return new Envelope<SyncResponseWelroNia>(syncSuccessResponse);
+                return new Envelope<SyncResponseWelroNia>(new SyncResponseWelroNia { StockList = null, SyncStatus = 0, ErrorMessage = "Purchase Order List sync to GalsaRo Complete." });
             }
             catch (SqlException sqlEx)
             {
-                var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Database operation failed: " + sqlEx.Message };
-                return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
+                return new Envelope<SyncResponseWelroNia>(new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Database operation failed: " + sqlEx.Message });
             }
             catch (Exception ex)
             {
-                var syncErrorResponse2 = new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Database operation failed: " + ex.Message };
-                return new Envelope<SyncResponseWelroNia>(syncErrorResponse2);
+                return new Envelope<SyncResponseWelroNia>(new SyncResponseWelroNia { StockList = null, SyncStatus = 1, ErrorMessage = "Database operation failed: " + ex.Message });
             }
         }
         /// <summary>

@@ -197,79 +197,68 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
             {
                 case 2627: // Unique Key Violation
 
-                    var responseObjec28 = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 2627
                         StatusDescription = $"ERROR : {sqlEx.Number}, Unique Key Violation caused issue: {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObjec28, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
                 case 5011: // Trigger Error
 
-                    var responseObjec2 = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 5011
                         StatusDescription = $"ERROR : {sqlEx.Number}, Trigger Error {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObjec2, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
 
                 case 1205: // Deadlock
 
-                    var responseObjec = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 1205
                         StatusDescription = $"ERROR : {sqlEx.Number}, Deadlock detected in {100}: {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObjec, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
 
                 case -2: // Timeout
 
-                    var responseObject1 = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // -2
                         StatusDescription = $"ERROR : {sqlEx.Number}, Timeout in {100}: {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObject1, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
 
                 default: // Generic SQL Error
 
-                    var responseObject0 = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // sqlEx.Number
                         StatusDescription = $"ERROR : {sqlEx.Number}, SQL error in {100} (Number {sqlEx.Number}): {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObject0, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
             }
         }
         catch (Exception exc)
         {
-            var responseObject = new ExecResponseWelroNia
+            return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
             {
                 AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                 Status = "4",
                 StatusDescription = $"ERROR : 9999, Exception Error: {exc.Message}"
 
-            };
-            return new Envelope<SyncResponseWelroNia>(responseObject, SharedResponseStatus.Failed);
+            }, SharedResponseStatus.Failed);
         }
     }
 

@@ -408,8 +408,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         scope.Complete();
 
                         // Return response with summary information
-                        Envelope<SyncResponseWelroNia> returnResult = new Envelope<SyncResponseWelroNia>(syncResponse, syncResponses.All(x => x.IsSuccess));
-                        return returnResult;
+                        return new Envelope<SyncResponseWelroNia>(syncResponse, syncResponses.All(x => x.IsSuccess));
                     }
                     catch (Exception exception)
                     {

@@ -71,15 +71,13 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 // Check if welronia is setup
                 if (!checkWelroNiaSetup.IsWelroNiaSetup)
                 {
-                    var syncResponse0 = new SyncResponseWelroNia()
+                    // An unconfigured link is not treated as an error. It returns Ok with the
+                    // setup status and an empty list.
+                    return Envelope<SyncResponseWelroNia>.Result.Ok(new SyncResponseWelroNia()
                     {
                         CheckWelroNiaSetup = checkWelroNiaSetup,
                         SyncGalsaRoResponseList = []
-                    };
-
-                    // An unconfigured link is not treated as an error. It returns Ok with the
-                    // setup status and an empty list.
-                    return Envelope<SyncResponseWelroNia>.Result.Ok(syncResponse0);
+                    });
                 }
 
                 // Check if current connection is null

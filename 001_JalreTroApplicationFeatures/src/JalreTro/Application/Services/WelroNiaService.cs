@@ -368,9 +368,7 @@ namespace JalreTro.Application.Services
                 }
 
                 // A DBNull output converts to "" here as well.
-                var result = outputParam.Value.ToString();
-
-                return result;
+                return outputParam.Value.ToString();
             }
             catch (Exception ex)
             {
@@ -536,8 +534,7 @@ namespace JalreTro.Application.Services
         {
             // The number of distinct ParentId values serves as the depth cap for
             // GetPermissionItem. For example, five distinct parents allow up to five levels.
-            int maxParentCount = await _dbContext.ApplicationPermissions.Select(p => p.ParentId).Distinct().CountAsync();
-            return maxParentCount;
+            return await _dbContext.ApplicationPermissions.Select(p => p.ParentId).Distinct().CountAsync();
         }
 
         /// <summary>

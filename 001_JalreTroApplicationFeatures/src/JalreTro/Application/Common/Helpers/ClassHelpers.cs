@@ -184,14 +184,12 @@ public class EncryptionService
 
             EncryptionMethod.Data key = new EncryptionMethod.Data("ENCRYPTION_KEY_PLACEHOLDER");
             EncryptionMethod.Data enc = aes.Encrypt(new EncryptionMethod.Data(sData), key);
-            string stringEncryptData = enc.ToBase64();
-            return stringEncryptData;
+            return enc.ToBase64();
         }
         else
         {
             var sa = new EncryptionMethod.EldeNixSecurity(EncryptionMethod.EldeNixSecureKey.SmartTripleDesKey(), EncryptionMethod.EldeNixSecureKey.SmartTripleDesIV());
-            string stringEncryptData = sa.Encrypt(sData);
-            return stringEncryptData;
+            return sa.Encrypt(sData);
         }
     }
 
@@ -207,17 +205,13 @@ public class EncryptionService
             encData.Base64 = sEncryptData;
 
             EncryptionMethod.Data decData = aes.Decrypt(encData, key);
-            string stringDecryptData = decData.ToString().TrimEnd('\0');
-
-            return stringDecryptData;
+            return decData.ToString().TrimEnd('\0');
         }
         else
         {
 
             var sa = new EncryptionMethod.EldeNixSecurity(EncryptionMethod.EldeNixSecureKey.SmartTripleDesKey(), EncryptionMethod.EldeNixSecureKey.SmartTripleDesIV());
-            string stringDecryptData = sa.Decrypt(sEncryptData);
-
-            return stringDecryptData;
+            return sa.Decrypt(sEncryptData);
         }
     }
 
@@ -248,7 +242,6 @@ public class EncryptionService
         {
             result.Append(b.ToString("x2"));
         }
-        var hash = result.ToString();
-        return hash;
+        return result.ToString();
     }
 }

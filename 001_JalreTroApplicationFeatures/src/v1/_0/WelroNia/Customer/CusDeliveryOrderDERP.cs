@@ -35,7 +35,7 @@ public class CusDeliveryOrderDERP
     /// </summary>
     public static CusDeliveryOrderDERP MapFromEntity(AcWelroNiaCusDeliveryOrderD documentD)
     {
-        var result = new CusDeliveryOrderDERP
+        return new CusDeliveryOrderDERP
         {
 
             DocumentMID = documentD.AcWelroNiaCusDeliveryOrderMID,
@@ -56,7 +56,5 @@ public class CusDeliveryOrderDERP
 
 
         };
-
-        return result;
     }
 }

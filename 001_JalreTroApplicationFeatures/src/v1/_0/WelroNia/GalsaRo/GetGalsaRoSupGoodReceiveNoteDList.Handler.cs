@@ -185,8 +185,7 @@ public class GalsaRoSupGReceiveND
     {
         get
         {
-            var result = AcItemID + "-" + (AcDebitorID.Length >= 8 ? AcDebitorID.Right(8 - stockDepartmentCodeLength) : AcDebitorID.PadLeft(8, '0'));
-            return result;
+            return AcItemID + "-" + (AcDebitorID.Length >= 8 ? AcDebitorID.Right(8 - stockDepartmentCodeLength) : AcDebitorID.PadLeft(8, '0'));
         }
     }
 

@@ -33,12 +33,11 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 .WithMessage(m => {
                     // Only the first mismatched header is reported. The message is built only
                     // after the check fails, so "Unknown" and 0 are fallbacks.
-                    string s = string.Format(
+                    return string.Format(
                         Resource.Item_ANotSameB,
                         $"[{m.StockAdjustmentList.FirstOrDefault(x => x.TotalItem != x.StockAdjustmentDList.Count)?.DocumentMID ?? "Unknown"}] - " +
                         $"TotalItem({m.StockAdjustmentList.FirstOrDefault(x => x.TotalItem != x.StockAdjustmentDList.Count)?.TotalItem ?? 0})",
                         $"Details List Count({m.StockAdjustmentList.FirstOrDefault(x => x.TotalItem != x.StockAdjustmentDList.Count)?.StockAdjustmentDList.Count ?? 0})");
-                    return s;
                 });
 
             // The per-document rules are a separate rule, so they still run when the list-level

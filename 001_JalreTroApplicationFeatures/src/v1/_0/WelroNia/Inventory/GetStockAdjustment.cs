@@ -181,7 +181,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         /// </summary>
         public static StockAdjustmentERP MapFromEntity(AcWelroNiaStockAdjustmentM documentM, List<AcWelroNiaStockAdjustmentD> list, List<ApplicationUser> userList, bool isEnableStockDepartmentControl = false)
         {
-            StockAdjustmentERP stockAdjustment = new StockAdjustmentERP
+            return new StockAdjustmentERP
             {
                 DocumentMID = documentM.AcWelroNiaStockAdjustmentMID,
                 DocumentDate = documentM.DocumentDate,
@@ -210,7 +210,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 ModifiedByName = documentM.ModifiedBy == null ? "-" : userList.Where(x => x.Id.ToLower() == documentM.ModifiedBy.ToLower()).Select(x => x.FullName).FirstOrDefault() ?? "-",
                 ModifiedOn = documentM.ModifiedOn,        
             };
-            return stockAdjustment;
         }
     }
 
@@ -253,7 +252,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         /// </summary>
         public static StockAdjustmentDERP MapFromEntity(AcWelroNiaStockAdjustmentD documentD)
         {
-            StockAdjustmentDERP stockAdjustment = new StockAdjustmentDERP
+            return new StockAdjustmentDERP
             {
                 DocumentMID = documentD.AcWelroNiaStockAdjustmentMID,
                 DocumentDID = documentD.AcWelroNiaStockAdjustmentDID,
@@ -269,7 +268,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 PostDate = documentD.PostDate,
                 ConcurrencyStamp = documentD.ConcurrencyStamp 
             };
-            return stockAdjustment;
         }
     }
 }

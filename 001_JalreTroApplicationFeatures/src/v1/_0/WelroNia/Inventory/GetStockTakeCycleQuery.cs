@@ -58,7 +58,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         public static StockTakeCycleERP MapFromEntity(AcWelroNiaStockTakeCycle documentC, List<StockTakeCycleMERP> mList, List<StockTakeCycleDERP> dList, List<ApplicationUser> userList)
         {
 
-            StockTakeCycleERP result = new StockTakeCycleERP
+            return new StockTakeCycleERP
             {
                 DocumentMID = documentC.AcWelroNiaStockTakeCycleID,
                 IsClosed = documentC.IsClosed,
@@ -85,8 +85,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 TotalQuantity = (decimal)documentC.TotalQuantity,
                 TotalDocuments = documentC.TotalDocuments
             };
-
-            return result;
         }
     }
 
@@ -114,7 +112,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         public static StockTakeCycleMERP MapFromEntity(AcWelroNiaStockTakeCycleM documentM, List<AcWelroNiaStockTakeCycleD> list, List<ApplicationUser> userList)
         {
-            StockTakeCycleMERP result = new StockTakeCycleMERP
+            return new StockTakeCycleMERP
             {
                 DocumentMID = documentM.AcWelroNiaStockTakeCycleMID,
                 DocumentDate = documentM.DocumentDate,
@@ -136,8 +134,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 ModifiedByName = documentM.ModifiedBy == null ? "-" : userList.Where(x => x.Id.ToLower() == documentM.ModifiedBy.ToLower()).Select(x => x.FullName).FirstOrDefault() ?? "-",
                 ModifiedOn = documentM.ModifiedOn
             };
-
-            return result;
         }
     }
 
@@ -158,7 +154,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         public static StockTakeCycleDERP MapFromEntity(AcWelroNiaStockTakeCycleD documentD)
         {
-            StockTakeCycleDERP result = new StockTakeCycleDERP
+            return new StockTakeCycleDERP
             {
                 DocumentMID = documentD.AcWelroNiaStockTakeCycleMID,
                 DocumentDID = documentD.AcWelroNiaStockTakeCycleDID,
@@ -171,8 +167,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 PostDate = documentD.PostDate,
                 ConcurrencyStamp = documentD.ConcurrencyStamp
             };
-
-            return result;
         }
     }
 

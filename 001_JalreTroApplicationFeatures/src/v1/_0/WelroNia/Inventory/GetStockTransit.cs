@@ -153,7 +153,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         /// </summary>
         public static StockTransitERP MapFromEntity(AcWelroNiaStockTransitM documentM, List<AcWelroNiaStockTransitD> list, List<ApplicationUser> userList)
         {
-            var result = new StockTransitERP
+            return new StockTransitERP
             {
                 DocumentMID = documentM.AcWelroNiaStockTransitMID,
                 DocumentDate = documentM.DocumentDate,
@@ -179,8 +179,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 ModifiedByName = documentM.ModifiedBy == null ? "-" : userList.Where(x => x.Id.ToLower() == documentM.ModifiedBy.ToLower()).Select(x => x.FullName).FirstOrDefault() ?? "-",
                 ModifiedOn = documentM.ModifiedOn,
             };
-
-            return result;
         }
     }
 
@@ -206,7 +204,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         public static documentDERP MapFromEntity(AcWelroNiaStockTransitD documentD)
         {
-            var result = new documentDERP
+            return new documentDERP
             {
                 DocumentMID = documentD.AcWelroNiaStockTransitMID,
                 DocumentDID = documentD.AcWelroNiaStockTransitDID,
@@ -223,8 +221,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 MatchItemNo = documentD.MatchItemNo,
                 ConcurrencyStamp = documentD.ConcurrencyStamp
             };
-
-            return result;
         }
     }
 

@@ -81,7 +81,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
         {
             // IsTotalItemMatch is true only when the stored TotalItem equals the number of lines
             // passed in, e.g. TotalItem 5 with 4 lines gives false.
-            var data = new StockTakeERP()
+            return new StockTakeERP()
             {
                 DocumentMID = documentM.AcWelroNiaStockTakeMID,
                 DocumentDate = documentM.DocumentDate,
@@ -112,7 +112,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 TotalPendingItem = documentM.TotalPendingItem == 0 ? list.Where(x => x.IsPendingReStockTake).ToList().Count : documentM.TotalPendingItem,
                 TotalVerifiedItem = documentM.TotalVerifiedItem == 0 ? list.Where(x => !x.IsPendingReStockTake).ToList().Count : documentM.TotalVerifiedItem,
             };
-            return data;
         }
     }
 
@@ -155,7 +154,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
         public static StockTakeDERP MapFromEntity(AcWelroNiaStockTakeD documentD)
         {
-            var itemd = new StockTakeDERP()
+            return new StockTakeDERP()
             {
                 DocumentMID = documentD.AcWelroNiaStockTakeMID,
                 DocumentDID = documentD.AcWelroNiaStockTakeDID,
@@ -174,7 +173,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 PostDate = documentD.PostDate,
                 ConcurrencyStamp = documentD.ConcurrencyStamp,
             };
-            return itemd;
         }
     }
 }

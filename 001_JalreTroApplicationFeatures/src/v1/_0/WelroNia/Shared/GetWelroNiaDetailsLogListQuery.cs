@@ -211,7 +211,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
         /// "-".
         /// </summary>
         public static WelroNiaDetailsLog MapFromEntity(AcWelroNiaDetailsAuditLog documentDLog, List<ApplicationUser> userList) {
-            var o = new WelroNiaDetailsLog
+            return new WelroNiaDetailsLog
             {
                 AuditLogID = documentDLog.AcWelroNiaDetailsAuditLogID
                 ,DocumentDID = documentDLog.AcWelroNiaDID,
@@ -226,8 +226,6 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Shared
                 ModifiedByName = documentDLog.ModifiedBy == null ? "-" : userList.Where(x => x.Id.ToLower() == documentDLog.ModifiedBy.ToLower()).Select(x => x.FullName).FirstOrDefault()??"-",
                 ModifiedOn = documentDLog.ModifiedOn
             };
-
-            return o;
         }
     }
 

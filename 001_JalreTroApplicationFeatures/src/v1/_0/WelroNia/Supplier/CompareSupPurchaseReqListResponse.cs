@@ -47,7 +47,7 @@ public class CompareResponsePurchaseReq
         };
     
         // Create the response object
-        var response = new CompareResponsePurchaseReq
+        return new CompareResponsePurchaseReq
         {
             DocumentMID = details.DocumentMID,
             DocumentDate = details.DocumentDate,
@@ -65,8 +65,6 @@ public class CompareResponsePurchaseReq
             TotalQtyGalsaRo = details.GalsaRo_Quantity,
             TotalQtyERP = details.ERP_Quantity,
         };
-    
-        return response;
     }
 }
 

@@ -511,7 +511,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
             // A null result is reported as one failed entry instead of an empty list.
             if (spResponse == null)
             {
-                var noDataSyncedMessage = new List<ExecResponseWelroNia>
+                return new List<ExecResponseWelroNia>
                 {
                     new ExecResponseWelroNia
                     {
@@ -520,14 +520,13 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         Message = "No any Goods Return Note synced to GalsaRo"
                     }
                 };
-                return noDataSyncedMessage;
             }
 
             return spResponse;
         }
         catch (SqlException sqlEx)
         {
-            var errorMessage = new List<ExecResponseWelroNia>
+            return new List<ExecResponseWelroNia>
             {
                 new ExecResponseWelroNia
                 {
@@ -536,11 +535,10 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                     Message = $"Database operation failed: {sqlEx.Message}"
                 }
             };
-            return errorMessage;
         }
         catch (Exception ex)
         {
-            var errorMessage = new List<ExecResponseWelroNia>
+            return new List<ExecResponseWelroNia>
             {
                 new ExecResponseWelroNia
                 {
@@ -549,8 +547,6 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                     Message = $"Database operation failed: {ex.Message}"
                 }
             };
-            
-            return errorMessage;
         }
     }
 

@@ -147,7 +147,7 @@ public class SupPurchaseReqERP
     /// </summary>
     public static SupPurchaseReqERP MapFromEntity(AcWelroNiaSupPurchaseReqM documentM, List<AcWelroNiaSupPurchaseReqD> list, List<ApplicationUser> userList, bool isEnableStockDepartmentControl = false)
     {
-        var result = new SupPurchaseReqERP
+        return new SupPurchaseReqERP
         {
             DocumentMID = documentM.AcWelroNiaSupPurchaseReqMID,
             DocumentDate = documentM.DocumentDate,
@@ -175,7 +175,6 @@ public class SupPurchaseReqERP
             ModifiedByName = documentM.ModifiedBy == null ? "-" : userList.Where(x => x.Id.ToLower() == documentM.ModifiedBy.ToLower()).Select(x => x.FullName).FirstOrDefault() ?? "-",
             ModifiedOn = documentM.ModifiedOn,
         };
-        return result;
     }
 }
 #endregion
@@ -208,7 +207,7 @@ public class SupPurchaseReqDERP
     /// </summary>
     public static SupPurchaseReqDERP MapFromEntity(AcWelroNiaSupPurchaseReqD documentD)
     {
-        var result = new SupPurchaseReqDERP
+        return new SupPurchaseReqDERP
         {
             DocumentMID = documentD.AcWelroNiaSupPurchaseReqMID,
             DocumentDID = documentD.AcWelroNiaSupPurchaseReqDID,
@@ -221,7 +220,6 @@ public class SupPurchaseReqDERP
             PostDate = documentD.PostDate,
             ConcurrencyStamp = documentD.ConcurrencyStamp
         };
-        return result;
     }
 }
 #endregion

@@ -129,24 +129,20 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                 // range that has no documents.
                 if (!checkWelroNiaSetupResponse.IsWelroNiaSetup)
                 {
-                    var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.Ok(new CompareSupPurchaseOrderListResponse
+                    return Envelope<CompareSupPurchaseOrderListResponse>.Result.Ok(new CompareSupPurchaseOrderListResponse
                     {
                         CheckWelroNiaSetup = checkWelroNiaSetupResponse,
                         CompareList = new List<CompareResponsePurchaseOrder>()
                     });
-
-                    return createResult;
                 }
 
                 // Setup is complete but no connection was resolved. This is reported as a bad
                 // request, and the comparison is not run.
                 if (checkWelroNiaSetupResponse.CurrentConnection == null)
                 {
-                    var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.BadRequest(
+                    return Envelope<CompareSupPurchaseOrderListResponse>.Result.BadRequest(
                         string.Format(Resource.Item_NotFound, Resource.WelroNia_DBConnection),
                         IsShowContactSupport: false);
-
-                    return createResult;
                 }
                 else
                 {
@@ -232,9 +228,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                                 CompareList = mappedList
                             };
 
-                            var result = Envelope<CompareSupPurchaseOrderListResponse>.Result.Ok(response);
-
-                            return result;
+                            return Envelope<CompareSupPurchaseOrderListResponse>.Result.Ok(response);
                         }
                         catch (SqlException sqlEx)
                         {
@@ -243,11 +237,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                             // the outer handler.
                             await _exceptionLogService.LogExceptionError("Compare Purchase Order - Database Error", "ExecuteComparePurchaseOrderList", JsonConvert.SerializeObject(sqlEx), JsonConvert.SerializeObject(request));
 
-                            var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
+                            return Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
                                 $"Database operation failed: {sqlEx.Message}",
                                 IsShowContactSupport: false);
-
-                            return createResult;
                         }
                         catch (Exception ex)
                         {
@@ -256,11 +248,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
                             // outer catch instead.
                             await _exceptionLogService.LogExceptionError("Compare Purchase Order", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
 
-                            var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
+                            return Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
                                 $"Database operation failed: {ex.Message}",
                                 IsShowContactSupport: false);
-
-                            return createResult;
                         }
                     }
                 }
@@ -268,11 +258,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Supplier
             catch (Exception ex)
             {
                 await _exceptionLogService.LogExceptionError("Compare Purchase Order", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
-                var createResult = Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
+                return Envelope<CompareSupPurchaseOrderListResponse>.Result.ServerError(
                     $"Database operation failed: {ex.Message}",
                     IsShowContactSupport: false);
-
-                return createResult;
             }
         }
     }

@@ -111,7 +111,7 @@ public class SupPurchaseOrderERP
         // PostDate and a non-empty PostMID; a PostDate with an empty PostMID still reads as not
         // synced. User names match Id case-insensitively and fall back to "-" when no user
         // matches.
-        var result = new SupPurchaseOrderERP
+        return new SupPurchaseOrderERP
         {
             DocumentMID = documentM.AcWelroNiaSupPurchaseOrderMID,
             DocumentDate = documentM.DocumentDate,
@@ -155,8 +155,6 @@ public class SupPurchaseOrderERP
             ShipToAttention = documentM.ShipToAttention,
             ConcurrencyStamp = documentM.ConcurrencyStamp,
         };
-
-        return result;
     }
 }
 
@@ -199,7 +197,7 @@ public class SupPurchaseOrderDERP
     /// </summary>
     public static SupPurchaseOrderDERP MapFromEntity(AcWelroNiaSupPurchaseOrderD documentD)
     {
-        var result = new SupPurchaseOrderDERP
+        return new SupPurchaseOrderDERP
         {
             DocumentMID = documentD.AcWelroNiaSupPurchaseOrderMID,
             DocumentDID = documentD.AcWelroNiaSupPurchaseOrderDID,
@@ -218,7 +216,5 @@ public class SupPurchaseOrderDERP
             MatchItemNo = documentD.MatchItemNo,
             ConcurrencyStamp = documentD.ConcurrencyStamp,
         };
-
-        return result;
     }
 }

@@ -251,8 +251,7 @@ namespace JalreTro.Application.Features.v1_0.SEPSetup.Commands.SEPRecovery
                             if (validationErrors.Any())
                             {
                                 await transaction.RollbackAsync(cancellationToken);
-                                var errorsResult = Envelope<SEPRecoveryResponse>.Result.ServerError(string.Join("<br />", validationErrors), false);
-                                return errorsResult;
+                                return Envelope<SEPRecoveryResponse>.Result.ServerError(string.Join("<br />", validationErrors), false);
                             }
 
                             //insert data to update target database configure data table and smart configure table 

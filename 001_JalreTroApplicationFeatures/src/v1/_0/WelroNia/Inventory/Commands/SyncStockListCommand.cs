@@ -151,8 +151,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory.Commands
             {
                 // Failures outside the sync block, such as in the setup check, become a
                 // ServerError carrying the exception message.
-                var errorResponse = Envelope<CommonResponseWelroNia>.Result.ServerError(ex.Message, false);
-                return errorResponse;
+                return Envelope<CommonResponseWelroNia>.Result.ServerError(ex.Message, false);
             }
         }
     }

@@ -82,13 +82,11 @@ namespace JalreTro.Application.Features.v1_0.Account.Manage.Commands.ConfirmEmai
                 var accessToken = await _tokenGeneratorService.GenerateAccessTokenAsync(user, isMobileLogin: false);
                 var refreshToken = _tokenGeneratorService.GenerateRefreshToken();
 
-                var response = new AuthResponse()
+                return new AuthResponse()
                 {
                     AccessToken = accessToken,
                     RefreshToken = refreshToken
                 };
-
-                return response;
             }
         }
     }

@@ -77,7 +77,7 @@ public class RoleItem : AuditableDto
     /// </summary>
     public static RoleItem MapFromEntity(ApplicationRole applicationRole, ApplicationUserManager userManager)
     {
-        var dto = new RoleItem()
+        return new RoleItem()
         {
             Id = applicationRole.Id,
             Name = applicationRole.Name,
@@ -89,7 +89,5 @@ public class RoleItem : AuditableDto
             ModifiedOn = applicationRole.ModifiedOn,
             ModifiedBy = applicationRole.ModifiedBy,
         };
-
-        return dto;
     }
 }

@@ -333,8 +333,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Report.Queries.GetRepor
 
             using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
             {
-                T result = (T)serializer.Deserialize(stream);
-                return result;
+                return (T)serializer.Deserialize(stream);
             }
         }
 

@@ -531,13 +531,11 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Quotation.Comm
                 queryDetail,
                 new { AcCusQuotationMID = QuotationId });
 
-            var response = new UpdateQuotation
+            return new UpdateQuotation
             {
                 DocumentHeader = masterRecord,
                 DocumentDetails = detailRecords.ToList()
             };
-
-            return response;
         }
     }
 }

@@ -44,18 +44,18 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
     {
         var resultRequest = StockDocumentExtensions.MapToResultStockTakeRequest(request.Data);
 
-        var AcCompanyID = resultRequest.AcDYMCompanyID;
-        var AcT2GCompanyID = resultRequest.AcWelroNiaConnectionID;
+        var companyID = resultRequest.AcDYMCompanyID;
+        var connectionID = resultRequest.AcWelroNiaConnectionID;
         // Validate all required IDs match
-        var terminalResponse = await StockDocumentExtensions.ValidateWelroNiaSetup(AcCompanyID, AcT2GCompanyID, _welroniaService, cancellationToken);
+        var terminalResponse = await StockDocumentExtensions.ValidateWelroNiaSetup(companyID, connectionID, _welroniaService, cancellationToken);
         if (terminalResponse != null)
         {
             return Envelope<SyncResponseWelroNia>.Create(data: terminalResponse, status: SharedResponseStatus.Failed);
         }
-        var resultRequest1 = StockDocumentExtensions.ValidateList(request.Data);
-        if (resultRequest1 != null)
+        var listError = StockDocumentExtensions.ValidateList(request.Data);
+        if (listError != null)
         {
-            return Envelope<SyncResponseWelroNia>.Create(data: resultRequest1, status: SharedResponseStatus.Failed);
+            return Envelope<SyncResponseWelroNia>.Create(data: listError, status: SharedResponseStatus.Failed);
         }
         try
         {
@@ -197,79 +197,68 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
             {
                 case 2627: // Unique Key Violation
 
-                    var responseObjec28 = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 2627
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Unique Key Violation caused issue: {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, Unique Key Violation caused issue: {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObjec28, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
                 case 5011: // Trigger Error
 
-                    var responseObjec2 = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 5011
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Trigger Error {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, Trigger Error {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObjec2, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
 
                 case 1205: // Deadlock
 
-                    var responseObjec = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // 1205
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Deadlock detected in {100}: {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, Deadlock detected in {100}: {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObjec, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
 
                 case -2: // Timeout
 
-                    var responseObject1 = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // -2
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, Timeout in {100}: {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, Timeout in {100}: {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObject1, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
 
                 default: // Generic SQL Error
 
-                    var responseObject0 = new ExecResponseWelroNia
+                    return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
                     {
                         AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                         Status = "4", // sqlEx.Number
-                        StatusDescription = $"ERROR : {sqlEx.Number.ToString()}, SQL error in {100} (Number {sqlEx.Number}): {sqlEx.Message}"
+                        StatusDescription = $"ERROR : {sqlEx.Number}, SQL error in {100} (Number {sqlEx.Number}): {sqlEx.Message}"
 
 
-                    };
-
-                    return new Envelope<SyncResponseWelroNia>(responseObject0, SharedResponseStatus.Failed);
+                    }, SharedResponseStatus.Failed);
             }
         }
         catch (Exception exc)
         {
-            var responseObject = new ExecResponseWelroNia
+            return new Envelope<SyncResponseWelroNia>(new ExecResponseWelroNia
             {
                 AcWelroNiaStockTakeMID = resultRequest.AcWelroNiaStockTakeMID,
                 Status = "4",
                 StatusDescription = $"ERROR : 9999, Exception Error: {exc.Message}"
 
-            };
-            return new Envelope<SyncResponseWelroNia>(responseObject, SharedResponseStatus.Failed);
+            }, SharedResponseStatus.Failed);
         }
     }
 

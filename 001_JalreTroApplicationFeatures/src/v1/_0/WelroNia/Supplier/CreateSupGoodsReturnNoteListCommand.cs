@@ -408,8 +408,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         scope.Complete();
 
                         // Return response with summary information
-                        Envelope<SyncResponseWelroNia> returnResult = new Envelope<SyncResponseWelroNia>(syncResponse, syncResponses.All(x => x.IsSuccess));
-                        return returnResult;
+                        return new Envelope<SyncResponseWelroNia>(syncResponse, syncResponses.All(x => x.IsSuccess));
                     }
                     catch (Exception exception)
                     {
@@ -512,7 +511,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
             // A null result is reported as one failed entry instead of an empty list.
             if (spResponse == null)
             {
-                var noDataSyncedMessage = new List<ExecResponseWelroNia>
+                return new List<ExecResponseWelroNia>
                 {
                     new ExecResponseWelroNia
                     {
@@ -521,14 +520,13 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         Message = "No any Goods Return Note synced to GalsaRo"
                     }
                 };
-                return noDataSyncedMessage;
             }
 
             return spResponse;
         }
         catch (SqlException sqlEx)
         {
-            var errorMessage = new List<ExecResponseWelroNia>
+            return new List<ExecResponseWelroNia>
             {
                 new ExecResponseWelroNia
                 {
@@ -537,11 +535,10 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                     Message = $"Database operation failed: {sqlEx.Message}"
                 }
             };
-            return errorMessage;
         }
         catch (Exception ex)
         {
-            var errorMessage = new List<ExecResponseWelroNia>
+            return new List<ExecResponseWelroNia>
             {
                 new ExecResponseWelroNia
                 {
@@ -550,8 +547,6 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                     Message = $"Database operation failed: {ex.Message}"
                 }
             };
-            
-            return errorMessage;
         }
     }
 

@@ -23,4 +23,4 @@ trap 'kill $pids 2>/dev/null || true' EXIT
 for port in 14330 2525 21 443; do for _ in $(seq 60); do (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 1; done; done
 # the ERP stand-in database (GalsaRoDemo) from stubs/GalsaRo, loaded on the first start
 [ -e sqldata/GalsaRoDemo.db ] || dotnet run --project stubs/GalsaRo -- 14330
-dotnet run --project 002_JalreTroWebAPI --urls http://127.0.0.1:5080
+dotnet run --project JalreTroWebAPI --urls http://127.0.0.1:5080

@@ -135,6 +135,12 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         var after = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 1, rowsPerPage = 50 });
         var deleted = await _erp.Post("/api/v1.0/WelroNia/DeleteSysDocNo", new { sysDocNoID = id });
         var left = await Ok("/api/v1.0/WelroNia/GetSysDocNoList", new { connectionID = _erp.ConnectionId, locationID = "HQ-02", pageNumber = 1, rowsPerPage = 50 });
+        // the series is made again (a last number of at least 1), so the connection keeps its 32 series whichever test runs first
+        await Ok("/api/v1.0/WelroNia/ModifySysDocNo", new
+        {
+            connectionID = _erp.ConnectionId, companyID = "HQ", locationID = "HQ-02", docType = "DELIVERY ORDER", prefix = row.GetProperty("prefix").GetString(),
+            lastNumber = 1, digits = row.GetProperty("digits").GetInt32(), suffix = row.GetProperty("suffix").GetString(), isDefault = row.GetProperty("isDefault").GetBoolean()
+        });
 
         Assert.Equal(16, list.GetProperty("totalSysDocNo").GetInt32());
         Assert.Equal(Strings(list.GetProperty("sysDocNoList").GetProperty("items"), "sysDocNoID")[10..], Strings(secondPage.GetProperty("sysDocNoList").GetProperty("items"), "sysDocNoID"));

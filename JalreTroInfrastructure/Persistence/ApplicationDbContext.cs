@@ -128,8 +128,9 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser, Applicati
                      .Where(p => p != null))
             property!.IsNullable = true;
 
-        // The goods receive record upload writes its lines without a remark.
-        builder.Entity<AcWelroNiaSupGoodsReceiveRecordD>().Property(e => e.Remark).IsRequired(false);
+        // The document uploads write a missing remark as NULL.
+        foreach (var property in builder.Model.GetEntityTypes().Select(t => t.FindProperty("Remark")).Where(p => p != null))
+            property!.IsNullable = true;
 
         // Inline inserts of WelroNia documents leave out the columns the entities initialise ("NA", true,
         // 0...): the database gives those columns the entity's initial value as their default.

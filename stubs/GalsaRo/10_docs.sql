@@ -24,6 +24,10 @@ INSERT INTO AcReportQuery (AcObjectID, DataSourceName, SystemQueryReference, Sys
     ('AcCusInvoice', 'MasterData', 'EXEC pfRptCusInvoiceM @FilterCriteria, @IsFiltered, @CustomerFilter, @CustomerIsFiltered', 'pfRptCusInvoiceM'),
     ('AcCusInvoice', 'DetailData', 'EXEC pfRptCusInvoiceD @FilterCriteria, @IsFiltered', 'pfRptCusInvoiceD');
 GO
+-- The report object itself: its documents by key, which GetReportData reads for a document range.
+CREATE VIEW AcCusInvoice AS
+SELECT AcCusInvoiceMID FROM AcCusInvoiceM;
+GO
 -- The invoices of the report: all, or those the filter names (a condition on the invoice's own columns, e.g.
 -- [AcCusInvoiceMID] IN ('IV000002'), and on the customer, e.g. AcCustomerID IN ('C0001')).
 CREATE PROCEDURE pfRptCusInvoiceM

@@ -200,9 +200,15 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         var synced = await _erp.Post("/api/v1.0/WelroNia/SyncGalsaRoSettings", new { connectionID = _erp.ConnectionId });
         var unknown = await Ok("/api/v1.0/WelroNia/SyncGalsaRoSettings", new { connectionID = "no-such-connection" });
         var settings = await Ok("/api/v1.0/WelroNia/GetSysSettingsByConnection", new { connectionID = _erp.ConnectionId });
+        // a connection whose ERP database is gone
+        var gone = (await Ok("/api/v1.0/WelroNia/CreateSysSetup", new { galsaRoConfigurationID = _erp.ConfigurationId, companyID = "GONE" })).GetProperty("id").GetString()!;
+        await Sql("UPDATE AcWelroNiaConnections SET GalsaroName = 'NoSuchErp' WHERE AcWelroNiaConnectionID = @c", ("@c", gone));
+        var failed = await Ok("/api/v1.0/WelroNia/SyncGalsaRoSettings", new { connectionID = gone });
+        await _erp.Post("/api/v1.0/WelroNia/DeleteSysSetup", new { connectionID = gone });
 
         Assert.Equal(HttpStatusCode.OK, synced.StatusCode);
         Assert.False(unknown.GetProperty("checkWelroNiaSetup").GetProperty("isWelroNiaSetup").GetBoolean());
+        Assert.False(failed.GetProperty("response").GetProperty("isSuccess").GetBoolean());
         Assert.True(settings.GetProperty("isEnableLocationControl").GetBoolean());
         Assert.True(settings.GetProperty("isPurchaseOrderApproval").GetBoolean());
         Assert.False(settings.GetProperty("isStockAdjustmentApproval").GetBoolean());

@@ -181,9 +181,9 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     /// <summary>Sync all (the ERP then holds both, under the numbers the project marks them synced with), then resync one.</summary>
-    private async Task SyncAndResync(Kind kind, string idPart = "")
+    private async Task SyncAndResync(Kind kind, string idPart = "", object? header = null)
     {
-        var mids = await Upload(kind, idPart: idPart);
+        var mids = await Upload(kind, header, idPart);
         await Call(kind.Sync, new { connectionID = erp.ConnectionId });
         foreach (var mid in mids)
             Assert.Equal(1, await InErp($"SELECT COUNT(*) FROM {kind.ErpTable} WHERE RefDocumentNo = @V", mid));
@@ -215,7 +215,8 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
         Assert.Contains($"The SupPO Requestor ID R999 from doc no {mid} does not exist in the Application", await refused.Content.ReadAsStringAsync());
     }
 
-    [Fact] public Task purchase_requisitions_sync_and_resync() => SyncAndResync(PurchaseReq);
+    // sent without a remark, as nothing requires one
+    [Fact] public Task purchase_requisitions_sync_and_resync() => SyncAndResync(PurchaseReq, header: new { remark = (string?)null });
     [Fact] public Task purchase_requisitions_compare() => Compare(PurchaseReq);
     [Fact] public Task purchase_orders_upload_list_get_delete() => Documents(PurchaseOrder);
     [Fact] public Task purchase_orders_compare() => Compare(PurchaseOrder);

@@ -44,6 +44,11 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
         Assert.Contains(number, pdf);
         Assert.Contains("DocumentFinalAmount=51.0000", pdf);
         Assert.Contains("Mineral water 1.5L", pdf);
+
+        var second = await CreateInvoice();
+        var range = Encoding.Latin1.GetString(await Report(number, second));
+        Assert.Contains(number, range);
+        Assert.Contains(second, range);
     }
 
     [Fact]
@@ -149,12 +154,15 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
         return number;
     }
 
-    async Task<byte[]> Report(string number)
+    /// <summary>The invoice report of one document, or of the range from number to the given last.</summary>
+    async Task<byte[]> Report(string number, string? to = null)
     {
         var report = await Text(await erp.Post("/api/v1.0/web/Report/GetReportData", Erp(new()
         {
             ["reportID"] = "RPT-IV-01", ["isCustomReport"] = "N",
-            ["reportFiltering"] = new { acCompanyID = ErpFixture.ErpCompany, acUserID = "ADMIN", filterCriteriaType = 2, documentType = "AcCusInvoice", documentsSelected = new[] { new { id = number } } }
+            ["reportFiltering"] = to == null
+                ? new { acCompanyID = ErpFixture.ErpCompany, acUserID = "ADMIN", filterCriteriaType = 2, documentType = "AcCusInvoice", documentsSelected = new[] { new { id = number } } }
+                : (object)new { acCompanyID = ErpFixture.ErpCompany, acUserID = "ADMIN", filterCriteriaType = 2, documentType = "AcCusInvoice", documentFrom = number, documentTo = to }
         })));
         return JsonDocument.Parse(report).RootElement.GetProperty("payload").GetProperty("reportStream").GetBytesFromBase64();
     }

@@ -1,10 +1,10 @@
--- Runs DYM_SyncStockList for every enabled WelroNia connection (Hangfire job SyncAllStockList).
+-- Runs DYM_SyncStockList for every enabled WelroNia connection whose ERP database exists (Hangfire job SyncAllStockList).
 CREATE OR ALTER PROCEDURE DYM_SyncAllStockList
 AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @Rows TABLE (RowNo int IDENTITY(1, 1), ConnectionID nvarchar(50));
-    INSERT INTO @Rows (ConnectionID) SELECT AcWelroNiaConnectionID FROM AcWelroNiaConnections WHERE Enabled = 1;
+    INSERT INTO @Rows (ConnectionID) SELECT AcWelroNiaConnectionID FROM AcWelroNiaConnections WHERE Enabled = 1 AND DB_ID(GalsaroName) IS NOT NULL;
     DECLARE @Results TABLE (ActionType nvarchar(20), IsMasterBarcode bit, ItemCount int);
 
     DECLARE @i int = 1, @n int = (SELECT COUNT(*) FROM @Rows), @ConnectionID nvarchar(50);

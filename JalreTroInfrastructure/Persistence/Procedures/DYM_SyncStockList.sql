@@ -2,7 +2,7 @@
 -- barcode of the connection's company (only the master barcodes when the settings combine multiple barcodes).
 -- New rows are inserted, changed rows updated, rows gone from the ERP deactivated; every row written gets SyncedOn.
 -- Also refreshes the connection's stock and UOM masters (AcDYMStock, AcDYMUOM).
--- Returns one row per action and barcode kind with the count.
+-- Returns one row per action and barcode kind with the count. Raises an error when the connection's ERP database does not exist.
 CREATE OR ALTER PROCEDURE DYM_SyncStockList
     @ConnectionID nvarchar(50) = NULL
 AS
@@ -25,7 +25,9 @@ BEGIN
     WHERE c.AcWelroNiaConnectionID = @ConnectionID AND c.Enabled = 1;
     SELECT TOP 1 @MasterOnly = s.IsCombineMultiStockBarcode FROM AcWelroNiaSysSettings s WHERE s.AcWelroNiaConnectionID = @ConnectionID;
 
-    IF @Erp IS NOT NULL AND DB_ID(@Erp) IS NOT NULL
+    IF @Erp IS NOT NULL AND DB_ID(@Erp) IS NULL
+        THROW 50000, N'The ERP database of the WelroNia connection was not found.', 1;
+    IF @Erp IS NOT NULL
     BEGIN
         DECLARE @Db nvarchar(300) = QUOTENAME(@Erp) + N'.dbo.';
         DECLARE @Sql nvarchar(max) = N'

@@ -2,7 +2,7 @@
 -- the connection's company in its ERP database (AcCompanySystemSetting; AcApprovalFlow rows active per document), the
 -- location its stock adjustments are booked to (the company's default location, AcCompanySystemSetting.AcLocationID), and
 -- refreshes the connection's location, stock department and PO requestor masters (AcDYMLocation, AcDYMStockDepartment,
--- AcDYMSupPORequestor).
+-- AcDYMSupPORequestor). Raises an error when the connection's ERP database does not exist.
 -- Parameters in this order: one caller binds them by position, the other by name.
 CREATE OR ALTER PROCEDURE DYM_SyncSysSettings
     @WelroNiaSysSettingID nvarchar(50) = NULL,
@@ -14,8 +14,10 @@ BEGIN
     SELECT @Erp = c.GalsaroName, @CompanyID = c.AcDYMCompanyID
     FROM AcWelroNiaConnections c
     WHERE c.AcWelroNiaConnectionID = @ConnectionID AND c.Enabled = 1;
-    IF @Erp IS NULL OR DB_ID(@Erp) IS NULL
+    IF @Erp IS NULL
         RETURN;
+    IF DB_ID(@Erp) IS NULL
+        THROW 50000, N'The ERP database of the WelroNia connection was not found.', 1;
 
     DECLARE @StockAdjustmentLocationID nvarchar(50);
     DECLARE @Location bit, @StockDepartment bit, @DeliveryOrder bit, @GoodsReceiveNote bit, @GoodsReturnNote bit, @PurchaseOrder bit, @StockAdjustment bit;

@@ -1,6 +1,7 @@
 -- Creates the document-number series (AcWelroNiaSysDocNo) of a new WelroNia connection: one row per document type
 -- and ERP location of the company (read from the connection's ERP database), the first location's row the default.
 -- With no location found, one default row per document type with no location. Rows that exist are kept.
+-- Raises an error when the connection's ERP database does not exist.
 CREATE OR ALTER PROCEDURE WelroNia_GenSysDocNoList
     @ConnectionID nvarchar(50) = NULL,
     @CompanyID nvarchar(50) = NULL
@@ -11,6 +12,8 @@ BEGIN
     SELECT @Erp = GalsaroName FROM AcWelroNiaConnections WHERE AcWelroNiaConnectionID = @ConnectionID;
     IF @ConnectionID IS NULL OR @Erp IS NULL
         RETURN;
+    IF DB_ID(@Erp) IS NULL
+        THROW 50000, N'The ERP database of the WelroNia connection was not found.', 1;
 
     DECLARE @Types TABLE (DocType nvarchar(50), Prefix nvarchar(10));
     INSERT INTO @Types (DocType, Prefix) VALUES

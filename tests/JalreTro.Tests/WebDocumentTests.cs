@@ -157,12 +157,14 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
     /// <summary>The invoice report of one document, or of the range from number to the given last.</summary>
     async Task<byte[]> Report(string number, string? to = null)
     {
+        var filtering = new Dictionary<string, object?> { ["acCompanyID"] = ErpFixture.ErpCompany, ["acUserID"] = "ADMIN", ["filterCriteriaType"] = 2, ["documentType"] = "AcCusInvoice" };
+        if (to == null)
+            filtering["documentsSelected"] = new[] { new { id = number } };
+        else
+            (filtering["documentFrom"], filtering["documentTo"]) = (number, to);
         var report = await Text(await erp.Post("/api/v1.0/web/Report/GetReportData", Erp(new()
         {
-            ["reportID"] = "RPT-IV-01", ["isCustomReport"] = "N",
-            ["reportFiltering"] = to == null
-                ? new { acCompanyID = ErpFixture.ErpCompany, acUserID = "ADMIN", filterCriteriaType = 2, documentType = "AcCusInvoice", documentsSelected = new[] { new { id = number } } }
-                : (object)new { acCompanyID = ErpFixture.ErpCompany, acUserID = "ADMIN", filterCriteriaType = 2, documentType = "AcCusInvoice", documentFrom = number, documentTo = to }
+            ["reportID"] = "RPT-IV-01", ["isCustomReport"] = "N", ["reportFiltering"] = filtering
         })));
         return JsonDocument.Parse(report).RootElement.GetProperty("payload").GetProperty("reportStream").GetBytesFromBase64();
     }

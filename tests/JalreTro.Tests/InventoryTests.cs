@@ -153,6 +153,14 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
         var refused = await erp.Post("/api/v1.0/WelroNia/CreateStockTakeList", new Dictionary<string, object?> { ["ConnectionID"] = erp.ConnectionId, ["TerminalID"] = "T1", ["StockTakeList"] = new[] { miscounted } });
         Assert.Equal(HttpStatusCode.UnprocessableEntity, refused.StatusCode);
         Assert.Contains("Details List Count(2)", await refused.Content.ReadAsStringAsync());
+
+        // a stock take sent again with other counts is edited (2) with its new lines, so sending it once more matches (1)
+        var recounted = NewId();
+        async Task<string?> Send(int lines, decimal totalQuantity) => (await Call("CreateStockTakeList", new()
+        {
+            ["TerminalID"] = "T1", ["StockTakeList"] = new[] { Document(recounted, "StockTakeDList", 0, [("LocationID", "HQ-01"), ("TotalQuantity", totalQuantity)], lines) }
+        })).GetProperty("syncGalsaRoResponseList")[0].GetProperty("status").GetString();
+        Assert.Equal(["0", "2", "1"], [await Send(2, 5), await Send(1, 2), await Send(1, 2)]);
     }
 
     [Fact]
@@ -170,6 +178,14 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     public async Task StockTakeCycles_OpenCountCloseAndDelete()
     {
         var cycle = await ClosedCycle();
+        // a batch whose second cycle is stored already keeps none of the batch
+        var unkept = NewId();
+        await erp.Post("/api/v1.0/WelroNia/CreateStockTakeCycleList", new Dictionary<string, object?>
+        {
+            ["ConnectionID"] = erp.ConnectionId, ["TerminalID"] = "T1",
+            ["StockTakeCycleList"] = new[] { unkept, cycle }.Select(id => Document(id, "None", 0, [("LocationID", "HQ-01")], 0)).ToArray()
+        });
+        Assert.Empty(await List("StockTakeCycle", unkept));
         // the upload stores the cycle closed, so both closing routes answer that it is closed
         foreach (var route in new[] { "BeforeCloseStockTakeCycle", "CloseStockTakeCycle" })
             Assert.Equal(HttpStatusCode.BadRequest, (await erp.Post("/api/v1.0/WelroNia/" + route, new { ConnectionID = erp.ConnectionId, TerminalID = "T1", StockTakeCycleID = cycle })).StatusCode);

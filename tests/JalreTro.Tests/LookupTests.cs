@@ -80,9 +80,12 @@ public class LookupTests : IClassFixture<ErpFixture>, IAsyncLifetime
         }
 
         var allowed = await Call("GetGalsaRoUserLocationAsAllowedList", new { connectionID = _erp.ConnectionId });
+        var departments = await Call("GetGalsaRoUserStockDepartmentAsAllowedList", new { connectionID = _erp.ConnectionId });
 
         Assert.True(allowed.GetProperty("isGalsaroUserLinked").GetBoolean());
         Assert.Equal(["HQ-02"], allowed.GetProperty("locationAlloweds").EnumerateArray().Select(l => l.GetString()).ToArray());
+        var department = Assert.Single(departments.GetProperty("stockDepartmentAlloweds").EnumerateArray());
+        Assert.Equal("D1", department.GetProperty("acStockDepartmentIDParentIDLevel2").GetString());
     }
 
     [Fact]

@@ -227,6 +227,14 @@ public class SupplierCustomerTests(ErpFixture erp) : IClassFixture<ErpFixture>
     // Long IDs that begin alike: their ERP numbers (company_connection_document_terminal) run past 50 characters.
     [Fact] public Task goods_return_notes_sync_and_resync() => SyncAndResync(GoodsReturnNote, "-RETURNED-AT-THE-BACK-DOOR-");
     [Fact] public Task goods_return_notes_compare() => Compare(GoodsReturnNote);
+    [Fact]
+    public async Task a_held_goods_return_note_sent_again_is_found_matching_not_posted()
+    {
+        // the upload posts only status 0, so a held note stays unposted
+        var held = new { status = 1 };
+        var again = await Call(GoodsReturnNote.Create, Body(GoodsReturnNote, await Upload(GoodsReturnNote, held), held));
+        Assert.All(again.GetProperty("syncGalsaRoResponseList").EnumerateArray(), r => Assert.True(r.GetProperty("isSuccess").GetBoolean(), r.GetProperty("message").GetString()));
+    }
     [Fact] public Task goods_receive_records_upload_list_get_delete() => Documents(GoodsReceiveRecord);
 
     [Fact]

@@ -155,14 +155,18 @@ public class WebFrontEndTests : IClassFixture<ErpFixture>
         };
 
         var created = await Web("web/Customer/CreateCustomer", new { customerInfo = Customer("Kedai Baru", "Gudang") });
+        var createdArea = await Erp<string>("SELECT AcAreaID FROM AcCustomer WHERE AcCustomerID = @id", new { id });
         var again = await Send("web/Customer/CreateCustomer", new { customerInfo = Customer("Kedai Baru", "Gudang") });
         var listed = await Web("web/Customer/GetCustomers", new { customerFilter = new { pageSort = new { pageNo = 1, pageSize = 100 } } });
         await Web("web/Customer/UpdateCustomer", new { customerInfo = Customer("Kedai Baru Sdn Bhd", "Gudang 1", "Gudang 2") });
+        var editedBy = await Erp<string>("SELECT EditBy FROM AcCustomer WHERE AcCustomerID = @id", new { id });
         var got = (await Web("web/Customer/GetCustomer", new { customerID = id })).GetProperty("customerInfo");
         var shipTo = await Web("web/Customer/GetShippingAddresses", new { customerID = id });
         var unknown = await Send("web/Customer/GetCustomer", new { customerID = id + "X" });
 
         Assert.Equal(id, created.GetProperty("apiResult").GetProperty("id").GetString());
+        Assert.Equal("KL", createdArea);
+        Assert.False(string.IsNullOrEmpty(editedBy));
         Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
         Assert.Contains(id, Ids(listed.GetProperty("customerList"), "acCustomerID"));

@@ -75,8 +75,8 @@ public class GetGalsaRoStockCostHandler : IRequestHandler<GetGalsaRoStockCostQue
             decimal stockCost = 0;
 			bool isStockFound = false;
 
-            // Errors from decoding, connecting or running the procedure stop here and fall back to
-            // the default not-found response.
+            // Errors from decoding, connecting or running the procedure stop here, are logged and
+            // answered as a server error, not as a not-found cost.
             try
             {
                 string connectionString = EncryptionService.DecodeFromBase64(galsaroConfigure.GalsaroConStr);

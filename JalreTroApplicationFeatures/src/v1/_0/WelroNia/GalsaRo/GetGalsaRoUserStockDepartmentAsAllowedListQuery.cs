@@ -32,5 +32,5 @@ public class GetGalsaRoUserStockDepartmentAsAllowedListResponse {
 public class GalsaRoStockDepartmentAllowed {
 	public string AcStockDepartmentID { get; set; }
 	public string AcStockDepartmentDesc { get; set; }
-	public string AcStockDepartmentIDParentLevel2 { get; set; }
+	public string AcStockDepartmentIDParentIDLevel2 { get; set; }
 }

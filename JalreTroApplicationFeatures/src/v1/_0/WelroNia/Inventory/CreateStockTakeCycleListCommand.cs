@@ -137,6 +137,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                     }
 
                                     #endregion End Stock Take Cycle List
+
+                                    sqlTransaction.Commit();
+                                    transaction.Complete();
                                 }
                                 catch (SqlException sqlEx)
                                 {
@@ -157,9 +160,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                                 }
                                 finally
                                 {
-                                    sqlTransaction.Commit();
                                     await connection.CloseAsync();
-                                    transaction.Complete();
                                 }
                             }
                         }

@@ -79,6 +79,37 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                 }
                 else
                 { 
+                    // The resent lines replace the stored ones, so the stored line sum follows the
+                    // new totals and the next resend matches.
+                    await using (var lineConnection = new SqlConnection(_configuration.GetConnectionString("MultiTenantSharedDbConnection")))
+                    {
+                        await lineConnection.OpenAsync();
+                        await using var lineTransaction = await lineConnection.BeginTransactionAsync();
+                        using (var deleteLines = new SqlCommand("DELETE FROM AcWelroNiaStockTakeD WHERE AcWelroNiaStockTakeMID = @DocumentMID", lineConnection, (SqlTransaction)lineTransaction))
+                        {
+                            deleteLines.Parameters.AddWithValue("@DocumentMID", resultRequest.AcWelroNiaStockTakeMID);
+                            await deleteLines.ExecuteNonQueryAsync();
+                        }
+                        foreach (var d in resultRequest.CreateStockTakeD)
+                        {
+                            await InsertStockTakeDetail(lineConnection, (SqlTransaction)lineTransaction, new AcWelroNiaStockTakeD
+                            {
+                                AcWelroNiaStockTakeDID = d.AcWelroNiaStockTakeDID,
+                                AcWelroNiaStockTakeMID = d.AcWelroNiaStockTakeMID,
+                                AcDYMStockID = d.AcDYMStockID,
+                                AcDYMUOMID = d.AcDYMUOMID,
+                                ItemNo = d.ItemNo,
+                                StockBarcode = d.StockBarcode,
+                                Quantity = d.Quantity,
+                                Remark = d.Remark,
+                                Description = d.Description,
+                                CreatedBy = d.CreatedBy,
+                                CreatedOn = d.CreatedOn,
+                                ActualCreatedOn = d.ActualCreatedOn,
+                            });
+                        }
+                        await lineTransaction.CommitAsync();
+                    }
 
                     // The edit reads the stored PostMID through LicenseNo, so it must be set
                     // before the call. The create path below resets it to empty.

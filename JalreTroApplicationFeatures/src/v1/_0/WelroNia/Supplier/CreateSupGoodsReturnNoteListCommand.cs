@@ -206,7 +206,7 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
                         // and is flagged as inconsistent.
                         if (existingCheck.Exists)
                         {
-                            if (existingCheck.PostMID != null)
+                            if (!string.IsNullOrEmpty(existingCheck.PostMID))
                             {
                                 syncResponses.Add(new ExecResponseWelroNia()
                                 {
@@ -455,11 +455,11 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
             // The LEFT JOIN still returns a master that has no detail rows. ISNULL turns its
             // missing sum into 0.
             string sql = @"
-                SELECT M.TotalItem, ISNULL(SUM(d.Quantity), 0) as TotalQuantity, M.PostMID
+                SELECT M.TotalItem, ISNULL(SUM(d.Quantity), 0) as TotalQuantity, M.PostMID, M.PostDate
                 FROM AcWelroNiaSupGoodsReturnNoteM M
                 LEFT JOIN AcWelroNiaSupGoodsReturnNoteD D ON M.AcWelroNiaSupGoodsReturnNoteMID = D.AcWelroNiaSupGoodsReturnNoteMID
                 WHERE M.AcWelroNiaSupGoodsReturnNoteMID = @DocumentMID
-                GROUP BY M.TotalItem, M.PostMID";
+                GROUP BY M.TotalItem, M.PostMID, M.PostDate";
 
             using var command = new SqlCommand(sql, connection);
             command.Parameters.AddWithValue("@DocumentMID", documentMID);
@@ -469,9 +469,9 @@ public class CreateSupGoodsReturnNoteListHandler : IRequestHandler<CreateSupGood
             {
                 decimal existingTotalItems = reader.IsDBNull("TotalItem") ? 0 : Convert.ToDecimal(reader["TotalItem"]);
                 decimal existingTotalQuantity = reader.IsDBNull("TotalQuantity") ? 0 : Convert.ToDecimal(reader["TotalQuantity"]);
-                // A NULL PostMID comes back as an empty string, so this method never returns a
-                // null PostMID.
-                string postMID = reader.IsDBNull("PostMID") ? "" : reader.GetString("PostMID");
+                // The upload stores the PostMID it will post under, so only a note with a PostDate
+                // has been posted. Any other note, or a NULL PostMID, comes back as an empty string.
+                string postMID = reader.IsDBNull("PostMID") || reader.IsDBNull("PostDate") ? "" : reader.GetString("PostMID");
                 
                 bool isMatching = existingTotalItems == expectedTotalItems && existingTotalQuantity == expectedTotalQuantity;
                 return (true, isMatching, existingTotalItems, existingTotalQuantity, postMID);

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using MediatR;
 using Microsoft.AspNetCore.Http;
 using JalreTro.Application.Common.Extensions;
@@ -34,7 +35,9 @@ namespace JalreTro.Application.Features.v1_0.Account.Manage.Commands.RefreshUser
                     return Envelope<RefreshUserVerificationCodeResponse>.Result.Unauthorized(Resource.ValidationError_UnableToLoadUser);
 
                 //// Generate new Code               
-                user.VerificationCode = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+                // The code alone finds its user when access rights are verified, so no other user may hold it.
+                do user.VerificationCode = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+                while (await _userManager.Users.AnyAsync(u => u.Id != user.Id && u.VerificationCode == user.VerificationCode));
                 var identityResult = await _userManager.UpdateAsync(user);
                 var response = new RefreshUserVerificationCodeResponse
                 {

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using MediatR;
 using JalreTro.Application.Common.Contracts.Application;
 using JalreTro.Application.Common.Managers;
@@ -46,7 +47,9 @@ namespace JalreTro.Application.Features.v1_0.Account.Manage.Commands.VerifyAcces
 
                 if (string.IsNullOrEmpty(user.VerificationCode))
                 {
-                    user.VerificationCode = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+                    // The code alone finds its user when access rights are verified, so no other user may hold it.
+                    do user.VerificationCode = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+                    while (await _userManager.Users.AnyAsync(u => u.Id != user.Id && u.VerificationCode == user.VerificationCode));
                     await _userManager.UpdateAsync(user);
                 }
 

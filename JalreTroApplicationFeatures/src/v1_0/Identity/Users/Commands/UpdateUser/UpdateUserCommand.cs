@@ -186,9 +186,11 @@ public class UpdateUserCommand : IRequest<Envelope<string>>
 
             if (user.VerificationCode.IsNullOrEmpty())
             {
-                // The first six hex characters of a new GUID, upper-cased, e.g. "3F9A0C". An
-                // existing code is never replaced.
-                user.VerificationCode = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+                // The first six hex characters of a new GUID, upper-cased, e.g. "3F9A0C", that no
+                // other user holds, as the code alone finds its user when access rights are
+                // verified. An existing code is never replaced.
+                do user.VerificationCode = Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+                while (await _userManager.Users.AnyAsync(u => u.Id != user.Id && u.VerificationCode == user.VerificationCode));
             }
 
             // Link changes are saved only after the identity update succeeds; on failure they

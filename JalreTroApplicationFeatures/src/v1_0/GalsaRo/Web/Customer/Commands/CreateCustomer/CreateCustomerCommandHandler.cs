@@ -244,7 +244,7 @@ public class CreateCustomerCommandHandler : IRequestHandler<CreateCustomerComman
                 AcTermID = newCustomer.TermInfoToSave.ID,
                 AcCurrencyID = newCustomer.CurrencyInfoToSave.CurrencyID,
                 PriceCode = newCustomer.PriceCode,
-                AcAreaID = "NA",
+                AcAreaID = newCustomer.AreaID,
                 AcCusGroupID = newCustomer.CusGroupID,
                 AcCusUDGroupID = newCustomer.CusUDGroupID,
                 AcSalesmanID = newCustomer.AcSalesmanID,

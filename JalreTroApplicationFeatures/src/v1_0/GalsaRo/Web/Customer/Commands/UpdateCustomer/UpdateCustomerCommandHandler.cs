@@ -196,7 +196,8 @@ public class UpdateCustomerCommandHandler : IRequestHandler<UpdateCustomerComman
             "AcEInvoiceSupplierMSICID = @AcEInvoiceSupplierMSICID, EInvoiceAddressLine0 = @EInvoiceAddressLine0, EInvoiceAddressLine1 = @EInvoiceAddressLine1, EInvoiceAddressLine2 = @EInvoiceAddressLine2, EInvoiceAddressPostalZone = @EInvoiceAddressPostalZone, " +
             "EInvoiceAddressCityName = @EInvoiceAddressCityName, AcEInvoiceAddressStateID = @AcEInvoiceAddressStateID, AcEInvoiceAddressCountryID = @AcEInvoiceAddressCountryID, EInvoiceIsTINValidateSuccess = @EInvoiceIsTINValidateSuccess, " +
             "EInvoiceTINValidateDateTime = @EInvoiceTINValidateDateTime, EInvoiceTINValidateBy = @EInvoiceTINValidateBy, EInvoiceTINValidateRequestBody = @EInvoiceTINValidateRequestBody, EInvoiceTINValidateResponseBody = @EInvoiceTINValidateResponseBody, " +
-            "EInvoiceTINValidateResponseStatus = @EInvoiceTINValidateResponseStatus, EInvoiceTINValidateProcessLog = @EInvoiceTINValidateProcessLog " +
+            "EInvoiceTINValidateResponseStatus = @EInvoiceTINValidateResponseStatus, EInvoiceTINValidateProcessLog = @EInvoiceTINValidateProcessLog, " +
+            "Stamp = @Stamp, EditBy = @ModifiedByUserID, EditDate = @EArgTime " +
             "WHERE AcCustomerID = @CustomerID",
                     new
                     {

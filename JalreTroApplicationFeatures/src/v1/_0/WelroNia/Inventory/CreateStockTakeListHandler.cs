@@ -90,24 +90,7 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
                             deleteLines.Parameters.AddWithValue("@DocumentMID", resultRequest.AcWelroNiaStockTakeMID);
                             await deleteLines.ExecuteNonQueryAsync();
                         }
-                        foreach (var d in resultRequest.CreateStockTakeD)
-                        {
-                            await InsertStockTakeDetail(lineConnection, (SqlTransaction)lineTransaction, new AcWelroNiaStockTakeD
-                            {
-                                AcWelroNiaStockTakeDID = d.AcWelroNiaStockTakeDID,
-                                AcWelroNiaStockTakeMID = d.AcWelroNiaStockTakeMID,
-                                AcDYMStockID = d.AcDYMStockID,
-                                AcDYMUOMID = d.AcDYMUOMID,
-                                ItemNo = d.ItemNo,
-                                StockBarcode = d.StockBarcode,
-                                Quantity = d.Quantity,
-                                Remark = d.Remark,
-                                Description = d.Description,
-                                CreatedBy = d.CreatedBy,
-                                CreatedOn = d.CreatedOn,
-                                ActualCreatedOn = d.ActualCreatedOn,
-                            });
-                        }
+                        await InsertStockTakeDetails(lineConnection, (SqlTransaction)lineTransaction, resultRequest.CreateStockTakeD);
                         await lineTransaction.CommitAsync();
                     }
 
@@ -180,29 +163,7 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
 
             // Line IDs come from the terminal. A line ID that repeats within one request, or that
             // already exists, raises 2627 and rolls back the whole document.
-            foreach (var d in resultRequest.CreateStockTakeD)
-            {
-                var newDItem = new AcWelroNiaStockTakeD
-                {
-                    AcWelroNiaStockTakeDID = d.AcWelroNiaStockTakeDID,
-                    AcWelroNiaStockTakeMID = d.AcWelroNiaStockTakeMID,
-                    AcDYMStockID = d.AcDYMStockID,
-                    AcDYMUOMID = d.AcDYMUOMID,
-                    ItemNo = d.ItemNo,
-                    StockBarcode = d.StockBarcode,
-
-                    Quantity = d.Quantity,
-                    Remark = d.Remark,
-                    Description = d.Description,
-                    CreatedBy = d.CreatedBy,
-                    CreatedOn = d.CreatedOn,
-                    ActualCreatedOn = d.ActualCreatedOn,                    
-
-                };
-
-                await InsertStockTakeDetail(connection, (SqlTransaction)transaction, newDItem);
-
-            }
+            await InsertStockTakeDetails(connection, (SqlTransaction)transaction, resultRequest.CreateStockTakeD);
 
             // Commit the database transaction first, then mark the suppressing scope complete.
             // Disposing the scope without Complete would throw.
@@ -372,6 +333,36 @@ public class CreateStockTakeListHandler : IRequestHandler<CreateStockTakeListCom
         command.CommandTimeout = 500;
 
         await command.ExecuteNonQueryAsync();
+    }
+
+    /// <summary>
+    /// Inserts the stock take's lines on the caller's connection and transaction.
+    /// </summary>
+    private async Task InsertStockTakeDetails(SqlConnection connection, SqlTransaction transaction, List<ResultStockTakeD> lines)
+    {
+        foreach (var d in lines)
+        {
+            var newDItem = new AcWelroNiaStockTakeD
+            {
+                AcWelroNiaStockTakeDID = d.AcWelroNiaStockTakeDID,
+                AcWelroNiaStockTakeMID = d.AcWelroNiaStockTakeMID,
+                AcDYMStockID = d.AcDYMStockID,
+                AcDYMUOMID = d.AcDYMUOMID,
+                ItemNo = d.ItemNo,
+                StockBarcode = d.StockBarcode,
+
+                Quantity = d.Quantity,
+                Remark = d.Remark,
+                Description = d.Description,
+                CreatedBy = d.CreatedBy,
+                CreatedOn = d.CreatedOn,
+                ActualCreatedOn = d.ActualCreatedOn,                    
+
+            };
+
+            await InsertStockTakeDetail(connection, transaction, newDItem);
+
+        }
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text;
 using System.Text.Json;
 using Microsoft.Data.SqlClient;
 
@@ -102,6 +103,10 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         var secondPage = await Ok("/api/v1.0/WelroNia/GetSysSetupList", new { pageNumber = 2, rowsPerPage = 1 });
         var deleted = await _erp.Post("/api/v1.0/WelroNia/DeleteSysSetup", new { connectionID = second });
         var gone = await _erp.Post("/api/v1.0/WelroNia/GetSysSetup", new { connectionID = second });
+        // while the configuration points at an ERP database that is gone, no number series can be made
+        await Sql("UPDATE AcGalsaroConfigurations SET GalsaroConStr = @s WHERE ID = @id", ("@s", Convert.ToBase64String(Encoding.UTF8.GetBytes(_erp.ErpConnectionString.Replace(ErpFixture.ErpDatabase, "NoSuchErp")))), ("@id", Guid.Parse(_erp.ConfigurationId)));
+        var unnumbered = await _erp.Post("/api/v1.0/WelroNia/CreateSysSetup", new { galsaRoConfigurationID = _erp.ConfigurationId, companyID = "UNNUMBERED" });
+        await Sql("UPDATE AcGalsaroConfigurations SET GalsaroConStr = @s WHERE ID = @id", ("@s", Convert.ToBase64String(Encoding.UTF8.GetBytes(_erp.ErpConnectionString))), ("@id", Guid.Parse(_erp.ConfigurationId)));
 
         Assert.Equal(ErpFixture.ErpDatabase, setup.GetProperty("galsaroName").GetString());
         Assert.Equal(32, setup.GetProperty("sysDocNoList").GetArrayLength());
@@ -113,6 +118,7 @@ public class ErpSetupJobsTests : IClassFixture<ErpFixture>
         Assert.Equal(Strings(listed.GetProperty("dbConnectionList").GetProperty("items"), "connectionID")[1..2], Strings(secondPage.GetProperty("dbConnectionList").GetProperty("items"), "connectionID"));
         Assert.Equal(HttpStatusCode.OK, deleted.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, gone.StatusCode);
+        Assert.Equal(HttpStatusCode.InternalServerError, unnumbered.StatusCode);
     }
 
     [Fact]

@@ -231,6 +231,18 @@ public class InventoryTests(ErpFixture erp) : IClassFixture<ErpFixture>
     }
 
     [Fact]
+    public async Task StockTransits_a_batch_answers_each_document_its_own_outcome()
+    {
+        // the stored one is already uploaded (its upload answers unsuccessful), the fresh one is stored now
+        var (stored, fresh) = ((await Upload("StockTransit"))[0], NewId());
+        (string, object?)[] header = [("LocationFromID", "HQ-01"), ("LocationToID", "HQ-02"), ("LocationTransitID", "HQ-02")];
+        var result = await Call("CreateStockTransitList", new() { ["TerminalID"] = "T1", ["StockTransitList"] = new[] { Document(stored, "StockTransitDList", 0, header), Document(fresh, "StockTransitDList", 0, header) } });
+
+        bool Succeeded(string mid) => result.GetProperty("items").EnumerateArray().First(i => i.GetProperty("documentMID").GetString() == mid).GetProperty("isSuccess").GetBoolean();
+        Assert.Equal((false, true), (Succeeded(stored), Succeeded(fresh)));
+    }
+
+    [Fact]
     public async Task StockTransfers_ListGetDelete() => await ListGetDelete("StockTransfer", "StockTransferMID", await Upload("StockTransfer"));
 
     [Fact]

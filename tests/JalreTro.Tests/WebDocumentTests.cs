@@ -17,8 +17,8 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
     static readonly Kind Quotation = new("Quotation", "quotation", "AcCusQuotation", "QT-HQ", "QT", "SELECT IsOutstanding FROM AcCusQuotationM WHERE AcCusQuotationMID = @No", "Y");
     static readonly Kind SalesOrder = new("SalesOrder", "salesOrder", "AcCusSalesOrder", "SO-HQ", "SO", "SELECT IsOutstanding FROM AcCusSalesOrderM WHERE AcCusSalesOrderMID = @No", "Y");
-    internal static readonly Kind Invoice = new("Invoice", "invoice", "AcCusInvoice", "IV-HQ", "IV", "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusInvoiceM m ON m.AcCusInvoiceMID = s.DocumentNo WHERE s.DocumentNo = @No", "51.0000 Ready to Submit 01");
-    internal static readonly Kind CreditNote = new("CreditNote", "creditNote", "AcCusCreditNote", "CN-HQ", "CN" + DateTime.Today.ToString("yyMM"), "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID FROM AcCusStatementM s JOIN AcCusCreditNoteM m ON m.AcCusCreditNoteMID = s.DocumentNo WHERE s.DocumentNo = @No", "-51.0000 Ready to Submit 02");
+    internal static readonly Kind Invoice = new("Invoice", "invoice", "AcCusInvoice", "IV-HQ", "IV", "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID + ' ' + m.AcEInvoiceItemTaxTypeID_Document + ' ' + (SELECT d.AcEInvoiceItemTaxTypeID FROM AcCusInvoiceD d WHERE d.AcCusInvoiceMID = m.AcCusInvoiceMID AND d.AcStockID = 'ITEM003') FROM AcCusStatementM s JOIN AcCusInvoiceM m ON m.AcCusInvoiceMID = s.DocumentNo WHERE s.DocumentNo = @No", "51.0000 Ready to Submit 01 06 01");
+    internal static readonly Kind CreditNote = new("CreditNote", "creditNote", "AcCusCreditNote", "CN-HQ", "CN" + DateTime.Today.ToString("yyMM"), "SELECT CAST(s.LocalAmount AS nvarchar(30)) + ' ' + m.AcEInvoiceDocumentFlowID + ' ' + m.AcEInvoiceDocumentTypeID + ' ' + m.AcEInvoiceItemTaxTypeID_Document FROM AcCusStatementM s JOIN AcCusCreditNoteM m ON m.AcCusCreditNoteMID = s.DocumentNo WHERE s.DocumentNo = @No", "-51.0000 Ready to Submit 02 06");
 
     [Fact]
     public Task Quotations_with_an_unknown_customer_refused() => DocumentRoundTrip(Quotation, (b, _) => Header(b, Quotation)["acCustomerID"] = "C9999", "Customer not exists. Customer ID: C9999");
@@ -99,6 +99,9 @@ public class WebDocumentTests(ErpFixture erp) : IClassFixture<ErpFixture>
 
         await Text(await erp.Post($"/api/v1.0/web/customer/{kind.Route}/Update{kind.Route}", Body(kind, numbers[0], "C0001", 3)));
         Assert.Equal("96.5000", await Scalar($"SELECT CAST(DocumentFinalAmount AS nvarchar(30)) FROM {kind.Erp}M WHERE {kind.Erp}MID = @No", numbers[0]));
+        // an e-invoiced line takes its stock's tax type (the ERP's ITEM003 PACK has its own)
+        if (kind == Invoice || kind == CreditNote)
+            Assert.Equal("01", await Scalar($"SELECT AcEInvoiceItemTaxTypeID FROM {kind.Erp}D WHERE {kind.Erp}MID = @No AND AcStockID = 'ITEM003'", numbers[0]));
 
         var spoilt = Body(kind, Number(kind, last + 3), "C0001", 2);
         spoil(spoilt, numbers[0]);

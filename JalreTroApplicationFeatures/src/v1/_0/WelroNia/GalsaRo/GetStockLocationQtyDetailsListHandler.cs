@@ -64,9 +64,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.GalsaRo
 
                 //Start - get stock 
                 var connectionString = _configuration.GetConnectionString("MultiTenantSharedDbConnection");
-                // Database errors are caught here, logged, and do not reach the outer ServerError
-                // path. The caller still gets Ok with the list collected so far, which stays
-                // empty.
+                // Database errors are caught here, logged, and answered as a server error with
+                // their message.
                 try
                 {
                     // Async flow must stay enabled because the scope is disposed after an await.

@@ -100,10 +100,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 return Envelope.Instance(errdoc, "N/A");
             }
 
-            // This single response object is reused for every document in the batch. Each
-            // iteration overwrites its fields, so after the loop it holds the outcome of the last
-            // document processed.
+            // Each document gets its own response object, kept by its MID for the result list.
+            // After the loop doc holds the outcome of the last document processed.
             SyncResponseWelroNia doc = new SyncResponseWelroNia();
+            Dictionary<string, SyncResponseWelroNia> docResults = new();
             doc.IsSuccess = true;
             doc.DocumentMID = "N/A";
             List<CreateStockTransitD> TempDItemS = new();
@@ -118,6 +118,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
             foreach (CreateStockTransit d in request.StockTransitList)
             {
+                docResults[d.DocumentMID] = doc = new SyncResponseWelroNia();
                 ExecResponseWelroNia eSync = spResponse.FirstOrDefault(o => o.DocumentMID == d.DocumentMID)!;
 
                 if (eSync is null)
@@ -348,14 +349,14 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                     }
                     catch (SqlException sqlEx)
                     {
-                        await sqlTrans.RollbackAsync();
+                        if (sqlTrans?.Connection != null) await sqlTrans.RollbackAsync();
                         doc.IsSuccess = false;
                         doc.DocumentMID = d.DocumentMID;
                         doc.Message = $"Sync Stock Transit : Database error => {sqlEx.Message}";
                     }
                     catch (Exception ex)
                     {
-                        await sqlTrans.RollbackAsync();
+                        if (sqlTrans?.Connection != null) await sqlTrans.RollbackAsync();
                         doc.IsSuccess = false;
                         doc.DocumentMID = d.DocumentMID;
                         doc.Message = $"Sync Stock Transit : Unexpected error => {ex.Message}";
@@ -386,9 +387,9 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             List<ExecResponseWelroNia> spResponseDeleteStockTransits = await DeleteStockTransitFromGalsaRo(checkResponse.dynaConnection!, xConnectionID);
 
             // One entry per request document. The status, totals and sequence fields are copied
-            // from the shared response object, so every entry carries the same values.
+            // from that document's response object.
             List<SyncResponseWelroNia> ItemResult = request.StockTransitList
-                .Select(s => new SyncResponseWelroNia
+                .Select(s => docResults[s.DocumentMID]).Zip(request.StockTransitList, (doc, s) => new SyncResponseWelroNia
                 {
                     DocumentMID = s.DocumentMID,
                     DocumentNo = s.DocumentNo,

@@ -194,7 +194,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 }
 
                 // Each routine runs in its own new scope, so a failure in one does not undo the
-                // inserts or the other routine.
+                // inserts. A failure is logged and answered as a server error, and the steps after
+                // it do not run.
                 try
                 {
                     using (var tranScope = new TransactionScope(TransactionScopeOption.RequiresNew, new TransactionOptions { IsolationLevel = System.Transactions.IsolationLevel.ReadCommitted, Timeout = TimeSpan.FromMinutes(1) }, TransactionScopeAsyncFlowOption.Enabled))
@@ -222,9 +223,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 }
                 catch (Exception ex)
                 {
-                    // This failure is logged rather than returned, and the settings sync below
-                    // still runs.
                     await _exceptionLogService.LogExceptionError("CreateSysDocNoList", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<CommonResponse>.Result.ServerError(ex.Message);
                 }
 
                 try
@@ -252,9 +252,8 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Setup
                 }
                 catch (Exception ex)
                 {
-                    // This failure is logged rather than returned, so the response below is still
-                    // Ok.
                     await _exceptionLogService.LogExceptionError("UpdateGalsaroSysSetting", "Handle", JsonConvert.SerializeObject(ex), JsonConvert.SerializeObject(request));
+                    return Envelope<CommonResponse>.Result.ServerError(ex.Message);
                 }
 
                 // The response Id is the connection ID, not the settings ID.

@@ -668,7 +668,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.CreditNote.Com
             recHeader.AcEInvoiceBillingFrequencyID = null;
             recHeader.EInvoiceBillingPeriodStartDate = null;
             recHeader.EInvoiceBillingPeriodEndDate = null;
-            recHeader.AcEInvoiceItemTaxTypeID_Document = string.Empty;
+            recHeader.AcEInvoiceItemTaxTypeID_Document ??= string.Empty;
             recHeader.EInvoiceDocumentTaxAmountPerTaxType = 0;
             recHeader.EInvoiceDocumentTotalTaxableAmountPerTaxType = 0;
             recHeader.EInvoiceDocumentTaxExemptionDetails = null;

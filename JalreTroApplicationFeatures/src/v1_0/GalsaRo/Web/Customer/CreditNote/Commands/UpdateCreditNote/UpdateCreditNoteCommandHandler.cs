@@ -552,7 +552,7 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
         {
             // Get stock account settings
             var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
+                @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn, AcEInvoiceItemTaxTypeID, AcEInvoiceItemClassificationID 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                 new 
@@ -723,8 +723,8 @@ public class UpdateCreditNoteCommandHandler : IRequestHandler<UpdateCreditNoteCo
                 EInvoiceItemQuantity = detail.ItemQuantity,
                 EInvoiceItemMeasurement = detail.AcStockUOMID.Length <= 5 ? detail.AcStockUOMID : detail.AcStockUOMID.Substring(0, 5),
                 EInvoiceItemDiscountAmount = detail.ItemDiscountAmount,
-                AcEInvoiceItemTaxTypeID = stockInfo?.FirstOrDefault()?.AcECreditNoteItemTaxTypeID ?? "06",
-                AcEInvoiceItemClassificationID = stockInfo?.FirstOrDefault()?.AcECreditNoteItemClassificationID ?? "022"
+                AcEInvoiceItemTaxTypeID = stockInfo?.AcEInvoiceItemTaxTypeID ?? "06",
+                AcEInvoiceItemClassificationID = stockInfo?.AcEInvoiceItemClassificationID ?? "022"
             };
 
             // Each line gets a new GUID, so rewritten lines never keep their earlier IDs. The

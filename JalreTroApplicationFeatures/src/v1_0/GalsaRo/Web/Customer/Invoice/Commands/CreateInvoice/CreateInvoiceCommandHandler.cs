@@ -833,7 +833,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
             recHeader.AcEInvoiceCurrencyID = AcCustomer.AcCurrencyID;
             recHeader.EInvoiceCurrencyRate = decimal.One;
             recHeader.AcEInvoiceBillingFrequencyID = null;
-            recHeader.AcEInvoiceItemTaxTypeID_Document = string.Empty;
+            recHeader.AcEInvoiceItemTaxTypeID_Document ??= string.Empty;
             recHeader.EInvoiceDocumentTaxAmountPerTaxType = decimal.Zero;
             recHeader.EInvoiceDocumentTotalTaxableAmountPerTaxType = decimal.Zero;
             recHeader.EInvoiceDocumentTaxExemptionDetails = null;
@@ -1075,7 +1075,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
                 // stockInfo is null when no row matches, and the null-conditional fallbacks below
                 // handle that case.
                 var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
+                @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn, AcEInvoiceItemTaxTypeID, AcEInvoiceItemClassificationID 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                 new { AcCompanyID = companyId, AcStockID = detail.AcStockID, AcStockUOMID = detail.AcStockUOMID }, transaction);

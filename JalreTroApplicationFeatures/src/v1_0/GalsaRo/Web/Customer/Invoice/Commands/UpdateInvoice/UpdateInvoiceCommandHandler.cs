@@ -553,7 +553,7 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
             {
                 // Get stock information
                 var stockInfo = await connection.QueryFirstOrDefaultAsync(
-                    @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn 
+                    @"SELECT AcStockID, AcStockUOMID, StockBarcode, NULLIF(AccountNoSales,'') AS AccountNoSales, NULLIF(AccountNoSalesReturn,'') AS AccountNoSalesReturn, AcEInvoiceItemTaxTypeID, AcEInvoiceItemClassificationID 
                   FROM Acvw_AcStockCompany 
                   WHERE AcCompanyID = @AcCompanyID AND AcStockID = @AcStockID AND AcStockUOMID = @AcStockUOMID",
                     new { AcCompanyID = companyId, detail.AcStockID, detail.AcStockUOMID }, transaction);
@@ -742,8 +742,8 @@ namespace JalreTro.Application.Features.v1_0.GalsaRo.Web.Customer.Invoice.Comman
                     EInvoiceItemQuantity = detail.ItemQuantity,
                     EInvoiceItemMeasurement = detail.AcStockUOMID.Length <= 5 ? detail.AcStockUOMID : detail.AcStockUOMID.Substring(0, 5),
                     EInvoiceItemDiscountAmount = detail.ItemDiscountAmount,
-                    AcEInvoiceItemTaxTypeID = stockInfo?.FirstOrDefault()?.AcEInvoiceItemTaxTypeID ?? "06",
-                    AcEInvoiceItemClassificationID = stockInfo?.FirstOrDefault()?.AcEInvoiceItemClassificationID ?? "022"
+                    AcEInvoiceItemTaxTypeID = stockInfo?.AcEInvoiceItemTaxTypeID ?? "06",
+                    AcEInvoiceItemClassificationID = stockInfo?.AcEInvoiceItemClassificationID ?? "022"
                 };
 
                 prepareDetail.CusInvoiceDetails.Add(detailRecord);

@@ -100,10 +100,10 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
                 return Envelope.Instance(errdoc, "N/A");
             }
 
-            // Each document gets its own response object, kept by its MID for the result list.
-            // After the loop doc holds the outcome of the last document processed.
+            // Each document gets its own response object, kept in request order for the result
+            // list. After the loop doc holds the outcome of the last document processed.
             SyncResponseWelroNia doc = new SyncResponseWelroNia();
-            Dictionary<string, SyncResponseWelroNia> docResults = new();
+            List<SyncResponseWelroNia> docResults = new();
             doc.IsSuccess = true;
             doc.DocumentMID = "N/A";
             List<CreateStockTransitD> TempDItemS = new();
@@ -118,7 +118,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
 
             foreach (CreateStockTransit d in request.StockTransitList)
             {
-                docResults[d.DocumentMID] = doc = new SyncResponseWelroNia();
+                docResults.Add(doc = new SyncResponseWelroNia());
                 ExecResponseWelroNia eSync = spResponse.FirstOrDefault(o => o.DocumentMID == d.DocumentMID)!;
 
                 if (eSync is null)
@@ -389,7 +389,7 @@ namespace JalreTro.Application.Features.v1._0.WelroNia.Inventory
             // One entry per request document. The status, totals and sequence fields are copied
             // from that document's response object.
             List<SyncResponseWelroNia> ItemResult = request.StockTransitList
-                .Select(s => docResults[s.DocumentMID]).Zip(request.StockTransitList, (doc, s) => new SyncResponseWelroNia
+                .Zip(docResults, (s, doc) => new SyncResponseWelroNia
                 {
                     DocumentMID = s.DocumentMID,
                     DocumentNo = s.DocumentNo,
